@@ -1,0 +1,16 @@
+namespace Daldario.Ksc.Management.Model;
+
+/// <summary>
+/// Numbering starts at 1, so default(RemoveGroupOptions), which is 0, matches no named member.
+/// </summary>
+public enum RemoveGroupOptions
+{
+    // Specified group has no subgroups and includes no hosts
+    EmptyOnly = 1,
+
+    // Group, including all its subgroups, has no hosts
+    WithSubgroups = 2,
+
+    // One or more hosts are included in the specified group.
+    WithHosts = 3,
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Daldario.Viis.Hypervisors.Common
+{
+    public static class Predicate
+    {
+        public static Func<bool> AlwaysTrue => () => true;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldario.Viis.Hypervisors.Deployment
+{
+    /// <summary>
+    /// Only Static adapters are configured through startup parameters; Dynamic ones are skipped.
+    /// </summary>
+    public enum NetworkAddressingType
+    {
+        Dynamic,
+        Static
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+using Common;
+using Common.Attributes;
+
+using Daldario.Viis.Tasks.Dto;
+using Daldario.Viis.Tasks.Interfaces;
+
+namespace Daldario.Viis.Tasks.Dto.Converters
+{
+    [EnumStringDtoMapping]
+    internal static class DtoMappings
+    {
+        /// <summary>
+        /// Several states share one string: Stopped reports as Stopping, so reading Stopping back
+        /// returns both. Canceled is spelled Cancelled.
+        /// </summary>
+        internal static readonly ManyToOneEnumMapper<TaskState> DtoTaskStateMapper =
+            new ManyToOneEnumMapper<TaskState>(new Dictionary<TaskState, string>
+            {
+                { TaskState.Created, "Created" },
+                { TaskState.Queued, "Queued" },
+                { TaskState.Starting, "Starting" },
+                { TaskState.Running, "Running" },
+                { TaskState.Completed, "Completed" },
+                { TaskState.Stopping, "Stopping" },
+                { TaskState.Stopped, "Stopping" },
+                { TaskState.Failed, "Failed" },
+                { TaskState.Canceled, "Cancelled" }
+            });
+    }
+}

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Common;
+using Common.Exceptions;
+using Configuration;
+using Daldario.Viis.Hypervisors.ImageValidation;
+using Daldario.Viis.Tasks.Interfaces;
+using Daldario.Virtualization3.Core.Tasks;
+using Daldario.Virtualization3.Interfaces;
+using Daldario.Virtualization3.Interfaces.Exceptions;
+using Daldario.Virtualization3.Interfaces.Models.Image;
+using Daldario.Viis.Hypervisors.ImageValidation.XmlLoaders;
+using Daldario.Viis.Hypervisors.ImageValidation.XmlParsers;
+using Daldario.Viis.Infrastructures.Model;
+using Daldario.VIIS.Logging;
+using Daldario.VIIS.Logging.Filters.Attributes;
+using Daldario.Synchronization;
+
+namespace Daldario.Virtualization3.Core
+{
+    [SvmManagementLogTarget]
+    public class SvmImageManager : ISvmImageManager, IInitializableService, ITaskBlueprintProvider
+    {
+        /// <summary>
+        /// One lock guards both IsInitialized and the image map, so a Stop cannot interleave with a
+        /// lookup, listing, delete or validation start.
+        /// </summary>
+        private readonly ReaderWriterLockSlim _lock = new ReaderWriterLockSlim();
+
+        private readonly ITaskManager _taskManager;
+        private readonly IConfigDataProvider _configDataProvider;
+        private readonly IComponentLogger _logger;
+        private readonly Dictionary<string, SvmImageInfo> _svmImageIdToImageInfo;
+
+        public bool IsInitialized { get; private set; }
+
+        public SvmImageManager(ITaskManager taskManager, IConfigDataProvider configDataProvider, IComponentLogger parentComponentLogger)
+        {
+            _logger = parentComponentLogger.CreateChildLogger(GetType());
+
+            _configDataProvider = configDataProvider;
+            _taskManager = taskManager;
+            _svmImageIdToImageInfo = new Dictionary<string, SvmImageInfo>();
+        }
+
+        public void Initialize()
+        {
+            using (new WriteLocker(_lock))
+            {
+                // Repeated calls are harmless; only the first successful one changes state.
+                if (IsInitialized)
+                {
+                    return;
+                }
+
+                // The service depends on the task manager to run validation, so it refuses to
+                // start before that manager is running and stays uninitialized after the throw.
+                if (!_taskManager.IsInitialized)
+                {
+                    _logger.Error($"Cannot start {GetType()} service: {nameof(ITaskManager)} is not started yet");
+
+                    throw new ServiceNotStartedYetException(nameof(ITaskManager));
+                }
+
+                IsInitialized = true;
+            }
+        }
+
+        public TaskBlueprintRegistration[] GetBlueprints()
+        {
+            return new[]
+            {
+                new TaskBlueprintRegistration(
+                    "ValidateSvmImage",
+                    "Validates svm image file",
+                    typeof(ValidateSvmImageBlueprint),
+                    typeof(ValidateSvmImageBlueprint.ValidateSvmImageBlueprintParameters),
+                    typeof(bool),
+                    typeof(StagedTaskRollbackInfo)),
+            };
+        }
+
+        public SvmImageInfo GetSvmImageInfo(string imageId)
+        {
+            using (new ReadLocker(_lock))
+            {
+                ThrowIfNotInitialized();
+
+                if (!_svmImageIdToImageInfo.TryGetValue(imageId, out var imageInfo))
+                {
+                    throw new SvmImageNotFoundException(imageId);
+                }
+
+                return imageInfo;
+            }
+        }
+
+        public SvmImageInfo[] GetAllSvmImages()
+        {
+            using (new ReadLocker(_lock))
+            {
+                ThrowIfNotInitialized();
+
+                // The array is a snapshot taken under the lock, so callers can enumerate it after
+                // the lock is released.
+                return _svmImageIdToImageInfo.Values.ToArray();
+            }
+        }
+        
+        public void DeleteSvmImage(string imageId)
+        {
+            using (new WriteLocker(_lock))
+            {
+                ThrowIfNotInitialized();
+
+                if (!_svmImageIdToImageInfo.TryGetValue(imageId, out var imageInfo))
+                {
+                    throw new SvmImageNotFoundException(imageId);
+                }
+                
+                // Removes only the entry from the map; the missing-id check above makes deleting
+                // an unknown id throw rather than do nothing.
+                _svmImageIdToImageInfo.Remove(imageId);
+            }
+        }
+
+        /// <summary>
+        /// Needs no lock or initialization check because it reads no shared state.
+        /// </summary>
+        public ImageFileType GetImageFileType(InfrastructureType infrastructureType)
+        {
+            switch (infrastructureType)
+            {
+                case InfrastructureType.Esx:
+                case InfrastructureType.VSphere:
+                    return ImageFileType.Ova;
+
+                case InfrastructureType.OpenStack:
+                    return ImageFileType.Qcow2;
+
+                case InfrastructureType.HyperV:
+                case InfrastructureType.Proxmox:
+                case InfrastructureType.Xen:
+                case InfrastructureType.Libvirt:
+                case InfrastructureType.Nutanix:
+                case InfrastructureType.OpenNebula:
+                case InfrastructureType.Virtuozzo:
+                case InfrastructureType.Kvm:
+                case InfrastructureType.DecortKvm:
+                case InfrastructureType.Bitrix:
+                case InfrastructureType.FusionCompute:
+                    return ImageFileType.Zip;
+            }
+
+            // Any platform not listed above, including values added to the enum later, ends here
+            // instead of getting a default format.
+            throw new ArgumentOutOfRangeException(nameof(infrastructureType));
+        }
+
+        /// <inheritdoc />
+        public TaskInfo ValidateImage(string imageId)
+        {
+            // A read lock is enough here because the map is not changed; it still keeps Stop from
+            // completing while the task is being started.
+            using (new ReadLocker(_lock))
+            {
+                ThrowIfNotInitialized();
+
+                // Each validation gets its own logger keyed by the image id, created under the
+                // parent component rather than this one.
+                var imageSpecificLogger = _logger.ParentComponentLogger().CreateChildLogger(GetType(), imageId);
+
+                return _taskManager.StartTask<ValidateSvmImageBlueprint>(
+                    TaskAccessPolicy.NoRestrictions, 
+                    new ValidateSvmImageBlueprint.ValidateSvmImageBlueprintParameters
+                    {
+                        SvmImageId = imageId, Logger = imageSpecificLogger
+                    });
+            }
+        }
+        
+        /// <summary>
+        /// Calling Stop on a stopped service returns quietly; afterwards every guarded call throws
+        /// until Initialize runs again.
+        /// </summary>
+        public void Stop()
+        {
+            using (new WriteLocker(_lock))
+            {
+                if (!IsInitialized)
+                {
+                    return;
+                }
+
+                IsInitialized = false;
+            }
+        }
+
+        private XmlFileParserWithDiagnosticsExceptionOnFailure CreateXmlFileParser(string svmImageDescriptionFilePath)
+        {
+            return new XmlFileParserWithDiagnosticsExceptionOnFailure(
+                XmlFileParserFactory
+                    .CreateXmlFileParser(svmImageDescriptionFilePath, new XmlDocumentLoader(), _logger));
+        }
+
+        /// <summary>
+        /// Only major and minor are compared, so image 3.2.7 matches a supported 3.2.0, while 3.3.0
+        /// does not.
+        /// </summary>
+        private bool CheckSvmImageVersion(Version imageVersion)
+        {
+            return _configDataProvider.Svm.SupportedSvmVersions.Any(
+                allowed => allowed.Major == imageVersion.Major &&
+                           allowed.Minor == imageVersion.Minor);
+        }
+
+        /// <summary>
+        /// Must be called while holding the lock so the flag cannot change between this check and
+        /// the work that follows.
+        /// </summary>
+        private void ThrowIfNotInitialized()
+        {
+            if (!IsInitialized)
+            {
+                throw new ServiceNotStartedYetException(GetType().Name);
+            }
+        }
+
+        private ImageFileType GetImageFileTypeForRegisterInfo(SvmImageRegisterForHypervisorInfo registerInfo)
+        {
+            return GetImageFileType(registerInfo.Type);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace OpenstackClient.Interfaces
+{
+    /// <summary>
+    /// Openstack client connection states.
+    /// </summary>
+    public enum ConnectionState
+    {
+        /// <summary>
+        /// Disconnected
+        /// </summary>
+        Disconnected = 0,
+
+        /// <summary>
+        /// Connected
+        /// </summary>
+        Connected = 1
+    }
+}
