@@ -73,7 +73,7 @@ public static class CertificateGenerator
             request.CertificateExtensions.Add(ski);
             // Issuer and serial are passed as this certificate's own name and random serial,
             // matching what Create below writes.
-            request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.Create(ski.SubjectKeyIdentifier,
+            request.CertificateExtensions.Add(Extensions.X509AuthorityKeyIdentifierExtension.Create(ski.SubjectKeyIdentifier,
                 distinguishedName, new ReadOnlySpan<byte>(rnd)));
 
             // Starting a day before today's UTC midnight keeps the certificate valid on machines

@@ -90,7 +90,7 @@ namespace HttpUtilities
             string paramName,
             T? defaultValue = default)
         {
-            return TryExtractUserDataFromHttpContext(httpContext, paramName, out var result)
+            return TryExtractUserDataFromHttpContext<T>(httpContext, paramName, out var result)
                 ? result
                 : defaultValue;
         }

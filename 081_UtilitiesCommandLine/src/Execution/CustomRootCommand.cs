@@ -87,12 +87,12 @@ public class CustomRootCommand : IRootCommand
         try
         {
             locale = string.IsNullOrWhiteSpace ( value: locale ) ? $"en" : locale;
-            LocalizationStrings.Initialize ( language: locale );
+            LocalizationStrings.Initialize ( culture: locale );
         }
         catch ( Exception e )
         {
             _logger.Warn ( e , "Failed to set locale. Used default 'en'" );
-            LocalizationStrings.Initialize ( language: $"en" );
+            LocalizationStrings.Initialize ( culture: $"en" );
         }
     }
 }

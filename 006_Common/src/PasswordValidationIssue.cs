@@ -1,0 +1,10 @@
+namespace Common
+{
+    public enum PasswordValidationIssue
+    {
+        TooShort,
+        TooLong,
+        ContainsNotAllowedCharacters,
+        ComplexityRequirementsNotMet
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldario.VIIS.Utils
+{
+    public static class Utils
+    {
+        public enum SortOrder
+        {
+            Ascending,
+            Descending
+        }
+    }
+}

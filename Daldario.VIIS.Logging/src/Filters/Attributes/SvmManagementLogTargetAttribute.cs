@@ -1,0 +1,9 @@
+namespace Daldario.VIIS.Logging.Filters.Attributes;
+
+/// <summary>
+/// Marks a class or method whose messages belong to the NLog target "SvmManagementLog".
+/// </summary>
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
+public class SvmManagementLogTargetAttribute : Attribute
+{
+}

@@ -1,0 +1,6 @@
+namespace Daldario.VIIS.Logging;
+
+public interface ILoggersProvider
+{
+    IComponentLogger CreateDefaultLogger();
+}
