@@ -152,7 +152,7 @@ namespace Daldario.Virtualization.Common
             return inventoryObjects
                 .Where(x => x.Type == InventoryObjectType.Host)
                 .Select(host => new HostInfo(host, inventoryObjects
-                    .Where(x => x.Type == InventoryObjectType.Machine && x.ParentId == host.Id)))
+                    .Where(x => x.Type == InventoryObjectType.VirtualMachine && x.ParentId == host.Id)))
                 .ToList();
         }
     }

@@ -18,6 +18,21 @@ namespace Daldario.Virtualization.Common
         /// <summary>
         /// Availability zone.
         /// </summary>
-        AvailabilityZone
+        AvailabilityZone,
+
+        /// <summary>
+        /// Tenant, i.e. the project a VM belongs to.
+        /// </summary>
+        Tenant,
+
+        /// <summary>
+        /// Conductor, i.e. the domain a VM belongs to.
+        /// </summary>
+        Conductor,
+
+        /// <summary>
+        /// Node, i.e. the user a VM belongs to.
+        /// </summary>
+        Node
     }
 }

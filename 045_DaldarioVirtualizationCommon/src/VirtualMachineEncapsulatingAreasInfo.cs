@@ -14,6 +14,11 @@ namespace Daldario.Virtualization.Common
         None = 0,
 
         /// <summary>
+        /// The level used when none is configured: none.
+        /// </summary>
+        Default = None,
+
+        /// <summary>
         /// Host.
         /// </summary>
         Host,

@@ -8,10 +8,10 @@ namespace Daldario.Viis.Infrastructures.Model.Exceptions
     /// </summary>
     public sealed class InfrastructureAlreadyExistsException : Exception
     {
-        [Pure]
+        [System.Diagnostics.Contracts.Pure]
         public string Address => Data["address"]?.ToString();
 
-        [Pure]
+        [System.Diagnostics.Contracts.Pure]
         public string InfrastructureId => Data["infrastructureId"]?.ToString();
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Daldario.Viis.Infrastructures.Model.Exceptions
     /// </summary>
     public sealed class InfrastructureNotFoundException : Exception
     {
-        [Pure]
+        [System.Diagnostics.Contracts.Pure]
         public string InfrastructureId => Data["infrastructureId"]?.ToString();
 
         public static string GetMessage(string infrastructureId)

@@ -9,7 +9,7 @@ namespace Daldario.Viis.Infrastructures.Model.Exceptions
     /// </summary>
     public sealed class NsxConnectionNotFoundException : Exception
     {
-        [Pure]
+        [System.Diagnostics.Contracts.Pure]
         public string InfrastructureId => Data["infrastructureId"]?.ToString();
 
         /// <summary>

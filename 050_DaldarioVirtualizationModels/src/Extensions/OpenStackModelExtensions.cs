@@ -17,17 +17,17 @@ namespace Daldario.Virtualization.Models.Extensions
         }
 
         /// <summary>
-        /// Client configuration errors are reported as AccessDenied; any unlisted reason falls back
-        /// to ServerError.
+        /// Missing credentials or privileges are reported as AccessDenied; any unlisted reason falls
+        /// back to ServerError.
         /// </summary>
         public static ConnectionError ToModel(this ConnectionStateReason openStackModel)
         {
             return openStackModel switch
             {
-                ConnectionStateReason.NoError => ConnectionError.NoError,
+                ConnectionStateReason.None => ConnectionError.NoError,
                 ConnectionStateReason.NetworkError => ConnectionError.NetworkError,
                 ConnectionStateReason.InvalidCertificate => ConnectionError.InvalidCertificate,
-                ConnectionStateReason.AccessDenied or ConnectionStateReason.ClientConfigurationError
+                ConnectionStateReason.Unauthorized or ConnectionStateReason.NotEnoughPrivileges
                     => ConnectionError.AccessDenied,
                 _ => ConnectionError.ServerError,
             };

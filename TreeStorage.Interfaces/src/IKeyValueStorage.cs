@@ -1,0 +1,13 @@
+namespace TreeStorage.Interfaces
+{
+    public interface IKeyValueStorage
+    {
+        string this[string key] { get; }
+
+        string[] GetKeys();
+
+        bool TryGetValue(string key, out string value);
+
+        bool Contains(string key);
+    }
+}

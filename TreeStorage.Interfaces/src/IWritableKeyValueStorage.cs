@@ -1,0 +1,11 @@
+namespace TreeStorage.Interfaces
+{
+    public interface IWritableKeyValueStorage
+    {
+        string this[string key] { get; set; }
+
+        void Remove(string key);
+
+        IKeyValueStorage AsKeyValueStorage();
+    }
+}
