@@ -6,12 +6,13 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Daldario.Synchronization;
+using Daldario.Synchronization.Extensions;
 using Daldario.Viis.Tasks.Interfaces;
 using Daldario.Viis.Tasks.Interfaces.Exceptions;
 using Daldario.Viis.Tasks.Interfaces.Extensions;
 using Daldario.Viis.Tasks.Interfaces.Persistence;
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Logging.LoggerExtensions;
+using static Daldario.VIIS.Logging.LoggerExtensions;
 
 namespace Daldario.Viis.Tasks.Core
 {
@@ -171,12 +172,12 @@ namespace Daldario.Viis.Tasks.Core
             // reports them all equal.
             var now = DateTimeOffset.UtcNow;
 
-            // A new task starts in New with progress 0, no stage, no start time, no error, no
+            // A new task starts in Created with progress 0, no stage, no start time, no error, no
             // rollback info and no result.
             var task = new TaskInstance(id, parentId, blueprint, blueprintRegistration, accessPolicy,
                 lifetime,
                 parameter,
-                TaskState.New,
+                TaskState.Created,
                 stage: null,
                 progress: 0,
                 creationTime: now,
@@ -466,11 +467,11 @@ namespace Daldario.Viis.Tasks.Core
             new TaskInfo(
                 id: Id,
                 description: this.BlueprintRegistration.Description,
-                name: this.BlueprintRegistration.Name,
+                type: this.BlueprintRegistration.Name,
                 accessPolicy: this.AccessPolicy,
                 state: this.State,
                 stage: this.Stage,
-                parentId: this.ParentId,
+                parentTaskId: this.ParentId,
                 childTasks: this.ChildTaskInstances?.Select(x => x.GetTaskInfo_NeedsReadLock()).ToList(),
                 creationTime: this.CreationTime,
                 progressChangeTime: this.ProgressChangeTime,
@@ -566,7 +567,7 @@ namespace Daldario.Viis.Tasks.Core
         public void GoToQueued_NeedsWriteLock()
         {
             // Only a new task may be queued.
-            CheckState(TaskState.New);
+            CheckState(TaskState.Created);
 
             using (var transaction = _storage.UpdateTask(Id))
             {
@@ -607,7 +608,7 @@ namespace Daldario.Viis.Tasks.Core
             // A completed task always reports progress 100 and no stage, whatever values it had
             // before.
             SetProgress_NeedsStorageWriteLock(100, transaction);
-            SetStage_NeedsStorageWriteLock(stage: null, transaction);
+            SetStage_NeedsStorageWriteLock(value: null, transaction);
             SetResult_NeedsStorageWriteLock(result, transaction);
             SetState_NeedsStorageWriteLock(TaskState.Completed, transaction);
             // Completing a task frees its slot, so the manager is asked to schedule the next
@@ -688,8 +689,8 @@ namespace Daldario.Viis.Tasks.Core
         private void GoToCancelled_NeedsStorageWriteLock(ITaskUpdateTransaction transaction)
         {
             // Cancelled is reached either from StoppingToCancelled after rollback, or straight
-            // from New or Queued when the task never started.
-            CheckState(TaskState.StoppingToCancelled, TaskState.Queued, TaskState.New);
+            // from Created or Queued when the task never started.
+            CheckState(TaskState.StoppingToCancelled, TaskState.Queued, TaskState.Created);
             SetState_NeedsStorageWriteLock(TaskState.Cancelled, transaction);
             _taskManager.ScheduleNextTask_NeedsWriteLock();
         }
@@ -715,7 +716,7 @@ namespace Daldario.Viis.Tasks.Core
 
             Stage = value;
             ProgressChangeTime = DateTimeOffset.UtcNow;
-            transaction.SetStage(Stage, StateChangeTime);
+            transaction.SetStage(Stage, ProgressChangeTime);
         }
 
         private void SetProgress_NeedsStorageWriteLock(int value, ITaskUpdateTransaction transaction)

@@ -469,15 +469,15 @@ namespace Daldario.Viis.Tasks.Core
                 }
             }
 
-            // Work that was in progress cannot continue after a restart, so any non-final state
-            // becomes Interrupted with an interruption error. Final states keep their stored
-            // error.
+            // Work that was in progress cannot continue after a restart, so any state before
+            // stopping becomes StoppingToFailed with an interruption error, and resume rolls it
+            // back. Stopping and final states keep their stored error.
             var (persistedState, persistedErrorInfo) = persistentTaskInfo.State switch
             {
-                TaskState.Created or TaskState.Queued or TaskState.Running or TaskState.RollingBack
-                    => (TaskState.Interrupted, TaskErrorInfo.CreateForInterruption()),
-                TaskState.Completed or TaskState.Interrupted or TaskState.Canceled or TaskState.Failed
-                    or TaskState.RolledBack
+                TaskState.Created or TaskState.Queued or TaskState.Running or TaskState.Starting
+                    => (TaskState.StoppingToFailed, TaskErrorInfo.CreateForInterruption()),
+                TaskState.Completed or TaskState.StoppingToFailed or TaskState.Cancelled or TaskState.Failed
+                    or TaskState.StoppingToCancelled
                         => (
                             persistentTaskInfo.State,
                             persistentTaskInfo.ErrorInfo is null

@@ -44,7 +44,7 @@ namespace Daldario.Viis.Tasks.Interfaces
 		public static TaskErrorInfo CreateForChildTasksFailed(IReadOnlyList<TaskInfo> failedChildTasks)
 		{
 			return new TaskErrorInfo(
-					ErrorResponse.ErrorCode.ChildTasksFailed,
+					ErrorResponse.ErrorCode.TASK_ChildTasksFailed,
 					new Dictionary<string, string>()
 					{
 						["failedCount"] = failedChildTasks.Count.ToString()
@@ -54,13 +54,13 @@ namespace Daldario.Viis.Tasks.Interfaces
 		public static TaskErrorInfo CreateForInternalError(System.Exception exception)
 		{
 			// Only exception.Data is passed on, not the exception message.
-			return new TaskErrorInfo(ErrorResponse.ErrorCode.TaskFailedWithInternalError, exception.Data);
+			return new TaskErrorInfo(ErrorResponse.ErrorCode.TASK_InternalError, exception.Data);
 		}
 
 		public static TaskErrorInfo CreateForInterruption()
 		{
 			// Passes null data, because an interruption carries no details.
-			return new TaskErrorInfo(ErrorResponse.ErrorCode.TaskInterrupted, null);
+			return new TaskErrorInfo(ErrorResponse.ErrorCode.TASK_InterruptedError, null);
 		}
 		
 		/// <summary>
