@@ -15,7 +15,7 @@ namespace Persistence.NHibernateDatabase.Manager
 {
     public class DatabaseFactory
     {
-        private static void ValidateSchema(Configuration config)
+        private static void ValidateSchema(NHibernate.Cfg.Configuration config)
         {
             new SchemaValidator(config).Validate();
         }
@@ -46,7 +46,7 @@ namespace Persistence.NHibernateDatabase.Manager
 
         private static ISessionFactory StartNHibernateSession(string databasePath, Assembly assembly, IComponentLogger logger, out bool needToPopulateWithDefaultValues)
         {
-            var cfg = new Configuration();
+            var cfg = new NHibernate.Cfg.Configuration();
             // Pool size 1000 lets many concurrent sessions share pooled connections to the same
             // file.
             var cs = "Data Source=" + databasePath + ";Version=3;Pooling=True;Max Pool Size=1000";
