@@ -72,6 +72,9 @@ public class CertificateValidator : ICertificateValidator
 		return isTrusted;
 	}
 
+	/// <summary>
+	/// A copy that outlives the TLS connection which presented the certificate.
+	/// </summary>
 	internal static X509Certificate2? ToCertificate2(X509Certificate? certificate) =>
-		certificate as X509Certificate2 ?? (certificate == null ? null : X509CertificateLoader.LoadCertificate(certificate.GetRawCertData()));
+		certificate == null ? null : X509CertificateLoader.LoadCertificate(certificate.GetRawCertData());
 }

@@ -40,14 +40,19 @@ public sealed class TestDatabase : IDisposable
 
     public ISessionFactory SessionFactory { get; }
 
-    public static ISecurityParametersProvider SecurityParameters() =>
-        new SecurityParametersProvider(new ConfigDataProvider(new ConfigReader(new ConfigurationBuilder()
+    public static ISecurityParametersProvider SecurityParameters() => new SecurityParametersProvider(Settings());
+
+    /// <summary>
+    /// The settings provider over the required keys only; every other setting has its default.
+    /// </summary>
+    public static ConfigDataProvider Settings() =>
+        new(new ConfigReader(new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["Db:MainDatabasePath"] = "/tmp/main.db", ["Db:ProtectionPeriodsDatabasePath"] = "/tmp/periods.db",
                 ["Multitenancy:ProtectionPeriodsReportsFolderPath"] = "/tmp/reports", ["Deployment:SvmImagesFolderPath"] = "/tmp/images",
                 ["Logging:NLog:targets:ServiceLog:fileName"] = "/tmp/s.log", ["Logging:NLog:targets:SvmManagementLog:fileName"] = "/tmp/m.log"
-            }).Build(), ComponentLogger.CreateEmptyLogger()), ComponentLogger.CreateEmptyLogger()));
+            }).Build(), ComponentLogger.CreateEmptyLogger()), ComponentLogger.CreateEmptyLogger());
 
     public void Dispose()
     {
