@@ -15,7 +15,7 @@ namespace Daldario.VIIS.Authorization
         /// Roles, and an anonymous marker for anonymous users. The user object is kept as the
         /// bootstrap context.
         /// </summary>
-        public static ClaimsPrincipal CreateUserIdentity(User user, string authenticationType)
+        public static ClaimsPrincipal CreateUserIdentity(this User user, string authenticationType)
         {
             Claim userNameClaim = new Claim(ClaimTypes.Name, user.Name);
             // Entries are not trimmed, so "Admin, Guest" yields the role " Guest", which never
@@ -38,7 +38,7 @@ namespace Daldario.VIIS.Authorization
             return new ClaimsPrincipal(new ClaimsIdentity(userClaims, authenticationType) { BootstrapContext = user });
         }
 
-        public static AuthenticationTicket CreateAuthenticationTicket(User user, string authenticationType)
+        public static AuthenticationTicket CreateAuthenticationTicket(this User user, string authenticationType)
         {
             ClaimsPrincipal claimsPrincipal = CreateUserIdentity(user, authenticationType);
             return new AuthenticationTicket(claimsPrincipal, authenticationType);

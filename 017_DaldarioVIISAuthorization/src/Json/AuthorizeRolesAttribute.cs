@@ -12,6 +12,6 @@ public class AuthorizeRolesAttribute : AuthorizeRolesAttributeBase
     /// </summary>
     /// <param name="roles">Набор ролей пользователя, которым разрешен доступ к контроллеру или экшенну</param>
     public AuthorizeRolesAttribute(string authPolicy, params string[] roles)
-        : base(authPolicy, contentType: "application/json", roles: roles)
+        : base(authPolicy, errorContentType: "application/json", roles: roles)
     { }
 }

@@ -65,7 +65,7 @@ namespace Daldario.VIIS.Authorization.Jwt.Services
 
             return new EncryptingCredentials(
                 accessTokenSymmetricSecurityKey,
-                SecurityAlgorithms.Direct,
+                System.IdentityModel.Tokens.Jwt.JwtConstants.DirectKeyUseAlg,
                 SecurityAlgorithms.Aes256CbcHmacSha512);
         }
 
