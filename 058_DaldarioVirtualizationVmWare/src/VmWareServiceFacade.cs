@@ -170,6 +170,15 @@ public sealed class VmWareServiceFacade : IVirtualizationServiceFacade
         return result;
     }
 
+    /// <summary>
+    /// The changes since the last call, read by the updates handler that Connect made.
+    /// </summary>
+    public IReadOnlyCollection<Update> GetUpdates()
+    {
+        _ = ConnectedClient;
+        return HandleVimFaults(() => _updatesHandler!.GetUpdates().ToArray());
+    }
+
     public void Dispose()
     {
         Disconnect();
