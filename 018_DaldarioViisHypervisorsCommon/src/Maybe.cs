@@ -60,8 +60,8 @@ namespace Daldario.Viis.Hypervisors.Common
         public T ValueOr(T fallbackValue) => HasValue ? Value : fallbackValue;
         public T ValueOr(Func<T> getFallbackValue) => HasValue ? Value : getFallbackValue();
 
-        public TResult ResultOr<TResult>(Func<T, TResult> getResult, TResult fallbackResult) =>
-            HasValue ? getResult(Value) : fallbackResult;
+        public TResult ResultOr<TResult>(Func<T, TResult> getResult, TResult ifEmpty = default!) =>
+            HasValue ? getResult(Value) : ifEmpty;
 
         public TResult ResultOr<TResult>(Func<T, TResult> getResult, Func<TResult> getFallbackResult) =>
             HasValue ? getResult(Value) : getFallbackResult();

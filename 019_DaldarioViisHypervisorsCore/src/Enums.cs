@@ -10,6 +10,15 @@ namespace Daldario.Viis.Hypervisors.Core
         EnabledState    =  1,
         DisabledState   =  2,
         MaintenanceModeState = 3,
+        // Names the callers use for the same states.
+        Unknown = UnknownState,
+        Started = EnabledState,
+        Running = EnabledState,
+        Online = EnabledState,
+        Stopped = DisabledState,
+        Offline = DisabledState,
+        MaintenanceMode = MaintenanceModeState,
+        Maintenance = MaintenanceModeState,
     }
 
     public enum HypervisorType
@@ -20,7 +29,7 @@ namespace Daldario.Viis.Hypervisors.Core
         /// </summary>
         UnknownHypervisor  = 0,
         Xen                = 2,
-        VMWare             = 3,
+        VmWare             = 3,
         Libvirt            = 4,
         Proxmox            = 6,
         Vms                = 7,
@@ -33,6 +42,7 @@ namespace Daldario.Viis.Hypervisors.Core
         NumaVServer        = 14,
         VkCloudOpenStack   = 15,
         BasisVControl      = 16,
+        KvmUsingLibvirt    = Libvirt,
     }
 
     public enum VirtualMachineState
@@ -52,6 +62,26 @@ namespace Daldario.Viis.Hypervisors.Core
         Stopping = 32774,
         Pausing = 32776,
         Resuming = 32777,
+        // Names the callers use for the same states.
+        Running = Enabled,
+        PoweredOn = Enabled,
+        PowerOn = Enabled,
+        On = Enabled,
+        Stopped = Disabled,
+        PoweredOff = Disabled,
+        PowerOff = Disabled,
+        Off = Disabled,
+        ShutOff = Disabled,
+        Suspend = Suspended,
+        SleepingOrSaved = Suspended,
+        SaveState = Suspended,
+        PoweringOn = Starting,
+        SwitchingOn = Starting,
+        TurningOff = Stopping,
+        PoweringOff = Stopping,
+        SwitchingOff = Stopping,
+        NotDefined = Unknown,
+        Invalid = Unknown,
     }
 
     public enum DeployStepType
@@ -88,6 +118,27 @@ namespace Daldario.Viis.Hypervisors.Core
         DeletePort = 25,
 
         InstallVmTools = 26,
+
+        // Names the callers use for the same steps.
+        UploadVirtualDiskImageAndCreateVirtualMachine = UploadSvmImage,
+        AssignStaticIpAddressThroughSshSession = SvmNetworkAddressingSettingsConfiguration,
+        StartVirtualMachine = StartSvm,
+        ConfigureVirtualMachine = SvmConfiguration,
+        StopVirtualMachineStep = StopSvm,
+        UnregisterVirtualMachineStep = DeleteSvm,
+        ValidateSvmFunctionality = SvmFunctionalityValidation,
+        DeleteVirtualImageStep = DeleteSvmDiskImageFile,
+        ConfigureSvmNetworks = SvmNetworkSetup,
+        InitializeDeploymentSession = DeploymentSessionInitialization,
+        CreateVirtualMachineStep = CreateNewVirtualMachine,
+        ConfigureSvmSystemResourcesStep = ConfigureSvmSystemResources,
+        DecompressSvmImageInLibvirt = DecompressSvmImage,
+        SetupKvmGuestEnvironmentOnSvmStep = SetupGuestEnvironmentOnSvmImage,
+        PrepareXmlDeclarationForSvmDomain = PrepareSvmDomainXmlDeclaration,
+        DefineSvmDomainThroughLibvirt = DefineSvmDomain,
+        DeleteVolumeStep = DeleteVolume,
+        DeletePortStep = DeletePort,
+        InstallVmToolsInSvm = InstallVmTools,
     }
 
     public enum ProblemCodes
@@ -126,7 +177,87 @@ namespace Daldario.Viis.Hypervisors.Core
         VirtualMachineWithSuchNameAlreadyExists = 27,
         InsufficientResources = 28,
         UploadImageTimeout = 29,
-        XenOriginalHostNotFound = 30
+        XenOriginalHostNotFound = 30,
+
+        // Names the callers use for the problems above.
+        XenCannotFindOriginalHost = XenOriginalHostNotFound,
+        SvmNameIsAlreadyInUse = VirtualMachineWithSuchNameAlreadyExists,
+        DuplicateNameOfVirtualMachineInVirtualInfrastructure = VirtualMachineWithSuchNameAlreadyExists,
+        NotEnoughRandomAccessMemory = NotEnoughPhysicalMemoryOnHost,
+        NotEnoughRandomAccessMemoryOpenStack = OpenStackNotEnoughPhysicalMemoryOnHost,
+        DoesNotHaveIP = SvmIpAddressesWereNotDetected,
+        WaitingForIpsTimeout = SvmIpAddressesWereNotDetected,
+        ConfiguredIpAddressNotDetected = SvmStaticIpAddressWasNotDetected,
+        GetSessionIpAddressFailed = IpAddressForSshSessionNotFound,
+        SourceImageDoesNotExist = SvmImageFileNotFound,
+        HostDoesNotHaveEnoughSpace = NotEnoughSpaceForSvmImageUploading,
+        SvmImageUploadingTimeoutReached = UploadImageTimeout,
+        FailedToUploadImageDueToTimeout = UploadImageTimeout,
+        SvmNoStorageFound = StorageForSvmInstallationNotFound,
+        SvmNoNetworkFound = NoNetworkWithMatchingName,
+        FailedConnection = HypervisorConnectionCouldNotBeEstablished,
+
+        // Problems of their own.
+        AdvanceConfigurationRequired = 31,
+        AgentNotInstalled = 32,
+        AuthenticationFailed = 33,
+        CannotDetectCompatibleEntity = 34,
+        CertificateIsNotTrusted = 35,
+        CertificateMismatch = 36,
+        CertificateUntrusted = 37,
+        CredentialsAreInvalid = 38,
+        DeployUnexpectedError = 39,
+        DiagnosticsFailed = 40,
+        DuplicateHypervisorSessionTimeoutContactingVmWareHypervisor = 41,
+        FailedToPowerOnSvm = 42,
+        FailedToStartService = 43,
+        HostIsNotWindowsMachine = 44,
+        HostUnreachable = 45,
+        ImageStatusActiveRequestTimeout = 46,
+        ImageUploadFailed = 47,
+        InvalidAdditionalConnectionOptions = 48,
+        InvalidConnectionSettings = 49,
+        InvalidCredentialSettings = 50,
+        InvalidCredentials = 51,
+        InvalidSettingsFile = 52,
+        InvalidUserInput = 53,
+        NetworkBlocksTheUpdateServer = 54,
+        NetworkConnectionError = 55,
+        NetworkUnreachable = 56,
+        NoActiveVCenterSession = 57,
+        NoRootPrivilegesOnServerHypervisor = 58,
+        NoSpaceLeft = 59,
+        NotConnectedToVCenter = 60,
+        NotEnoughHardwareResources = 61,
+        NotSafeConnection = 62,
+        RemoteHypervisorApiTypeIsNotSupported = 63,
+        ResourceUnavailable = 64,
+        SettingsValidationError = 65,
+        StartCommandTimedOut = 66,
+        SvmAgentApiIncompatibility = 67,
+        SvmCannotBeDeletedOnError = 68,
+        SvmCannotBeDeletedWithoutSnapshot = 69,
+        SvmCredentialsAreInvalid = 70,
+        SvmHardwareIsNotResponding = 71,
+        SvmNoAgentConnection = 72,
+        SvmNoHardwareAcceleration = 73,
+        SvmTemplateIsCorrupted = 74,
+        SvmTemplateUnavailable = 75,
+        SvmTimeoutDuringCreation = 76,
+        TimeDifference = 77,
+        UnexpectedHypervisorFailure = 78,
+        UnsupportedKeystoneApi = 79,
+        UpdateScriptError = 80,
+        ValidationImageCompatibilityUnavailable = 81,
+        ValidationImageNotFound = 82,
+        ValidationImageUnsupported = 83,
+        ValidationIncorrectImageHash = 84,
+        ValidationIncorrectImageSignature = 85,
+        VirtualNetworkNotFound = 86,
+        VirtualizationSoftwareProvidesNoResponseDueToIllegalState = 87,
+        VmIsNotRunning = 88,
+        VmStartupErrorInsufficientMemory = 89,
+        XenIncorrectLoginOrPassword = 90,
     }
 
     public enum RecommendationCodes
@@ -158,7 +289,35 @@ namespace Daldario.Viis.Hypervisors.Core
         NotEnoughMemoryToStartVirtualMachine = 20,
         AddUserToSudoers = 21,
         ChangeOpenstackKeystoneApiVersion = 22,
-        InsufficientResources = 23
+        InsufficientResources = 23,
+
+        // Names the callers use for the recommendations above.
+        None = NoRecommendations,
+        Empty = NoRecommendations,
+        Undefined = NoRecommendations,
+        ToDo = NoRecommendations,
+        UserNotInSudoers = AddUserToSudoers,
+        SudoRequiresTtyRecommendation = TryToDisableSudoRequireTtyOption,
+        SetUniqueVmNameForSvm = SpecifyAnotherVirtualMachineName,
+        CheckDestinationHasEnoughStorageSpace = SelectStorageWithSufficientFreeSpaceForSvmDeployment,
+        CheckImageIsValid = SpecifyValidSvmImage,
+        FreeUpMemoryAndTryAgain = FreePhysicalMemoryToContinue,
+        ConfigureSupportedKeystoneApi = ChangeOpenstackKeystoneApiVersion,
+        VerifyCredentialsAreCorrect = CheckHypervisorConnectionCredentials,
+        CredentialPassword = CheckHypervisorConnectionCredentials,
+        XenIncorrectLoginOrPassword = CheckHypervisorConnectionCredentials,
+        UsePrivilegedAccount = CheckAdministratorAccountPermissionsForHypervisorConnectionParameters,
+
+        // Recommendations of their own.
+        CheckConfiguration = 24,
+        CheckSvmAvailability = 25,
+        ChooseAdequateOperationMemorySizeAndTryAgainOrUseDifferentVmConfiguration = 26,
+        ConnectToVCenter = 27,
+        FreeUpClusterMemoryAndTryAgain = 28,
+        IncorrectIpOrUnavailableMachine = 29,
+        OptionsInIpFieldShouldBeCheck = 30,
+        TypeOrAddressOrCredentialName = 31,
+        VerifyCorrectnessOfVCenterAddress = 32,
     }
 
     public enum ParametrizedProblemCodes
@@ -168,7 +327,9 @@ namespace Daldario.Viis.Hypervisors.Core
         /// </summary>
         UnknownProblem = 0,
         NetworkInterfacesWereNotFound = 1,
-        CannotResolveToIpAddress = 2
+        CannotResolveToIpAddress = 2,
+        FailedToResolveHostAddress = CannotResolveToIpAddress,
+        VmsInvalidServerAddress = 3
     }
 
     public enum VirtualMachineRequest
@@ -181,6 +342,36 @@ namespace Daldario.Viis.Hypervisors.Core
         DisableRequest = 3,
         RebootRequest = 10,
         PauseRequest = 32768,
-        SuspendRequest = 32769
+        SuspendRequest = 32769,
+        ResumeRequest = 11,
+        ForcePowerOff = 12,
+        SaveAndContinue = 13,
+        UpdateAndContinue = 14,
+
+        // Names the callers use for the requests above.
+        Start = EnableRequest,
+        PowerOn = EnableRequest,
+        On = EnableRequest,
+        TurnOn = EnableRequest,
+        Run = EnableRequest,
+        StartUp = EnableRequest,
+        ResumeOrTurnOn = EnableRequest,
+        RunningOrResumed = EnableRequest,
+        Stop = DisableRequest,
+        Shutdown = DisableRequest,
+        ShutDown = DisableRequest,
+        Off = DisableRequest,
+        PowerOff = DisableRequest,
+        TurnOff = DisableRequest,
+        Reset = RebootRequest,
+        Restart = RebootRequest,
+        Reboot = RebootRequest,
+        RestartWithTimeout = RebootRequest,
+        Pause = PauseRequest,
+        Paused = PauseRequest,
+        PauseOrSuspend = PauseRequest,
+        Suspend = SuspendRequest,
+        SleepOrSave = SuspendRequest,
+        Resume = ResumeRequest
     }
 }

@@ -59,7 +59,7 @@ namespace Daldario.Viis.Hypervisors.Deployment
             // or after 10 minutes, and on the timeout it raises a diagnostics exception.
             return WaitForConditionJobEx.Start(
                 "Search for SSH session IP address",
-                predicate: () =>
+                checkCondition: () =>
                 {
                     // The address list is fetched again on every poll, so addresses that show up
                     // late are still tried. Entries that fail to parse are logged and dropped.
@@ -98,7 +98,7 @@ namespace Daldario.Viis.Hypervisors.Deployment
                     // poll succeeds.
                     return SshSessionIpAddress != null;
                 },
-                failedHandler: () => new DiagnosticsException(
+                getExceptionToThrowOnTimeout: () => new DiagnosticsException(
                     ProblemCodes.GetSessionIpAddressFailed,
                     RecommendationCodes.CheckConfiguration),
                 timeout: TimeSpan.FromMinutes(10),

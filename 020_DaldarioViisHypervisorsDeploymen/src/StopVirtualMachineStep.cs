@@ -44,7 +44,7 @@ public class StopVirtualMachineStep : IDeployStep
         // allows about 60 attempts, before a TimeoutException is reported.
         return WaitForConditionJobEx.Start(
             "Stopping VM",
-            condition: () =>
+            checkCondition: () =>
             {
                 try
                 {
@@ -59,9 +59,9 @@ public class StopVirtualMachineStep : IDeployStep
                     return false;
                 }
             },
-            errorProvider: () => new TimeoutException("Failed to stop VM due to timeout"),
+            getExceptionToThrowOnTimeout: () => new TimeoutException("Failed to stop VM due to timeout"),
             timeout: TimeSpan.FromMinutes(5),
-            pollingInterval: TimeSpan.FromSeconds(5));
+            pollInterval: TimeSpan.FromSeconds(5));
     }
 
     /// <inheritdoc/>

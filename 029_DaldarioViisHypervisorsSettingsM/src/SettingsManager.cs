@@ -90,7 +90,7 @@ public class SettingsManager: ISettingsProvider
             .Select(setting => setting.Key)
             .Concat(SpareSettingsSupplier.Select(setting => setting.GetType()))
             .Distinct()
-            .Select(supportedSettingType => this.InvokeGeneric(it => it.GetSettings<ISettings>(), supportedSettingType))
+            .Select(supportedSettingType => this.InvokeGeneric(it => it.GetSettings<ISettings>(), new[] { supportedSettingType }))
             .GetEnumerator();
     }
 

@@ -32,12 +32,12 @@ namespace Daldario.Viis.Hypervisors.Core.Extensions
             var jobs = new Func<IJob>[] {
                 () => virtualMachine.ChangeState(VirtualMachineRequest.DisableRequest),
                 () => WaitForConditionJob.Start( "Wait for virtual machine is stopped",
-                    conditionToWaitFor: virtualMachine.IsStopped,
-                    throwWhenJobCompleted: () => new Exception()),
+                    checkCondition: virtualMachine.IsStopped,
+                    getExceptionToThrowOnTimeout: () => new Exception()),
                 () => virtualMachine.ChangeState(VirtualMachineRequest.EnableRequest),
                 () => WaitForConditionJob.Start( "Wait for virtual machine is started",
-                    conditionToWaitFor: virtualMachine.IsRunning,
-                    throwWhenJobCompleted: () => new Exception())
+                    checkCondition: virtualMachine.IsRunning,
+                    getExceptionToThrowOnTimeout: () => new Exception())
             }.ToReadOnlyCollection();
             
             return JobQueueProcessor.Start(jobs, withLogger, false);

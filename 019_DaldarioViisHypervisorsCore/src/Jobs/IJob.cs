@@ -37,5 +37,14 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
         Reserved    = 12,
         
         CompletedWithWarnings   = 13,
+
+        // Names the callers use for the states above.
+        New = Created,
+        Queued = Created,
+        Finished = Completed,
+        Success = Completed,
+        Faulted = Exception,
+        Failed = Exception,
+        Cancelled = Terminated,
     }
 }

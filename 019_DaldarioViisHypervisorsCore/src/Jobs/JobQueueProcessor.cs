@@ -135,7 +135,7 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
             
             job
                 .WaitCompletion(
-                    onJobStep: () =>
+                    pollAction: () =>
                     {
                         // Cancel is sent to the job on every step once cancellation is requested.
                         if (cancellationToken.IsCancellationRequested)
