@@ -11,6 +11,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Renci.SshNet;
 using Renci.SshNet.Common;
+using ISshClient = Daldario.Unix.Ssh.Common.ISshClient;
+using SshException = Daldario.Unix.Ssh.Exceptions.SshException;
 
 namespace Daldario.Unix.Ssh
 {
@@ -222,12 +224,17 @@ namespace Daldario.Unix.Ssh
                     command = SshUtils.AddSuffixAndPrefixToCommandOutput(command, out suffixPrefix);
                 }
 
-                // The handler is asked once, with an empty string, before the command runs; its
-                // answer goes in as the command's input, so it cannot react to what the server
-                // actually prints.
-                using var sshCommand = _sshClient.CreateCommand(command, requestHandler?.Invoke(string.Empty));
+                // The handler is asked once, with an empty string, as the command starts; its
+                // answer goes in as the command's input, which is then closed, so it cannot react
+                // to what the server actually prints.
+                using var sshCommand = _sshClient.CreateCommand(command);
                 sshCommand.CommandTimeout = MaxSshCommandExecutionTime;
-                sshCommand.Execute();
+                var execution = sshCommand.ExecuteAsync();
+                using (var input = sshCommand.CreateInputStream())
+                {
+                    input.Write(Encoding.UTF8.GetBytes(requestHandler?.Invoke(string.Empty) ?? string.Empty));
+                }
+                execution.GetAwaiter().GetResult();
 
                 var executionResult = sshCommand.Result;
 
@@ -307,8 +314,11 @@ namespace Daldario.Unix.Ssh
                 }
 
                 currentProgress = newProgress;
-                // A false return from the handler tells SCP to stop the upload.
-                args.UploadShouldProceed = progressHandlerToAttach(currentProgress);
+                // A false return from the handler stops the upload: Upload throws.
+                if (!progressHandlerToAttach(currentProgress))
+                {
+                    throw new OperationCanceledException("The upload is stopped by its progress handler");
+                }
             };
 
             // Detached on return, including on exceptions, so the handler never outlives this
