@@ -313,7 +313,7 @@ namespace Daldario.Ksc.Management.Core
 		/// <summary>
 		/// Deletes group from ksc
 		/// </summary>
-		public async Task RemoveGroup(KscGroupId groupId, RemoveGroupOptions option = RemoveGroupOptions.RemoveGroup)
+		public async Task RemoveGroup(KscGroupId groupId, Management.Model.RemoveGroupOptions option = Management.Model.RemoveGroupOptions.RemoveGroup)
 		{
 			using (await _lock.ReaderLockAsync())
 			{

@@ -58,8 +58,8 @@ namespace Daldario.Ksc.Management.Core
             _pingInterval = configDataProvider.Ksc.PingInterval;
 
             KscConfig = kscConfig;
-            ConnectionStatus = new ConnectionStatusInfo(ConnectionState.KS_CS_NOT_CONNECTED,
-                    ConnectionStateReason.NONE, "Not connected", null);
+            ConnectionStatus = new ConnectionStatusInfo(ConnectionState.Disconnected,
+                    ConnectionStateReason.None, "Not connected", null);
 
             IsConnected = false;
             // The client is created here but not connected; the first connect happens on the
@@ -255,8 +255,8 @@ namespace Daldario.Ksc.Management.Core
                         // replaces the status when a field differs. This also clears any error
                         // status set by a failed public call once the connection is back.
                         SetConnectionState(
-                            ConnectionState.KS_CS_CONNECTED,
-                            ConnectionStateReason.NONE,
+                            ConnectionState.Connected,
+                            ConnectionStateReason.None,
                             string.Empty,
                             null);
                     }
@@ -458,8 +458,8 @@ namespace Daldario.Ksc.Management.Core
             Exception ProcessKscServiceProtocolException(Exception e)
             {
                 SetConnectionState(
-                    ConnectionState.KS_CS_CONNECTING,
-                    ConnectionStateReason.HANDSHAKE,
+                    ConnectionState.Reconnecting,
+                    ConnectionStateReason.ServerError,
                     e.Message,
                     e);
                 return new KscServiceProtocolException(e);
@@ -468,8 +468,8 @@ namespace Daldario.Ksc.Management.Core
             Exception ProcessKscServiceForbiddenException(Exception e)
             {
                 SetConnectionState(
-                    ConnectionState.KS_CS_CONNECTING,
-                    ConnectionStateReason.FORBIDDEN,
+                    ConnectionState.Reconnecting,
+                    ConnectionStateReason.NotEnoughPrivileges,
                     e.Message,
                     e);
                 return new KscServiceForbiddenException(e);
@@ -478,8 +478,8 @@ namespace Daldario.Ksc.Management.Core
             Exception ProcessKscServiceUnauthorizedException(Exception e)
             {
                 SetConnectionState(
-                    ConnectionState.KS_CS_CONNECTING,
-                    ConnectionStateReason.AUTHORIZATION,
+                    ConnectionState.Reconnecting,
+                    ConnectionStateReason.InvalidCredentials,
                     e.Message,
                     e);
                 return new KscServiceUnauthorizedException(e);
@@ -488,8 +488,8 @@ namespace Daldario.Ksc.Management.Core
             Exception ProcessKscServiceUntrustedException(Exception e)
             {
                 SetConnectionState(
-                    ConnectionState.KS_CS_CONNECTING,
-                    ConnectionStateReason.UNKNOWN_CERT,
+                    ConnectionState.Reconnecting,
+                    ConnectionStateReason.InvalidCertificate,
                     e.Message,
                     e);
                 return new KscServiceUntrustedException(e);
@@ -498,8 +498,8 @@ namespace Daldario.Ksc.Management.Core
             Exception ProcessKscServiceConnectionException(Exception e)
             {
                 SetConnectionState(
-                    ConnectionState.KS_CS_CONNECTING,
-                    ConnectionStateReason.TCP_CONNECTION,
+                    ConnectionState.Reconnecting,
+                    ConnectionStateReason.NetworkError,
                     e.Message,
                     e);
                 return new KscServiceConnectionException(exception);
@@ -508,8 +508,8 @@ namespace Daldario.Ksc.Management.Core
             Exception ProcessUnknownKscServiceException(Exception e)
             {
                 SetConnectionState(
-                    ConnectionState.KS_CS_CONNECTING,
-                    ConnectionStateReason.OTHER,
+                    ConnectionState.Reconnecting,
+                    ConnectionStateReason.UnknownError,
                     e.Message,
                     e);
                 // Unknown exceptions are returned unwrapped; the caller rethrows the same
@@ -538,7 +538,7 @@ namespace Daldario.Ksc.Management.Core
 
                     // Any state other than connected also drops IsConnected, which hands recovery
                     // to the update thread.
-                    if (state != ConnectionState.KS_CS_CONNECTED)
+                    if (state != ConnectionState.Connected)
                         IsConnected = false;
                 }
             }

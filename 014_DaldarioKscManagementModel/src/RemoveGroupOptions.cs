@@ -13,4 +13,15 @@ public enum RemoveGroupOptions
 
     // One or more hosts are included in the specified group.
     WithHosts = 3,
+
+    // The callers' names for the same three removals.
+    Normal = EmptyOnly,
+    RemoveGroup = EmptyOnly,
+    RemoveEmptyGroupDirOnly = EmptyOnly,
+    KeepUserCreatedFolders = EmptyOnly,
+    Recursive = WithSubgroups,
+    Recursively = WithSubgroups,
+    RemoveTree = WithSubgroups,
+    EraseNetworkComponents = WithHosts,
+    AbsoluteRemove = WithHosts,
 }

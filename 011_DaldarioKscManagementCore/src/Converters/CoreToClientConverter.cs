@@ -133,9 +133,9 @@ namespace Daldario.Ksc.Management.Core.Converters
             // falls to the default arm and throws at run time, not at compile time.
             return option switch
             {
-                Model.RemoveGroupOptions.Normal => Client.RemoveGroupOptions.Normal,
-                Model.RemoveGroupOptions.Recursive => Client.RemoveGroupOptions.Recursive,
-                Model.RemoveGroupOptions.EraseNetworkComponents => Client.RemoveGroupOptions.EraseNetworkComponents,
+                Model.RemoveGroupOptions.Normal => Client.RemoveGroupOptions.EmptyOnly,
+                Model.RemoveGroupOptions.Recursive => Client.RemoveGroupOptions.WithSubgroups,
+                Model.RemoveGroupOptions.EraseNetworkComponents => Client.RemoveGroupOptions.WithHosts,
                 _ => throw new Exception("Unexpected enum value"),
             };
         }
