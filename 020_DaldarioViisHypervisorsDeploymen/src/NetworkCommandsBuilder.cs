@@ -32,7 +32,7 @@ public class NetworkCommandsBuilder
                                     (networkSettings, _) =>
                                         networkSettings.AddressingType == NetworkAddressingType.Static &&
                                         networkSettings.IsPrimaryNetwork)
-                               .SelectFromPairs(
+                               .SelectFromPairs<NetworkAdapterSettings, string, ISshCommand>(
                                     (networkSettings, svmNetworkInterfaceName) => networkSettings.AddressingType switch
                                     {
                                         NetworkAddressingType.Dynamic => new DhcpCommand(

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Daldario.Viis.Hypervisors.Common.Extensions;
-using Daldario.Viis.Hypervisors.Deployment.IntegrationSmokeTest;
 
 namespace Daldario.Viis.Hypervisors.Deployment
 {

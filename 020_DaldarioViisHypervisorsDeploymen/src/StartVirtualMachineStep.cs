@@ -103,7 +103,7 @@ public class StartVirtualMachineStep : VirtualMachineStepBase
                     // An insufficient-memory job error becomes a diagnostic with a recommendation
                     // to resize memory. A DiagnosticsException passes through unchanged, and any
                     // other failure becomes FailedToStartService with support recommendations.
-                    if ((exception as JobException)?.ErrorCode is ProblemCodes.VmStartupErrorInsufficientMemory)
+                    if ((exception as JobException)?.ErrorCode is (int)ProblemCodes.VmStartupErrorInsufficientMemory)
                     {
                         throw new DiagnosticsException(
                             ProblemCodes.VmStartupErrorInsufficientMemory,

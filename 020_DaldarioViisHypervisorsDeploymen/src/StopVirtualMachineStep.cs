@@ -3,7 +3,6 @@ using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Hypervisors.Core.Jobs;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Logging.Extensions;
 
 namespace Daldario.Viis.Hypervisors.Deployment;
 

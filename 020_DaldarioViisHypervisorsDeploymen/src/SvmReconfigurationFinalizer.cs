@@ -33,7 +33,7 @@ public class SvmReconfigurationFinalizer
     {
         // With nothing requested, an empty read-only collection is returned, so callers can always
         // enumerate the result.
-        if (_requestedCompletionActions == ReconfigurationFinalActions.Nothing)
+        if (_requestedCompletionActions == ReconfigurationFinalActions.NoAction)
         {
             return Enumerable.Empty<ISshCommand>().ToReadOnlyCollection();
         }

@@ -7,7 +7,6 @@ using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.Viis.Hypervisors.SettingsManagement.Extensions;
 using Daldario.VIIS.Logging;
-using NetworkInterfaceInfo = Daldario.Viis.Hypervisors.Core.NetworkInterfaceInfo;
 
 namespace Daldario.Viis.Hypervisors.Deployment;
 

@@ -9,6 +9,7 @@ namespace Daldario.Viis.Hypervisors.ImageValidation
         Xva = 1,
         Vhdx = 2,
         Ova = 3,
-        Qcow2 = 4
+        Qcow2 = 4,
+        Zip = 5
     }
 }

@@ -16,8 +16,18 @@ namespace Daldario.Viis.Hypervisors.Core.Exceptions
         /// </summary>
         public DiagnosticsException(
             ProblemCodes problemCode,
-            RecommendationCodes recommendationCode = RecommendationCodes.NoRecommendations)
+            RecommendationCodes recommendationCode = RecommendationCodes.NoRecommendations,
+            bool forceIncludingSupportRecommendations = false)
             : this(problemCode, ReadOnlyCollectionEx.Empty<ProblemCodes>(), recommendationCode)
+        {
+            ForceIncludingSupportRecommendations = forceIncludingSupportRecommendations;
+        }
+
+        /// <summary>
+        /// A problem whose cause is not known.
+        /// </summary>
+        public DiagnosticsException()
+            : this(ProblemCodes.UnknownProblem)
         {
         }
         
@@ -87,6 +97,11 @@ namespace Daldario.Viis.Hypervisors.Core.Exceptions
         public RecommendationCodes Recommendation { get; }
 
         public ReadOnlyCollection<ProblemCodes> InnerProblems { get; }
+
+        /// <summary>
+        /// Whether the report of this problem must advise contacting support.
+        /// </summary>
+        public bool ForceIncludingSupportRecommendations { get; }
 
         private static string CreateMessage(ProblemCodes problem, RecommendationCodes recommendation) =>
             CreateMessage(problem, recommendation, ReadOnlyCollectionEx.Empty<ProblemCodes>());

@@ -96,9 +96,9 @@ namespace Daldario.Viis.Hypervisors.Deployment.DeploymentSteps
             // remove job must therefore run after the add job has finished.
             TaskJob<TSvmStartupCustomizationArtefact>? addSvmStartupParametersJob = null;
             Func<IJob> addSvmStartupParametersJobSequence = () => AddParametersForStaticIpAddressConfigurationRequest(staticIpAddressConfigurationStartupCommand)
-                .StoreJobReferenceIn(ref addSvmStartupParametersJob);
+                .StoreJobReferenceIn(out addSvmStartupParametersJob);
 
-            Func<IJob> removeSvmStartupParametersJobSequence = () => RemoveParametersForStaticIpAddressConfigurationRequest(addSvmStartupParametersJob!.Result);
+            Func<IJob> removeSvmStartupParametersJobSequence = () => RemoveParametersForStaticIpAddressConfigurationRequest((TSvmStartupCustomizationArtefact)addSvmStartupParametersJob!.Result);
 
             // The order is fixed: add parameters, start, wait for the addresses, optionally stop,
             // then remove the parameters. Removing them before the wait would start the machine
