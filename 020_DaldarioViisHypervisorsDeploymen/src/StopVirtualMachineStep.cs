@@ -3,7 +3,6 @@ using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Hypervisors.Core.Jobs;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Logging.Extensions;
 
 namespace Daldario.Viis.Hypervisors.Deployment;
 
@@ -44,7 +43,7 @@ public class StopVirtualMachineStep : IDeployStep
         // allows about 60 attempts, before a TimeoutException is reported.
         return WaitForConditionJobEx.Start(
             "Stopping VM",
-            condition: () =>
+            checkCondition: () =>
             {
                 try
                 {
@@ -59,9 +58,9 @@ public class StopVirtualMachineStep : IDeployStep
                     return false;
                 }
             },
-            errorProvider: () => new TimeoutException("Failed to stop VM due to timeout"),
+            getExceptionToThrowOnTimeout: () => new TimeoutException("Failed to stop VM due to timeout"),
             timeout: TimeSpan.FromMinutes(5),
-            pollingInterval: TimeSpan.FromSeconds(5));
+            pollInterval: TimeSpan.FromSeconds(5));
     }
 
     /// <inheritdoc/>
