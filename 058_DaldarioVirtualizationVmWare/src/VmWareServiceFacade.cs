@@ -190,11 +190,11 @@ public sealed class VmWareServiceFacade : IVirtualizationServiceFacade
         return new InventoryObject
         {
             Id = connectedClient.ServiceContent.rootFolder.Value,
-            Type = InventoryObjectType.DataCenter,
+            Type = InventoryObjectType.Datacenter,
             Properties =
             {
                 {PropertyKey.Address, _address.AsString},
-                {PropertyKey.DisplayName, connectedClient.ServiceContent.about.fullName}
+                {PropertyKey.Name, connectedClient.ServiceContent.about.fullName}
             }
         };
     }
@@ -213,7 +213,7 @@ public sealed class VmWareServiceFacade : IVirtualizationServiceFacade
         if (version < MinimumApiVersion)
         {
             _logger.Warn($"API version must be {MinimumApiVersion} or higher");
-            throw new VirtualizationServiceFacadeException(ConnectionError.UnsupportedServiceVersion);
+            throw new VirtualizationServiceFacadeException(ConnectionError.ServerError);
         }
     }
 
@@ -224,7 +224,7 @@ public sealed class VmWareServiceFacade : IVirtualizationServiceFacade
 
         if (!userHasEnoughPermissions)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.InsufficientUserPermissions);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied);
         }
     }
 
@@ -241,25 +241,25 @@ public sealed class VmWareServiceFacade : IVirtualizationServiceFacade
         }
         catch (VimSecurityNegotiationException e)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.SslConnectionFailed, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCertificate, e);
         }
         catch (InvalidLoginFaultException e)
         {
             _logger.Warn("Failed to authenticate");
-            throw new VirtualizationServiceFacadeException(ConnectionError.InsufficientUserPermissions, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, e);
         }
         catch (RuntimeFaultException e)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.UnsupportedServiceVersion, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, e);
         }
         catch (FaultException e) when (e is NoPermissionFaultException or SecurityErrorFaultException)
         {
             _logger.Warn("The current user doesn't have enough privileges");
-            throw new VirtualizationServiceFacadeException(ConnectionError.InsufficientUserPermissions, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, e);
         }
         catch (VimException e)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.Unknown, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.NetworkError, e);
         }
     }
 

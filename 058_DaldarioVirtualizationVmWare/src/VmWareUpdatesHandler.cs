@@ -116,7 +116,7 @@ public sealed class VmWareUpdatesHandler
             return null;
         }
 
-        return new Update {Operation = OperationType.Remove, Object = entity};
+        return new Update {Operation = OperationType.Delete, Object = entity};
     }
 
     private Update? HandleObjectModification(ObjectContent objectContent)
@@ -129,7 +129,7 @@ public sealed class VmWareUpdatesHandler
             return null;
         }
 
-        return new Update {Operation = OperationType.Update, Object = entity};
+        return new Update {Operation = OperationType.Modify, Object = entity};
     }
 
     /// <summary>

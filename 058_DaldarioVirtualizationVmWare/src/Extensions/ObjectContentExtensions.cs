@@ -87,9 +87,9 @@ public static class ObjectContentExtensions
             ParentId = GetPropSetValue<ManagedObjectReference>(objectContent, "parent")?.Value,
             Properties =
             {
-                { PropertyKey.HostName, GetPropSetValue<string>(objectContent, "name") },
-                { PropertyKey.NumCpuCores, global::Common.Utils.GetPositiveValueOrDefault(cpuInfo?.numCpuCores, 1, 1).ToString() },
-                { PropertyKey.NumCpu, global::Common.Utils.GetPositiveValueOrDefault(cpuInfo?.numCpuPackages, 1, 1).ToString() }
+                { PropertyKey.Name, GetPropSetValue<string>(objectContent, "name") },
+                { PropertyKey.NumberOfCores, global::Common.Utils.GetPositiveValueOrDefault(cpuInfo?.numCpuCores, 1, 1).ToString() },
+                { PropertyKey.NumberOfProcessors, global::Common.Utils.GetPositiveValueOrDefault(cpuInfo?.numCpuPackages, 1, 1).ToString() }
             }
         };
     }
@@ -146,7 +146,7 @@ public static class ObjectContentExtensions
         return new()
         {
             Id = objectContent.obj.Value,
-            Type = InventoryObjectType.DataCenter,
+            Type = InventoryObjectType.Datacenter,
             ParentId = GetPropSetValue<ManagedObjectReference>(objectContent, "parent")?.Value,
             Properties =
             {
