@@ -226,13 +226,15 @@ namespace Daldario.Unix.Ssh
 
                 // The handler is asked once, with an empty string, as the command starts; its
                 // answer goes in as the command's input, which is then closed, so it cannot react
-                // to what the server actually prints.
+                // to what the server actually prints. A command given a handler must read its
+                // input before it ends.
                 using var sshCommand = _sshClient.CreateCommand(command);
                 sshCommand.CommandTimeout = MaxSshCommandExecutionTime;
                 var execution = sshCommand.ExecuteAsync();
-                using (var input = sshCommand.CreateInputStream())
+                if (requestHandler != null)
                 {
-                    input.Write(Encoding.UTF8.GetBytes(requestHandler?.Invoke(string.Empty) ?? string.Empty));
+                    using var input = sshCommand.CreateInputStream();
+                    input.Write(Encoding.UTF8.GetBytes(requestHandler(string.Empty)));
                 }
                 execution.GetAwaiter().GetResult();
 
