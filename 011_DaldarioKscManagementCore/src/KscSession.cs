@@ -453,7 +453,7 @@ namespace Daldario.Ksc.Management.Core
                 _ => ProcessUnknownKscServiceException(exception)
             };
 
-            // Every connection-level failure reports the connecting state with a reason.
+            // Every connection-level failure reports the reconnecting state with a reason.
             // SetConnectionState then clears IsConnected, so the update thread reconnects.
             Exception ProcessKscServiceProtocolException(Exception e)
             {
