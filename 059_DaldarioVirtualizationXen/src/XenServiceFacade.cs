@@ -78,7 +78,7 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 			this._isConnected = true;
 			// Runs only after login succeeds, so version and edition describe the server actually
 			// logged into, which is the primary one after a redirect.
-			this._session.TryGetXenVersionAndEdition(this._logger, ref this._version, ref this._edition);
+			this._session.TryGetXenVersionAndEdition(this._logger, out this._version, out this._edition);
 		}
 		catch (Failure ex)
 		{
@@ -94,7 +94,7 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 		}
 		catch (Exception ex)
 		{
-			throw new VirtualizationServiceFacadeException(ConnectionError.SomethingWrong, ex);
+			throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, ex);
 		}
 	}
 
@@ -193,7 +193,7 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 					// credentials on the primary are not reported as InvalidCredentials.
 					throw new XenConnectionToPrimaryServerException(
 						primaryExplicitServiceAddress.AsString,
-						ConnectionError.SomethingWrong,
+						ConnectionError.ServerError,
 						ex);
 				}
 
@@ -244,13 +244,13 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 			var node = new InventoryObject
 			{
 				Id = host.uuid,
-				Type = InventoryObjectType.Node,
+				Type = InventoryObjectType.Host,
 				ParentId = cluster.Id,
 				Properties =
 				{
 					[PropertyKey.Address] = host.address,
-					[PropertyKey.NodeSockets] = GetTotalSocketCount(host).ToString(),
-					[PropertyKey.NodeCores] = GetTotalCoreCount(host).ToString(),
+					[PropertyKey.NumberOfProcessors] = GetTotalSocketCount(host).ToString(),
+					[PropertyKey.NumberOfCores] = GetTotalCoreCount(host).ToString(),
 				},
 			};
 			yield return node;
@@ -279,11 +279,11 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 				var machine = new InventoryObject
 				{
 					Id = vm.uuid,
-					Type = InventoryObjectType.Machine,
+					Type = InventoryObjectType.VirtualMachine,
 					ParentId = host.uuid,
 					Properties =
 					{
-						[PropertyKey.VmRef] = vm.uuid,
+						[PropertyKey.Uuid] = vm.uuid,
 						[PropertyKey.Name] = vm.name_label,
 					},
 				};
@@ -351,12 +351,12 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 		// description, becomes SomethingWrong.
 		if (errorType == "SESSION_AUTHENTICATION_FAILED")
 		{
-			throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, ex);
+			throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, ex);
 		}
 
 		this.Trace($"Unhandled Xen.Failure: {errorType}");
 
-		throw new VirtualizationServiceFacadeException(ConnectionError.SomethingWrong, ex);
+		throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, ex);
 	}
 
 	private void HandleWebException(WebException ex)
@@ -366,15 +366,15 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 		if (ex.InnerException is HttpRequestException &&
 			ex.InnerException.InnerException is AuthenticationException)
 		{
-			throw new VirtualizationServiceFacadeException(ConnectionError.Certificate, ex);
+			throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCertificate, ex);
 		}
 		else if (ex.Status == WebExceptionStatus.ConnectFailure)
 		{
-			throw new VirtualizationServiceFacadeException(ConnectionError.ConnectTimeout, ex);
+			throw new VirtualizationServiceFacadeException(ConnectionError.NetworkError, ex);
 		}
 
 		this.Trace($"Unhandled WebException: {ex.Status}");
-		throw new VirtualizationServiceFacadeException(ConnectionError.SomethingWrong, ex);
+		throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, ex);
 	}
 
 	private void Trace(string message)
@@ -424,9 +424,9 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 	{
 		switch (infrastructureType)
 		{
-			case InfrastructureType.CitrixXenServer:
+			case InfrastructureType.Xen:
 				return "Citrix hypervisor";
-			case InfrastructureType.Numa:
+			case InfrastructureType.NumaVServer:
 				return "Numa vServer";
 			default:
 				throw new ArgumentException($"{nameof(XenInfrastructureTypeToInfrastructureName)}: {infrastructureType} is not Xen platform based");

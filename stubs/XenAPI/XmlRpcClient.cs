@@ -1,9 +1,14 @@
 // Stand-in for the XenAPI client library (not served by any registry): the XML-RPC transport that its
 // classes use to call a XenServer host. Written from the project's callers.
 using System.Globalization;
+using System.Net;
 using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Text;
+using System.Xml;
 using System.Xml.Linq;
+using CookComputing.XmlRpc;
 
 namespace XenAPI;
 
@@ -38,17 +43,52 @@ internal sealed class XmlRpcClient
 
         using var client = new HttpClient(handler);
         using var content = new StringContent(request.ToString(SaveOptions.DisableFormatting), Encoding.UTF8, "text/xml");
-        using var response = client.PostAsync(_url, content).GetAwaiter().GetResult();
-        response.EnsureSuccessStatusCode();
-        var body = XDocument.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+        using var response = Send(client, content);
+        if (!response.IsSuccessStatusCode)
+        {
+            throw new XmlRpcServerException($"Server returned HTTP {(int)response.StatusCode}: {response.ReasonPhrase}");
+        }
 
-        var result = (Dictionary<string, object?>)Decode(body.Root!.Element("params")!.Element("param")!.Element("value")!)!;
+        Dictionary<string, object?> result;
+        try
+        {
+            var body = XDocument.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+            result = (Dictionary<string, object?>)Decode(body.Root!.Element("params")!.Element("param")!.Element("value")!)!;
+        }
+        catch (Exception e) when (e is XmlException or NullReferenceException or InvalidCastException or FormatException)
+        {
+            throw new XmlRpcIllFormedXmlException("The answer is not a well-formed XML-RPC answer", e);
+        }
+
         if ((string?)result["Status"] != "Success")
         {
             throw new Failure(((object?[])result["ErrorDescription"]!).Select(x => x?.ToString() ?? string.Empty).ToArray());
         }
 
         return result.GetValueOrDefault("Value");
+    }
+
+    /// <summary>
+    /// Transport failures are raised as WebException, as the HTTP stack of the original library
+    /// raises them: a failed TLS handshake with the HttpRequestException (holding the
+    /// AuthenticationException) inside.
+    /// </summary>
+    private HttpResponseMessage Send(HttpClient client, HttpContent content)
+    {
+        try
+        {
+            return client.PostAsync(_url, content).GetAwaiter().GetResult();
+        }
+        catch (HttpRequestException e)
+        {
+            var status = e.InnerException switch
+            {
+                AuthenticationException => WebExceptionStatus.TrustFailure,
+                SocketException => WebExceptionStatus.ConnectFailure,
+                _ => WebExceptionStatus.UnknownError
+            };
+            throw new WebException(e.Message, e, status, null);
+        }
     }
 
     private static XElement Encode(object? value) => new("value", value switch
