@@ -6,7 +6,6 @@ using Daldario.Viis.Hypervisors.Common.Extensions;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Exceptions;
 using Daldario.Viis.Hypervisors.Core.Interfaces;
-using Daldario.Viis.Hypervisors.Core.Model;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
 using Daldario.Viis.Hypervisors.VmWare.Extensions;
 using Configuration;

@@ -1,5 +1,5 @@
 using System.Linq;
-using Daldario.Viis.Hypervisors.Common.Predicate;
+using static Daldario.Viis.Hypervisors.Common.Predicate;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.VmWare.Extensions;
 using VimApi;

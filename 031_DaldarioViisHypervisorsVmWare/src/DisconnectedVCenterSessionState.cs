@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Daldario.Viis.Hypervisors.Core.Interfaces;
-using Daldario.Viis.Hypervisors.Core.Model;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
 using Configuration;
 using Daldario.VIIS.Logging;
@@ -29,7 +28,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
         {
             // If authorization fails, this throws before the state is switched, so the session
             // stays disconnected.
-            VmWareConnector.VimServiceConnectorAdapter.ConnectAuthorized(withConnectionSettings, _logger, out var serviceDescriptor, out var serviceContent);
+            VimServiceConnectorAdapter.ConnectAuthorized(withConnectionSettings, _logger, out var serviceDescriptor, out var serviceContent);
             // Hands itself back as the disconnected state so that later disconnects reuse this
             // object. The logger's parent is passed on so the connected state's child logger sits
             // at the same level as this one.

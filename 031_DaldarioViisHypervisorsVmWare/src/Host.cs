@@ -25,7 +25,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
 	/// <summary>
 	/// Represents a VMware host in a virtual infrastructure.
 	/// </summary>
-	public class Host : IVirtualInfrastructureEx, IDeployableServer
+	public class Host : IVirtualInfrastructureEx, IHypervisor
 	{
 		private const int FileDeletionMaxAttemptsCount = 10;
 		private const int FileDeletionAttemptsTimeoutMsec = 4000;

@@ -8,6 +8,10 @@ namespace Daldario.Viis.Hypervisors.VmWare
     /// </summary>
     public class Role
     {
+        public Role(VimApi.AuthorizationRole role) : this(role.roleId, role.name, role.privilege ?? System.Array.Empty<string>())
+        {
+        }
+
         private Role(int id, string name, IEnumerable<string> privilegeIds)
         {
             RoleId = id;

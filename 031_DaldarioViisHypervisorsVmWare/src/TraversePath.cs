@@ -27,9 +27,9 @@ namespace Daldario.Viis.Hypervisors.VmWare
         /// Appends a new step after the current end and moves the end to it, so calls chain in
         /// order. It mutates and returns this instance.
         /// </summary>
-        public TraversePath ProlongTo(VmWareObjectType propertyOwnerType, string propertyName, bool isRecursive = false)
+        public TraversePath ProlongTo(VmWareObjectType propertyOwnerType, string propertyName, bool withWaitUpdateOption = false)
         {
-            var traversePathToAppend = new TraversePath(propertyOwnerType, propertyName, isRecursive);
+            var traversePathToAppend = new TraversePath(propertyOwnerType, propertyName, withWaitUpdateOption);
             var newSpecificationToAppend = traversePathToAppend.Specification;
             _finalTraverseSpecification.AppendSelectionSpecification(newSpecificationToAppend);
             _finalTraverseSpecification = newSpecificationToAppend;
@@ -40,7 +40,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
         /// Attaches each path as a branch of the current end without moving the end, so a later
         /// ProlongTo continues from the fork point and not from a branch.
         /// </summary>
-        public TraversePath CreateFork(IEnumerable<TraversePath> traversePaths)
+        public TraversePath CreateFork(params TraversePath[] traversePaths)
         {
             foreach (var traversePath in traversePaths)
             {

@@ -4,14 +4,12 @@ using Daldario.Viis.Hypervisors.Core.Exceptions;
 using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Hypervisors.Core.Interfaces;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
-using Daldario.Viis.Hypervisors.VmWare.Exceptions;
 using Daldario.Viis.Infrastructures.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
-using Daldario.Viis.Hypervisors.Deployment.Extensions;
 using Daldario.VIIS.Logging;
 using VimApi;
 using VmWareConnector;
@@ -47,7 +45,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
             }
             catch (Exception ex)
             {
-                logger.Warn("Can't retrieve the list of linked VCenters, exception: " + ex.ToDetailedString());
+                logger.Warn("Can't retrieve the list of linked VCenters, exception: " + ex);
                 linkedVCenterAddresses = Array.Empty<ServiceAddress>();
             }
 

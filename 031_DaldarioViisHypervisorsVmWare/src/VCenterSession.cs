@@ -10,7 +10,6 @@ using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Hypervisors.Core.Interfaces;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
 using VimApi;
-using Daldario.Viis.Hypervisors.VmWare.Clients;
 using Daldario.VIIS.Logging;
 
 namespace Daldario.Viis.Hypervisors.VmWare

@@ -4,7 +4,6 @@ using Daldario.VIIS.Logging;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Exceptions;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
-using Daldario.Viis.Hypervisors.VmWare.Exceptions;
 using VimApi;
 using VmWareConnector;
 using VmWareConnector.Exceptions;

@@ -43,7 +43,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
                 new InvalidatableCachedValue<ReadOnlyCollection<NetworkAdapter>>(() =>
                     ConfigInfo.GetVirtualEthernetCards()
                               .SelectNonDefault(virtualEthernetCard =>
-                                  (virtualEthernetCard.backing as VirtualEthernetCardNetworkBackingInfo)
+                                  new Maybe<VirtualEthernetCardNetworkBackingInfo>(virtualEthernetCard.backing as VirtualEthernetCardNetworkBackingInfo)
                                       .Apply(cardBackingInfo => cardBackingInfo.network)
                                       .Apply(networkReference =>
                                       {
@@ -64,7 +64,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
                 new InvalidatableCachedValue<ReadOnlyCollection<NetworkAdapter>>(() =>
                     ConfigInfo.GetVirtualEthernetCards()
                               .SelectNonDefault(virtualEthernetCard =>
-                                (virtualEthernetCard.backing as VirtualEthernetCardDistributedVirtualPortBackingInfo)
+                                new Maybe<VirtualEthernetCardDistributedVirtualPortBackingInfo>(virtualEthernetCard.backing as VirtualEthernetCardDistributedVirtualPortBackingInfo)
                                     .Apply(backingInfo => backingInfo.port.portgroupKey)
                                     .Apply(adapterPortGroupKey =>
                                         Host.GetDistributedPortGroupNetworks()
@@ -261,7 +261,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
                 }
                 catch (FaultException<ToolsUnavailable> e)
                 {
-                    _logger.Trace($"ToolsUnavailable fault, {e.ToDetailedString()}");
+                    _logger.Trace($"ToolsUnavailable fault, {e}");
 
                     // This power-off is awaited here so that a failed task throws before the wait
                     // below begins.

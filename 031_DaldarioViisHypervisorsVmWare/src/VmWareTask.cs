@@ -16,6 +16,8 @@ using Common;
 
     using VimApi;
 
+    using VmWareConnector;
+
     /// <summary>
     /// Wraps a vCenter server task as an IJob, so every property read queries the live task info.
     /// </summary>
@@ -125,7 +127,7 @@ using Common;
         /// yields null.
         /// </summary>
         public Exception Exception => State == JobState.Faulted
-            ? _exception.GetValue(
+            ? CachedValueContext.GetValue(ref _exception,
                 () => new VmWareTaskException(
                     RequestTaskInfo().error))
             : null;

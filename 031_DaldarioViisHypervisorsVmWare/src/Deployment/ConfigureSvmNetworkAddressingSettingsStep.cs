@@ -9,6 +9,7 @@ using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.Viis.Hypervisors.SettingsManagement.Extensions;
+using JetBrains.Annotations;
 
 namespace Daldario.Viis.Hypervisors.VmWare.Deployment;
 

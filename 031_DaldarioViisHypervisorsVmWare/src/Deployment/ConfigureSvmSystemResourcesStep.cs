@@ -10,6 +10,7 @@ using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.Viis.Hypervisors.VmWare.Extensions;
 using Daldario.VIIS.Logging;
+using JetBrains.Annotations;
 using VimApi;
 
 #pragma warning disable SA1204

@@ -276,6 +276,6 @@ namespace Daldario.Viis.Hypervisors.VmWare.Deployment
 		/// Resolved on every access, so the host can change between calls; throws if the delegate
 		/// yields null.
 		/// </summary>
-		private Host Host => _getHost.GetNotNull("Host is null");
+		private Host Host => ThrowHelper.GetNotNull(_getHost, "Host is null");
 	}
 }

@@ -6,6 +6,7 @@ using Daldario.Viis.Hypervisors.Core.Jobs;
 using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.VIIS.Logging;
+using JetBrains.Annotations;
 
 namespace Daldario.Viis.Hypervisors.VmWare.Deployment;
 

@@ -20,6 +20,7 @@ using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.ImageValidation.OvaValidation;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.VIIS.Logging;
+using JetBrains.Annotations;
 
 using VimApi;
 
@@ -64,7 +65,7 @@ public class UploadImageStep : IDeployStep
 
     public IJob Run(ISettingsProvider settingsProvider)
     {
-        var httpNcfLeaseInfo = _getLeaseInfo.GetNotNull("Can't get HttpNcfLeaseInfo from functor");
+        var httpNcfLeaseInfo = ThrowHelper.GetNotNull(_getLeaseInfo, "Can't get HttpNcfLeaseInfo from functor");
 
         var vimService = _getVCenterSession().Service;
 

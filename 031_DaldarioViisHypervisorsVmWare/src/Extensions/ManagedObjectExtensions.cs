@@ -5,6 +5,7 @@ namespace Daldario.Viis.Hypervisors.VmWare.Extensions
     using System.Linq;
 
     using VimApi;
+    using VmWareConnector;
 
     using Common;
     using Common.Extensions;

@@ -48,7 +48,7 @@ namespace Daldario.Viis.Hypervisors.VmWare.Extensions
         public static QueryBuilder SelectPropertyValues(
             this QueryBuilder propertyFilterSpecBuilder,
             VmWareObjectType propertyOwnerType,
-            IEnumerable<string> propertyNames)
+            params string[] propertyNames)
         {
             propertyFilterSpecBuilder = propertyNames.Aggregate(
                 propertyFilterSpecBuilder,
