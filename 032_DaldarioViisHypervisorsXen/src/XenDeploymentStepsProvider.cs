@@ -29,7 +29,7 @@ namespace Daldario.Viis.Hypervisors.Xen
             var rollBackSteps = CreateRollbackSteps(getUploadedSvm, activeSession, parentComponentLogger);
             // Details are read lazily through the same delegate, so they reflect the uploaded
             // machine at the time they are requested rather than when the token is built.
-            Func<DeploymentDetails> getDetails = () => new DeploymentDetails(getUploadedSvm.SuppressExceptions("Created SVM is null", parentComponentLogger));
+            Func<DeploymentDetails> getDetails = () => new DeploymentDetails(ThrowHelper.SuppressExceptions(getUploadedSvm, "Created SVM is null", parentComponentLogger));
             
             return new DeploymentToken(steps,
                     rollBackSteps,

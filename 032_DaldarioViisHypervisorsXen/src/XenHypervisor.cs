@@ -14,7 +14,6 @@ using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Hypervisors.Core.Interfaces;
 using Daldario.Viis.Hypervisors.Core.Jobs;
 using Daldario.Viis.Hypervisors.Deployment;
-using Daldario.Viis.Hypervisors.Deployment.Extensions;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.Viis.Hypervisors.Xen.DeploySteps;
@@ -30,7 +29,7 @@ namespace Daldario.Viis.Hypervisors.Xen
     /// Hypervisor backed by one XenServer host, reached either directly or through the pool
     /// primary. Most members throw while disconnected.
     /// </summary>
-    public sealed class XenHypervisor : HypervisorBase
+    public sealed class XenHypervisor : HypervisorBase, IHypervisor
     {
         private const string AuthenticationFailed = "SESSION_AUTHENTICATION_FAILED";
         private readonly VirtualInfrastructureConnectionSettings _connectionSettings;

@@ -156,7 +156,7 @@ namespace Daldario.Viis.Hypervisors.Xen
         
         private void ThrowIfNotConnected()
         {
-            CoreSession.CheckNotNull(
+            ThrowHelper.CheckNotNull(CoreSession,
                 new InvalidOperationException("Xen session has been not initialized correctly"));
         }
 

@@ -49,7 +49,7 @@ namespace Daldario.Viis.Hypervisors.Xen
             }
             catch (Exception ex)
             {
-                logger.Warn($"Unknown exception while updating the storage fields of an SR {_opaqueRef}: {ex.ToDetailedString()}");
+                logger.Warn($"Unknown exception while updating the storage fields of an SR {_opaqueRef}: {ex}");
                 IsValid = false;
             }
 

@@ -23,7 +23,7 @@ namespace Daldario.Viis.Hypervisors.Xen.DeploySteps
 
         public IJob Run(ISettingsProvider settingsProvider)
         {
-            var virtualMachine = _getVirtualMachine.GetNotNull("Virtual Disk Image reference is null");
+            var virtualMachine = ThrowHelper.GetNotNull(_getVirtualMachine, "Virtual Disk Image reference is null");
 
             // Throws if the machine does not have exactly one attached disk image.
             XenRef<VDI> virtualDiskImageReference = virtualMachine.XenReference.GetAssociatedVirtualDiskImage(_activeSession);

@@ -60,7 +60,7 @@ namespace Daldario.Viis.Hypervisors.Xen.Extensions
                        ? null
                        : virtualMachine
                          .other_config.TryGetValue("svm_version", out string svmVersion) && Condition.IsNotNullOrEmpty(svmVersion)
-                           ? new Version(svmVersion).AsJust()
+                           ? new Maybe<Version>(new Version(svmVersion))
                            : null;
             }
             catch (Failure failure)
