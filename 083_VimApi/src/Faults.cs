@@ -15,6 +15,7 @@ namespace VimApi
     }
 
     [XmlInclude(typeof(SecurityError))]
+    [XmlInclude(typeof(ManagedObjectNotFound))]
     [XmlType(Namespace = "urn:vim25")]
     public partial class RuntimeFault : MethodFault
     {
@@ -77,8 +78,19 @@ namespace VimApi
     {
     }
 
+    [XmlInclude(typeof(InvalidPowerState))]
     [XmlType(Namespace = "urn:vim25")]
     public partial class InvalidState : VimFault
+    {
+    }
+
+    [XmlType(Namespace = "urn:vim25")]
+    public partial class InvalidPowerState : InvalidState
+    {
+    }
+
+    [XmlType(Namespace = "urn:vim25")]
+    public partial class ManagedObjectNotFound : RuntimeFault
     {
     }
 

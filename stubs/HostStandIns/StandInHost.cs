@@ -1,5 +1,7 @@
 // Runs the stand-in servers of this project. Each server is one file with a class implementing
 // IStandIn; Start finds it by its Name, so adding a server is adding a file.
+using System.Net;
+using CertificateGeneratorLib;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 
@@ -38,7 +40,19 @@ public static class StandInHost
         }
 
         var builder = WebApplication.CreateSlimBuilder(settings);
-        builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+        // "--<name>:https=true": HTTPS with a certificate made at start (the server can read it
+        // from its services), as the real servers of some clients are reached over HTTPS only.
+        if (builder.Configuration[$"{name}:https"] == "true")
+        {
+            var certificate = CertificateGenerator.GenerateSvmCertificate(CertificateGenerator.GenerateCaCertificate(2048), 2048);
+            builder.Services.AddSingleton(certificate);
+            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
+        }
+        else
+        {
+            builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+        }
+
         builder.Logging.ClearProviders();
         var app = builder.Build();
         ((IStandIn)Activator.CreateInstance(type)!).Map(app);
