@@ -228,8 +228,17 @@ public class VCenterStandIn : IStandIn
         };
         serviceInstance["content"] = _content;
 
-        SetPowerState(AddVirtualMachine("web server", vmFolder, null, 2048), VirtualMachinePowerState.poweredOn);
-        AddVirtualMachine("svm-1", vmFolder, new VmConfigSpec { product = new[] { new VAppProductSpec { info = new VAppProductInfo { version = "6.2.0.100", fullVersion = "KSV LightAgent SVM 6.2.0.100" } } } }, 2048);
+        var webServer = AddVirtualMachine("web server", vmFolder, null, 2048);
+        var svm = AddVirtualMachine("svm-1", vmFolder, new VmConfigSpec { product = new[] { new VAppProductSpec { info = new VAppProductInfo { version = "6.2.0.100", fullVersion = "KSV LightAgent SVM 6.2.0.100" } } } }, 2048);
+        foreach (var virtualMachine in new[] { webServer, svm })
+        {
+            Reconfigure(virtualMachine, new VirtualMachineConfigSpec
+            {
+                deviceChange = new[] { Device(new VirtualDevice(), "Hard disk 1"), Device(new VirtualVmxnet3 { addressType = "generated", backing = NetworkBacking() }, "Network adapter 1") }
+            });
+        }
+
+        SetPowerState(webServer, VirtualMachinePowerState.poweredOn);
     }
 
     private UserSession Login(string userName, string password, HttpResponse response)
@@ -345,10 +354,11 @@ public class VCenterStandIn : IStandIn
     }
 
     /// <summary>
-    /// Reads the OVF descriptor's product section and memory size into a spec for ImportVApp;
-    /// a descriptor that is not OVF is reported in the result's errors.
+    /// Reads the OVF descriptor's product section, memory size, disks and network cards (on the
+    /// host's first network) into a spec for ImportVApp; a descriptor that is not OVF is reported
+    /// in the result's errors.
     /// </summary>
-    private static OvfCreateImportSpecResult CreateImportSpec(string descriptor, OvfCreateImportSpecParams parameters)
+    private OvfCreateImportSpecResult CreateImportSpec(string descriptor, OvfCreateImportSpecParams parameters)
     {
         XNamespace ovf = "http://schemas.dmtf.org/ovf/envelope/1";
         XNamespace rasd = "http://schemas.dmtf.org/wbem/wscim/1/cim-schema/2/CIM_ResourceAllocationSettingData";
@@ -363,7 +373,8 @@ public class VCenterStandIn : IStandIn
         }
 
         var product = document.Descendants(ovf + "ProductSection").FirstOrDefault();
-        var memory = document.Descendants(ovf + "Item").FirstOrDefault(item => (string?)item.Element(rasd + "ResourceType") == "4");
+        var items = document.Descendants(ovf + "Item").ToLookup(item => (string?)item.Element(rasd + "ResourceType"));
+        var memory = items["4"].FirstOrDefault();
         return new OvfCreateImportSpecResult
         {
             importSpec = new VirtualMachineImportSpec
@@ -373,6 +384,9 @@ public class VCenterStandIn : IStandIn
                     name = parameters.entityName,
                     memoryMB = long.Parse((string?)memory?.Element(rasd + "VirtualQuantity") ?? "1024"),
                     memoryMBSpecified = true,
+                    deviceChange = items["17"].Select(disk => Device(new VirtualDevice(), (string?)disk.Element(rasd + "ElementName")))
+                        .Concat(items["10"].Select(card => Device(new VirtualVmxnet3 { addressType = "generated", backing = NetworkBacking() }, (string?)card.Element(rasd + "ElementName"))))
+                        .ToArray(),
                     vAppConfig = product == null ? null : new VmConfigSpec
                     {
                         product = new[]
@@ -384,6 +398,15 @@ public class VCenterStandIn : IStandIn
             }
         };
     }
+
+    private static VirtualDeviceConfigSpec Device(VirtualDevice device, string? label)
+    {
+        device.deviceInfo = new Description { label = label, summary = label };
+        return new VirtualDeviceConfigSpec { operation = VirtualDeviceConfigSpecOperation.add, operationSpecified = true, device = device };
+    }
+
+    private VirtualEthernetCardNetworkBackingInfo NetworkBacking() =>
+        new() { deviceName = (string?)_inventory.Get(VCenterInventory.References(_host["network"]).First())["name"] };
 
     /// <summary>
     /// Makes the machine and a lease that is ready at once, with one disk URL on this server

@@ -1,9 +1,11 @@
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Exceptions;
+using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Hypervisors.Core.Ssh;
 using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
 using Daldario.Viis.Hypervisors.VmWare;
+using Daldario.Viis.Hypervisors.VmWare.Settings;
 using Daldario.Viis.Infrastructures.Model;
 using IntegrationServer.Tests.Persistence;
 using Xunit;
@@ -40,6 +42,32 @@ public sealed class VCenterSessionTests : IDisposable
         Assert.Equal(VirtualMachineState.On, machines["web server"].State);
         Assert.False(machines["web server"].IsSvm);
         Assert.True(machines["svm-1"].IsSvm);
+    }
+
+    [Fact]
+    public void DeploysAnSvmChangesItsStateAndDeletesIt()
+    {
+        using var session = Session();
+        session.Connect();
+        var host = (Host)session.ManagedHosts.Single();
+        var folder = Directory.CreateTempSubdirectory("viis-ova-").FullName;
+        var settings = Deployment.Settings("svm-2", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
+            .RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thick));
+
+        Deployment.Run(host.CreateDeploymentToken(), settings);
+
+        var svm = (VirtualMachine)host.Machines.Single(machine => machine.Name == "svm-2");
+        Assert.Equal(Deployment.SvmVersion, svm.SvmVersion.Value);
+        Assert.Equal(VirtualMachineState.On, svm.State);
+        Assert.Equal(2048, svm.ConfigInfo.hardware.memoryMB);
+        Assert.Equal(new[] { "VM Network" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
+        Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
+
+        Assert.True(svm.ChangeState(VirtualMachineRequest.ShutDown).WaitCompletion().IsSucceeded());
+        Assert.Equal(VirtualMachineState.Off, svm.State);
+        Assert.True(host.DeleteVirtualMachine(svm).WaitCompletion().IsSucceeded());
+        Assert.DoesNotContain(host.Machines, machine => machine.Name == "svm-2");
+        Directory.Delete(folder, true);
     }
 
     [Fact]
