@@ -21,10 +21,12 @@ public sealed class VCenterSessionTests : IDisposable
 
     public void Dispose() => _vCenter.Dispose();
 
-    private VCenterSession Session(string password = "Vc-pass1") => new(
-        new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"127.0.0.1:{_vCenter.Address.Port}"), HypervisorType.VmWare,
-            new CredentialSettings(null, "administrator@vsphere.local", password)),
+    internal static VCenterSession Session(StandInConnection vCenter, string user, string password) => new(
+        new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"127.0.0.1:{vCenter.Address.Port}"), HypervisorType.VmWare,
+            new CredentialSettings(null, user, password)),
         new SshClientFactory(), TestDatabase.Settings(), StandInConnection.Logger);
+
+    private VCenterSession Session(string password = "Vc-pass1") => Session(_vCenter, "administrator@vsphere.local", password);
 
     [Fact]
     public void ConnectsAndReadsTheInventory()
