@@ -26,7 +26,7 @@ namespace Daldario.Viis.Hypervisors.Xen
         public XenVirtualMachine(
             XenAPI.XenRef<XenAPI.VM> virtualMachineReference,
             XenAPI.Session currentSession,
-            IComponentLogger parentComponentLogger) : base(it => it.XenReference.GetSvmVersion(it._currentSession))
+            IComponentLogger parentComponentLogger) : base(it => it.XenReference.GetSvmVersion(it._currentSession) ?? new Maybe<Version>())
         {
             var logger = parentComponentLogger.CreateChildLogger(GetType());
             _currentSession = currentSession;
