@@ -115,7 +115,7 @@ public static class ScriptsUploader
                     connectedSshClient)));
 
         // The permissions job is appended last, and this order is relied on by the step above.
-        var uploadingFilesWithGrantingPermissionsJob = uploadingFilesJobs.Append(grantingExecutionPermissionsJob);
+        var uploadingFilesWithGrantingPermissionsJob = uploadingFilesJobs.Append<IStartableJob>(grantingExecutionPermissionsJob);
 
         return SimplifiedJobSequenceProcessor.StartNew(uploadingFilesWithGrantingPermissionsJob);
     }

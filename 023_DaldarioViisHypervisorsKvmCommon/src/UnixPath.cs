@@ -102,7 +102,7 @@ public class UnixPath
         // "/var/tmp/".
         var fileName = GetFileName(path);
         // A path with no separator gives an empty directory path.
-        return new UnixPath(path.AsString.TrimPostfix(fileName, ignoreCase: false));
+        return new UnixPath(path.AsString.TrimPostfix(fileName, recursive: false));
     }
 
     /// <inheritdoc cref="object.ToString"/>

@@ -77,8 +77,10 @@ namespace Daldario.Viis.Hypervisors.Libvirt
                 connectionSettings.Address.Port,
                 connectionSettings.CredentialSettings.UserName,
                 connectionSettings.CredentialSettings.Password,
-                expectedFingerprint: indirectHostAddress.AsString,
-                parentComponentLogger: parentComponentLogger);
+                useSudoAsPrivilegedExecutor: true,
+                originalAddress: indirectHostAddress.AsString,
+                checkKeyFingerprint: true,
+                logger: parentComponentLogger);
 
             // From here the SSH client is owned by this method until the session is returned; any
             // failure disposes it and rethrows.

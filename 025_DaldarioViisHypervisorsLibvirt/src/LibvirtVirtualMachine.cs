@@ -62,9 +62,9 @@ namespace Daldario.Viis.Hypervisors.Libvirt
         public override IJob ChangeState(VirtualMachineRequest requestType)
         {
             _logger.Debug($"Request to change the state of SVM '{Name}'. Request type is '{requestType}'.");
-            // A shutdown request returns a completed job straight away when the machine counts as
+            // A shutdown request returns a completed job straight away when the machine is not
             // running, without contacting the host.
-            if (this.IsRunning() && requestType == VirtualMachineRequest.Shutdown)
+            if (!this.IsRunning() && requestType == VirtualMachineRequest.Shutdown)
             {
                 return new CompletedJob();
             }
@@ -76,7 +76,7 @@ namespace Daldario.Viis.Hypervisors.Libvirt
             // and not from ChangeState.
             void changeState()
             {
-                RemoteVirtualMachineManager.ChangeState(Name, requestType, _scriptsExecutionSession);
+                _scriptsExecutionSession.RequestVirtualMachineStateSwitching(Name, requestType);
 
                 // Only a shutdown goes on to wait and refresh ARP; every other request ends once
                 // the remote command has been issued.
@@ -85,10 +85,12 @@ namespace Daldario.Viis.Hypervisors.Libvirt
                     return;
                 }
 
-                (State == VirtualMachineState.ShutOff
+                var notShutOffMessage = State == VirtualMachineState.ShutOff
                      ? $"Для виртуальной машины {Name} ожидается переход в состояние 'Отключена'. На данный момент переход не завершен."
-                     : $"Виртуальная машина {Name} не выключена после выполнения операции 'Выключить'.")
-                .WaitResult(VirtualMachineState.ShutOff.ToSuccessWaitCondition(), TimeSpan.FromMinutes(FiveMinutes));
+                     : $"Виртуальная машина {Name} не выключена после выполнения операции 'Выключить'.";
+                WaitForConditionJob.Start("Wait for the SVM to shut off", () => State == VirtualMachineState.ShutOff,
+                        () => new TimeoutException(notShutOffMessage), TimeSpan.FromMinutes(FiveMinutes), TimeSpan.FromSeconds(OneSecond))
+                    .WaitCompletion().ThrowIfFailed();
 
                 // Every ARP entry on the host is deleted, not only this machine's, and each
                 // address text must parse as an IP or IPAddress.Parse throws.

@@ -17,6 +17,10 @@ namespace Daldario.Viis.Hypervisors.Libvirt
     {
         public const string DevicesNodeName          = "devices";
         public const string NetworkInterfaceNodeName = "interface";
+        /// <summary>
+        /// File name of the declaration in the deployment session's directory.
+        /// </summary>
+        public const string XmlPath                  = "svm_domain.xml";
 
         /// <summary>
         /// Child order follows the concatenation: name, metadata, description, memory, vcpu, os,

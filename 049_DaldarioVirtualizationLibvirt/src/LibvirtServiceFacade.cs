@@ -117,7 +117,7 @@ namespace Daldario.Virtualization.Libvirt
                     Properties =
                     {
                         {PropertyKey.Name, name},
-                        {PropertyKey.CloudId, id},
+                        {PropertyKey.Uuid, id},
                     }
                 });
             }
@@ -165,8 +165,8 @@ namespace Daldario.Virtualization.Libvirt
                 Type = InventoryObjectType.Root,
                 Properties =
                 {
-                    {PropertyKey.Host, address.Host.ToString()},
-                    {PropertyKey.Version, _osVersion}
+                    {PropertyKey.Address, address.Host.ToString()},
+                    {PropertyKey.OsVersion, _osVersion}
                 }
             };
             // The host id is its reported hostname, so a renamed host appears as a new host
@@ -178,9 +178,9 @@ namespace Daldario.Virtualization.Libvirt
                 ParentId = _root.Id,
                 Properties =
                 {
-                    {PropertyKey.Host, address.ToString()},
-                    {PropertyKey.CoresCount, hostInfo.NumberOfCores.ToString()},
-                    {PropertyKey.SocketsCount, hostInfo.NumberOfProcessors.ToString()}
+                    {PropertyKey.Address, address.ToString()},
+                    {PropertyKey.NumberOfCores, hostInfo.NumberOfCores.ToString()},
+                    {PropertyKey.NumberOfProcessors, hostInfo.NumberOfProcessors.ToString()}
                 }
             };
         }
@@ -190,7 +190,7 @@ namespace Daldario.Virtualization.Libvirt
             if (hostInfo.VirshVersion < MinimumVirshVersion)
             {
                 Warn($"The virsh version must be '{MinimumVirshVersion}' or higher");
-                throw new VirtualizationServiceFacadeException(ConnectionError.UnclassifiedError, null);
+                throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, null);
             }
         }
         
@@ -202,11 +202,11 @@ namespace Daldario.Virtualization.Libvirt
             }
             catch (SshAuthenticationException e)
             {
-                throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, e);
             }
             catch (SocketException e)
             {
-                throw new VirtualizationServiceFacadeException(ConnectionError.UnableToConnect, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.NetworkError, e);
             }
             catch (SshConnectionException e)
             {
@@ -218,39 +218,39 @@ namespace Daldario.Virtualization.Libvirt
                 // failure.
                 throw new VirtualizationServiceFacadeException(
                     e.DisconnectReason == DisconnectReason.KeyExchangeFailed
-                        ? ConnectionError.AccessIsDenied
-                        : ConnectionError.UnableToConnect, e);
+                        ? ConnectionError.AccessDenied
+                        : ConnectionError.NetworkError, e);
             }
             catch (SshOperationTimeoutException e)
             {
                 Warn("An SSH operation timed out");
-                throw new VirtualizationServiceFacadeException(ConnectionError.UnableToConnect, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.NetworkError, e);
             }
             catch (PseudoTtyRequiredException e)
             {
                 Warn("You must disable the sudo requiretty option");
-                throw new VirtualizationServiceFacadeException(ConnectionError.UnclassifiedError, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, e);
             }
             catch (UserNotSudoerException e)
             {
                 Warn("The user is not in the sudoers file");
-                throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, e);
             }
             catch (SshCommandException e) when (e.CommandResult.ErrorStreamOutput.Contains("Permission denied"))
             {
                 Warn($"Permission denied when executing the command '{e.CommandResult.Command}', " +
                      $"errorOutput='{e.CommandResult.ErrorStreamOutput}'");
-                throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, e);
             }
             catch (SshCommandException e)
             {
                 Warn($"Unable to execute the command '{e.CommandResult.Command}', " +
                      $"errorOutput='{e.CommandResult.ErrorStreamOutput}'");
-                throw new VirtualizationServiceFacadeException(ConnectionError.UnclassifiedError, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, e);
             }
             catch (Exception e)
             {
-                throw new VirtualizationServiceFacadeException(ConnectionError.UnclassifiedError, e);
+                throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, e);
             }
         }
 

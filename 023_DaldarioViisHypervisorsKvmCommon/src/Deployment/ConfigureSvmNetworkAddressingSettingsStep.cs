@@ -38,7 +38,7 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Deployment
         /// </summary>
         protected override TaskJob<UnixPath> AddParametersForStaticIpAddressConfigurationRequest(SvmStartupCommand staticIpAddressConfigurationStartupCommand)
         {
-            return TaskJob<UnixPath>.StartNew(name: "Preparing KVM first boot file on the SVM", action: (progressToken, cancellationToken) =>
+            return TaskJob<UnixPath>.StartNew(name: "Preparing KVM first boot file on the SVM", functionToPerform: (progressToken, cancellationToken) =>
             {
                 var localSvmImageFilePath = _getSvmImageFilePath();
 
@@ -73,7 +73,7 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Deployment
         /// </summary>
         protected override IJob RemoveParametersForStaticIpAddressConfigurationRequest(UnixPath firstBootFilePath)
         {
-            return TaskJob.StartNew(name: "Removing KVM first boot file from SVM image", action: (progressToken, cancellationToken) =>
+            return TaskJob.StartNew(name: "Removing KVM first boot file from SVM image", actionToPerform: (progressToken, cancellationToken) =>
             {
                 var localSvmImageFilePath = _getSvmImageFilePath();
 

@@ -47,7 +47,7 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Deployment
         {
             // The image stays mounted for the whole job; disposing the mount session at the end
             // unmounts it.
-            return TaskJob.StartNew(name: "Preparing KVM guest actions script on the SVM image", action: (progressToken, cancellationToken) =>
+            return TaskJob.StartNew(name: "Preparing KVM guest actions script on the SVM image", actionToPerform: (progressToken, cancellationToken) =>
             {
                 var scriptsExecutionSession = _getScriptsExecutionSession();
 
@@ -81,10 +81,10 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Deployment
         {
             // One line per host address, each running ifconfig on eth0 and then five pings; with
             // no addresses the generated part is empty.
-            return ShellScriptContentGenerator.Generate(scriptContentAfterSwitchExpression: _getKvmHostIpAddresses.Invoke()
+            return ShellScriptContentGenerator.Generate(scriptBody: _getKvmHostIpAddresses.Invoke()
                                                                                                                   .Select(ipAddress => $"(ifconfig eth0; ping -c {PingsCountPerKvmHostIpAddress} {ipAddress};) 2>&1 >>/var/log/daldario/la/boot_config.log")
                                                                                                                   .JoinToString("\n"),
-                                                        createEmptyCaseExpressionOnAnyAction: false);
+                                                        stopOnError: false);
         }
     }
 }

@@ -5,6 +5,7 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.RemoteManagers
     using System.Net;
     using System.Collections.Generic;
     using Daldario.Viis.Hypervisors.Kvm.Common.Scripts;
+    using Daldario.VIIS.Logging;
 
     /// <summary>
     /// Reads and removes host address-table entries by running scripts through a script session.
@@ -36,9 +37,32 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.RemoteManagers
             }
         }
 
+        /// <summary>
+        /// The entries of the host's address table.
+        /// </summary>
+        public static IEnumerable<RemoteArpEntry> GetAddressList(ScriptsExecutionSessionBase scriptsExecutionSession)
+        {
+            return GetRegisteredIpAddresses(scriptsExecutionSession).Select(ipAddress => new RemoteArpEntry(ipAddress.ToString())).ToArray();
+        }
+
+        /// <summary>
+        /// Drops the host's entry of the address, if it has one, so that the host learns the
+        /// address anew from the machine on the storage pool's host.
+        /// </summary>
+        public static void Update(string ipAddress, string poolTitle, ScriptsExecutionSessionBase scriptsExecutionSession, IComponentLogger logger)
+        {
+            logger.Debug($"Updating the address table entry of {ipAddress} (pool '{poolTitle}')");
+            DeleteEntryFor(IPAddress.Parse(ipAddress), scriptsExecutionSession);
+        }
+
         private static IEnumerable<IPAddress> GetRegisteredIpAddresses(ScriptsExecutionSessionBase scriptsExecutionSession)
         {
             return scriptsExecutionSession.RunScript<GetArpIpAddressesScript, IEnumerable<IPAddress>>();
         }
     }
+
+    /// <summary>
+    /// One entry of a host's address table.
+    /// </summary>
+    public record RemoteArpEntry(string IpAddress);
 }

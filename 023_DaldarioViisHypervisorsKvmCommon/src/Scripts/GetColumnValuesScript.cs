@@ -1,6 +1,7 @@
 namespace Daldario.Viis.Hypervisors.Kvm.Common.Scripts;
 
 using Extensions;
+using Daldario.Viis.Hypervisors.Common.Extensions;
 
 using Daldario.Viis.Hypervisors.Kvm.Scripts;
 

@@ -7,16 +7,12 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Scripts;
 /// Formal script declaration interface that defines simplest method of script representation as native script file
 /// that could be loaded, parsed and executed.
 /// </summary>
-public interface IScriptDeclaration
+/// <remarks>
+/// Its members stand in IScriptDeclaration.cs; Dependencies are the other scripts this one relies
+/// on, such as scripts it calls.
+/// </remarks>
+public partial interface IScriptDeclaration
 {
-    string ScriptFileName { get; }
-
-    Stream OpenContentStream();
-
-    /// <summary>
-    /// Other scripts this one relies on, such as scripts it calls.
-    /// </summary>
-    IEnumerable<IScriptDeclaration> Dependencies { get; }
 }
 
 

@@ -3,7 +3,7 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Scripts;
 /// <summary>
 /// Represents a script in our application.
 /// </summary>
-public interface IScriptDeclaration
+public partial interface IScriptDeclaration
 {
     /// <summary>
     /// The file name of the script.

@@ -1,3 +1,16 @@
+using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.Extensions;
+using Daldario.Viis.Hypervisors.Core.Jobs;
+using Daldario.Viis.Hypervisors.Deployment.Settings;
+using Daldario.Viis.Hypervisors.Kvm.Common;
+using Daldario.Viis.Hypervisors.Kvm.Common.Deployment.Tasks;
+using Daldario.Viis.Hypervisors.Kvm.Common.RemoteManagers;
+using Daldario.Viis.Hypervisors.Kvm.Common.Scripts;
+using Daldario.Viis.Hypervisors.Libvirt.Scripts;
+using Daldario.Viis.Hypervisors.Libvirt.Storage;
+using Daldario.Viis.Hypervisors.SettingsManagement;
+using Daldario.VIIS.Logging;
+
 namespace Daldario.Viis.Hypervisors.Libvirt.Deployment;
 
 /// <summary>

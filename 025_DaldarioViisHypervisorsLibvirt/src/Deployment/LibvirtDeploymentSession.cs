@@ -45,11 +45,11 @@ namespace Daldario.Viis.Hypervisors.Libvirt.Deployment
                 scriptsExecutionSession,
                 DeclarationsOfSupportedScripts);
 
-            // The directory must exist before uploading. The final flag is passed through to
-            // EnsureDirectoryExistsAt.
+            // The directory must exist before uploading. It is made by the session's own account,
+            // not through sudo, because the image is copied into it over SCP by that account.
             libvirtDeploymentSession.ExecuteViaSsh(sshClient =>
                 RemoteFileSystemManager.EnsureDirectoryExistsAt(libvirtDeploymentSession.SessionRootDirectory,
-                    sshClient, true));
+                    sshClient, false));
 
             // Uploads are awaited synchronously, so the returned session always has its scripts in
             // place.

@@ -1,3 +1,9 @@
+using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.ExceptionHandling;
+using Daldario.Viis.Hypervisors.Core.Interfaces;
+using Daldario.Viis.Hypervisors.Deployment;
+using Daldario.Viis.Hypervisors.Kvm.Common;
+using Daldario.VIIS.Logging;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
 using Daldario.Viis.Hypervisors.Kvm.Common.Deployment;

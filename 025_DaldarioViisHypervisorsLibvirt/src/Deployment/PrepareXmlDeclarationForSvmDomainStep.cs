@@ -1,3 +1,14 @@
+using Daldario.Unix.Ssh.Extensions;
+using Daldario.Viis.Hypervisors.Common.Extensions;
+using Daldario.Viis.Hypervisors.Core.Extensions;
+using Daldario.Viis.Hypervisors.Kvm.Common.DataUploading;
+using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.Jobs;
+using Daldario.Viis.Hypervisors.Deployment.Settings;
+using Daldario.Viis.Hypervisors.Kvm.Common;
+using Daldario.Viis.Hypervisors.Libvirt.Extensions;
+using Daldario.Viis.Hypervisors.SettingsManagement;
+using Daldario.VIIS.Logging;
 using System.Xml.Linq;
 
 namespace Daldario.Viis.Hypervisors.Libvirt.Deployment;
@@ -34,22 +45,17 @@ public class PrepareXmlDeclarationForSvmDomainStep : IDeployStep
 
             deploymentSession.ExecuteViaSsh(client =>
             {
-                // Removing and recreating the file gives an empty file, so the append-mode write
-                // below holds only the new declaration.
-                client.TempCommand("rm -f " + SvmDomainDeclaration.XmlPath);
-                client.TempCommand("touch " + SvmDomainDeclaration.XmlPath);
+                // write domain declaration xml; uploading replaces a file left by an earlier run
+                var filePath = UnixPath.Combine(deploymentSession.SessionRootDirectory, SvmDomainDeclaration.XmlPath);
+                DataUploader.Upload(svmDomainDeclaration.ToStream, filePath, deploymentSession.SessionRootDirectory, client)
+                    .WaitCompletion()
+                    .LogAndThrowIfFailed(_logger);
                 // Mode 644 lets other host accounts read the declaration when the domain is
                 // defined.
-                client.RunCommand("chmod 644 " + SvmDomainDeclaration.XmlPath);
-
-                // write domain declaration xml
-                var filePath = UnixPath.Combine(deploymentSession.SessionRootDirectory, SvmDomainDeclaration.XmlPath).AsString;
-                using var sftpWriteStream = client.GetSftpClient().OpenWriteStream(filePath, append: true);
-                using var streamWriter = new StreamWriter(sftpWriteStream);
-                svmDomainDeclaration.Save(streamWriter, SaveOptions.OmitDuplicateNamespaces);
+                client.GetCommandResultOrThrow("chmod 644 " + filePath, executeThroughSudo: true);
                 // Assigned only after the XML is saved, so the define step never reads the path of
                 // a partly written file.
-                SvmDomainDeclarationXmlPath = UnixPath.Combine(deploymentSession.SessionRootDirectory, SvmDomainDeclaration.XmlPath);
+                SvmDomainDeclarationXmlPath = filePath;
             });
         }, _logger).Start();
     }

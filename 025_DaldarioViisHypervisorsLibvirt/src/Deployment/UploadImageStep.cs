@@ -1,3 +1,12 @@
+using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.Extensions;
+using Daldario.Viis.Hypervisors.Core.Jobs;
+using Daldario.Viis.Hypervisors.Deployment.Settings;
+using Daldario.Viis.Hypervisors.Kvm.Common;
+using Daldario.Viis.Hypervisors.Kvm.Common.DataUploading;
+using Daldario.Viis.Hypervisors.SettingsManagement;
+using Daldario.VIIS.Logging;
+
 namespace Daldario.Viis.Hypervisors.Libvirt.Deployment;
 
 /// <summary>
@@ -26,7 +35,7 @@ public class UploadImageStep : IDeployStep
             // opened.
             var imageUploadingJob = DataUploader.Upload(() => new FileStream(imageUploadingSettings.ImagePath, FileMode.Open, FileAccess.Read),
                 UnixPath.Combine(deploymentSession.SessionRootDirectory, Path.GetFileName(imageUploadingSettings.ImagePath)),
-                deploymentSession, overwrite: false);
+                deploymentSession);
             imageUploadingJob
                 .SendProgressTo(progressToken)
                 .HandleCancellationRequestFrom(cancellationToken)

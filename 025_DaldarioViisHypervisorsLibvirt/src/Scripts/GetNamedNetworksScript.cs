@@ -14,9 +14,9 @@ namespace Daldario.Viis.Hypervisors.Libvirt.Scripts
                                           IConnectionSessionScriptDeclaration<IEnumerable<LibvirtNamedNetwork>>
     {
         /// <summary>
-        /// This is never assigned, so Dependencies returns null.
+        /// The script needs no other scripts uploaded with it.
         /// </summary>
-        private readonly IScriptDeclaration[] _dependencies;
+        private readonly IScriptDeclaration[] _dependencies = { };
 
         public GetNamedNetworksScript() : base(
             Kvm.Scripts.KvmScriptsContainer.GetInstance().GetScript_GetNamedNetworks_Sh())

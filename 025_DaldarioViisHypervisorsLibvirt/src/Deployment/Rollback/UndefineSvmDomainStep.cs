@@ -1,3 +1,8 @@
+using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.Jobs;
+using Daldario.Viis.Hypervisors.Libvirt.Scripts;
+using Daldario.Viis.Hypervisors.SettingsManagement;
+
 namespace Daldario.Viis.Hypervisors.Libvirt.Deployment.Rollback;
 
 /// <summary>

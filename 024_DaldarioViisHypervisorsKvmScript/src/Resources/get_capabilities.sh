@@ -1,0 +1,4 @@
+#!/bin/sh
+# Prints the capabilities XML of the host.
+set -e
+virsh capabilities
