@@ -1,0 +1,8 @@
+namespace webapi.Middleware.Authentication.JWT.RefreshToken;
+
+/// <summary>
+/// Authentication by the JWT refresh token (RefreshToken header).
+/// </summary>
+public interface IViisJwtAuthenticationService : IViisAuthenticationService
+{
+}
