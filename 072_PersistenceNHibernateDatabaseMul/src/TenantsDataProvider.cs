@@ -188,7 +188,7 @@ namespace Persistence.NHibernateDatabase.Multitenancy
                 // sign of whether the tenant exists.
                 var statusResult = session.CreateQuery("UPDATE Tenant SET Status = :status, StatusChangeDate = :changeDate WHERE TenantId = :tenantId")
                     .SetParameter("tenantId", tenantId.ToLowerInvariant())
-                    .SetParameter("status", activate ? TenantStatus.Active : TenantStatus.Disabled)
+                    .SetParameter("status", activate ? TenantStatus.Active : TenantStatus.Inactive)
                     .SetParameter("changeDate", DateTime.UtcNow)
                     .ExecuteUpdate();
 

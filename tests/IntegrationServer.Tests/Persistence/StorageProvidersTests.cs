@@ -2,6 +2,8 @@ using Daldario.VIIS.Logging;
 using Daldario.VIIS.Modularity;
 using Persistence.NHibernateDatabase.Auth;
 using Persistence.NHibernateDatabase.Boards;
+using Persistence.NHibernateDatabase.Multitenancy;
+using Persistence.NHibernateDatabase.Scheme.Models.MultiTenancy;
 using Persistence.NHibernateDatabase.Scheme.Models.Boards;
 using Persistence.NHibernateDatabase.Scheme.Models.Users;
 using Persistence.NHibernateDatabase.Users;
@@ -82,6 +84,32 @@ public class StorageProvidersTests : IDisposable
         Assert.Equal(new[] { "svm/1", "vm/1" }, boards.GetBoardItemsByHost(board, infrastructure, "h1").Select(i => i.Key).OrderBy(k => k));
         boards.RemoveBoardItemsByLastChangeTimeout(200);
         Assert.Equal(new[] { "svm/1", "vm/2" }, boards.GetBoardItemsByCluster(board, infrastructure, "c1").Select(i => i.Key).OrderBy(k => k));
+    }
+
+    [Fact]
+    public void TenantsKeepTheirVirtualServerUserAndMachines()
+    {
+        var tenants = new TenantsDataProvider(_database.SessionFactory, _logger);
+        var tenant = tenants.AddTenant(new Tenant
+        {
+            TenantId = Guid.NewGuid().ToString(), Name = "acme", Group = 7, Status = "Active", Type = "Complete",
+            CreationDate = DateTime.UtcNow, StatusChangeDate = DateTime.UtcNow
+        });
+        tenants.AddVKsc(tenant, new VKsc { VKscId = 12, Name = "acme-vs" });
+        tenants.AddVKscUser(tenant, new VKscUser { VKscUserId = 34, Name = "acme-admin" });
+        tenants.AddTenantVirtualMachine(tenant, new VirtualMachine { VmId = "vm-1", BiosId = "BIOS-1", Name = "web" });
+
+        tenants.ActivateTenant(tenant.TenantId.ToUpperInvariant(), false);
+
+        Assert.Equal("Inactive", Enum.Parse<Daldario.Virtualization.MultiTenancy.Interfaces.Models.TenantStatus>(
+            tenants.GetTenantByUid(tenant.TenantId).Status).ToString());
+        Assert.Equal(12, tenants.GetVKsc(tenant.TenantId).VKscId);
+        Assert.Equal("acme-admin", tenants.GetVKscUser(tenant.TenantId).Name);
+        Assert.Equal("web", tenants.GetVirtualMachineByBiosId("bios-1").Name);
+        Assert.Throws<Daldario.Virtualization.MultiTenancy.Interfaces.Exceptions.TenantAlreadyExistsException>(
+            () => tenants.AddTenant(new Tenant { TenantId = Guid.NewGuid().ToString(), Name = "acme" }));
+        tenants.RemoveTenantVKsc(tenant.TenantId);
+        Assert.Null(tenants.GetVKsc(tenant.TenantId));
     }
 
     [Fact]
