@@ -5,6 +5,7 @@ using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.ImageValidation;
 using Daldario.Viis.Hypervisors.SettingsManagement;
+using Daldario.Unix.Ssh.Extensions;
 using Daldario.Viis.Infrastructures.Model;
 using Xunit;
 
@@ -40,6 +41,13 @@ internal static class Deployment
 
     public static void Run(IDeploymentToken token, ISettingsProvider settings)
     {
+        // A new SVM's configuration account has no password yet: the stand-in SVM (the SSH test
+        // host's klconfig account, whose password the configuration sets) is brought back to that.
+        using (var client = Ssh.SshClientTests.Connect())
+        {
+            client.GetCommandResultOrThrow("passwd -d klconfig", executeThroughSudo: true);
+        }
+
         foreach (var step in token.DeploymentSteps)
         {
             var job = step.Run(settings).WaitCompletion();
