@@ -3,11 +3,13 @@
 # sudo) holds the host-tool stand-ins of stubs/ssh-host/. Runs as root.
 #   .ci/ssh-host.sh start   installs openssh-server and sudo when missing, creates the account, starts
 #                           sshd on a free port and prints the VIIS_TEST_SSH_* exports (also kept in
-#                           $VIIS_SSH_HOST_DIR/env)
+#                           $VIIS_SSH_HOST_DIR/env); the same sshd stands in for deployed SVMs on port
+#                           22, which the code uses for them, with their klconfig account (no password)
 #   .ci/ssh-host.sh stop    stops that sshd
 set -euo pipefail
 dir=${VIIS_SSH_HOST_DIR:-/tmp/viis-ssh-host}
 user=viistest
+svm_user=klconfig
 stubs="$(cd "$(dirname "$0")/.." && pwd)/stubs/ssh-host"
 
 stop() {
@@ -28,9 +30,13 @@ start() {
   id "$user" >/dev/null 2>&1 || useradd -m -s /bin/bash "$user"
   password=$(head -c 18 /dev/urandom | base64 | tr -dc 'A-Za-z0-9')
   echo "$user:$password" | chpasswd
+  id "$svm_user" >/dev/null 2>&1 || useradd -m -s /bin/sh "$svm_user"
+  passwd -d "$svm_user" >/dev/null
   path="$dir/bin:/usr/local/sbin:/usr/local/bin:/usr/sbin:/usr/bin:/sbin:/bin"
   printf '%s\n' "$user ALL=(ALL) ALL" "Defaults:$user secure_path=\"$path\", lecture=never" > /etc/sudoers.d/viistest
   chmod 440 /etc/sudoers.d/viistest
+  echo "$svm_user ALL=(root) NOPASSWD: $dir/bin/svm-password" > /etc/sudoers.d/viis-svm
+  chmod 440 /etc/sudoers.d/viis-svm
   [ -f "$dir/host_key" ] || ssh-keygen -q -t ed25519 -N '' -f "$dir/host_key"
   port=
   for _ in $(seq 100); do
@@ -40,6 +46,7 @@ start() {
   [ -n "$port" ] || { echo "no free port found" >&2; exit 1; }
   cat > "$dir/sshd_config" <<CONF
 Port $port
+Port 22
 ListenAddress 127.0.0.1
 HostKey $dir/host_key
 PidFile $dir/sshd.pid
@@ -48,7 +55,8 @@ PasswordAuthentication yes
 KbdInteractiveAuthentication yes
 PermitRootLogin no
 StrictModes no
-AllowUsers $user
+PermitEmptyPasswords yes
+AllowUsers $user $svm_user
 SetEnv PATH=$path
 CONF
   /usr/sbin/sshd -f "$dir/sshd_config" -E "$dir/sshd.log"

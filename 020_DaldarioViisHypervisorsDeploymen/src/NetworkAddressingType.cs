@@ -1,4 +1,4 @@
-namespace Daldario.Viis.Hypervisors.Deployment
+namespace Daldario.Viis.Hypervisors.Deployment.Settings
 {
     /// <summary>
     /// Only Static adapters are configured through startup parameters; Dynamic ones are skipped.

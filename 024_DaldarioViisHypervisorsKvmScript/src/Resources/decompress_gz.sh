@@ -2,7 +2,7 @@
 # Usage: decompress_gz.sh <image.gz> <destination> <decompression script name>
 # Starts the decompression in the background and prints the task directory that reports on it:
 #   decompress_lock            exists while the task runs
-#   decompress_status          starting, N%, completed, failed or cancelled
+#   decompress_status          starting, N%, completed, failed or cancelled (no line end)
 #   decompress_cancel_request  created by the caller to cancel the task
 #   launch_errors              errors of starting the task
 #   decompress_errors          errors of the decompression
@@ -10,7 +10,9 @@
 set -e
 scripts=$(dirname "$0")
 task=$(mktemp -d "$(dirname "$0")/decompress_task.XXXXXXXXXX")
-echo starting > "$task/decompress_status"
+# The caller reads the files of the task directory without sudo.
+chmod 755 "$task"
+printf starting > "$task/decompress_status"
 : > "$task/launch_errors"
 touch "$task/decompress_lock"
 nohup sh -c '
@@ -22,7 +24,7 @@ nohup sh -c '
     [ -e "$task/decompress_cancel_request" ] && status=cancelled || status=failed
   fi
   echo "decompression $status at $(date)" >> "$task/decompression_log"
-  echo $status > "$task/decompress_status"
+  printf $status > "$task/decompress_status"
   rm -f "$task/decompress_lock"
 ' decompress "$task" "$1" "$2" "$scripts/$3" </dev/null >/dev/null 2>>"$task/launch_errors" &
 printf '%s' "$task"

@@ -13,7 +13,7 @@ while kill -0 $pid 2>/dev/null; do
     exit 1
   fi
   read=$(sed -n 's/^pos:[[:space:]]*//p' /proc/$pid/fdinfo/0 2>/dev/null || echo 0)
-  [ "$total" -gt 0 ] && echo "$(( ${read:-0} * 100 / total ))%" > "$3/decompress_status"
+  [ "$total" -gt 0 ] && printf "%s%%" "$(( ${read:-0} * 100 / total ))" > "$3/decompress_status"
   sleep 1
 done
 wait $pid

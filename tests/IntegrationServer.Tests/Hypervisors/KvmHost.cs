@@ -1,0 +1,77 @@
+using Xunit;
+using CertificateHelper;
+using CertificateHelper.Models;
+using Daldario.Unix.Ssh.Extensions;
+using Daldario.Viis.Hypervisors.Core.Ssh;
+using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
+using Daldario.Viis.Hypervisors.Libvirt;
+using Daldario.Viis.Infrastructures.Model;
+using Daldario.VIIS.Logging;
+using IntegrationServer.Tests.Persistence;
+using IntegrationServer.Tests.Ssh;
+
+namespace IntegrationServer.Tests.Hypervisors;
+
+/// <summary>
+/// The SSH test host as a KVM host (stubs/ssh-host: virsh, ip, mount ... keeping their state in
+/// ~/kvm-host of the test account). Its host key is trusted as the program trusts one: the key the
+/// host presents is stored as a rule of the SSL rules manager behind the certificate validator.
+/// </summary>
+internal sealed class KvmHost : IDisposable
+{
+    private readonly TestDatabase _database = new();
+
+    public KvmHost()
+    {
+        var rules = new SslRulesManager(
+            new global::Persistence.NHibernateDatabase.TreeStorage.TreeStorage(_database.SessionFactory).GetOrCreateSubStorage("Certificates"), Logger);
+        rules.SetRule(new SslRule(SshClientTests.Env("HOST"), PresentedHostKey()));
+        HttpClientHandlerFactory.Initialize(new CertificateValidator(rules, Logger), TestDatabase.Settings(), Logger);
+        Home = Run("echo -n $HOME");
+        Run($"rm -rf {Home}/kvm-host {Home}/../klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
+    }
+
+    public static IComponentLogger Logger { get; } = ComponentLogger.CreateEmptyLogger();
+
+    public string Home { get; }
+
+    public static ServiceAddress Address => ServiceAddress.Create($"{SshClientTests.Env("HOST")}:{SshClientTests.Env("PORT")}");
+
+    public static LibvirtHypervisor Connect(string password = null) => LibvirtHypervisor.CreateConnected(
+        new LibvirtConnectionSettings(Address, new CredentialSettings(null, SshClientTests.Env("USER"), password ?? SshClientTests.Env("PASSWORD"))),
+        new SshClientFactory(), Logger);
+
+    public static string Run(string command, bool sudo = false)
+    {
+        using var client = SshClientTests.Connect();
+        return client.GetCommandResultOrThrow(command, sudo);
+    }
+
+    /// <summary>
+    /// Defines a domain on the stand-in host; an SVM carries its version in the libvirt metadata.
+    /// </summary>
+    public void Define(string name, string svmVersion = null, string disk = "/dev/null")
+    {
+        var metadata = svmVersion == null ? "" :
+            $"<metadata><svm:version xmlns:svm='urn:daldario:virtualization-light-agent:svm'>{svmVersion}</svm:version></metadata>";
+        Run($"printf '%s\\n' \"<domain type='kvm'>\" \"  <name>{name}</name>\" \"{metadata}\" \"  <devices>\" \"    <disk type='file'>\" " +
+            $"\"      <source file='{disk}'/>\" \"    </disk>\" \"    <interface type='network'>\" \"      <source network='default'/>\" " +
+            $"\"    </interface>\" \"  </devices>\" '</domain>' > {name}.xml");
+        Run($"virsh define {Home}/{name}.xml", sudo: true);
+    }
+
+    private static string PresentedHostKey()
+    {
+        string fingerprint = null;
+        using var client = new Renci.SshNet.SshClient(SshClientTests.Env("HOST"), int.Parse(SshClientTests.Env("PORT")), "fake", "");
+        client.HostKeyReceived += (_, e) =>
+        {
+            fingerprint = e.FingerPrintSHA256;
+            e.CanTrust = false;
+        };
+        Assert.ThrowsAny<Exception>(() => client.Connect());
+        return fingerprint;
+    }
+
+    public void Dispose() => _database.Dispose();
+}
