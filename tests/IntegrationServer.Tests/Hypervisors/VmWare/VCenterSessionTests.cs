@@ -73,11 +73,23 @@ public sealed class VCenterSessionTests : IDisposable
     }
 
     [Fact]
-    public void RefusesAWrongPassword()
+    public void RefusesAWrongPasswordAnUntrustedCertificateAndADuplicateName()
     {
-        using var session = Session("wrong");
-        var error = Assert.Throws<DiagnosticsException>(session.Connect);
-        Assert.Equal(ProblemCodes.InvalidCredentials, error.Problem);
-        Assert.False(session.IsConnected);
+        using var refused = Session("wrong");
+        Assert.Equal(ProblemCodes.InvalidCredentials, Assert.Throws<DiagnosticsException>(refused.Connect).Problem);
+        Assert.False(refused.IsConnected);
+        using var untrusted = new VCenterSession(new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"localhost:{_vCenter.Address.Port}"),
+            HypervisorType.VmWare, new CredentialSettings(null, "administrator@vsphere.local", "Vc-pass1")), new SshClientFactory(), TestDatabase.Settings(), StandInConnection.Logger);
+        Assert.Equal(ProblemCodes.NotSafeConnection, Assert.Throws<DiagnosticsException>(untrusted.Connect).Problem);
+
+        using var session = Session();
+        session.Connect();
+        var host = (Host)session.ManagedHosts.Single();
+        var folder = Directory.CreateTempSubdirectory("viis-ova-").FullName;
+        var settings = Deployment.Settings("svm-1", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
+            .RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thick));
+        var job = host.CreateDeploymentToken().DeploymentSteps.First().Run(settings).WaitCompletion();
+        Assert.Equal(ProblemCodes.DuplicateNameOfVirtualMachineInVirtualInfrastructure, ((DiagnosticsException)job.Exception).Problem);
+        Directory.Delete(folder, true);
     }
 }

@@ -23,6 +23,8 @@ public sealed class XenServiceFacadeTests : IDisposable
         var address = ServiceAddress.Create($"127.0.0.1:{_xen.Address.Port}");
         Assert.Equal(ConnectionError.AccessDenied,
             Assert.Throws<VirtualizationServiceFacadeException>(() => facade.Connect(address, "root", "wrong")).Error);
+        Assert.Equal(ConnectionError.InvalidCertificate, Assert.Throws<VirtualizationServiceFacadeException>(() =>
+            facade.Connect(ServiceAddress.Create($"localhost:{_xen.Address.Port}"), "root", "Xen-pass1")).Error);
         facade.Connect(address, "root", "Xen-pass1");
 
         Assert.Equal(("8.2.1", "linux: 4.19.0+1"), (facade.ServiceInfo.Version, facade.ServiceInfo.OsEdition));
