@@ -53,13 +53,13 @@ public sealed class VCenterSessionTests : IDisposable
         session.Connect();
         var host = (Host)session.ManagedHosts.Single();
         var folder = Directory.CreateTempSubdirectory("viis-ova-").FullName;
-        var settings = Deployment.Settings("svm-2", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
+        var settings = SvmDeployment.Settings("svm-2", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
             .RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thick));
 
-        Deployment.Run(host.CreateDeploymentToken(), settings);
+        SvmDeployment.Run(host.CreateDeploymentToken(), settings);
 
         var svm = (VirtualMachine)host.Machines.Single(machine => machine.Name == "svm-2");
-        Assert.Equal(Deployment.SvmVersion, svm.SvmVersion.Value);
+        Assert.Equal(SvmDeployment.SvmVersion, svm.SvmVersion.Value);
         Assert.Equal(VirtualMachineState.On, svm.State);
         Assert.Equal(2048, svm.ConfigInfo.hardware.memoryMB);
         Assert.Equal(new[] { "VM Network" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
@@ -86,7 +86,7 @@ public sealed class VCenterSessionTests : IDisposable
         session.Connect();
         var host = (Host)session.ManagedHosts.Single();
         var folder = Directory.CreateTempSubdirectory("viis-ova-").FullName;
-        var settings = Deployment.Settings("svm-1", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
+        var settings = SvmDeployment.Settings("svm-1", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
             .RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thick));
         var job = host.CreateDeploymentToken().DeploymentSteps.First().Run(settings).WaitCompletion();
         Assert.Equal(ProblemCodes.DuplicateNameOfVirtualMachineInVirtualInfrastructure, ((DiagnosticsException)job.Exception).Problem);

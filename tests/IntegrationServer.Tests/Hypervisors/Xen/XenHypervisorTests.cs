@@ -51,10 +51,10 @@ public sealed class XenHypervisorTests : IDisposable
         var image = Path.GetTempFileName();
         File.WriteAllBytes(image, RandomNumberGenerator.GetBytes(200_000));
 
-        Deployment.Run(hypervisor.CreateDeploymentToken(), Deployment.Settings("svm-2", hypervisor.Networks.Single(), hypervisor.Disks.First(), image));
+        SvmDeployment.Run(hypervisor.CreateDeploymentToken(), SvmDeployment.Settings("svm-2", hypervisor.Networks.Single(), hypervisor.Disks.First(), image));
 
         var svm = hypervisor.Machines.Single(machine => machine.Name == "svm-2");
-        Assert.Equal(Deployment.SvmVersion, svm.SvmVersion.Value);
+        Assert.Equal(SvmDeployment.SvmVersion, svm.SvmVersion.Value);
         Assert.Equal(VirtualMachineState.On, svm.State);
         Assert.Equal(new[] { "Network 0" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
         Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);

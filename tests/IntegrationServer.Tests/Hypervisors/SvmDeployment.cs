@@ -15,7 +15,7 @@ namespace IntegrationServer.Tests.Hypervisors;
 /// Deploys an SVM the way 060's DeploySvmBlueprint does: its settings, then the token's steps one
 /// after another. The SVM is reached over SSH at 127.0.0.1 (the SSH test host's klconfig account).
 /// </summary>
-internal static class Deployment
+internal static class SvmDeployment
 {
     public static readonly Version SvmVersion = new(6, 2, 0, 200);
 
