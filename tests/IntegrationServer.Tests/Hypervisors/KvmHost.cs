@@ -28,7 +28,7 @@ internal sealed class KvmHost : IDisposable
         rules.SetRule(new SslRule(SshClientTests.Env("HOST"), PresentedHostKey()));
         HttpClientHandlerFactory.Initialize(new CertificateValidator(rules, Logger), TestDatabase.Settings(), Logger);
         Home = Run("echo -n $HOME");
-        Run($"rm -rf {Home}/kvm-host {Home}/../klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
+        Run($"rm -rf {Home}/kvm-host ~klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
     }
 
     public static IComponentLogger Logger { get; } = ComponentLogger.CreateEmptyLogger();

@@ -69,7 +69,7 @@ public class LibvirtDeploymentTests
         Assert.Contains(
             "klconfig passwd klconfig\nklconfig dhcp eth0 primary\nklconfig permit_root_login no\nklconfig nagent ksc.example 13000 14000\n" +
             "klconfig service sshd restart\nklconfig service network restart\n",
-            KvmHost.Run($"cat {host.Home}/../klconfig/klconfig.log", sudo: true));
+            KvmHost.Run("cat ~klconfig/klconfig.log", sudo: true));
     }
 
     private static SecurityCenterHostAddress TryCreateKsc(string address)

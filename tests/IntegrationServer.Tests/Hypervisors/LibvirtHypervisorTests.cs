@@ -21,7 +21,7 @@ public class LibvirtHypervisorTests
         Assert.True(hypervisor.IsConnected);
         Assert.Equal(HypervisorType.Libvirt, hypervisor.HypervisorType);
         Assert.Equal("127.0.0.1", hypervisor.Name);
-        Assert.True(hypervisor.AvailablePhysicalMemory > 0);
+        Assert.Equal(1024 * long.Parse(KvmHost.Run("sed -n 's/^MemTotal: *\\([0-9]*\\) kB/\\1/p' /proc/meminfo")), hypervisor.AvailablePhysicalMemory);
         var pool = Assert.IsType<LibvirtStoragePool>(Assert.Single(hypervisor.Disks));
         Assert.Equal(("default", LibvirtStoragePoolType.DirectoryPool, $"{host.Home}/kvm-host/images"),
             (pool.Name, pool.StoragePoolType, pool.RootPath.AsString));
