@@ -1,12 +1,10 @@
 using Daldario.Virtualization.MultiTenancy.Interfaces;
 using Daldario.Virtualization.MultiTenancy.Interfaces.Models;
-using Persistence.NHibernateDatabase.Scheme.Models.MultiTenancyBase;
 using Common;
 using Daldario.VIIS.Logging;
 using Persistence.NHibernateDatabase;
 using Persistence.NHibernateDatabase.Scheme;
-using Persistence.NHibernateDatabase.Scheme.Models.MultiTenancyBase.VirtualMachine;
-using Persistence.NHibernateDatabase.Scheme.Models.MultiTenancyBase.AgentProtectionPeriod;
+using Model.ProtectionPeriods;
 using NHibernate.Linq;
 using Persistence.NHibernateDatabase.Scheme.Models.MultiTenancy;
 using SortOrder = Daldario.VIIS.Utils.Utils.SortOrder;

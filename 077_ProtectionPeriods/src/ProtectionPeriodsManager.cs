@@ -245,7 +245,7 @@ namespace ProtectionPeriods;
             return _taskManager.StartTask<SaveProtectionReportToFileBlueprint, SaveProtectionReportToFileParameters, SaveProtectionReportTaskResult, SaveProtectionReportToFileRollbackInfo>(
                 TaskAccessPolicy.NoRestrictions,
                 new SaveProtectionReportToFileParameters() { TenantId = tenantId, PeriodStart = periodStart, PeriodEnd = periodEnd,},
-                taskLifetime: _configDataProvider.Multitenancy.ProtectionReportsLifetime);
+                lifetime: _configDataProvider.Multitenancy.ProtectionReportsLifetime);
         }
 
         /// <see cref="IProtectionPeriodsManager.UpdateAgentProtectionPeriods"/>
@@ -314,9 +314,9 @@ namespace ProtectionPeriods;
 
                     dbAgentProtectionPeriod.ProtectionStoppedTimestamp = TimeUtils.DateTimeToUnixTimestampUtc(periodEnd);
 
-                    // For physical tenants, the last change to the tenant marks when protection
+                    // For complete tenants, the last change to the tenant marks when protection
                     // could begin (enabled) or end (disabled).
-                    if (dbAgentProtectionPeriod.TenantId != null && tenant != null && tenant.Type == TenantType.Physical)
+                    if (dbAgentProtectionPeriod.TenantId != null && tenant != null && tenant.Type == TenantType.Complete)
                     {
                         var tenantModifiedTimestamp = TimeUtils.DateTimeToUnixTimestampUtc(tenant.UpdatedTime);
 
@@ -326,7 +326,7 @@ namespace ProtectionPeriods;
                         if (tenantModifiedTimestamp > dbAgentProtectionPeriod.ProtectionStartedTimestamp &&
                             tenantModifiedTimestamp < dbAgentProtectionPeriod.ProtectionStoppedTimestamp)
                         {
-                            if (tenant.Status == TenantStatus.Enabled)
+                            if (tenant.Status == TenantStatus.Active)
                             {
                                 dbAgentProtectionPeriod.ProtectionStartedTimestamp = tenantModifiedTimestamp;
                             }
@@ -335,8 +335,8 @@ namespace ProtectionPeriods;
                                 dbAgentProtectionPeriod.ProtectionStoppedTimestamp = tenantModifiedTimestamp;
                             }
                         }
-                        else if ((tenant.Status == TenantStatus.Enabled && tenantModifiedTimestamp >= dbAgentProtectionPeriod.ProtectionStoppedTimestamp) ||
-                            (tenant.Status == TenantStatus.Disabled && tenantModifiedTimestamp <= dbAgentProtectionPeriod.ProtectionStartedTimestamp))
+                        else if ((tenant.Status == TenantStatus.Active && tenantModifiedTimestamp >= dbAgentProtectionPeriod.ProtectionStoppedTimestamp) ||
+                            (tenant.Status == TenantStatus.Inactive && tenantModifiedTimestamp <= dbAgentProtectionPeriod.ProtectionStartedTimestamp))
                         {
                             continue;
                         }
@@ -542,7 +542,7 @@ namespace ProtectionPeriods;
                 // and did not complete. Reports from completed tasks are kept until the task
                 // manager drops the task.
                 if (!_taskManager.TryGetTask(report.CreationTaskId, out TaskInfo creatingTask) ||
-                    (!creatingTask.IsRunning && creatingTask.Status != MultitenancyTaskStatus.Completed))
+                    (!creatingTask.State.IsExecuting() && creatingTask.State != TaskState.Completed))
                 {
                     // A failure on one report is logged and skipped, so the rest of the files are
                     // still processed. If the file delete fails, its record is kept for the next

@@ -53,7 +53,7 @@ public class ActivateTenantBlueprint : StagedTaskBlueprintBase<ActivateTenantBlu
                 }
 
                 var tenantInfo = tenant.TenantToTenantInfo();
-                var newStatus = activate ? TenantStatus.Active : TenantStatus.NotActive;
+                var newStatus = activate ? TenantStatus.Active : TenantStatus.Inactive;
                 // Asking for the current status succeeds without a write and without a
                 // status-changed event.
                 if (newStatus == tenantInfo.Status)
@@ -72,7 +72,7 @@ public class ActivateTenantBlueprint : StagedTaskBlueprintBase<ActivateTenantBlu
         }
         catch (MultiTenancyTenantNotFoundException e)
         {
-            throw new TaskFailedException(ErrorCode.MTTenantNotFound, e);
+            throw new TaskFailedException(ErrorCode.VIRMT_TenantWithSpecifiedIdNotFound, e);
         }
     }
 

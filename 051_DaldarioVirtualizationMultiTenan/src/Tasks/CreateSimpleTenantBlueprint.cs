@@ -56,7 +56,7 @@ namespace Daldario.Virtualization.MultiTenancy.Core.Tasks
             }
             catch (MultiTenancyTenantAlreadyExistsException e)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.MultiTenancyTenantAlreadyExists, e);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.VIRMT_TenantWithSpecifiedNameAlreadyExists, e);
             }
         }
     }

@@ -138,23 +138,23 @@ namespace Daldario.Virtualization.MultiTenancy.Core.Tasks
             }
             catch (MultiTenancyTenantGroupAlreadyExistsException e)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.MultiTenancyTenantGroupAlreadyExists, e);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.VIRMT_TenantGroupAlreadyExists, e);
             }
             catch (MultiTenancyTenantAlreadyExistsException e)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.MultiTenancyTenantAlreadyExists, e);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.VIRMT_TenantWithSpecifiedNameAlreadyExists, e);
             }
             catch (MultiTenancyUserAlreadyExistsException e)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.MultiTenancyKscUserAlreadyExists, e);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.VIRMT_UserWithSpecifiedNameAlreadyExists, e);
             }
             catch (MultiTenancyTenantUserPasswordPolicyException e)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.MultiTenancyKscUserPasswordPolicyError, e);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.VIRMT_PasswordNotComplyPolicy, e);
             }
             catch (KscServiceNotConfiguredException e)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.KscServiceNotConfigured, e);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.KSC_ServiceNotConfigured, e);
             }
         }
 

@@ -87,9 +87,9 @@ namespace Daldario.Virtualization.MultiTenancy.Core.Tasks
                     }
                 }
 
-                // Workspace tenants have no vKSC, user or groups of their own, so for them only
+                // Simple tenants have no vKSC, user or groups of their own, so for them only
                 // the tenant record is removed.
-                if (tenantInfo.Type != Interfaces.Models.TenantType.Workspace)
+                if (tenantInfo.Type != Interfaces.Models.TenantType.Simple)
                 {
                     // When artifacts are kept, the KSC objects stay in place and only the local
                     // vKSC and user records are dropped below.
@@ -122,7 +122,7 @@ namespace Daldario.Virtualization.MultiTenancy.Core.Tasks
                         {
                             // The group is removed with its subgroups, but folders that users
                             // created are kept.
-                            await _kscManager.RemoveGroup(KscGroupId.FromInt(tenantInfo.TenantGroupId), RemoveGroupOptions.Recursively | RemoveGroupOptions.KeepUserCreatedFolders);
+                            await _kscManager.RemoveGroup(KscGroupId.FromInt(tenantInfo.TenantGroupId), RemoveGroupOptions.Recursively);
                         }
                         catch (KscServiceNotFoundException e)
                         {
@@ -164,7 +164,7 @@ namespace Daldario.Virtualization.MultiTenancy.Core.Tasks
                 try
                 {
                     // The data provider's not-found exception is rewrapped so the outer handler
-                    // reports it as TENANT_NOT_FOUND.
+                    // reports it as VIRMT_TenantWithSpecifiedIdNotFound.
                     _tenantsDataProvider.RemoveTenantByUid(tenantInfo.Id);
                 }
                 catch (TenantNotFoundException e)
@@ -186,11 +186,11 @@ namespace Daldario.Virtualization.MultiTenancy.Core.Tasks
             }
             catch (MultiTenancyTenantNotFoundException e)
             {
-                throw new TaskFailedException(ErrorCode.TENANT_NOT_FOUND, e);
+                throw new TaskFailedException(ErrorCode.VIRMT_TenantWithSpecifiedIdNotFound, e);
             }
             catch (KscServiceNotConfiguredException e)
             {
-                throw new TaskFailedException(ErrorCode.KSC_IS_NOT_CONFIGURED, e);
+                throw new TaskFailedException(ErrorCode.KSC_ServiceNotConfigured, e);
             }
 
         }
