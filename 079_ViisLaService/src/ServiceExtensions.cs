@@ -237,6 +237,12 @@ namespace ViisLaService
             // the instantiator.
             serviceCollection.AddTransient<CreateTenantBlueprint>();
             serviceCollection.AddTransient<CreateSimpleTenantBlueprint>();
+            // The stages of the tenant tasks are resolved again to roll them back.
+            serviceCollection.AddTransient<CreateDbEntriesStageBlueprint>();
+            serviceCollection.AddTransient<CreateMultiTenancyGroupStageBlueprint>();
+            serviceCollection.AddTransient<CreateTenantGroupStageBlueprint>();
+            serviceCollection.AddTransient<CreateVKscStageBlueprint>();
+            serviceCollection.AddTransient<CreateVKscUserStageBlueprint>();
 
             serviceCollection.AddTransient<SaveProtectionReportToFileBlueprint>();
 
