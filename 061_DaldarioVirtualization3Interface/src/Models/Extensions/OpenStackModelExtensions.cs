@@ -29,12 +29,12 @@ public static class OpenStackModelExtensions
     {
         return openStackModel switch
         {
-            ConnectionStateReason.NoError => ConnectionProblemCode.NoError,
-            ConnectionStateReason.NetworkProblem => ConnectionProblemCode.NetworkProblem,
-            ConnectionStateReason.RemoteServerError => ConnectionProblemCode.RemoteServerError,
-            ConnectionStateReason.InvalidCredentials => ConnectionProblemCode.InvalidCredentials,
-            ConnectionStateReason.InsufficientPrivileges => ConnectionProblemCode.InsufficientPrivileges,
-            ConnectionStateReason.CertificateProblem => ConnectionProblemCode.CertificateProblem,
+            ConnectionStateReason.None => ConnectionProblemCode.NoError,
+            ConnectionStateReason.NetworkError => ConnectionProblemCode.NetworkProblem,
+            ConnectionStateReason.ServerError => ConnectionProblemCode.RemoteServerError,
+            ConnectionStateReason.Unauthorized => ConnectionProblemCode.InvalidCredentials,
+            ConnectionStateReason.NotEnoughPrivileges => ConnectionProblemCode.InsufficientPrivileges,
+            ConnectionStateReason.InvalidCertificate => ConnectionProblemCode.CertificateProblem,
             _ => ConnectionProblemCode.UnknownError,
         };
     }
