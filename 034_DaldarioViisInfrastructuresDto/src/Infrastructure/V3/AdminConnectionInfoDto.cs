@@ -1,7 +1,5 @@
 using Common.Attributes;
 
-using Daldario.Viis.Infrastructures.Model.Connection;
-
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
