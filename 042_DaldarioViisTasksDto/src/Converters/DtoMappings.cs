@@ -12,8 +12,8 @@ namespace Daldario.Viis.Tasks.Dto.Converters
     internal static class DtoMappings
     {
         /// <summary>
-        /// Several states share one string: Stopped reports as Stopping, so reading Stopping back
-        /// returns both. Canceled is spelled Cancelled.
+        /// Several states share one string: both stopping states report as Stopping, so reading
+        /// Stopping back returns both.
         /// </summary>
         internal static readonly ManyToOneEnumMapper<TaskState> DtoTaskStateMapper =
             new ManyToOneEnumMapper<TaskState>(new Dictionary<TaskState, string>
@@ -23,10 +23,10 @@ namespace Daldario.Viis.Tasks.Dto.Converters
                 { TaskState.Starting, "Starting" },
                 { TaskState.Running, "Running" },
                 { TaskState.Completed, "Completed" },
-                { TaskState.Stopping, "Stopping" },
-                { TaskState.Stopped, "Stopping" },
+                { TaskState.StoppingToFailed, "Stopping" },
+                { TaskState.StoppingToCancelled, "Stopping" },
                 { TaskState.Failed, "Failed" },
-                { TaskState.Canceled, "Cancelled" }
+                { TaskState.Cancelled, "Cancelled" }
             });
     }
 }
