@@ -9,7 +9,7 @@ using static Daldario.Viis.Infrastructures.NsxT.Converters.ModelToDtoConverter;
 
 namespace Daldario.Viis.Infrastructures.NsxT;
 
-public class NsxTClient : INsxTClient
+public class NsxTClient : INsxTClient, IDisposable
 {
     /// <summary>
     /// Swappable factory so each connection gets a fresh REST client built with this component's

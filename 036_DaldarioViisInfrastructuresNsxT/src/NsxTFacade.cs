@@ -106,7 +106,7 @@ public class NsxTFacade : INsxFacade
         _logger.Info($"NSX-T: Unregistering {threatType} treat for VM {machineUuid}.");
         string externalId = GetExternalId(machineUuid);
         var currentTags = NsxTClient.GetVirtualMachineTags(externalId).GetAwaiter().GetResult();
-        // Throws NotSupportedException for threat types other than Virus and NetworkAttack.
+        // Throws NotSupportedException for threat types other than File and Network.
         Tag tagToRemove = GetNsxTTag(threatType);
         Tag tagToRemoveExisting = currentTags.FirstOrDefault(t => 
             t.Scope == tagToRemove.Scope && t.TagName == tagToRemove.TagName);
@@ -126,9 +126,9 @@ public class NsxTFacade : INsxFacade
     {
         switch (threatType)
         {
-            case ThreatType.Virus:
+            case ThreatType.File:
                 return new Tag { Scope = "security", TagName = "ANTI-VIRUS.VirusFound.threat=high" };
-            case ThreatType.NetworkAttack:
+            case ThreatType.Network:
                 return new Tag { Scope = "security", TagName = "IDS_IPS.threat=high" };
             default:
                 throw new NotSupportedException();
