@@ -43,20 +43,20 @@ namespace Daldario.Viis.Infrastructures.Core
     /// </summary>
     private static readonly Dictionary<InfrastructureType, ServicePort> DefaultPortOfHypervisor = new Dictionary<InfrastructureType, ServicePort>()
     {
-      { InfrastructureType.VMware, ServicePort.SshPort },
+      { InfrastructureType.Libvirt, ServicePort.SshPort },
       { InfrastructureType.Proxmox, ServicePort.DefaultProxmoxPort },
-      { InfrastructureType.Kvm, ServicePort.HttpsPort },
-      { InfrastructureType.Stratus, ServicePort.HttpsPort },
-      { InfrastructureType.Hyper_V, ServicePort.HttpsPort },
-      { InfrastructureType.XenServer, ServicePort.HttpsPort },
-      { InfrastructureType.Parallels, ServicePort.DefaultFcPort },
-      { InfrastructureType.AHV, ServicePort.DefaultNutanixPort },
-      { InfrastructureType.Openstack, ServicePort.DefaultOpenstackPort },
-      { InfrastructureType.ActualTech, ServicePort.DefaultTionixOpenstackPort },
-      { InfrastructureType.VkCloud, ServicePort.DefaultVkCloudOpenstackPort },
-      { InfrastructureType.Scvmm, ServicePort.SshPort },
-      { InfrastructureType.Vommand, ServicePort.SshPort },
-      { InfrastructureType.XenOrchestra, ServicePort.HttpsPort },
+      { InfrastructureType.BasisVControl, ServicePort.HttpsPort },
+      { InfrastructureType.VmWare, ServicePort.HttpsPort },
+      { InfrastructureType.Rosplatforma, ServicePort.HttpsPort },
+      { InfrastructureType.Xen, ServicePort.HttpsPort },
+      { InfrastructureType.FusionCompute, ServicePort.DefaultFcPort },
+      { InfrastructureType.NutanixPrism, ServicePort.DefaultNutanixPort },
+      { InfrastructureType.OpenStack, ServicePort.DefaultOpenstackPort },
+      { InfrastructureType.TionixOpenStack, ServicePort.DefaultTionixOpenstackPort },
+      { InfrastructureType.VkCloudOpenStack, ServicePort.DefaultVkCloudOpenstackPort },
+      { InfrastructureType.ALTVirtualizationServer, ServicePort.SshPort },
+      { InfrastructureType.AstraLinux, ServicePort.SshPort },
+      { InfrastructureType.NumaVServer, ServicePort.HttpsPort },
     };
 
     public InfrastructuresManager(
@@ -107,9 +107,9 @@ namespace Daldario.Viis.Infrastructures.Core
       {
         if (
           (infrastructureAdapter.InfrastructureForDeploy.InfrastructureInfo.ConnectionInfo.ConnectionStatus == Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus.Connected ||
-           infrastructureAdapter.InfrastructureForDeploy.InfrastructureInfo.ConnectionInfo.ProblemCode != Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.None) &&
+           infrastructureAdapter.InfrastructureForDeploy.InfrastructureInfo.ConnectionInfo.ProblemCode != Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.NoError) &&
           (infrastructureAdapter.InfrastructureForBalancing.Model.Status == ConnectionStatus.Connected ||
-           infrastructureAdapter.InfrastructureForBalancing.Model.ConnectionError != ConnectionError.None))
+           infrastructureAdapter.InfrastructureForBalancing.Model.ConnectionError != ConnectionError.NoError))
         {
           break;
         }
@@ -443,7 +443,7 @@ namespace Daldario.Viis.Infrastructures.Core
         // The port is absent or equals the default, so the host matches whether it was stored
         // without a port or with the default one. For example, a Proxmox host given with
         // DefaultProxmoxPort matches the same host stored with no port.
-        infrastructure = _infrastructureAdapters.Values.FirstOrDefault(i => i.Address.Equals(new ServiceAddress(address.Host)) || i.Address.Equals(new ServiceAddress(address.Host, defaultPort)));
+        infrastructure = _infrastructureAdapters.Values.FirstOrDefault(i => i.Address.Equals(new ServiceAddress(address.Host, new Maybe<ServicePort>())) || i.Address.Equals(new ServiceAddress(address.Host, defaultPort)));
       }
 
       return infrastructure != null;
@@ -451,11 +451,11 @@ namespace Daldario.Viis.Infrastructures.Core
 
     private TimeSpan GetUpdatePollInterval(InfrastructureType infrastructureType)
     {
-      // Stratus polls at the interval set for hypervisors that support updates; every other type
+      // VMware polls at the interval set for hypervisors that support updates; every other type
       // uses the general update interval.
       return infrastructureType switch
       {
-        InfrastructureType.Stratus => _configDataProvider.Behaviours.HypervisorsWithUpdatesSupportedPollInterval,
+        InfrastructureType.VmWare => _configDataProvider.Behaviours.HypervisorsWithUpdatesSupportedPollInterval,
         _ => _configDataProvider.Behaviours.HypervisorsUpdatePollInterval
       };
     }

@@ -78,7 +78,7 @@ namespace Daldario.Viis.Infrastructures.Core
 
             var addressString = storage.Root.Values["address"];
             var addressCreationStatus = ServiceAddress.TryCreate(addressString, out var address);
-            if (addressCreationStatus != ServiceAddressCreationStatus.Success)
+            if (addressCreationStatus != ServiceAddressCreationStatus.NoError)
             {
                 throw new Exception($"Failed to parse infrastructure address {addressString} with following reason: {addressCreationStatus}");
             }

@@ -61,7 +61,7 @@ namespace Daldario.Viis.Infrastructures.Core
             catch (Exception e)
             {
                 _logger.Warn(e, "Set security tag failed.");
-                ConnectionWarning = InfrastructureWarningType.NoConnection;
+                ConnectionWarning = InfrastructureWarningType.NsxConnectionProblem;
             }
         }
 
@@ -76,7 +76,7 @@ namespace Daldario.Viis.Infrastructures.Core
             catch (Exception e)
             {
                 _logger.Warn(e, "Clear security tag failed.");
-                ConnectionWarning = InfrastructureWarningType.NoConnection;
+                ConnectionWarning = InfrastructureWarningType.NsxConnectionProblem;
             }
 
         } 
@@ -117,7 +117,7 @@ namespace Daldario.Viis.Infrastructures.Core
             catch (Exception e)
             {
                 _logger.Error(e, $"Error while connecting to NSX service {_nsxFacade.NsxConnectionSettings.Address}");
-                ConnectionWarning = InfrastructureWarningType.NoConnection;
+                ConnectionWarning = InfrastructureWarningType.NsxConnectionProblem;
             }
         }
 

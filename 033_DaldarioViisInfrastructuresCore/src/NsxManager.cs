@@ -28,7 +28,7 @@ namespace Daldario.Viis.Infrastructures.Core
         private readonly INsxTRepository _nsxTRepository;
         private readonly IIdMappingsCache _idMappingsCache;
         private readonly ReaderWriterLockSlim _locker = new ReaderWriterLockSlim();
-        private readonly IReadOnlyCollection<InfrastructureType> _supportedInfrastructureTypes = new[] { InfrastructureType.VMware };
+        private readonly IReadOnlyCollection<InfrastructureType> _supportedInfrastructureTypes = new[] { InfrastructureType.VmWare };
         private readonly IDictionary<InfrastructureId, INsxConnection> _infrastructureIdToNsxConnection = new Dictionary<InfrastructureId, INsxConnection>();
 
         public NsxManager(INsxTRepository nsxTRepository, IIdMappingsCache idMappingsCache, IComponentLogger parentComponentLogger)
@@ -102,7 +102,7 @@ namespace Daldario.Viis.Infrastructures.Core
                     RemoveNsxConnection_NeedsWriteLock(infrastructureId);
                 }
 
-                if (nsxConnectionSettings.Type == NsxType.VMwareNsxT)
+                if (nsxConnectionSettings.Type == NsxType.NsxT)
                 {
                     // Settings are saved before connecting. The connection itself is made in the
                     // background, so registration does not wait for the NSX service to answer.
@@ -189,7 +189,7 @@ namespace Daldario.Viis.Infrastructures.Core
             nsxFacadeToRemove.Disconnect();
             _infrastructureIdToNsxConnection.Remove(infrastructureId);
 
-            if (nsxFacadeToRemove.NsxConnectionSettings.Type == NsxType.VMwareNsxT)
+            if (nsxFacadeToRemove.NsxConnectionSettings.Type == NsxType.NsxT)
             {
                 _nsxTRepository.DeleteConnectionInfo(infrastructureId);
             }
@@ -201,7 +201,7 @@ namespace Daldario.Viis.Infrastructures.Core
 
         private void ThrowIfInfrastructureNotSupported(InfrastructureType infrastructureType, NsxType nsxType)
         {
-            if (!_supportedInfrastructureTypes.Contains(infrastructureType) || nsxType != NsxType.VMwareNsxT)
+            if (!_supportedInfrastructureTypes.Contains(infrastructureType) || nsxType != NsxType.NsxT)
             {
                 throw new NsxInfrastructureNotSupportedException(infrastructureType, nsxType);
             }
