@@ -85,8 +85,10 @@ namespace Persistence.NHibernateDatabase.TreeStorage
 
             using (var handle = _getSessionHandleFunc())
             {
-                // Deletes every child of this node with the given name; item rows owned by these
-                // nodes are not deleted here.
+                // Deletes the node's item rows, then every child of this node with the given name.
+                handle.Session.CreateQuery(@"DELETE TreeStorageItemData item WHERE item.Node = :node")
+                    .SetParameter("node", ((WriteableTreeStorageNode)subnode)._data)
+                    .ExecuteUpdate();
                 handle.Session.CreateQuery(@"DELETE TreeStorageNodeData root WHERE root.Name = :name AND root.ParentId = :parentId")
                     .SetParameter("name", name)
                     .SetParameter("parentId", _data.Id)

@@ -1,0 +1,145 @@
+using Daldario.Viis.Infrastructures.Core;
+using Daldario.Viis.Infrastructures.Model;
+using Daldario.Viis.Infrastructures.Model.Exceptions;
+using Daldario.Viis.Infrastructures.Model.Nsx;
+using Daldario.Viis.Infrastructures.Model.OpenStack;
+using Daldario.Viis.Infrastructures.Model.Threat;
+using Daldario.Viis.Infrastructures.NsxT;
+using Daldario.Viis.Infrastructures.NsxT.Exceptions;
+using Daldario.VIIS.Logging;
+using Daldario.VIIS.Modularity;
+using HostStandIns;
+using IntegrationServer.Tests.Persistence;
+using Microsoft.AspNetCore.Builder;
+using TreeStorage.Interfaces;
+using Xunit;
+
+namespace IntegrationServer.Tests.Infrastructures;
+
+/// <summary>
+/// NSX-T settings and threats through 033's NsxManager and 036's facade, repository and client,
+/// against the NSX-T stand-in and a tree storage over the test database.
+/// </summary>
+public sealed class NsxTests : IDisposable
+{
+    private const string BiosUuid = "4210a1b2-c3d4-e5f6-0718-293a4b5c6d7e";
+    private static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
+    private readonly WebApplication _nsx = StandInHost.Start("nsxt", 0, "--nsxt:user=nsx-admin", "--nsxt:password=Nsx-pass1",
+        $"--nsxt:vms=9a0e2c61-1111-2222-3333-444455556666,{BiosUuid}");
+    private readonly TestDatabase _database = new();
+    private readonly ITreeStorage _storage;
+
+    public NsxTests() => _storage = new global::Persistence.NHibernateDatabase.TreeStorage.TreeStorage(_database.SessionFactory);
+
+    public void Dispose()
+    {
+        _database.Dispose();
+        _nsx.DisposeAsync().AsTask().Wait();
+    }
+
+    /// <summary>
+    /// The program's IEncryptionService (071 DistributedEncryptor) cannot be built: its key material is
+    /// withheld (DESIGN.md), so the storages get this reversible one.
+    /// </summary>
+    private sealed class TestEncryptionService : IEncryptionService
+    {
+        public string Encrypt(string data) => "enc:" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(data));
+
+        public string Decrypt(string data) => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(data["enc:".Length..]));
+    }
+
+    private NsxConnectionSettings Settings(string password = "Nsx-pass1") =>
+        new() { Type = NsxType.NsxT, Address = StandInHost.Address(_nsx), Username = "nsx-admin", Password = password };
+
+    private InfrastructureAdapter SaveInfrastructure(InfrastructureType type)
+    {
+        var info = new CreateInfrastructureInfo
+        {
+            Id = InfrastructureId.NewId(), Type = type, Address = ServiceAddress.Create("vcenter.example.com"),
+            AdminAccount = new InfrastructureAccount { Name = "admin", Password = "Adm1n" }
+        };
+        new InfrastructuresStorage(_storage, new TestEncryptionService(), Logger).SaveInfrastructure(info);
+        // NsxManager reads only the adapter's id and type; the two hypervisor connections stay unset.
+        return new InfrastructureAdapter(info, null, null);
+    }
+
+    private static void WaitFor(Func<bool> condition)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(20);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, "timed out");
+            Thread.Sleep(50);
+        }
+    }
+
+    private List<string> Tags()
+    {
+        using var client = new NsxTClient(Logger);
+        client.Connect(Settings().Address, "nsx-admin", "Nsx-pass1").Wait();
+        return client.GetVirtualMachines().Result.Single(vm => vm.BiosUuid == BiosUuid).Tags.Select(tag => tag.Scope + "|" + tag.TagName).ToList();
+    }
+
+    [Fact]
+    public async Task TestConnectionPassesWithTheRightPasswordOnly()
+    {
+        using var client = new NsxTClient(Logger);
+        await client.TestConnection(Settings().Address, "nsx-admin", "Nsx-pass1");
+        await Assert.ThrowsAsync<NsxTRestUnauthorizedException>(() => client.TestConnection(Settings().Address, "nsx-admin", "wrong"));
+    }
+
+    [Fact]
+    public void InfrastructuresAreStoredEncryptedReadBackAndDeleted()
+    {
+        var storage = new InfrastructuresStorage(_storage, new TestEncryptionService(), Logger);
+        var info = new CreateInfrastructureInfo
+        {
+            Id = InfrastructureId.NewId(), Type = InfrastructureType.OpenStack, Address = ServiceAddress.Create("keystone.example.com:5000"),
+            SpecificSettings = new OpenStackSpecificSettings { Protocol = "https", RegionId = "RegionOne" },
+            AdminAccount = new InfrastructureAccount { Domain = "Default", Name = "admin", Password = "Adm1n" },
+            ReadonlyAccount = new InfrastructureAccount { Domain = "Default", Name = "reader", Password = "R3ader" }
+        };
+        storage.SaveInfrastructure(info);
+
+        var node = _storage.GetSubStorage("Virtualization").GetSubStorage(info.Id.ToString()).Root;
+        Assert.Equal("OpenStack", node.Values["type"]);
+        Assert.NotEqual("Adm1n", node.Values["password"]);
+        var stored = Assert.Single(storage.GetInfrastructures());
+        Assert.Equal(("admin", "Adm1n", "reader", "R3ader", "keystone.example.com:5000"),
+            (stored.AdminAccount.Name, stored.AdminAccount.Password, stored.ReadonlyAccount.Name, stored.ReadonlyAccount.Password, stored.Address.ToString()));
+        Assert.Equal("RegionOne", ((OpenStackSpecificSettings)stored.SpecificSettings).RegionId);
+
+        storage.DeleteInfrastructure(info.Id);
+        Assert.False(storage.InfrastructureExists(info.Id));
+        Assert.Throws<InfrastructureNotFoundException>(() => storage.GetInfrastructure(info.Id));
+    }
+
+    [Fact]
+    public void SettingsAreSetRestoredAndDeletedAndThreatsTagTheMachine()
+    {
+        var infrastructure = SaveInfrastructure(InfrastructureType.VmWare);
+        var repository = new NsxTRepository(_storage, new TestEncryptionService(), Logger);
+        var manager = new NsxManager(repository, new IdMappingsCache(), Logger);
+        manager.RegisterNsxForInfrastructure(infrastructure, Settings());
+
+        // Stored with encrypted credentials; a new manager restores the connection from storage.
+        Assert.NotEqual("Nsx-pass1", _storage.GetSubStorage("Virtualization").GetSubStorage(infrastructure.Id.ToString()).GetSubStorage("NsxT").Root.Values["password"]);
+        manager.Stop();
+        manager = new NsxManager(repository, new IdMappingsCache(), Logger);
+        manager.Initialize(new[] { infrastructure });
+        Assert.Equal(Settings().Address, manager.GetNsxConnectionForInfrastructure(infrastructure.Id).NsxConnectionSettings.Address);
+
+        var security = manager.GetSecurityServiceForInfrastructure(infrastructure.Id);
+        WaitFor(() => Record.Exception(() => security.RegisterThreat(BiosUuid, new Threat { Type = ThreatType.File, Timestamp = DateTime.UtcNow })) == null);
+        WaitFor(() => Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
+        security.UnregisterThreat(BiosUuid, ThreatType.File);
+        WaitFor(() => Tags().Count == 0);
+
+        manager.RemoveNsxConnection(infrastructure.Id);
+        Assert.False(repository.TryGetConnectionInfo(infrastructure.Id, out _));
+        Assert.Throws<NsxConnectionNotFoundException>(() => manager.GetNsxConnectionForInfrastructure(infrastructure.Id));
+        Assert.Throws<NsxInfrastructureNotSupportedException>(() =>
+            manager.RegisterNsxForInfrastructure(SaveInfrastructure(InfrastructureType.Libvirt), Settings()));
+        manager.Stop();
+    }
+}
