@@ -353,12 +353,12 @@ namespace Persistence.NHibernateDatabase.Tasks
         /// </returns>
         private static TaskAccessMode Convert(TaskAccessModeDto value)
         {
-            // Only Nobody and Specified are mapped; a new mode has to be added to both converters,
-            // or this throws.
+            // Only NoRestrictions and AllowSpecifiedToControl are mapped; a new mode has to be added
+            // to both converters, or this throws.
             return value switch
             {
-                TaskAccessModeDto.Nobody => TaskAccessMode.Nobody,
-                TaskAccessModeDto.Specified => TaskAccessMode.Specified,
+                TaskAccessModeDto.NoRestrictions => TaskAccessMode.NoRestrictions,
+                TaskAccessModeDto.AllowSpecifiedToControl => TaskAccessMode.AllowSpecifiedToControl,
                 _ => throw new ArgumentOutOfRangeException(nameof(value), value, null)
             };
         }
@@ -374,8 +374,8 @@ namespace Persistence.NHibernateDatabase.Tasks
         {
             return value switch
             {
-                TaskAccessMode.Nobody => TaskAccessModeDto.Nobody,
-                TaskAccessMode.Specified => TaskAccessModeDto.Specified,
+                TaskAccessMode.NoRestrictions => TaskAccessModeDto.NoRestrictions,
+                TaskAccessMode.AllowSpecifiedToControl => TaskAccessModeDto.AllowSpecifiedToControl,
                 _ => throw new ArgumentOutOfRangeException(nameof(value), value, null)
             };
         }

@@ -85,10 +85,8 @@ namespace Persistence.NHibernateDatabase.TreeStorage
 
             using (var handle = _getSessionHandleFunc())
             {
-                // Deletes the node's item rows, then every child of this node with the given name.
-                handle.Session.CreateQuery(@"DELETE TreeStorageItemData item WHERE item.Node = :node")
-                    .SetParameter("node", ((WriteableTreeStorageNode)subnode)._data)
-                    .ExecuteUpdate();
+                // Deletes every child of this node with the given name; the database deletes the
+                // item rows owned by these nodes with them (on-delete cascade in the mapping).
                 handle.Session.CreateQuery(@"DELETE TreeStorageNodeData root WHERE root.Name = :name AND root.ParentId = :parentId")
                     .SetParameter("name", name)
                     .SetParameter("parentId", _data.Id)
