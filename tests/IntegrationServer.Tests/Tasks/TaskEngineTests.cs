@@ -7,6 +7,7 @@ using Daldario.Viis.Tasks.Interfaces.Persistence;
 using Daldario.VIIS.Logging;
 using ErrorResponse;
 using Microsoft.Extensions.DependencyInjection;
+using Persistence.NHibernateDatabase.Tasks;
 using Xunit;
 
 namespace IntegrationServer.Tests.Tasks;
@@ -98,7 +99,8 @@ public class TestBlueprints : ITaskBlueprintProvider
 public class TaskEngineTests
 {
     /// <summary>Joins the engine as 079's ServiceExtensions (AddTaskBlueprint, AddTasks) and Startup do.</summary>
-    private static ITaskManager StartEngine(uint maxRunning = 15, uint maxQueued = 1000, ITasksDataProvider storage = null)
+    internal static ITaskManager StartEngine(uint maxRunning = 15, uint maxQueued = 1000, ITasksDataProvider storage = null,
+        NHibernate.ISessionFactory database = null)
     {
         var services = new ServiceCollection();
         services.AddSingleton(ComponentLogger.CreateEmptyLogger());
@@ -109,8 +111,9 @@ public class TaskEngineTests
         services.AddSingleton<ITaskBlueprintProvider, TestBlueprints>();
         services.AddTransient<JobBlueprint>().AddTransient<StagedBlueprint>().AddTransient<ParentBlueprint>();
         services.AddTransient<StageA>().AddTransient<StageB>();
-        // 079 registers 074's TasksDataProvider, not in the build yet; 043's StubTaskStorage stands in for it.
-        services.AddSingleton(storage ?? new StubTaskStorage());
+        // 079 registers 074's TasksDataProvider over the main database; without one, 043's StubTaskStorage keeps nothing.
+        if (database != null) services.AddSingleton(database).AddSingleton<ITasksDataProvider, TasksDataProvider>();
+        else services.AddSingleton(storage ?? new StubTaskStorage());
         services.AddSingleton(s => new TaskManager(s.GetRequiredService<ITaskBlueprintContainer>(),
             s.GetRequiredService<ServiceProviderBlueprintInstantiator>(), s.GetRequiredService<ITasksDataProvider>(),
             s.GetRequiredService<IComponentLogger>(), maxRunning, maxQueued, true, TimeSpan.FromHours(1), TimeSpan.FromHours(1)));
@@ -229,8 +232,8 @@ public class TaskEngineTests
     }
 
     /// <summary>
-    /// The program's ITasksDataProvider is 074's TasksDataProvider, not in the build yet, and StubTaskStorage keeps
-    /// nothing; this small stand-in of the 043 interface hands over stored tasks and leaves updates to the stub.
+    /// 074's TasksDataProvider keeps no task parameters (TasksPersistenceTests goes through it), and StubTaskStorage
+    /// keeps nothing; this small stand-in of the 043 interface hands over stored tasks with their parameters.
     /// </summary>
     private class StoredTasks(params PersistentTaskInfo[] tasks) : StubTaskStorage, ITasksDataProvider
     {
