@@ -1,0 +1,95 @@
+using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.Exceptions;
+using Daldario.Viis.Hypervisors.Core.Extensions;
+using Daldario.Viis.Hypervisors.Core.Ssh;
+using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
+using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
+using Daldario.Viis.Hypervisors.VmWare;
+using Daldario.Viis.Hypervisors.VmWare.Settings;
+using Daldario.Viis.Infrastructures.Model;
+using IntegrationServer.Tests.Persistence;
+using Xunit;
+
+namespace IntegrationServer.Tests.Hypervisors.VmWare;
+
+/// <summary>
+/// A VCenterSession as 060's Infrastructure.CreateHypervisor makes it, against the vCenter stand-in.
+/// </summary>
+public sealed class VCenterSessionTests : IDisposable
+{
+    private readonly StandInConnection _vCenter = new("vcenter", "--vcenter:user=administrator@vsphere.local", "--vcenter:password=Vc-pass1");
+
+    public void Dispose() => _vCenter.Dispose();
+
+    internal static VCenterSession Session(StandInConnection vCenter, string user, string password) => new(
+        new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"127.0.0.1:{vCenter.Address.Port}"), HypervisorType.VmWare,
+            new CredentialSettings(null, user, password)),
+        new SshClientFactory(), TestDatabase.Settings(), StandInConnection.Logger);
+
+    private VCenterSession Session(string password = "Vc-pass1") => Session(_vCenter, "administrator@vsphere.local", password);
+
+    [Fact]
+    public void ConnectsAndReadsTheInventory()
+    {
+        using var session = Session();
+        session.Connect();
+
+        var host = (Host)Assert.Single(session.ManagedHosts);
+        Assert.Equal("127.0.0.1", host.Name);
+        Assert.Equal(HypervisorState.Online, host.HypervisorState);
+        Assert.Equal(new[] { "datastore1" }, host.Disks.Select(disk => disk.Name));
+        Assert.Equal(new[] { "VM Network" }, host.Networks.Select(network => network.Name));
+        Assert.Equal(24L << 30, host.AvailablePhysicalMemory);
+        var machines = host.Machines.ToDictionary(machine => machine.Name);
+        Assert.Equal(VirtualMachineState.On, machines["web server"].State);
+        Assert.False(machines["web server"].IsSvm);
+        Assert.True(machines["svm-1"].IsSvm);
+    }
+
+    [Fact]
+    public void DeploysAnSvmChangesItsStateAndDeletesIt()
+    {
+        using var session = Session();
+        session.Connect();
+        var host = (Host)session.ManagedHosts.Single();
+        var folder = Directory.CreateTempSubdirectory("viis-ova-").FullName;
+        var settings = SvmDeployment.Settings("svm-2", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
+            .RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thick));
+
+        SvmDeployment.Run(host.CreateDeploymentToken(), settings);
+
+        var svm = (VirtualMachine)host.Machines.Single(machine => machine.Name == "svm-2");
+        Assert.Equal(SvmDeployment.SvmVersion, svm.SvmVersion.Value);
+        Assert.Equal(VirtualMachineState.On, svm.State);
+        Assert.Equal(2048, svm.ConfigInfo.hardware.memoryMB);
+        Assert.Equal(new[] { "VM Network" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
+        Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
+
+        Assert.True(svm.ChangeState(VirtualMachineRequest.ShutDown).WaitCompletion().IsSucceeded());
+        Assert.Equal(VirtualMachineState.Off, svm.State);
+        Assert.True(host.DeleteVirtualMachine(svm).WaitCompletion().IsSucceeded());
+        Assert.DoesNotContain(host.Machines, machine => machine.Name == "svm-2");
+        Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public void RefusesAWrongPasswordAnUntrustedCertificateAndADuplicateName()
+    {
+        using var refused = Session("wrong");
+        Assert.Equal(ProblemCodes.InvalidCredentials, Assert.Throws<DiagnosticsException>(refused.Connect).Problem);
+        Assert.False(refused.IsConnected);
+        using var untrusted = new VCenterSession(new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"localhost:{_vCenter.Address.Port}"),
+            HypervisorType.VmWare, new CredentialSettings(null, "administrator@vsphere.local", "Vc-pass1")), new SshClientFactory(), TestDatabase.Settings(), StandInConnection.Logger);
+        Assert.Equal(ProblemCodes.NotSafeConnection, Assert.Throws<DiagnosticsException>(untrusted.Connect).Problem);
+
+        using var session = Session();
+        session.Connect();
+        var host = (Host)session.ManagedHosts.Single();
+        var folder = Directory.CreateTempSubdirectory("viis-ova-").FullName;
+        var settings = SvmDeployment.Settings("svm-1", host.Networks.Single(), host.Disks.Single(), Ova.Create(folder))
+            .RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thick));
+        var job = host.CreateDeploymentToken().DeploymentSteps.First().Run(settings).WaitCompletion();
+        Assert.Equal(ProblemCodes.DuplicateNameOfVirtualMachineInVirtualInfrastructure, ((DiagnosticsException)job.Exception).Problem);
+        Directory.Delete(folder, true);
+    }
+}
