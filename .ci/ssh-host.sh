@@ -6,9 +6,10 @@
 #                           $VIIS_SSH_HOST_DIR/env); the same sshd stands in for deployed SVMs on port
 #                           22, which the code uses for them, with their klconfig account (no password)
 #   .ci/ssh-host.sh stop    stops that sshd
+# VIIS_SSH_HOST_DIR and VIIS_SSH_HOST_USER (the account, viistest) let several hosts run on one machine.
 set -euo pipefail
 dir=${VIIS_SSH_HOST_DIR:-/tmp/viis-ssh-host}
-user=viistest
+user=${VIIS_SSH_HOST_USER:-viistest}
 svm_user=klconfig
 stubs="$(cd "$(dirname "$0")/.." && pwd)/stubs/ssh-host"
 
@@ -33,10 +34,9 @@ start() {
   id "$svm_user" >/dev/null 2>&1 || useradd -m -s /bin/sh "$svm_user"
   passwd -d "$svm_user" >/dev/null
   path="$dir/bin:/usr/local/sbin:/usr/local/bin:/usr/sbin:/usr/bin:/sbin:/bin"
-  printf '%s\n' "$user ALL=(ALL) ALL" "Defaults:$user secure_path=\"$path\", lecture=never" > /etc/sudoers.d/viistest
-  chmod 440 /etc/sudoers.d/viistest
-  echo "$svm_user ALL=(root) NOPASSWD: $dir/bin/svm-password" > /etc/sudoers.d/viis-svm
-  chmod 440 /etc/sudoers.d/viis-svm
+  printf '%s\n' "$user ALL=(ALL) ALL" "Defaults:$user secure_path=\"$path\", lecture=never" > "/etc/sudoers.d/$user"
+  echo "$svm_user ALL=(root) NOPASSWD: $dir/bin/svm-password" > "/etc/sudoers.d/$user-svm"
+  chmod 440 "/etc/sudoers.d/$user" "/etc/sudoers.d/$user-svm"
   [ -f "$dir/host_key" ] || ssh-keygen -q -t ed25519 -N '' -f "$dir/host_key"
   port=
   for _ in $(seq 100); do
