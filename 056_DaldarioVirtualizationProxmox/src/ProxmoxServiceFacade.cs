@@ -145,11 +145,11 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
         var rootObject = new InventoryObject
         {
             Id = "proxmox_root",
-            Type = InventoryObjectType.VirtualizationServer,
+            Type = InventoryObjectType.Root,
             Properties =
             {
-                [PropertyKey.Hostname] = _address.Host.ToString(),
-                [PropertyKey.ProductVersion] = osVersion
+                [PropertyKey.Address] = _address.Host.ToString(),
+                [PropertyKey.InfrastructureVersion] = osVersion
             }
         };
 
@@ -187,11 +187,11 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
                 ParentId = rootObject.Id,
                 Properties =
                 {
-                    [PropertyKey.Hostname] = networkInterfaces.First(iface => iface.Address != null).Address,
-                    [PropertyKey.CpuSockets] = Utils.GetPositiveValueOrDefault(cores, 1, 1).ToString(),
-                    [PropertyKey.CpuCoresPerSocket] = Utils.GetPositiveValueOrDefault(sockets, 1, 1).ToString(),
-                    [PropertyKey.OSVersion] = _osVersion,
-                    [PropertyKey.ProductVersion] = nodeStatus.PveVersion,
+                    [PropertyKey.Address] = networkInterfaces.First(iface => iface.Address != null).Address,
+                    [PropertyKey.NumberOfProcessors] = Utils.GetPositiveValueOrDefault(sockets, 1, 1).ToString(),
+                    [PropertyKey.NumberOfCores] = Utils.GetPositiveValueOrDefault(cores, 1, 1).ToString(),
+                    [PropertyKey.OsVersion] = _osVersion,
+                    [PropertyKey.InfrastructureVersion] = nodeStatus.PveVersion,
                 }
             };
 
@@ -223,8 +223,8 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
                 ParentId = hostId,
                 Properties =
                 {
-                    [PropertyKey.DisplayName] = vm.Name,
-                    [PropertyKey.InstanceUuid] = biosUuid
+                    [PropertyKey.Name] = vm.Name,
+                    [PropertyKey.Uuid] = biosUuid
                 }
             };
 
@@ -244,7 +244,7 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
             if (version < MinimumVersion)
             {
                 Warn($"The version must be '{MinimumVersion}' or higher.");
-                throw new VirtualizationServiceFacadeException(ConnectionError.Unknown);
+                throw new VirtualizationServiceFacadeException(ConnectionError.ServerError);
             }
         }
     }
@@ -304,19 +304,19 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
         }
         catch (ProxmoxAuthenticationException proxmoxAuthNotEx)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, proxmoxAuthNotEx);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, proxmoxAuthNotEx);
         }
         catch (ProxmoxNoPermissionsException proxmoxNotEx)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, proxmoxNotEx);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, proxmoxNotEx);
         }
         catch (HttpRequestException rqEx) when (rqEx.InnerException is AuthenticationException)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.CertificateValidationFailure, rqEx);
+            throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCertificate, rqEx);
         }
         catch (HttpRequestException rqEx) when (rqEx.InnerException is SocketException)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.ConnectionFailure, rqEx);
+            throw new VirtualizationServiceFacadeException(ConnectionError.NetworkError, rqEx);
         }
         catch (VirtualizationServiceFacadeException)
         {
@@ -325,7 +325,7 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
         }
         catch (Exception ex)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.Unknown, ex);
+            throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, ex);
         }
     }
 

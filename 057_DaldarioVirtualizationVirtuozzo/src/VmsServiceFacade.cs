@@ -4,6 +4,7 @@ using Daldario.Viis.Infrastructures.Model;
 using Daldario.VIIS.Logging;
 using Daldario.Virtualization.Common;
 using Daldario.Virtualization.Interfaces;
+using Daldario.Virtualization.Models;
 using Daldario.Virtualization.Models.Inventory;
 using Daldario.Virtualization.Virtuozzo.Extensions;
 using Daldario.Virtualization.Virtuozzo.Models;
@@ -137,8 +138,8 @@ public class VmsServiceFacade : IVirtualizationServiceFacade
             Type = InventoryObjectType.Root,
             Properties =
             {
-                { PropertyKey.IpAddress, _address!.Host.ToString() },
-                { PropertyKey.Version, version },
+                { PropertyKey.Address, _address!.Host.ToString() },
+                { PropertyKey.InfrastructureVersion, version },
             },
         };
 
@@ -191,12 +192,12 @@ public class VmsServiceFacade : IVirtualizationServiceFacade
                     : ClusterIdToInventoryObjectId(currentItem.ClusterId),
             };
 
-            result.Properties.Add(PropertyKey.IpAddress, currentItem.IpAddress);
+            result.Properties.Add(PropertyKey.Address, currentItem.IpAddress);
             // Missing or non-positive core and socket counts fall back to 1.
-            result.Properties.Add(PropertyKey.CpuCores, Utils.GetPositiveValueOrDefault(currentItem.HwInfo?.Cpu?.Cores, 1).ToString());
-            result.Properties.Add(PropertyKey.Sockets, Utils.GetPositiveValueOrDefault(currentItem.HwInfo?.Cpu?.Sockets, 1).ToString());
+            result.Properties.Add(PropertyKey.NumberOfCores, Utils.GetPositiveValueOrDefault(currentItem.HwInfo?.Cpu?.Cores, 1).ToString());
+            result.Properties.Add(PropertyKey.NumberOfProcessors, Utils.GetPositiveValueOrDefault(currentItem.HwInfo?.Cpu?.Sockets, 1).ToString());
             result.Properties.Add(PropertyKey.OsVersion, _osVersion);
-            result.Properties.Add(PropertyKey.Version, currentItem.VirtProduct);
+            result.Properties.Add(PropertyKey.InfrastructureVersion, currentItem.VirtProduct);
 
             yield return result;
         }
@@ -240,7 +241,7 @@ public class VmsServiceFacade : IVirtualizationServiceFacade
             Warn("Invalid credentials");
 
             throw new VirtualizationServiceFacadeException(
-                ConnectionError.WrongCredentials,
+                ConnectionError.AccessDenied,
                 exception);
         }
         catch (VmsException exception) when (exception.Code == "UserDontHavePermissions")
@@ -248,25 +249,25 @@ public class VmsServiceFacade : IVirtualizationServiceFacade
             Warn("Insufficient permissions");
 
             throw new VirtualizationServiceFacadeException(
-                ConnectionError.WrongCredentials,
+                ConnectionError.AccessDenied,
                 exception);
         }
         catch (HttpRequestException exception) when (exception.InnerException is AuthenticationException)
         {
             throw new VirtualizationServiceFacadeException(
-                ConnectionError.WrongCertificate,
+                ConnectionError.InvalidCertificate,
                 exception);
         }
         catch (HttpRequestException exception) when (exception.InnerException is System.Net.Sockets.SocketException)
         {
             throw new VirtualizationServiceFacadeException(
-                ConnectionError.ConnectionRefused,
+                ConnectionError.NetworkError,
                 exception);
         }
         catch (Exception exception)
         {
             throw new VirtualizationServiceFacadeException(
-                ConnectionError.UnknownError,
+                ConnectionError.ServerError,
                 exception);
         }
     }
@@ -307,7 +308,7 @@ public class VmsServiceFacade : IVirtualizationServiceFacade
     {
         return infrastructureType switch
         {
-            InfrastructureType.Skala => "Skala-R",
+            InfrastructureType.Rosplatforma => "Skala-R",
             InfrastructureType.BasisVControl => "BasisVControl",
             _ => throw new ArgumentOutOfRangeException(
                 nameof(infrastructureType),
