@@ -76,6 +76,14 @@ public sealed class HttpProxmoxClient : IProxmoxClient
         return PerformHttpRequest<T>(HttpMethod.Get, path, null);
     }
 
+    /// <summary>
+    /// Any method, with the parameters in the path's query string.
+    /// </summary>
+    public T Send<T>(HttpMethod method, string path)
+    {
+        return PerformHttpRequest<T>(method, path, null);
+    }
+
     public void Dispose()
     {
         _httpClient.Dispose();

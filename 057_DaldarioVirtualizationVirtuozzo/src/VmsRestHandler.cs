@@ -111,6 +111,11 @@ public class VmsRestHandler : IDisposable
         return SendAsFormUrlEncodedAsync<T>(HttpMethod.Post, requestUri, parameters, authorizeIfNeeded);
     }
 
+    public Task<T> DeleteAsync<T>(string requestUri)
+    {
+        return SendAsQueryStringEncodedAsync<T>(HttpMethod.Delete, requestUri);
+    }
+
     public void Dispose()
     {
         _httpClient.Dispose();

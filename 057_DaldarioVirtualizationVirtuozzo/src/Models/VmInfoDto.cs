@@ -25,4 +25,21 @@ public class VmInfoDto
     [JsonPropertyName("name")]
     public string Name { get; set; } = null!;
 
+    /// <summary>
+    /// An SVM is recognised by its description.
+    /// </summary>
+    [JsonPropertyName("description")]
+    public string Description { get; set; } = null!;
+
+    /// <summary>
+    /// RUNNING, STARTING, PAUSED, SUSPENDED, STOPPED or STOPPING.
+    /// </summary>
+    [JsonPropertyName("status")]
+    public string Status { get; set; } = null!;
+
+    /// <summary>
+    /// INSTALLED or OUTDATED while the guest tools run.
+    /// </summary>
+    [JsonPropertyName("guest_tools_state")]
+    public string GuestToolsState { get; set; } = null!;
 }
