@@ -30,7 +30,7 @@ namespace Daldario.Viis.Hypervisors.Proxmox
             // Adapters are added one after another; a failure stops the rest, and those already
             // added stay attached.
             return TaskJob.StartNew(
-                taskTitle: "Add networks to Proxmox virtual machine",
+                name: "Add networks to Proxmox virtual machine",
                 (progressToken, cancellationToken) => networkAdapters.ForEach(networkAdapter => _virtualMachine.AddNetwork(networkAdapter)));
         }
 
@@ -39,7 +39,7 @@ namespace Daldario.Viis.Hypervisors.Proxmox
         {
             // All adapters are removed in one API call.
             return TaskJob.StartNew(
-                taskTitle: "Remove networks of Proxmox virtual machine",
+                name: "Remove networks of Proxmox virtual machine",
                 (progressToken, cancellationToken) => _virtualMachine.ClearNetworkAdapters());
         }
     }

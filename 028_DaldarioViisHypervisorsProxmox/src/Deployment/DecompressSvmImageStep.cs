@@ -72,7 +72,7 @@ namespace Daldario.Viis.Hypervisors.Proxmox.Deployment
                             imageLvmPath,
                             _getDeploymentSession.Invoke(),
                             _logger
-                        ).Run<DecompressGzScript>(useSudo: true)
+                        ).Run<DecompressGzScript>(isLvmStorage: true)
                         .SendProgressTo(progressToken)
                         .HandleCancellationRequestFrom(cancellationToken)
                         .WaitCompletion()

@@ -7,6 +7,7 @@ using Daldario.Viis.Hypervisors.Core.ExceptionHandling;
 using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Hypervisors.Core.Interfaces;
 using Daldario.Viis.Hypervisors.Core.Jobs;
+using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.Deployment.DeploymentSteps;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;

@@ -3,7 +3,6 @@ using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Jobs;
 using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
-using Daldario.Viis.Hypervisors.Kvm.Common.Deployment.Rollback;
 using Daldario.Viis.Hypervisors.Proxmox;
 using Daldario.Viis.Hypervisors.Proxmox.ProxmoxApi.Interfaces;
 
