@@ -5,7 +5,9 @@
 // delete), kept in memory. Every write answers with a task id (UPID) whose status is then read.
 // Settings: proxmox:user (with realm, e.g. root@pam), proxmox:password, proxmox:node (name, "pve"),
 // proxmox:address (the node's address, "127.0.0.1"), proxmox:guestIp (the address a running
-// machine's guest agent reports, "192.0.2.10").
+// machine's guest agent reports, "192.0.2.10"), proxmox:volumes (a directory of the node where the
+// disks of LVM storages are made as files, writable by all, like the SSH test host's lvcreate does;
+// if set).
 using System.Text.Json.Nodes;
 using System.Web;
 
@@ -29,6 +31,7 @@ public class ProxmoxStandIn : IStandIn
     private readonly Dictionary<string, string> _tasks = new();
     private readonly Dictionary<string, long> _storages = new() { ["local-lvm"] = 100L << 30, ["local"] = 50L << 30 };
     private string _user = "", _password = "", _node = "pve", _address = "127.0.0.1", _guestIp = "192.0.2.10";
+    private string? _volumes;
 
     public string Name => "proxmox";
 
@@ -39,6 +42,7 @@ public class ProxmoxStandIn : IStandIn
         _node = app.Configuration["proxmox:node"] ?? _node;
         _address = app.Configuration["proxmox:address"] ?? _address;
         _guestIp = app.Configuration["proxmox:guestIp"] ?? _guestIp;
+        _volumes = app.Configuration["proxmox:volumes"];
         app.MapPost("/api2/json/access/ticket", async (HttpContext context) =>
         {
             var form = await context.Request.ReadFormAsync();
@@ -134,6 +138,10 @@ public class ProxmoxStandIn : IStandIn
                 }
 
                 _machines.Remove(vmId);
+                if (_volumes != null)
+                {
+                    File.Delete(Path.Combine(_volumes, $"vm-{vmId}-disk-0"));
+                }
             }),
             _ => throw new KeyNotFoundException()
         };
@@ -162,6 +170,14 @@ public class ProxmoxStandIn : IStandIn
         {
             _storages[storageAndSize[0]] -= sizeGb << 30;
             config["virtio0"] = string.Join(",", new[] { $"{storageAndSize[0]}:vm-{id}-disk-0", $"size={sizeGb}G" }.Concat(disk.Skip(1)));
+            if (_volumes != null && storageAndSize[0] != "local")
+            {
+                using var volume = new FileStream(Path.Combine(_volumes, $"vm-{id}-disk-0"), new FileStreamOptions
+                {
+                    Mode = FileMode.CreateNew, Access = FileAccess.Write, UnixCreateMode = (UnixFileMode)0b110_110_110
+                });
+                volume.SetLength(sizeGb << 30);
+            }
         }
 
         _machines[id] = new Machine { Id = id, Config = config };

@@ -2,10 +2,11 @@
 // clients call: POST auth (session cookie), /api/version, paged lists (page, limit) of nodes,
 // clusters, machines, devices and virtual networks, one node (with its storage cluster), machine
 // create/state/delete/status refresh, hard disks and network adapters, boot order, command
-// execution in the guest (klconfig commands answer "KLCONFIG OK"), the node's temporary root SSH
-// keys, and the tasks that the changing calls answer with, all kept in memory. A state change stays
-// RUNNING until its task is read. Settings: vms:user, vms:password, vms:address (the node's
-// address, "127.0.0.1"), vms:guestIp (the address a running machine's adapters report,
+// execution in the guest (klconfig commands answer "KLCONFIG OK"; "klconfig network IFACE ADDRESS"
+// gives the guest that address), the node's temporary root SSH keys, and the tasks that the
+// changing calls answer with, all kept in memory. A state change stays RUNNING until its task is
+// read. Settings: vms:user, vms:password, vms:address (the node's address, "127.0.0.1"),
+// vms:guestIp (the address a running machine's adapters report until klconfig sets one,
 // "192.0.2.20"), vms:authorizedKeys (a file where the node's root SSH keys are written, if set).
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -25,6 +26,7 @@ public class VmsStandIn : IStandIn
         public required string Name { get; init; }
         public required string Description { get; init; }
         public string Status { get; set; } = "STOPPED";
+        public required string GuestIp { get; set; }
         public List<Device> Devices { get; } = new();
         public JsonNode? BootOrder { get; set; }
     }
@@ -146,7 +148,7 @@ public class VmsStandIn : IStandIn
                     ["device_index"] = device.Index,
                     ["mac_address"] = device.Mac,
                     ["virtual_network_id"] = device.NetworkId,
-                    ["guest_ip_address"] = GuestToolsRunning(vm) ? new JsonArray($"{_guestIp}/24") : null
+                    ["guest_ip_address"] = GuestToolsRunning(vm) ? new JsonArray($"{vm.GuestIp}/24") : null
                 }).ToArray(), query),
             ("POST", ["0", "vm", _, "device"]) => AddDevice(vm!, parameter),
             ("DELETE", ["0", "vm", _, "device", var device]) =>
@@ -167,7 +169,7 @@ public class VmsStandIn : IStandIn
             throw new VmsError(409, "VmAlreadyExists", $"A VM named '{name}' exists");
         }
 
-        var vm = new Machine { Id = ++_lastId, Uuid = Guid.NewGuid(), Name = name, Description = Required(parameter("description")) };
+        var vm = new Machine { Id = ++_lastId, Uuid = Guid.NewGuid(), Name = name, Description = Required(parameter("description")), GuestIp = _guestIp };
         _machines[vm.Id] = vm;
         var result = RunTask(() => { });
         result["vm_info"] = VmInfo(vm);
@@ -210,14 +212,21 @@ public class VmsStandIn : IStandIn
     }
 
     /// <summary>
-    /// Runs through the guest tools: a klconfig command answers as klconfig does.
+    /// Runs through the guest tools: a klconfig command answers as klconfig does, and "klconfig
+    /// network IFACE ADDRESS ..." gives the guest that address.
     /// </summary>
     private JsonObject Execute(Machine vm, string command)
     {
-        var result = RunTask(() => { },
-            !GuestToolsRunning(vm) ? "The guest tools are not running" :
-            command.Contains("klconfig ") ? null : $"Command failed: {command}");
-        _tasks[(string)result["task_info"]!["task_id"]!].Output = command.Contains("klconfig ") ? "KLCONFIG OK" : null;
+        var klconfig = command.Split(' ', '"').SkipWhile(word => word != "klconfig").Skip(1).ToArray();
+        var result = RunTask(() =>
+            {
+                if (klconfig is ["network", _, var address, ..])
+                {
+                    vm.GuestIp = address;
+                }
+            },
+            !GuestToolsRunning(vm) ? "The guest tools are not running" : klconfig.Length > 0 ? null : $"Command failed: {command}");
+        _tasks[(string)result["task_info"]!["task_id"]!].Output = klconfig.Length > 0 ? "KLCONFIG OK" : null;
         return result;
     }
 
