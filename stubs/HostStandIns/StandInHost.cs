@@ -1,6 +1,7 @@
 // Runs the stand-in servers of this project. Each server is one file with a class implementing
 // IStandIn; Start finds it by its Name, so adding a server is adding a file.
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using CertificateGeneratorLib;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -32,7 +33,13 @@ public static class StandInHost
     /// Starts the named server on 127.0.0.1 (port 0 takes a free one: see Address). Settings are
     /// command-line style: "--ksc:user=admin".
     /// </summary>
-    public static WebApplication Start(string name, int port, params string[] settings)
+    public static WebApplication Start(string name, int port, params string[] settings) => Start(name, port, null, settings);
+
+    /// <summary>
+    /// With a certificate the server answers HTTPS with it, for the clients that build "https://"
+    /// addresses.
+    /// </summary>
+    public static WebApplication Start(string name, int port, X509Certificate2? certificate, params string[] settings)
     {
         if (!StandIns.TryGetValue(name, out var type))
         {
@@ -42,15 +49,19 @@ public static class StandInHost
         var builder = WebApplication.CreateSlimBuilder(settings);
         // "--<name>:https=true": HTTPS with a certificate made at start (the server can read it
         // from its services), as the real servers of some clients are reached over HTTPS only.
-        if (builder.Configuration[$"{name}:https"] == "true")
+        if (certificate == null && builder.Configuration[$"{name}:https"] == "true")
         {
-            var certificate = CertificateGenerator.GenerateSvmCertificate(CertificateGenerator.GenerateCaCertificate(2048), 2048);
+            certificate = CertificateGenerator.GenerateSvmCertificate(CertificateGenerator.GenerateCaCertificate(2048), 2048);
             builder.Services.AddSingleton(certificate);
-            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
+        }
+
+        if (certificate == null)
+        {
+            builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
         }
         else
         {
-            builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
         }
 
         builder.Logging.ClearProviders();
