@@ -105,10 +105,10 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
             _rootObject = new InventoryObject
             {
                 Id = _rootObjectId,
-                Type = VirtualizationObjectType.VirtualizationSystem,
+                Type = VirtualizationObjectType.Root,
                 Properties =
                 {
-                    [PropertyKey.DisplayName] = _address,
+                    [PropertyKey.Name] = _address,
                 }
             };
 
@@ -119,25 +119,25 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
                 new InventoryObject
                 {
                     Id = ParentlessSvmHostId,
-                    Type = VirtualizationObjectType.VirtualizationHost,
+                    Type = VirtualizationObjectType.Host,
                     ParentId = _rootObjectId,
                     Properties =
                     {
                         [PropertyKey.Uuid] = ParentlessSvmHostId,
                         [PropertyKey.Name] = _address,
-                        [PropertyKey.DisplayName] = _address,
+                        [PropertyKey.Name] = _address,
                     }
                 },
                 new InventoryObject
                 {
                     Id = ParentlessAgentHostId,
-                    Type = VirtualizationObjectType.VirtualizationHost,
+                    Type = VirtualizationObjectType.Host,
                     ParentId = _rootObjectId,
                     Properties =
                     {
                         [PropertyKey.Uuid] = ParentlessAgentHostId,
                         [PropertyKey.Name] = _address,
-                        [PropertyKey.DisplayName] = _address,
+                        [PropertyKey.Name] = _address,
                     }
                 },
             };
@@ -156,6 +156,12 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
             _version = GetKeystoneServiceVersion_NoThrow();
         });
     }
+
+    /// <summary>
+    /// OpenStack needs its specific settings and the user's domain: callers use the overload above.
+    /// </summary>
+    void IVirtualizationServiceFacade.Connect(ServiceAddress address, string username, string password) =>
+        throw new NotSupportedException("OpenStack connection needs its specific settings and domain");
 
     /// <inheritdoc />
     public ConnectionStatusInfo GetConnectionStatus()
@@ -211,7 +217,7 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
 
         try
         {
-            var projectClient = _apiClient.GetProjectClient(virtualMachine.Properties[PropertyKey.Location]);
+            var projectClient = _apiClient.GetProjectClient(virtualMachine.Properties[PropertyKey.ProjectId]);
             var vmInfo = projectClient.GetVmAsync(virtualMachine.Id).GetAwaiter().GetResult();
 
             // The hypervisor list is gathered across all projects, so it is served from a cache
@@ -330,7 +336,7 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
                 {
                     [PropertyKey.Uuid] = vm.Uuid,
                     [PropertyKey.Name] = vm.Name,
-                    [PropertyKey.Location] = vm.TenantId
+                    [PropertyKey.ProjectId] = vm.TenantId
                 }
             };
 
@@ -344,7 +350,7 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
 
             // Only IPv4 addresses are collected, from every network, with duplicates removed and
             // joined with ';'. A null address map or a null network entry adds nothing.
-            obj.Properties[PropertyKey.Ip4Addresses] =
+            obj.Properties[PropertyKey.IpAddresses] =
                 string.Join(";", vm.Addresses?.SelectMany(x => x.Value?.Where(__ => __.Version == 4).Select(__ => __.Ip) ?? Array.Empty<string>()).Distinct() ??
                                  Array.Empty<string>());
 
@@ -362,13 +368,13 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
         serverGroups.Select(x => new InventoryObject
         {
             Id = x.Id,
-            Type = VirtualizationObjectType.VirtualizationHost,
+            Type = VirtualizationObjectType.Host,
             ParentId = _rootObject.Id,
             Properties =
             {
                 [PropertyKey.Uuid] = x.Id,
                 [PropertyKey.Name] = _address,
-                [PropertyKey.DisplayName] = _address,
+                [PropertyKey.Name] = _address,
             }
         });
 
@@ -376,13 +382,13 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
         projects.Select(x => new InventoryObject
         {
             Id = x.Id,
-            Type = VirtualizationObjectType.VirtualizationHost,
+            Type = VirtualizationObjectType.Host,
             ParentId = _rootObject.Id,
             Properties =
             {
                 [PropertyKey.Uuid] = x.Id,
                 [PropertyKey.Name] = _address,
-                [PropertyKey.DisplayName] = _address,
+                [PropertyKey.Name] = _address,
             }
         });
 
@@ -394,13 +400,13 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
         availabilityZones.Select(x => new InventoryObject
         {
             Id = x.ZoneName,
-            Type = VirtualizationObjectType.VirtualizationHost,
+            Type = VirtualizationObjectType.Host,
             ParentId = _rootObject.Id,
             Properties =
             {
                 [PropertyKey.Uuid] = x.ZoneName,
                 [PropertyKey.Name] = _address,
-                [PropertyKey.DisplayName] = _address,
+                [PropertyKey.Name] = _address,
             }
         });
 
@@ -466,24 +472,24 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
         catch (OpenstackUnauthorizedException e)
         {
             _logger.Warn("Invalid credentials");
-            throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, e);
         }
         catch (OpenstackForbiddenException e)
         {
             _logger.Warn("Insufficient permissions");
-            throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, e);
         }
         catch (OpenstackCertificateException e)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.CertificateError, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCertificate, e);
         }
         catch (OpenstackServiceUnavailableException e)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.ServiceUnavailable, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, e);
         }
         catch (Exception e)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.Unknown, e);
+            throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, e);
         }
     }
 

@@ -11,7 +11,8 @@ namespace OpenstackClient.Model
 		Current,
 		Supported,
 		Deprecated,
-		Stable
+		Stable,
+		Experimental
 	}
 
 	/// <summary>

@@ -21,7 +21,7 @@ namespace OpenstackClient.Client
     {
         #region Public Properties
 
-        public ServiceType ServiceType => ServiceType.BlockStorage;
+        public ServiceType ServiceType => ServiceType.Cinder;
 
         #endregion
 

@@ -25,7 +25,7 @@ namespace OpenstackClient.Client
     {
         #region Public Properties
 
-        public ServiceType ServiceType => ServiceType.Image;
+        public ServiceType ServiceType => ServiceType.Glance;
 
         #endregion
 

@@ -80,7 +80,7 @@ namespace OpenstackClient.Client
                     // The session cookie is passed as both the caller's and the checked token, so
                     // the service validates the current session with its own credentials.
                     GetTokenAsync(SessionCookie, SessionCookie).GetAwaiter().GetResult();
-                    SetConnectionState_NoLock(ConnectionState.Connected, ConnectionStateReason.OK, string.Empty);
+                    SetConnectionState_NoLock(ConnectionState.Connected, ConnectionStateReason.None, string.Empty);
 
                     var now = DateTime.UtcNow;
                     // Until the renew time the ping only confirms the session and reports that no
@@ -132,7 +132,7 @@ namespace OpenstackClient.Client
                 _sessionTokenRenewTime = sessionTokenValidityTime;
 
                 UpdateSessionCookie_NoLock(SessionToken.AuthToken);
-                SetConnectionState_NoLock(ConnectionState.Connected, ConnectionStateReason.OK, string.Empty);
+                SetConnectionState_NoLock(ConnectionState.Connected, ConnectionStateReason.None, string.Empty);
             }
             catch
             {

@@ -31,7 +31,7 @@ namespace OpenstackClient.Client
 		protected ConnectionStatusInfo ConnectionStatus => _connectionStatus;
 
 		private ConnectionStatusInfo _connectionStatus =
-			new ConnectionStatusInfo(ConnectionState.None, ConnectionStateReason.None, string.Empty);
+			new ConnectionStatusInfo(ConnectionState.Disconnected, ConnectionStateReason.None, string.Empty);
 
 		public KeystoneServiceClientBase(Uri address, string apiVersion, string regionId,
 			IEnumerable<ServiceType> servicesToConnect, IOpenstackSettingsProvider settingsProvider,
@@ -73,7 +73,7 @@ namespace OpenstackClient.Client
 			Exception err = null)
 		{
 			var currentState = _connectionStatus;
-			if (currentState.ConnectionStateReason == ConnectionStateReason.ClientDisposed)
+			if (currentState.ConnectionStateReason == ConnectionStateReason.Disposed)
 				return;
 
 			// A new status object is created only when something differs, so repeated identical
@@ -146,8 +146,8 @@ namespace OpenstackClient.Client
 				// Blocks synchronously because disconnect is not async; errors are swallowed by
 				// Invoke_NoThrow.
 				DeleteTokenAsync_NoLock().GetAwaiter().GetResult();
-				SetConnectionState_NoLock(ConnectionState.None,
-					isDisposed ? ConnectionStateReason.ClientDisposed : ConnectionStateReason.Disconnected,
+				SetConnectionState_NoLock(ConnectionState.Disconnected,
+					isDisposed ? ConnectionStateReason.Disposed : ConnectionStateReason.Disconnected,
 					string.Empty);
 			}, nameof(DeleteTokenAsync_NoLock));
 
@@ -177,7 +177,7 @@ namespace OpenstackClient.Client
 
 				// No update when already disposed or when the error maps to the current reason, to
 				// avoid redundant warnings.
-				if (currentState.ConnectionStateReason == ConnectionStateReason.ClientDisposed ||
+				if (currentState.ConnectionStateReason == ConnectionStateReason.Disposed ||
 				    newReason == currentState.ConnectionStateReason)
 				{
 					return;
@@ -189,11 +189,10 @@ namespace OpenstackClient.Client
 				// These reasons mean the session is unusable, so the state drops to None; other
 				// errors keep the current state.
 				if (newReason == ConnectionStateReason.Disconnected ||
-				    newReason == ConnectionStateReason.ClientDisposed ||
-				    newReason == ConnectionStateReason.RevokedToken ||
-				    newReason == ConnectionStateReason.ExpiredToken)
+				    newReason == ConnectionStateReason.Disposed ||
+				    newReason == ConnectionStateReason.Unauthorized)
 				{
-					newConnectionState = ConnectionState.None;
+					newConnectionState = ConnectionState.Disconnected;
 				}
 
 				SetConnectionState_NoLock(newConnectionState, newReason, e.Message, e);

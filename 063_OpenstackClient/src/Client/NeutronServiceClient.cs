@@ -21,7 +21,7 @@ namespace OpenstackClient.Client
     {
         #region Public Properties
 
-        public ServiceType ServiceType => ServiceType.Network;
+        public ServiceType ServiceType => ServiceType.Neutron;
 
         #endregion
 

@@ -31,7 +31,7 @@ namespace OpenstackClient.Client
             UpdateSessionCookie(string.Empty);
             // The state is set to Connected right away, because no service is ever contacted and
             // list calls must succeed at once.
-            SetConnectionState_NoLock(ConnectionState.Connected, ConnectionStateReason.Ok, string.Empty, null);
+            SetConnectionState_NoLock(ConnectionState.Connected, ConnectionStateReason.None, string.Empty, null);
         }
 
         public ProjectDetails ProjectDetails { get; }

@@ -33,9 +33,9 @@ namespace OpenstackClient.Client
 			AllSupportedServiceTypes = new Dictionary<(Type, ServiceType), (string, Type)[]>
 			{
 				[(typeof(IComputeServiceClient), ServiceType.Compute)] = new[] { ("v2.1", typeof(ComputeServiceClient)), },
-				[(typeof(IGlanceServiceClient), ServiceType.Image)]    = new[] { ("v2", typeof(GlanceServiceClient)), },
-				[(typeof(INeutronServiceClient), ServiceType.Network)] = new[] { ("v2.0", typeof(NeutronServiceClient)), },
-				[(typeof(ICinderServiceClient), ServiceType.Volume)]   = new[] { ("v3", typeof(CinderServiceClient)), },
+				[(typeof(IGlanceServiceClient), ServiceType.Glance)]    = new[] { ("v2", typeof(GlanceServiceClient)), },
+				[(typeof(INeutronServiceClient), ServiceType.Neutron)] = new[] { ("v2.0", typeof(NeutronServiceClient)), },
+				[(typeof(ICinderServiceClient), ServiceType.Cinder)]   = new[] { ("v3", typeof(CinderServiceClient)), },
 			};
 
 		private readonly ICertificateValidator                                   _certificateValidator;
@@ -174,19 +174,19 @@ namespace OpenstackClient.Client
 					_serviceClients[ServiceType.Compute] = computeClient;
 				}
 
-				if (ServicesToConnect.Contains(ServiceType.Image) && TryCreateService_NoLock(out IGlanceServiceClient glanceClient))
+				if (ServicesToConnect.Contains(ServiceType.Glance) && TryCreateService_NoLock(out IGlanceServiceClient glanceClient))
 				{
-					_serviceClients[ServiceType.Image] = glanceClient;
+					_serviceClients[ServiceType.Glance] = glanceClient;
 				}
 
-				if (ServicesToConnect.Contains(ServiceType.Network) && TryCreateService_NoLock(out INeutronServiceClient neutronClient))
+				if (ServicesToConnect.Contains(ServiceType.Neutron) && TryCreateService_NoLock(out INeutronServiceClient neutronClient))
 				{
-					_serviceClients[ServiceType.Network] = neutronClient;
+					_serviceClients[ServiceType.Neutron] = neutronClient;
 				}
 
-				if (ServicesToConnect.Contains(ServiceType.Volume) && TryCreateService_NoLock(out ICinderServiceClient cinderClient))
+				if (ServicesToConnect.Contains(ServiceType.Cinder) && TryCreateService_NoLock(out ICinderServiceClient cinderClient))
 				{
-					_serviceClients[ServiceType.Volume] = cinderClient;
+					_serviceClients[ServiceType.Cinder] = cinderClient;
 				}
 
 				SetConnectionState_NoLock(ConnectionState.Connected, ConnectionStateReason.None, string.Empty, null);
@@ -202,17 +202,17 @@ namespace OpenstackClient.Client
 
 		private ICinderServiceClient GetCinderService()
 		{
-			return GetServiceClientOrThrow<ICinderServiceClient>(ServiceType.Volume, "Cinder");
+			return GetServiceClientOrThrow<ICinderServiceClient>(ServiceType.Cinder, "Cinder");
 		}
 
 		private IGlanceServiceClient GetGlanceService()
 		{
-			return GetServiceClientOrThrow<IGlanceServiceClient>(ServiceType.Image, "Glance");
+			return GetServiceClientOrThrow<IGlanceServiceClient>(ServiceType.Glance, "Glance");
 		}
 
 		private INeutronServiceClient GetNeutronService()
 		{
-			return GetServiceClientOrThrow<INeutronServiceClient>(ServiceType.Network, "Neutron");
+			return GetServiceClientOrThrow<INeutronServiceClient>(ServiceType.Neutron, "Neutron");
 		}
 
 		private T GetServiceClientOrThrow<T>(ServiceType serviceType, string serviceName) where T : class, IServiceClient

@@ -14,7 +14,7 @@ namespace OpenstackClient.Extensions
 		private readonly Dictionary<T, string> _to = new();
 		private readonly T _defaultValue;
 
-		public ApiEnumMapper((string, T)[] map, T defaultValue)
+		public ApiEnumMapper((string, T)[] map, T unknown)
 		{
 			foreach (var (str, val) in map)
 			{
@@ -22,7 +22,7 @@ namespace OpenstackClient.Extensions
 				this._to.Add(val, str);
 			}
 
-			this._defaultValue = defaultValue;
+			this._defaultValue = unknown;
 		}
 
 		/// <summary>

@@ -6,48 +6,49 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.Json;
 
 namespace OpenstackClient.Extensions
 {
     public static class KeystoneDtoExtension
     {
         private static readonly ApiEnumMapper<ImageVisibilityType> ImageVisibilityTypeMapper =
-            new ApiEnumMapper<ImageVisibilityType>(
+            new ApiEnumMapper<ImageVisibilityType>(new[] {
                 ("public", ImageVisibilityType.Public),
                 ("private", ImageVisibilityType.Private),
                 ("shared", ImageVisibilityType.Shared),
                 ("community", ImageVisibilityType.Community),
-                unknown: ImageVisibilityType.Unknown);
+                }, unknown: ImageVisibilityType.Undefined);
 
         /// <summary>
         /// The same mapper serves both directions: reading a mapping from the API and writing one
         /// back in ToDto, so the listed strings are also what requests carry.
         /// </summary>
         private static readonly ApiEnumMapper<BlockDeviceSourceType> BlockDeviceSourceTypeMapper =
-            new ApiEnumMapper<BlockDeviceSourceType>(
+            new ApiEnumMapper<BlockDeviceSourceType>(new[] {
                 ("blank", BlockDeviceSourceType.Blank),
                 ("image", BlockDeviceSourceType.Image),
                 ("snapshot", BlockDeviceSourceType.Snapshot),
                 ("volume", BlockDeviceSourceType.Volume),
-                unknown: BlockDeviceSourceType.Other);
+                }, unknown: BlockDeviceSourceType.Unknown);
 
         private static readonly ApiEnumMapper<BlockDeviceDestinationType> BlockDeviceDestinationTypeMapper =
-            new ApiEnumMapper<BlockDeviceDestinationType>(
+            new ApiEnumMapper<BlockDeviceDestinationType>(new[] {
                 ("local", BlockDeviceDestinationType.Local),
                 ("volume", BlockDeviceDestinationType.Volume),
-                unknown: BlockDeviceDestinationType.Other);
+                }, unknown: BlockDeviceDestinationType.Unknown);
 
         /// <summary>
         /// Status strings are matched as the upper-case values listed here; anything unrecognised
         /// becomes VmStatus.Unknown, the same value as an explicit "UNKNOWN".
         /// </summary>
         private static readonly ApiEnumMapper<VmStatus> VmStatusMapper =
-            new ApiEnumMapper<VmStatus>(
+            new ApiEnumMapper<VmStatus>(new[] {
                 ("ACTIVE", VmStatus.Active),
                 ("BUILD", VmStatus.Build),
                 ("DELETED", VmStatus.Deleted),
                 ("ERROR", VmStatus.Error),
-                ("HARD_REBOOT", VmStatus.HardReboot),
+                ("HARD_REBOOT", VmStatus.HandReboot),
                 ("MIGRATING", VmStatus.Migrating),
                 ("PASSWORD", VmStatus.Password),
                 ("PAUSED", VmStatus.Paused),
@@ -63,40 +64,40 @@ namespace OpenstackClient.Extensions
                 ("SUSPENDED", VmStatus.Suspended),
                 ("UNKNOWN", VmStatus.Unknown),
                 ("VERIFY_RESIZE", VmStatus.VerifyResize),
-                unknown: VmStatus.Unknown);
+                }, unknown: VmStatus.Unknown);
 
         /// <summary>
         /// Interface names are listed capitalised; whether other casings match depends on
         /// ApiEnumMapper, and anything unmatched becomes Unknown.
         /// </summary>
         private static readonly ApiEnumMapper<EndpointInterfaceType> EndpointInterfaceTypeMapper =
-            new ApiEnumMapper<EndpointInterfaceType>(
+            new ApiEnumMapper<EndpointInterfaceType>(new[] {
                 ("Admin", EndpointInterfaceType.Admin),
                 ("Internal", EndpointInterfaceType.Internal),
                 ("Public", EndpointInterfaceType.Public),
-                unknown: EndpointInterfaceType.Unknown);
+                }, unknown: EndpointInterfaceType.Unknown);
 
         private static readonly ApiEnumMapper<ServiceRelationType> ServiceRelationTypeMapper =
-            new ApiEnumMapper<ServiceRelationType>(
+            new ApiEnumMapper<ServiceRelationType>(new[] {
                 ("describedby", ServiceRelationType.Describedby),
                 ("alternative", ServiceRelationType.Alternative),
                 ("bookmark", ServiceRelationType.Bookmark),
                 ("self", ServiceRelationType.Self),
                 ("next", ServiceRelationType.Next),
                 ("previous", ServiceRelationType.Previous),
-                unknown: ServiceRelationType.Unknown);
+                }, unknown: ServiceRelationType.Unknown);
 
         /// <summary>
         /// Most entries are upper case while "stable" is lower case, so each status is listed in
         /// the exact form it is expected to arrive in.
         /// </summary>
         private static readonly ApiEnumMapper<VersionStatusType> VersionStatusTypeMapper =
-            new ApiEnumMapper<VersionStatusType>(
+            new ApiEnumMapper<VersionStatusType>(new[] {
                 ("CURRENT", VersionStatusType.Current),
                 ("SUPPORTED", VersionStatusType.Supported),
                 ("DEPRECATED", VersionStatusType.Deprecated),
                 ("stable", VersionStatusType.Stable),
-                unknown: VersionStatusType.Unknown);
+                }, unknown: VersionStatusType.Unknown);
 
         /// <summary>
         /// Null Token, Catalogs or timestamps give null fields rather than exceptions; AuthToken is
@@ -680,16 +681,16 @@ namespace OpenstackClient.Extensions
             // sent, and the other fields stay unset.
             switch (value)
             {
-                case VirtualMachineRequestType.Start:
+                case VirtualMachineRequestType.EnableRequest:
                     result.OsStart = string.Empty;
                     break;
-                case VirtualMachineRequestType.Stop:
+                case VirtualMachineRequestType.DisableRequest:
                     result.OsStop = string.Empty;
                     break;
-                case VirtualMachineRequestType.Pause:
+                case VirtualMachineRequestType.PauseRequest:
                     result.Pause = string.Empty;
                     break;
-                case VirtualMachineRequestType.Suspend:
+                case VirtualMachineRequestType.SuspendRequest:
                     result.Suspend = string.Empty;
                     break;
                 default:
@@ -708,15 +709,15 @@ namespace OpenstackClient.Extensions
 
             switch (value)
             {
-                case ServiceType.BlockStorage:
+                case ServiceType.Cinder:
                     description = "volume";
                     break;
 
-                case ServiceType.Image:
+                case ServiceType.Glance:
                     description = "image";
                     break;
 
-                case ServiceType.Networking:
+                case ServiceType.Neutron:
                     description = "network";
                     break;
 
@@ -724,7 +725,7 @@ namespace OpenstackClient.Extensions
                     description = "compute";
                     break;
 
-                case ServiceType.Identity:
+                case ServiceType.Keystone:
                     description = "identity";
                     break;
 
@@ -783,12 +784,12 @@ namespace OpenstackClient.Extensions
             var loweredValue = value.ToLowerInvariant();
 
             if (loweredValue.StartsWith("compute", StringComparison.Ordinal)) return ServiceType.Compute;
-            if (loweredValue.StartsWith("network", StringComparison.Ordinal)) return ServiceType.Networking;
-            if (loweredValue.StartsWith("image", StringComparison.Ordinal)) return ServiceType.Image;
-            if (loweredValue.StartsWith("identity", StringComparison.Ordinal)) return ServiceType.Identity;
+            if (loweredValue.StartsWith("network", StringComparison.Ordinal)) return ServiceType.Neutron;
+            if (loweredValue.StartsWith("image", StringComparison.Ordinal)) return ServiceType.Glance;
+            if (loweredValue.StartsWith("identity", StringComparison.Ordinal)) return ServiceType.Keystone;
             // The checks run in a fixed order and the first matching prefix wins; a new prefix
             // that starts with an existing one must go above it.
-            if (loweredValue.StartsWith("volume", StringComparison.Ordinal)) return ServiceType.BlockStorage;
+            if (loweredValue.StartsWith("volume", StringComparison.Ordinal)) return ServiceType.Cinder;
 
             return ServiceType.Unknown;
         }
