@@ -1,5 +1,7 @@
 // Runs the stand-in servers of this project. Each server is one file with a class implementing
 // IStandIn; Start finds it by its Name, so adding a server is adding a file.
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 
@@ -30,7 +32,13 @@ public static class StandInHost
     /// Starts the named server on 127.0.0.1 (port 0 takes a free one: see Address). Settings are
     /// command-line style: "--ksc:user=admin".
     /// </summary>
-    public static WebApplication Start(string name, int port, params string[] settings)
+    public static WebApplication Start(string name, int port, params string[] settings) => Start(name, port, null, settings);
+
+    /// <summary>
+    /// With a certificate the server answers HTTPS with it, for the clients that build "https://"
+    /// addresses.
+    /// </summary>
+    public static WebApplication Start(string name, int port, X509Certificate2? certificate, params string[] settings)
     {
         if (!StandIns.TryGetValue(name, out var type))
         {
@@ -38,7 +46,15 @@ public static class StandInHost
         }
 
         var builder = WebApplication.CreateSlimBuilder(settings);
-        builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+        if (certificate == null)
+        {
+            builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+        }
+        else
+        {
+            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
+        }
+
         builder.Logging.ClearProviders();
         var app = builder.Build();
         ((IStandIn)Activator.CreateInstance(type)!).Map(app);

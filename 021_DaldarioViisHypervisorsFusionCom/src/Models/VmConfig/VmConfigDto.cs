@@ -72,4 +72,13 @@ namespace Daldario.Viis.Hypervisors.FusionCompute.Models.VmConfig
         [JsonPropertyName("properties")]
         public VmPropertiesDto? Properties { get; set; }
     }
+
+    public class GraphicsCardConfigDto
+    {
+        [JsonPropertyName("size")]
+        public int? Size { get; set; }
+
+        [JsonPropertyName("type")]
+        public string? Type { get; set; }
+    }
 }
