@@ -284,7 +284,7 @@ namespace Common
 
         #region Value Utils
 
-        public static double GetPositiveValueOrDefault(double? number, double defaultValue = 0, double minValue = 0)
+        public static double GetPositiveValueOrDefault(this double? number, double defaultValue = 0, double minValue = 0)
         {
             if (number != null && !(number.Value < minValue))
             {
@@ -294,7 +294,7 @@ namespace Common
             return defaultValue;
         }
 
-        public static int GetPositiveValueOrDefault(int? number, int defaultValue = 0, int minValue = 0)
+        public static int GetPositiveValueOrDefault(this int? number, int defaultValue = 0, int minValue = 0)
         {
             if (number != null && number.Value >= minValue)
             { 
@@ -304,7 +304,7 @@ namespace Common
             return defaultValue;
         }
 
-        public static long GetPositiveValueOrDefault(long? number, long defaultValue = 0, long minValue = 0)
+        public static long GetPositiveValueOrDefault(this long? number, long defaultValue = 0, long minValue = 0)
         {
             if (number != null && number.Value >= minValue)
             {

@@ -317,7 +317,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute
 
                         switch (x.AddressingType)
                         {
-                            case NetworkAddressingType.Dhcp:
+                            case NetworkAddressingType.Dynamic:
                                 dict.Add("dhcpEnabled", true);
                                 break;
                             case NetworkAddressingType.Static:

@@ -36,7 +36,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute
                 .Select<FcVirtualNetwork, Func<IJob>>(networkAdapter => () => AttachAdapter(networkAdapter))
                 .ToArray();
 
-            return JobQueueProcessor.Start(jobFactory, _logger, isThrowOnFailed: false, nameof(SetAdapters));
+            return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, nameof(SetAdapters));
         }
 
         private IJob AttachAdapter(FcVirtualNetwork attachedNetwork)
@@ -62,7 +62,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute
                 },
                 () => new TimeoutException(),
                 timeout: TimeSpan.FromMinutes(5),
-                frequency: TimeSpan.FromSeconds(5));
+                pollInterval: TimeSpan.FromSeconds(5));
         }
 
         public IJob ClearAdapters()
@@ -76,7 +76,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute
                 .Select<NicInfoDto, Func<IJob>>(networkAdapterDto => () => _apiClient.DeleteNicAsync(networkAdapterDto.Urn).GetResult().AsJob(_apiClient, nameof(ClearAdapters)))
                 .ToArray();
 
-            return JobQueueProcessor.Start(jobFactory, _logger, isThrowOnFailed: false, nameof(ClearAdapters));
+            return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, nameof(ClearAdapters));
         }
     }
 }

@@ -34,7 +34,7 @@ public sealed class NutanixNetworkAdaptersManager : INetworkAdaptersManager
                 .AsJob(_apiClient, _logger, nameof(SetAdapters)))
             .ToArray();
 
-        return JobQueueProcessor.Start(jobFactory, _logger, isThrowOnFailed: false, nameof(SetAdapters));
+        return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, nameof(SetAdapters));
     }
 
     public IJob ClearAdapters()
@@ -45,6 +45,6 @@ public sealed class NutanixNetworkAdaptersManager : INetworkAdaptersManager
                 .AsJob(_apiClient, _logger, nameof(ClearAdapters)))
             .ToArray();
 
-        return JobQueueProcessor.Start(jobFactory, _logger, isThrowOnFailed: false, nameof(ClearAdapters));
+        return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, nameof(ClearAdapters));
     }
 }

@@ -63,7 +63,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack
                         }),
                 },
             _logger, 
-            name: "Remove networks of OpenStack virtual machine");
+            optionalName: "Remove networks of OpenStack virtual machine");
 
             return removeNetworkIfacesAndNetworkPortsJob;
         }
@@ -83,7 +83,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack
                     () => SetNetworksForVm(createdPortIdsBuffer)
                 },
                 _logger, 
-                name: "Set networks for OpenStack virtual machine");
+                optionalName: "Set networks for OpenStack virtual machine");
 
             return setNetworksJob;
         }

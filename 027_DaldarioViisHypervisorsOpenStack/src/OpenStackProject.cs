@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Common.Extensions;
 using Daldario.Viis.Hypervisors.Common.Extensions;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Interfaces;

@@ -25,9 +25,9 @@ public class OpenStackSession : IVirtualInfrastructureEx
 {
     public static readonly ReadOnlyCollection<ServiceType> ServicesToConnect = new List<ServiceType>
     {
-        ServiceType.NovaControlPlane,
-        ServiceType.NovaDataPlane,
-        ServiceType.NovaVncProxy,
+        ServiceType.Compute,
+        ServiceType.Neutron,
+        ServiceType.Cinder,
         ServiceType.Glance
     }.AsReadOnly();
 

@@ -77,33 +77,33 @@ namespace Daldario.Viis.Hypervisors.OpenStack
 
             // Every supported request overwrites this value, so the initial value is never the one
             // waited for.
-            var requestedState = VmStatus.Starting;
+            var requestedState = VmStatus.Unknown;
 
             VirtualMachineRequestType openStackRequestType;
 
             switch (requestType)
             {
                 case VirtualMachineRequest.PowerOn:
-                    openStackRequestType = VirtualMachineRequestType.Start;
-                    requestedState = VmStatus.Running;
+                    openStackRequestType = VirtualMachineRequestType.EnableRequest;
+                    requestedState = VmStatus.Active;
                     break;
                 case VirtualMachineRequest.PowerOff:
-                    openStackRequestType = VirtualMachineRequestType.Stop;
-                    requestedState = VmStatus.Shutdown;
+                    openStackRequestType = VirtualMachineRequestType.DisableRequest;
+                    requestedState = VmStatus.Shutoff;
                     break;
                 case VirtualMachineRequest.Suspend:
-                    openStackRequestType = VirtualMachineRequestType.Suspend;
+                    openStackRequestType = VirtualMachineRequestType.SuspendRequest;
                     requestedState = VmStatus.Suspended;
                     break;
                 // Resume waits for Paused, not Running, so the wait job completes only once the
                 // server reports Paused.
                 case VirtualMachineRequest.Resume:
-                    openStackRequestType = VirtualMachineRequestType.Resume;
+                    openStackRequestType = VirtualMachineRequestType.ResumeRequest;
                     requestedState = VmStatus.Paused;
                     break;
                 case VirtualMachineRequest.Restart:
-                    openStackRequestType = VirtualMachineRequestType.Restart;
-                    requestedState = VmStatus.Running;
+                    openStackRequestType = VirtualMachineRequestType.RebootRequest;
+                    requestedState = VmStatus.Active;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(requestType), requestType, null);
@@ -141,7 +141,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack
                     }
                 },
                 _logger,
-                name: Name);
+                optionalName: Name);
         }
 
         public IJob Delete()
@@ -201,7 +201,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack
                 }
             },
                 _logger,
-                name: Name);
+                optionalName: Name);
         }
 
         private IEnumerable<string>? GetIps()
@@ -278,7 +278,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack
 
             switch (vmDto.Status)
             {
-                case VmStatus.Shutdown:
+                case VmStatus.Shutoff:
                     return VirtualMachineState.PowerOff;
 
                 case VmStatus.Suspended:
@@ -287,23 +287,15 @@ namespace Daldario.Viis.Hypervisors.OpenStack
                 case VmStatus.Paused:
                     return VirtualMachineState.Paused;
 
-                case VmStatus.Running:
+                case VmStatus.Active:
                     return VirtualMachineState.PowerOn;
 
                 // Transitional and error statuses all map to Unknown.
                 case VmStatus.Unknown:
-                case VmStatus.Ready:
                 case VmStatus.Error:
-                case VmStatus.Resuming:
-                case VmStatus.Starting:
-                case VmStatus.Restarting:
-                case VmStatus.Building:
-                case VmStatus.Restoring:
-                case VmStatus.Snapshotting:
-                case VmStatus.Pausing:
+                case VmStatus.Reboot:
+                case VmStatus.Build:
                 case VmStatus.Deleted:
-                case VmStatus.Suspending:
-                case VmStatus.Stopping:
                     return VirtualMachineState.Unknown;
             }
 

@@ -1,4 +1,5 @@
 using Daldario.VIIS.Logging;
+using Daldario.Viis.Hypervisors.FusionCompute;
 using Daldario.Viis.Infrastructures.Model;
 using Daldario.Virtualization.Common;
 using Daldario.Virtualization.Huawei.Dto.Urn;
@@ -62,7 +63,7 @@ namespace Daldario.Virtualization.Huawei
                     Type = InventoryObjectType.Root,
                     Properties =
                     {
-                        [PropertyKey.Ip] = address.ToString()
+                        [PropertyKey.Address] = address.ToString()
                     }
                 };
 
@@ -186,9 +187,9 @@ namespace Daldario.Virtualization.Huawei
                 ParentId = _rootObject!.Id,
                 Properties =
                 {
-                    [PropertyKey.Ip] = host.Ip,
-                    [PropertyKey.PhysicalCpuQuantity] = hostDetails.CpuRealCores.GetPositiveValueOrDefault(defaultResult: 1).ToString(),
-                    [PropertyKey.PhysicalSocketsQuantity] = host.PhysicalCpuQuantity.GetPositiveValueOrDefault(defaultResult: 1).ToString()
+                    [PropertyKey.Address] = host.Ip,
+                    [PropertyKey.NumberOfCores] = hostDetails.CpuRealCores.GetPositiveValueOrDefault(defaultValue: 1).ToString(),
+                    [PropertyKey.NumberOfProcessors] = host.PhysicalCpuQuantity.GetPositiveValueOrDefault(defaultValue: 1).ToString()
                 }
             };
 
@@ -218,11 +219,11 @@ namespace Daldario.Virtualization.Huawei
             return new InventoryObject
             {
                 Id = id,
-                Type = InventoryObjectType.VM,
+                Type = InventoryObjectType.VirtualMachine,
                 ParentId = hostId,
                 Properties =
                 {
-                    [PropertyKey.Uid] = id,
+                    [PropertyKey.Uuid] = id,
                     [PropertyKey.Name] = vm.Name
                 }
             };
@@ -243,29 +244,29 @@ namespace Daldario.Virtualization.Huawei
             catch (FcException ex) when (ex.Code == KnownErrorCodes.InvalidCredentials)
             {
                 _logger.Warn("Invalid credentials");
-                throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, ex);
+                throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, ex);
             }
             catch (FcException ex) when (ex.Code == KnownErrorCodes.AccountIsLocked)
             {
                 _logger.Warn("The account is temporarily locked");
-                throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, ex);
+                throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, ex);
             }
             catch (FcException ex) when (ex.Code == KnownErrorCodes.InsufficientPermissions)
             {
                 _logger.Warn("Insufficient permissions");
-                throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCredentials, ex);
+                throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, ex);
             }
             catch (HttpRequestException ex) when (ex.InnerException is AuthenticationException)
             {
-                throw new VirtualizationServiceFacadeException(ConnectionError.CannotEstablishSecureConnection, ex);
+                throw new VirtualizationServiceFacadeException(ConnectionError.InvalidCertificate, ex);
             }
             catch (HttpRequestException ex) when (ex.InnerException is SocketException)
             {
-                throw new VirtualizationServiceFacadeException(ConnectionError.ServerIsUnreachable, ex);
+                throw new VirtualizationServiceFacadeException(ConnectionError.NetworkError, ex);
             }
             catch (Exception ex)
             {
-                throw new VirtualizationServiceFacadeException(ConnectionError.UnknownError, ex);
+                throw new VirtualizationServiceFacadeException(ConnectionError.ServerError, ex);
             }
         }
 

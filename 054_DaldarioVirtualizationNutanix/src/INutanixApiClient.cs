@@ -1,5 +1,6 @@
 using Daldario.Virtualization.Nutanix.Models;
 using Daldario.Virtualization.Nutanix.Models.V2;
+using VmInfoDtoV2 = Daldario.Viis.Hypervisors.Nutanix.Models.V20.VmInfoDtoV2;
 using System;
 using System.Threading.Tasks;
 

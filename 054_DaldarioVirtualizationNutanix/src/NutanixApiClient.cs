@@ -3,6 +3,7 @@ using Daldario.Virtualization.Common;
 using Daldario.Virtualization.Models;
 using Daldario.Virtualization.Nutanix.Models;
 using Daldario.Virtualization.Nutanix.Models.V2;
+using VmInfoDtoV2 = Daldario.Viis.Hypervisors.Nutanix.Models.V20.VmInfoDtoV2;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +23,7 @@ namespace Daldario.Virtualization.Nutanix
         private readonly NutanixRestHandler _restHandlerV2;
 
         public NutanixApiClient(
-            Infrastructures.Model.ServiceAddress address,
+            Daldario.Viis.Infrastructures.Model.ServiceAddress address,
             string username,
             string password,
             IComponentLogger parentLogger)
@@ -59,7 +60,7 @@ namespace Daldario.Virtualization.Nutanix
                     return NutanixEnvironmentType.PrismCentral;
                 // A missing header is treated as a connection failure rather than a guess.
                 case null:
-                    throw new VirtualizationServiceFacadeException(ConnectionError.MissingDependedMicroservice);
+                    throw new VirtualizationServiceFacadeException(ConnectionError.ServerError);
                 // Any other value is logged and falls back to a single-cluster console, so
                 // detection keeps working when the header holds an unexpected value.
                 default:

@@ -13,7 +13,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using Daldario.Viis.Infrastructures.Model;
-using ListDtoV2 = Daldario.Virtualization.Nutanix.Models.V2.ListDtoV2;
 
 namespace Daldario.Virtualization.Nutanix
 {

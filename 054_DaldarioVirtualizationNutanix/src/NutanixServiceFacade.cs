@@ -10,7 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Daldario.Virtualization.Nutanix.Models;
 using HostInfoDtoV2 = Daldario.Virtualization.Nutanix.Models.V2.HostInfoDtoV2;
-using VmInfoDtoV2 = Daldario.Virtualization.Nutanix.Models.V2.VmInfoDtoV2;
+using VmInfoDtoV2 = Daldario.Viis.Hypervisors.Nutanix.Models.V20.VmInfoDtoV2;
 using ClusterInfoDtoV2 = Daldario.Virtualization.Nutanix.Models.V2.ClusterInfoDtoV2;
 using System.Diagnostics.CodeAnalysis;
 
@@ -56,10 +56,10 @@ namespace Daldario.Virtualization.Nutanix
                 _rootObject = new InventoryObject
                 {
                     Id = "nutanix_root",
-                    Type = InventoryObjectType.Virtualizer,
+                    Type = InventoryObjectType.Root,
                     Properties =
                     {
-                        [PropertyKey.Host] = _address.ToString(),
+                        [PropertyKey.Address] = _address.ToString(),
                     }
                 };
 
@@ -158,7 +158,7 @@ namespace Daldario.Virtualization.Nutanix
 
             // VMs with no host, or on a filtered-out host, are left out of the tree. The lookup is
             // keyed by the DTO instance, so it relies on the same objects as hosts.Values.
-            var vmsByHost = _apiClient.GetVirtualMachinesV2Async().GetAwaiter().GetResult()
+            var vmsByHost = _apiClient.GetVirtualMachinesV2Async(false).GetAwaiter().GetResult()
                 .Where(x => x.HostUuid != null && hosts.ContainsKey(x.HostUuid))
                 .ToLookup(x => hosts[x.HostUuid]);
 
@@ -171,9 +171,9 @@ namespace Daldario.Virtualization.Nutanix
                     ParentId = clusterObject.Id,
                     Properties =
                     {
-                        [PropertyKey.Host] = host.HypervisorAddress,
-                        [PropertyKey.CpuCores] = host.NumCpuCores.GetPositiveValueOrDefault(1).ToString(),
-                        [PropertyKey.CpuSockets] = host.NumCpuSockets.GetPositiveValueOrDefault(1).ToString(),
+                        [PropertyKey.Address] = host.HypervisorAddress,
+                        [PropertyKey.NumberOfCores] = host.NumCpuCores.GetPositiveValueOrDefault(1).ToString(),
+                        [PropertyKey.NumberOfProcessors] = host.NumCpuSockets.GetPositiveValueOrDefault(1).ToString(),
                     }
                 };
                 yield return hostObject;
@@ -183,11 +183,11 @@ namespace Daldario.Virtualization.Nutanix
                     var vmObject = new InventoryObject
                     {
                         Id = vm.Uuid,
-                        Type = InventoryObjectType.Vm,
+                        Type = InventoryObjectType.VirtualMachine,
                         ParentId = hostObject.Id,
                         Properties =
                         {
-                            [PropertyKey.VmUuid] = vm.Uuid,
+                            [PropertyKey.Uuid] = vm.Uuid,
                             [PropertyKey.Name] = vm.Name,
                         }
                     };
@@ -251,9 +251,9 @@ namespace Daldario.Virtualization.Nutanix
                         ParentId = clusterObject.Id,
                         Properties =
                         {
-                            [PropertyKey.Host] = host.Status.Resources.Hypervisor.Ip,
-                            [PropertyKey.CpuCores] = host.Status.Resources.NumCpuCores.GetPositiveValueOrDefault(1).ToString(),
-                            [PropertyKey.CpuSockets] = host.Status.Resources.NumCpuSockets.GetPositiveValueOrDefault(1).ToString(),
+                            [PropertyKey.Address] = host.Status.Resources.Hypervisor.Ip,
+                            [PropertyKey.NumberOfCores] = host.Status.Resources.NumCpuCores.GetPositiveValueOrDefault(1).ToString(),
+                            [PropertyKey.NumberOfProcessors] = host.Status.Resources.NumCpuSockets.GetPositiveValueOrDefault(1).ToString(),
                         }
                     };
                     yield return hostObject;
@@ -263,11 +263,11 @@ namespace Daldario.Virtualization.Nutanix
                         var vmObject = new InventoryObject
                         {
                             Id = vm.Metadata.Uuid,
-                            Type = InventoryObjectType.Vm,
+                            Type = InventoryObjectType.VirtualMachine,
                             ParentId = hostObject.Id,
                             Properties =
                             {
-                                [PropertyKey.VmUuid] = vm.Metadata.Uuid,
+                                [PropertyKey.Uuid] = vm.Metadata.Uuid,
                                 [PropertyKey.Name] = vm.Status.Name,
                             }
                         };

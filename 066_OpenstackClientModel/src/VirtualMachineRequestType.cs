@@ -11,7 +11,8 @@ namespace OpenstackClient.Model
         DisableRequest,
         RebootRequest,
         PauseRequest,
-        SuspendRequest
+        SuspendRequest,
+        ResumeRequest
     }
     /// <summary>
     /// Endpoint interface; Unknown is first, so it is the default.

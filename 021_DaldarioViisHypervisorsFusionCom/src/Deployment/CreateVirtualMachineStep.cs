@@ -63,6 +63,6 @@ public class CreateVirtualMachineStep : IDeployStep
             () => WaitForConditionJob.Start("2",
                 () => _apiClient.GetServerLeaseAsync(ImportVmResult.ServerLeaseUrn).GetResult().State == "ready",
                 () => new TimeoutException("The server lease was not prepared in time.")),
-        }, _logger, treatErrorAsWarning: false, name: Name);
+        }, _logger, continueOnError: false, optionalName: Name);
     }
 }

@@ -53,7 +53,7 @@ public class InstallVmToolsStep : IDeployStep
             () => WaitForConditionJob.Start("Checking unmounting Tools task status",
                 CheckToolsUnmounted,
                 () => new TimeoutException("Tools was not unmounted in time.")),
-        }, _logger, treatErrorAsWarning: false, name: Name);
+        }, _logger, continueOnError: false, optionalName: Name);
     }
 
     private void MountTools()

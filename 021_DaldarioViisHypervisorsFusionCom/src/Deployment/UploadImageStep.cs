@@ -125,7 +125,7 @@ public class UploadImageStep : IDeployStep
             SslProtocols = sslProtocols
         };
         using var loggingMessageHandler = new LoggingMessageHandler(loggerOrNull, httpClientHandler);
-        using var httpClient = new HttpClient(HttpUtils.CreateMessageHandlerPipeline(loggingMessageHandler));
+        using var httpClient = new HttpClient(HttpUtils.CreateMessageHandlerPipeline(loggingMessageHandler, []));
         // Allows up to 30 minutes for the whole request, covering the entire image upload.
         httpClient.Timeout = TimeSpan.FromMinutes(30);
 

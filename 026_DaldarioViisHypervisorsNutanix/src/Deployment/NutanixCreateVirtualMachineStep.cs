@@ -53,7 +53,7 @@ public class NutanixCreateVirtualMachineStep : IDeployStep
     /// Builds a fresh wrapper on every read and calls the API synchronously; it stays null until
     /// the second queued action has resolved the uuid.
     /// </summary>
-    public IVirtualMachine CreatedVirtualMachine => _createdVmUuid == null ? null : new NutanixVirtualMachine(_apiClient, _apiClient.GetVirtualMachineV2Async(_createdVmUuid, true).GetResult(), _host.Networks, _logger);
+    public IVirtualMachine CreatedVirtualMachine => _createdVmUuid == null ? null : new NutanixVirtualMachine(_apiClient, _apiClient.GetVirtualMachineV2Async(_createdVmUuid, true).GetResult(), _host.Networks.Cast<NutanixVirtualNetwork>(), _logger);
 
     public IJob Run(ISettingsProvider settingsProvider)
     {

@@ -162,8 +162,8 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 									// deleting the server also removes the volume.
 									BootIndex = 0,
 									Uuid = volumeId,
-									SourceType = BlockDeviceSourceType.volume,
-									DestinationType = BlockDeviceDestinationType.volume,
+									SourceType = BlockDeviceSourceType.Volume,
+									DestinationType = BlockDeviceDestinationType.Volume,
 									DeleteOnTermination = true
 								}
 							},
@@ -185,14 +185,14 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 						VmDetails vmDetails = _projectClient.GetVmAsync(VmUuid).GetResult();
 						// ERROR stops the wait at once; otherwise it polls every 3 s for up to 5
 						// minutes.
-						if (vmDetails.Status == VmStatus.ERROR)
+						if (vmDetails.Status == VmStatus.Error)
 						{
 							throw new Exception("Failed to create SVM");
 						}
-						return vmDetails.Status == VmStatus.ACTIVE;
+						return vmDetails.Status == VmStatus.Active;
 					}, () => new TimeoutException(), TimeSpan.FromMinutes(5.0), TimeSpan.FromSeconds(3.0));
 				}
-			}, _logger, throwExceptionWithResultState: false, text);
+			}, _logger, continueOnError: false, text);
 		}
 
 		/// <summary>

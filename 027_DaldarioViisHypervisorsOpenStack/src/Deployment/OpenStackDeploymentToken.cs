@@ -9,6 +9,7 @@ using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
 using Daldario.Viis.Hypervisors.OpenStack.Settings;
+using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.VIIS.Logging;
 using OpenstackClient.Interfaces;
 
@@ -51,7 +52,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 			// created.
 			SearchForSshSessionIpAddressStep searchForSshSessionIpAddressStep = new SearchForSshSessionIpAddressStep(() => createVirtualMachineStep.CreatedVirtualMachine?.IPs.ToArray(), (ISettingsProvider d) => SvmConnectionSettings.CreateDefaultForConfigurationAccount(""), sshClientFactory, logger);
 			Daldario.Viis.Hypervisors.Deployment.ConfigureVirtualMachineStep item4 = new Daldario.Viis.Hypervisors.Deployment.ConfigureVirtualMachineStep(() => searchForSshSessionIpAddressStep.SshSessionIpAddress, sshClientFactory, getSvm, logger);
-			Daldario.Viis.Hypervisors.Deployment.DeploymentSteps.ValidateSvmFunctionalityStep item5 = new Daldario.Viis.Hypervisors.Deployment.DeploymentSteps.ValidateSvmFunctionalityStep(sshClientFactory, getSvm, (ISettingsProvider deploymentSettings) => SvmConnectionSettings.CreateForConfigurationAccount(deploymentSettings.GetSettings<KlConfigPasswordSettings>().Password), logger);
+			Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep item5 = new Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep(sshClientFactory, getSvm, (ISettingsProvider deploymentSettings) => SvmConnectionSettings.CreateForConfigurationAccount(deploymentSettings.GetSettings<KlConfigPasswordSettings>().Password), logger);
 			// Order matters: each step reads values that earlier steps set through the lambdas
 			// above.
 			DeploymentSteps = new IDeployStep[8] { uploadVirtualMachineStep, createVirtualMachineStep, item, item2, item3, searchForSshSessionIpAddressStep, item4, item5 };

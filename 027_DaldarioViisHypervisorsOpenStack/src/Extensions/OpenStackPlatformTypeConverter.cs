@@ -10,16 +10,16 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Extensions
         /// Maps only the three OpenStack hypervisor types; any other type throws
         /// NotSupportedException.
         /// </summary>
-        public static OpenStackPlatformType GetOpenStackPlatformType(HypervisorType hypervisorType)
+        public static OpenStackPlatformType GetOpenStackPlatformType(this HypervisorType hypervisorType)
         {
             switch (hypervisorType)
             {
-                case HypervisorType.OpenStackYoga:
-                    return OpenStackPlatformType.Yoga;
-                case HypervisorType.OpenStackXena:
-                    return OpenStackPlatformType.Xena;
-                case HypervisorType.OpenStackZorya:
-                    return OpenStackPlatformType.Zorya;
+                case HypervisorType.OpenStack:
+                    return OpenStackPlatformType.OpenStack;
+                case HypervisorType.TionixOpenStack:
+                    return OpenStackPlatformType.Tionix;
+                case HypervisorType.VkCloudOpenStack:
+                    return OpenStackPlatformType.VkCloudOpenStack;
                 default:
                     throw new NotSupportedException($"Cannot convert hypervisor type {hypervisorType} to OpenStack platform type");
             }
@@ -29,16 +29,16 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Extensions
         /// Inverse of the mapping above; an unknown platform value throws rather than using a
         /// default.
         /// </summary>
-        public static HypervisorType GetHypervisorType(OpenStackPlatformType openStackPlatformType)
+        public static HypervisorType GetHypervisorType(this OpenStackPlatformType openStackPlatformType)
         {
             switch (openStackPlatformType)
             {
-                case OpenStackPlatformType.Yoga:
-                    return HypervisorType.OpenStackYoga;
-                case OpenStackPlatformType.Xena:
-                    return HypervisorType.OpenStackXena;
-                case OpenStackPlatformType.Zorya:
-                    return HypervisorType.OpenStackZorya;
+                case OpenStackPlatformType.OpenStack:
+                    return HypervisorType.OpenStack;
+                case OpenStackPlatformType.Tionix:
+                    return HypervisorType.TionixOpenStack;
+                case OpenStackPlatformType.VkCloudOpenStack:
+                    return HypervisorType.VkCloudOpenStack;
                 default:
                     throw new NotSupportedException($"Cannot convert OpenStack platform type {openStackPlatformType} to hypervisor type");
             }
