@@ -91,7 +91,7 @@ public class NutanixStandIn : IStandIn
     {
         var query = context.Request.Query;
         var method = context.Request.Method;
-        var route = $"{method} {version}/{string.Join('/', path.Select((segment, i) => i % 2 == 1 ? "*" : segment))}";
+        var route = $"{method} {version}/{string.Join('/', path.Select((segment, i) => i % 2 == 1 && segment is not ("list" or "attach") ? "*" : segment))}";
         var id = path.Length > 1 ? path[1] : "";
         if (route == "GET v3/versions")
         {
@@ -101,7 +101,7 @@ public class NutanixStandIn : IStandIn
         JsonNode? result = route switch
         {
             "GET v3/versions" => new JsonObject { ["versions"] = new JsonArray("v3.1") },
-            "POST v3/clusters/*" when id == "list" => new JsonObject
+            "POST v3/clusters/list" => new JsonObject
             {
                 ["entities"] = new JsonArray(new JsonObject
                 {

@@ -328,6 +328,11 @@ public class OpenStackStandIn : IStandIn
     /// </summary>
     private JsonNode CreateServer(JsonObject request, JsonNode? group)
     {
+        if (request["user_data"] is { } userData && !Convert.TryFromBase64String((string)userData!, new byte[((string)userData!).Length], out _))
+        {
+            throw new ApiError(400, "user data is not base64");
+        }
+
         var server = new Server { Id = Guid.NewGuid().ToString(), Request = (JsonObject)request.DeepClone() };
         foreach (var network in request["networks"]?.AsArray() ?? new JsonArray())
         {

@@ -1,0 +1,88 @@
+using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.Exceptions;
+using Daldario.Viis.Hypervisors.Core.Extensions;
+using Daldario.Viis.Hypervisors.Core.Ssh;
+using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
+using Daldario.Viis.Hypervisors.OpenStack;
+using Daldario.Viis.Hypervisors.OpenStack.Settings;
+using OpenstackClient.Model;
+using Xunit;
+
+namespace IntegrationServer.Tests.Hypervisors.OpenStack;
+
+/// <summary>
+/// An OpenStackSession as 060's Infrastructure.CreateHypervisor makes it, against the OpenStack
+/// stand-in (Keystone over plain http, as the infrastructure's protocol setting allows).
+/// </summary>
+public sealed class OpenStackSessionTests : IDisposable
+{
+    private readonly RestStandIn _cloud = new("openstack", false, "--openstack:user=admin", "--openstack:password=secret", "--openstack:guestIp=127.0.0.1");
+
+    public void Dispose() => _cloud.Dispose();
+
+    private OpenStackSession Session(string password = "secret") => new(
+        new OpenStackConnectionSettings(_cloud.Address, "http", "RegionOne", HypervisorType.OpenStack, new CredentialSettings("Default", "admin", password)),
+        new OpenStackConfigSettings
+        {
+            OpenstackKeystoneApiVersion = "v3", OpenstackEndpointInterfaceType = EndpointInterfaceType.Public,
+            OpenstackConnectionStatusPeriod = TimeSpan.FromSeconds(30), OpenstackCreateVolumeTimeout = TimeSpan.FromMinutes(1),
+            SupportedSvmVersions = new[] { new Version(6, 2) }
+        },
+        _cloud.Validator, new SshClientFactory(), RestStandIn.Logger);
+
+    private static OpenStackProject Project(OpenStackSession session) =>
+        (OpenStackProject)Assert.Single(Assert.Single(session.ManagedHosts).ManagedHosts);
+
+    [Fact]
+    public void ConnectsAndReadsTheInventory()
+    {
+        using var session = Session();
+        session.Connect();
+
+        var project = Project(session);
+        Assert.Equal(("svm-project", "Default"), (project.Name, session.ManagedHosts.Single().Name));
+        Assert.Equal(new[] { "public", "private" }, project.Networks.Select(network => network.Name));
+        Assert.Equal(new[] { "svm.medium" }, project.Flavors.Where(flavor => flavor.SuitableForSvmVersions.Any()).Select(flavor => flavor.Name));
+        Assert.Equal(new[] { "nova" }, project.AvailabilityZones.Select(zone => zone.ZoneName));
+        var machine = Assert.Single(project.Machines);
+        Assert.Equal(("web-01", VirtualMachineState.Running, false), (machine.Name, machine.State, machine.IsSvm));
+        Assert.Equal(ConnectionState(session), OpenstackClient.Interfaces.ConnectionState.Connected);
+    }
+
+    private static OpenstackClient.Interfaces.ConnectionState ConnectionState(OpenStackSession session) =>
+        session.GetConnectionStatus().ServicesConnectionStatuses.Select(x => x.ConnectionState).Distinct().Single();
+
+    [Fact]
+    public void DeploysAnSvmWithUserDataChangesItsStateAndDeletesIt()
+    {
+        using var session = Session();
+        session.Connect();
+        var project = Project(session);
+        var network = project.Networks[1];
+        var image = RestDeployment.Image();
+        var settings = RestDeployment.Settings("svm-1", network, null, image);
+        settings.RegisterSettings(new OpenStackSvmSettings(project.Flavors[1], project.VolumeTypes[0], project.AvailabilityZones[0], project.ServerGroups[0]));
+        settings.RegisterSettings(new OpenStackPortsSettings(new[] { new Port { NetworkId = network.Id } }));
+
+        RestDeployment.Run(project.CreateDeploymentToken(), settings);
+
+        var svm = project.Machines.Single(machine => machine.Name == "svm-1");
+        Assert.Equal((RestDeployment.SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
+        Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
+        Assert.Equal(new[] { "private" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
+        Assert.Contains(svm.Id, project.ServerGroups[0].Members);
+        Assert.True(svm.ChangeState(VirtualMachineRequest.PowerOff).WaitCompletion().IsSucceeded());
+        Assert.Equal(VirtualMachineState.PoweredOff, svm.State);
+        Assert.True(project.DeleteVirtualMachine(svm).WaitCompletion().IsSucceeded());
+        Assert.DoesNotContain(project.Machines, machine => machine.Name == "svm-1");
+        File.Delete(image);
+    }
+
+    [Fact]
+    public void RefusesAWrongPassword()
+    {
+        using var session = Session("wrong");
+        Assert.Equal(ProblemCodes.InvalidCredentials, Assert.Throws<DiagnosticsException>(session.Connect).Problem);
+        Assert.False(session.IsConnected);
+    }
+}
