@@ -45,8 +45,13 @@ internal static class RestDeployment
         return path;
     }
 
+    /// <summary>
+    /// The SSH test host's klconfig account starts without a password, as a new SVM's does; klconfig
+    /// logs the configuration it was given.
+    /// </summary>
     public static void Run(IDeploymentToken token, ISettingsProvider settings)
     {
+        KvmHost.Run("rm -f ~klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
         foreach (var step in token.DeploymentSteps)
         {
             var job = step.Run(settings).WaitCompletion();
@@ -54,5 +59,6 @@ internal static class RestDeployment
         }
 
         token.FinalizeDeployment();
+        Assert.Contains("klconfig nagent 127.0.0.1 13000 14000", KvmHost.Run("cat ~klconfig/klconfig.log", sudo: true));
     }
 }
