@@ -99,7 +99,8 @@ public class OpenStackStandIn : IStandIn
         var request = context.Request;
         var service = _addresses.Addresses.Select(address => new Uri(address).Port).ToList().IndexOf(context.Connection.LocalPort);
         var path = request.Path.Value!.Trim('/').Split('/', StringSplitOptions.RemoveEmptyEntries);
-        // Cinder paths carry the project after the version; ids in a path read as "*".
+        // Cinder paths carry the project after the version; ids in a path read as "*". The client keeps
+        // only the address of a catalog URL (scheme, host, port), so each service has a port of its own.
         var rest = path.Skip(service == 4 ? 2 : 1).ToArray();
         var route = $"{request.Method} {string.Join('/', rest.Select((segment, i) => i % 2 == 1 && !Words.Contains(segment) ? "*" : segment))}";
         var id = rest.Length > 1 ? rest[1] : null;

@@ -16,7 +16,7 @@ public class OpenStackFacadeTests
     [Fact]
     public void ConnectsAndListsProjectHostsAndMachines()
     {
-        using var cloud = new RestStandIn("openstack", false, "--openstack:user=admin", "--openstack:password=secret");
+        var cloud = OpenStackSessionTests.Cloud;
         using var facade = new OpenStackServiceFacade(OpenStackPlatformType.OpenStack, cloud.Validator, cloud.Config, RestStandIn.Logger);
         var settings = new OpenStackSpecificSettings { Protocol = "http", RegionId = "RegionOne" };
 

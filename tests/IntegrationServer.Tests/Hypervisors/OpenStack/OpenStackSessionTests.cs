@@ -14,11 +14,15 @@ namespace IntegrationServer.Tests.Hypervisors.OpenStack;
 /// An OpenStackSession as 060's Infrastructure.CreateHypervisor makes it, against the OpenStack
 /// stand-in (Keystone over plain http, as the infrastructure's protocol setting allows).
 /// </summary>
-public sealed class OpenStackSessionTests : IDisposable
+public sealed class OpenStackSessionTests
 {
-    private readonly RestStandIn _cloud = new("openstack", false, "--openstack:user=admin", "--openstack:password=secret", "--openstack:guestIp=127.0.0.1");
+    /// <summary>
+    /// One cloud for all OpenStack tests: the client keeps each endpoint's API version for the
+    /// process's life, so a later cloud must not get an earlier one's ports for other services.
+    /// </summary>
+    internal static readonly RestStandIn Cloud = new("openstack", false, "--openstack:user=admin", "--openstack:password=secret", "--openstack:guestIp=127.0.0.1");
 
-    public void Dispose() => _cloud.Dispose();
+    private readonly RestStandIn _cloud = Cloud;
 
     private OpenStackSession Session(string password = "secret") => new(
         new OpenStackConnectionSettings(_cloud.Address, "http", "RegionOne", HypervisorType.OpenStack, new CredentialSettings("Default", "admin", password)),
@@ -46,7 +50,7 @@ public sealed class OpenStackSessionTests : IDisposable
         Assert.Equal(new[] { "nova" }, project.AvailabilityZones.Select(zone => zone.ZoneName));
         var machine = Assert.Single(project.Machines);
         Assert.Equal(("web-01", VirtualMachineState.Running, false), (machine.Name, machine.State, machine.IsSvm));
-        Assert.Equal(ConnectionState(session), OpenstackClient.Interfaces.ConnectionState.Connected);
+        Assert.Equal(OpenstackClient.Interfaces.ConnectionState.Connected, ConnectionState(session));
     }
 
     private static OpenstackClient.Interfaces.ConnectionState ConnectionState(OpenStackSession session) =>
