@@ -182,7 +182,6 @@ public class OpenStackStandIn : IStandIn
                     ["cpu_info"] = new JsonObject { ["topology"] = new JsonObject { ["sockets"] = 2, ["cores"] = 4 } }
                 })
             },
-            (2, "GET images") => new JsonObject { ["images"] = new JsonArray(_images.Values.Select(x => x.DeepClone()).ToArray()) },
             (2, "GET images/*") => GetImage(id).DeepClone(),
             (2, "POST images") => CreateImage(body),
             (2, "PUT images/*/file") => SetImageActive(GetImage(id)),
@@ -197,7 +196,6 @@ public class OpenStackStandIn : IStandIn
             },
             (3, "GET ports/*") => _ports.TryGetValue(id!, out var port) ? new JsonObject { ["port"] = port.DeepClone() } : null,
             (3, "POST ports") => CreatePort(body["port"]!.AsObject()),
-            (3, "PUT ports/*") => _ports.TryGetValue(id!, out var port) ? new JsonObject { ["port"] = port.DeepClone() } : null,
             (3, "DELETE ports/*") => _ports.Remove(id!) ? new JsonObject() : null,
             (4, "GET types") => new JsonObject
             {
