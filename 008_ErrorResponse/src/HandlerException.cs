@@ -147,5 +147,20 @@ namespace ErrorResponse
         THREAT_SecurityServiceNotFound,
         SESSION_SessionNotFound,
         SESSION_QueriedUserNotFound,
+        // Deploy problems reported by the hypervisors that no DEPLOY_ code above stands for.
+        ESVMTemplateIsCorrupted,
+        ESVMHardwareIsNotResponding,
+        ESVMAgentApiIncompatibility,
+        ESVMHardwareAccelerationIsDisabled,
+        ESVMUpdateServerIsNotAvailable,
+        ESVMCannotBeDeletedWithoutSnapshot,
+        ESVMCannotBeDeletedOnError,
+        EDeploymentFailedDueToInvalidUserInput,
+        ECannotDetectCompatibleEntity,
+        EDeploymentInvalidSettingsFile,
+        ESettingValidationError,
+        EValidationIncorrectImageSignature,
+        EValidationImageUnsupported,
+        EValidationImageCompatibilityUnavailable,
     }
 }

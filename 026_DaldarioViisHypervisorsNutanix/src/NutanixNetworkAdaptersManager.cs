@@ -37,6 +37,8 @@ public sealed class NutanixNetworkAdaptersManager : INetworkAdaptersManager
         return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, nameof(SetAdapters));
     }
 
+    public IJob SetAdaptersWithSettings(NetworkListSettings networkListSettings) => JobQueueProcessor.Start(networkListSettings.NetworkSettingsCollection.Select<NetworkAdapterSettings, Func<IJob>>(settings => () => _apiClient.AddNicV2Async(_vmUuid, settings).GetResult().AsJob(_apiClient, _logger, nameof(SetAdaptersWithSettings))).ToArray(), _logger, continueOnError: true, nameof(SetAdaptersWithSettings));
+
     public IJob ClearAdapters()
     {
         var jobFactory = _apiClient.GetNicsForVmV2Async(_vmUuid).GetResult()

@@ -24,9 +24,9 @@ namespace Daldario.Virtualization3.Core
     internal class Converters
     {
         /// <summary>
-        /// Several infrastructure kinds share one hypervisor kind: Default and Viis both become
-        /// Xen, and OracleVirtualBox becomes Qemu. A kind without a case here throws instead of
-        /// falling back, so each new InfrastructureType value needs its own case.
+        /// Several infrastructure kinds share one hypervisor kind: the libvirt-based ALT and Astra
+        /// become KvmUsingLibvirt. A kind without a case here throws instead of falling back, so
+        /// each new InfrastructureType value needs its own case.
         /// </summary>
         internal static HypervisorType ToHypervisorType(InfrastructureType value)
         {
@@ -35,28 +35,29 @@ namespace Daldario.Virtualization3.Core
                 case InfrastructureType.Proxmox:
                     return HypervisorType.Proxmox;
                 case InfrastructureType.Xen:
-                case InfrastructureType.Default:
-                case InfrastructureType.Viis:
                     return HypervisorType.Xen;
-                case InfrastructureType.RedHat:
+                case InfrastructureType.NumaVServer:
+                    return HypervisorType.NumaVServer;
+                case InfrastructureType.Libvirt:
+                case InfrastructureType.ALTVirtualizationServer:
+                case InfrastructureType.AstraLinux:
                     return HypervisorType.KvmUsingLibvirt;
-                case InfrastructureType.XenServerLtsr:
-                    return HypervisorType.XenLtsr;
-                case InfrastructureType.Hyperv:
-                    return HypervisorType.HyperV;
-                case InfrastructureType.Qemu:
-                case InfrastructureType.OracleVirtualBox:
-                    return HypervisorType.Qemu;
                 case InfrastructureType.VmWare:
                     return HypervisorType.VmWare;
-                case InfrastructureType.VirtuozzoIc:
-                    return HypervisorType.VirtuozzoIc;
-                case InfrastructureType.VirtuozzoInfrastructure:
-                    return HypervisorType.VirtuozzoVm;
-                case InfrastructureType.VirtuozzoHypervisor:
-                    return HypervisorType.VirtuozzoHypervisor;
-                case InfrastructureType.Vmm:
-                    return HypervisorType.Vmm;
+                case InfrastructureType.Rosplatforma:
+                    return HypervisorType.Vms;
+                case InfrastructureType.BasisVControl:
+                    return HypervisorType.BasisVControl;
+                case InfrastructureType.FusionCompute:
+                    return HypervisorType.Fc;
+                case InfrastructureType.NutanixPrism:
+                    return HypervisorType.Nutanix;
+                case InfrastructureType.TionixOpenStack:
+                    return HypervisorType.TionixOpenStack;
+                case InfrastructureType.OpenStack:
+                    return HypervisorType.OpenStack;
+                case InfrastructureType.VkCloudOpenStack:
+                    return HypervisorType.VkCloudOpenStack;
                 default:
                     throw new UnexpectedEnumValueException(value);
             }

@@ -20,7 +20,6 @@ using Daldario.Viis.Hypervisors.Proxmox;
 using Daldario.Viis.Hypervisors.Proxmox.Extensions;
 using Daldario.Viis.Infrastructures.Model;
 using Daldario.Viis.Infrastructures.Model.OpenStack;
-using Daldario.Virtualization.Models;
 using Daldario.Virtualization3.Core.InventoryAdapters;
 using Daldario.Virtualization3.Core.InventoryAdapters.OpenStack;
 using Daldario.Virtualization3.Interfaces;
@@ -34,7 +33,6 @@ using Daldario.Viis.Hypervisors.Xen;
 using Daldario.Viis.Hypervisors.Virtuozzo;
 using Daldario.Viis.Hypervisors.VmWare;
 using Daldario.Viis.Hypervisors.Nutanix;
-using Daldario.Virtualization.Models.Interfaces;
 using Daldario.Viis.Hypervisors.Common.Extensions;
 
 namespace Daldario.Virtualization3.Core
@@ -61,7 +59,7 @@ namespace Daldario.Virtualization3.Core
             IComponentLogger parentComponentLogger)
         {
             InfrastructureInfo = infrastructureInfo;
-            InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Disconnected);
+            InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Disconnected, ConnectionProblemCode.NoError);
             _certificateValidator = certificateValidator;
             _sshClientFactory = sshClientFactory;
             _configDataProvider = configDataProvider;
@@ -97,7 +95,7 @@ namespace Daldario.Virtualization3.Core
 
                 using (upgradableReadLock.EnterWriteLock())
                 {
-                    InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Connecting);
+                    InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Connecting, ConnectionProblemCode.NoError);
 
                     // The status is set to Connecting under the write lock before the task starts,
                     // so a second caller sees a non-Disconnected status and gets this same task
@@ -113,7 +111,7 @@ namespace Daldario.Virtualization3.Core
             {
                 Common.Utils.CallNoThrow(() => { _hypervisor?.Disconnect(); }, e => { _logger.Info(e, "Failed to disconnect hypervisor"); });
 
-                InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Disconnected);
+                InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Disconnected, ConnectionProblemCode.NoError);
                 _rootInventoryObject = null;
                 _hypervisor = null;
             }
@@ -190,7 +188,7 @@ namespace Daldario.Virtualization3.Core
             {
                 // The connection details are built before the status becomes Connected, so
                 // GetInventoryRoot never sees Connected without details.
-                InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Connected, details: CreateConnectionDetails(_hypervisor));
+                InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Connected, ConnectionProblemCode.NoError,  CreateConnectionDetails(_hypervisor));
                 InfrastructureInfo.Name = _hypervisor.Name;
             }
         }
@@ -199,16 +197,16 @@ namespace Daldario.Virtualization3.Core
         {
             switch (InfrastructureInfo.Type)
             {
-                case InfrastructureType.Citrix:
-                case InfrastructureType.OpenSource:
+                case InfrastructureType.Xen:
+                case InfrastructureType.NumaVServer:
                     return new XenHypervisor(connectionSettings, _sshClientFactory, _logger);
 
-                case InfrastructureType.Vmware:
+                case InfrastructureType.VmWare:
                     return new VCenterSession(connectionSettings, _sshClientFactory, _configDataProvider, _logger);
 
-                case InfrastructureType.Native:
-                case InfrastructureType.Kvm:
-                case InfrastructureType.KvmNative:
+                case InfrastructureType.Libvirt:
+                case InfrastructureType.ALTVirtualizationServer:
+                case InfrastructureType.AstraLinux:
                     return LibvirtHypervisor.CreateConnected(connectionSettings.ConvertToLibvirtSpecific(), _sshClientFactory, _logger);
 
                 case InfrastructureType.Proxmox:
@@ -218,19 +216,19 @@ namespace Daldario.Virtualization3.Core
                         _logger
                     );
 
-                case InfrastructureType.Virtuozzo:
-                case InfrastructureType.VirtuozzoHybrid:
+                case InfrastructureType.Rosplatforma:
+                case InfrastructureType.BasisVControl:
                     return new VmsSession(connectionSettings, _sshClientFactory, _logger);
 
                 case InfrastructureType.FusionCompute:
                     return new FcSession(connectionSettings, _sshClientFactory, _configDataProvider, _logger);
 
-                case InfrastructureType.Nutanix:
+                case InfrastructureType.NutanixPrism:
                     return new NutanixSession(connectionSettings, _sshClientFactory, _logger);
 
                 case InfrastructureType.OpenStack:
-                case InfrastructureType.Vk:
-                case InfrastructureType.Adcloud:
+                case InfrastructureType.VkCloudOpenStack:
+                case InfrastructureType.TionixOpenStack:
                     var openStackSettings = new OpenStackConfigSettings
                     {
                         OpenstackConnectionStatusPeriod = _configDataProvider.HypervisorSpecificSettings.OpenstackSettings.ConnectionStatusPeriod,
@@ -239,10 +237,10 @@ namespace Daldario.Virtualization3.Core
                         OpenstackCreateVolumeTimeout = _configDataProvider.HypervisorSpecificSettings.OpenstackSettings.CreateVolumeTimeout,
                         SupportedSvmVersions = _configDataProvider.Svm.SupportedSvmVersions.ToArray()
                     };
-                    // The cast assumes that OpenStack, Vk and Adcloud infrastructures always carry
+                    // The cast assumes that the three OpenStack infrastructures always carry
                     // OpenStackSpecificSettings; any other settings type throws
                     // InvalidCastException here, which HandleExceptions reports as
-                    // ConnectionProblemCode.Other.
+                    // ConnectionProblemCode.UnknownError.
                     var openStackInfrastructureSetting = (OpenStackSpecificSettings)InfrastructureInfo.SpecificSettings;
                     var openStackConnectionSettings = connectionSettings.ConvertToOpenStackSpecific(
                         openStackInfrastructureSetting.Protocol,
@@ -281,8 +279,8 @@ namespace Daldario.Virtualization3.Core
             switch (infrastructure.HypervisorType)
             {
                 case Viis.Hypervisors.Core.HypervisorType.OpenStack:
-                case Viis.Hypervisors.Core.HypervisorType.Vk:
-                case Viis.Hypervisors.Core.HypervisorType.Adcloud:
+                case Viis.Hypervisors.Core.HypervisorType.VkCloudOpenStack:
+                case Viis.Hypervisors.Core.HypervisorType.TionixOpenStack:
                     // The cast relies on CreateHypervisor returning an OpenStackSession for these
                     // three types.
                     var openStackSession = (OpenStackSession)infrastructure;
@@ -305,7 +303,7 @@ namespace Daldario.Virtualization3.Core
                                                 if (ServiceAddress.TryCreate(
                                                         serviceAddressString,
                                                         out var serviceAddress
-                                                    ) != ServiceAddressCreationStatus.Success)
+                                                    ) != ServiceAddressCreationStatus.NoError)
                                                 {
                                                     _logger.Warn($"Cannot parse service address: {serviceAddressString}");
                                                     return null;
@@ -485,7 +483,7 @@ namespace Daldario.Virtualization3.Core
             ConnectionDetailsBase connectionDetails = null;
             // On a Xen primary server failure, the primary address is recorded and the inner
             // exception is classified instead. If there is no inner exception, e becomes null and
-            // falls through to Other with a null message.
+            // falls through to UnknownError with a null message.
             var xenConnectionToPrimaryServerException = e as XenConnectionToPrimaryServerException;
             if (xenConnectionToPrimaryServerException != null)
             {
@@ -512,7 +510,7 @@ namespace Daldario.Virtualization3.Core
             {
                 InfrastructureInfo.ConnectionInfo = new ConnectionInfo(
                     ConnectionStatus.Disconnected,
-                    ConnectionProblemCode.Other,
+                    ConnectionProblemCode.UnknownError,
                     null,
                     e?.Message,
                     Array.Empty<object>()
@@ -529,27 +527,27 @@ namespace Daldario.Virtualization3.Core
             switch (problemCode)
             {
                 case ProblemCodes.AgentNotInstalled:
-                    return ConnectionProblemCode.AgentRequired;
+                    return ConnectionProblemCode.RemoteServerError;
 
                 case ProblemCodes.NetworkUnreachable:
                 case ProblemCodes.AuthenticationFailed:
                 case ProblemCodes.HostUnreachable:
-                    return ConnectionProblemCode.NetworkOrCredentials;
+                    return ConnectionProblemCode.NetworkProblem;
 
                 case ProblemCodes.CertificateMismatch:
                 case ProblemCodes.CertificateUntrusted:
-                    return ConnectionProblemCode.CertificateMismatch;
+                    return ConnectionProblemCode.CertificateProblem;
 
                 case ProblemCodes.DiagnosticsFailed:
-                    return ConnectionProblemCode.Diagnostics;
+                    return ConnectionProblemCode.UnknownError;
 
                 case ProblemCodes.TimeDifference:
-                    return ConnectionProblemCode.TimeDifference;
+                    return ConnectionProblemCode.RemoteServerError;
 
                 // Any problem code not listed here, including codes added later, is reported as
-                // Other.
+                // UnknownError.
                 default:
-                    return ConnectionProblemCode.Other;
+                    return ConnectionProblemCode.UnknownError;
             }
         }
     }

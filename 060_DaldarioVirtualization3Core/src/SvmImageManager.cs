@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Common;
 using Common.Exceptions;
 using Configuration;
+using Daldario.Viis.Hypervisors.Core.Exceptions;
 using Daldario.Viis.Hypervisors.ImageValidation;
 using Daldario.Viis.Tasks.Interfaces;
 using Daldario.Virtualization3.Core.Tasks;
@@ -17,6 +19,7 @@ using Daldario.Viis.Infrastructures.Model;
 using Daldario.VIIS.Logging;
 using Daldario.VIIS.Logging.Filters.Attributes;
 using Daldario.Synchronization;
+using ErrorCode = ErrorResponse.ErrorCode;
 
 namespace Daldario.Virtualization3.Core
 {
@@ -82,6 +85,66 @@ namespace Daldario.Virtualization3.Core
             };
         }
 
+        /// <summary>
+        /// Reads the image description file named by the request: the product of its first
+        /// localization must be of a supported version, and it must name an image file for the
+        /// file type of every hypervisor the image is registered for. The image is kept in memory.
+        /// </summary>
+        public SvmImageInfo RegisterSvmImage(RegisterSvmImageRequest registerSvmImageRequest)
+        {
+            using (new WriteLocker(_lock))
+            {
+                ThrowIfNotInitialized();
+
+                if (!File.Exists(registerSvmImageRequest.ManifestUrl))
+                {
+                    throw new SvmImageRegistrationException(ErrorCode.DEPLOY_SvmImageDescriptionFileIsNotFound, registerSvmImageRequest.ManifestUrl);
+                }
+
+                SvmImageManifestInfo manifestInfo;
+                try
+                {
+                    var parser = CreateXmlFileParser(registerSvmImageRequest.ManifestUrl);
+                    var localizations = parser.GetVendorInfoLocalizations();
+                    var productInfo = parser.ExtractProductInfo(localizations.First());
+                    if (!CheckSvmImageVersion(productInfo.Version))
+                    {
+                        throw new SvmImageRegistrationException(ErrorCode.DEPLOY_SvmVersionIsNotSupported, productInfo.Version.ToString());
+                    }
+
+                    manifestInfo = new SvmImageManifestInfo
+                    {
+                        SvmVersion = productInfo.Version,
+                        ImageSize = productInfo.ImageSize,
+                        LanguageToVendorInfo = localizations.ToDictionary(localization => localization, localization =>
+                        {
+                            var vendorInfo = parser.ExtractVendorInfo(localization);
+                            return new SvmImageVendorInfo
+                            {
+                                ProductName = vendorInfo.ProductName, VendorName = vendorInfo.VendorName,
+                                Description = vendorInfo.Description, Publisher = vendorInfo.Publisher
+                            };
+                        }),
+                        ImageTypeToFileInfo = registerSvmImageRequest.RegisterForHypervisors.Select(GetImageFileTypeForRegisterInfo).Distinct()
+                            .Select(parser.ExtractImageFileInfo)
+                            .ToDictionary(fileInfo => fileInfo.Type, fileInfo => new SvmImageFileInfo { Hash = fileInfo.Hash, SvmImageFilePath = fileInfo.FilePath })
+                    };
+                }
+                catch (DiagnosticsException e)
+                {
+                    _logger.Info(e, $"Cannot read svm image description file {registerSvmImageRequest.ManifestUrl}");
+                    throw new SvmImageRegistrationException(ErrorCode.DEPLOY_SvmImageDescriptionFileFormatIsNotSupported, e);
+                }
+
+                var imageInfo = new SvmImageInfo
+                {
+                    Id = Guid.NewGuid().ToString(), ManifestInfo = manifestInfo, RegisteredForHypervisors = registerSvmImageRequest.RegisterForHypervisors
+                };
+                _svmImageIdToImageInfo.Add(imageInfo.Id, imageInfo);
+                return imageInfo;
+            }
+        }
+
         public SvmImageInfo GetSvmImageInfo(string imageId)
         {
             using (new ReadLocker(_lock))
@@ -133,23 +196,23 @@ namespace Daldario.Virtualization3.Core
         {
             switch (infrastructureType)
             {
-                case InfrastructureType.Esx:
-                case InfrastructureType.VSphere:
+                case InfrastructureType.VmWare:
                     return ImageFileType.Ova;
 
+                case InfrastructureType.TionixOpenStack:
                 case InfrastructureType.OpenStack:
+                case InfrastructureType.VkCloudOpenStack:
                     return ImageFileType.Qcow2;
 
-                case InfrastructureType.HyperV:
+                case InfrastructureType.NumaVServer:
                 case InfrastructureType.Proxmox:
                 case InfrastructureType.Xen:
                 case InfrastructureType.Libvirt:
-                case InfrastructureType.Nutanix:
-                case InfrastructureType.OpenNebula:
-                case InfrastructureType.Virtuozzo:
-                case InfrastructureType.Kvm:
-                case InfrastructureType.DecortKvm:
-                case InfrastructureType.Bitrix:
+                case InfrastructureType.NutanixPrism:
+                case InfrastructureType.BasisVControl:
+                case InfrastructureType.Rosplatforma:
+                case InfrastructureType.ALTVirtualizationServer:
+                case InfrastructureType.AstraLinux:
                 case InfrastructureType.FusionCompute:
                     return ImageFileType.Zip;
             }

@@ -170,18 +170,18 @@ public class SvmManager : ISvmManager, IInitializableService, ITaskBlueprintProv
         DeploymentParameterValidator.CheckDeployParameters(_taskManager, _logger, svmDeployScenario);
 
         // Only the first config decides the platform, so one scenario goes to a single
-        // multiple-svm task for either OpenStack or Local; the validator runs first and is relied
+        // multiple-svm task for either OpenStack or a host; the validator runs first and is relied
         // on to reject an empty config list before First() would throw.
         var deploymentLocationType = svmDeployScenario.SvmConfigs.First().DeploymentInfo.DeploymentLocationType;
         switch (deploymentLocationType)
         {
-            case SvmDeploymentLocationType.OpenStack:
+            case SvmDeploymentLocationType.OpenStackProject:
                 var openStackMultipleDeploySvmParam = new MultipleOpenStackDeploySvmBlueprint.MultipleOpenStackDeploySvmBlueprintParameters { SvmScenario = svmDeployScenario };
-                return _taskManager.StartTask<MultipleOpenStackDeploySvmBlueprint>(parameters: openStackMultipleDeploySvmParam);
-            case SvmDeploymentLocationType.Local:
+                return _taskManager.StartTask<MultipleOpenStackDeploySvmBlueprint>(TaskAccessPolicy.NoRestrictions, openStackMultipleDeploySvmParam);
+            case SvmDeploymentLocationType.Host:
                 var hypervisorMultipleDeploySvmParam = new MultipleDeploySvmBlueprint.MultipleDeploySvmBlueprintParameters { SvmScenario = svmDeployScenario };
-                return _taskManager.StartTask<MultipleDeploySvmBlueprint>(parameters: hypervisorMultipleDeploySvmParam);
-            // Location types other than OpenStack and Local are rejected here rather than started
+                return _taskManager.StartTask<MultipleDeploySvmBlueprint>(TaskAccessPolicy.NoRestrictions, hypervisorMultipleDeploySvmParam);
+            // Location types other than OpenStack and host are rejected here rather than started
             // as a task.
             default:
                 throw new ArgumentOutOfRangeException("svmDeploymentLocationType");
@@ -199,12 +199,12 @@ public class SvmManager : ISvmManager, IInitializableService, ITaskBlueprintProv
         var deploymentLocationType = svmConfigureScenario.SvmConfigs.First().DeploymentInfo.DeploymentLocationType;
         switch (deploymentLocationType)
         {
-            case SvmDeploymentLocationType.OpenStack:
+            case SvmDeploymentLocationType.OpenStackProject:
                 var openStackMultipleSvmParam = new MultipleOpenStackConfigureSvmBlueprint.MultipleConfigureSvmBlueprintParameters { SvmScenario = svmConfigureScenario };
-                return _taskManager.StartTask<MultipleOpenStackConfigureSvmBlueprint>(parameters: openStackMultipleSvmParam);
-            case SvmDeploymentLocationType.Local:
+                return _taskManager.StartTask<MultipleOpenStackConfigureSvmBlueprint>(TaskAccessPolicy.NoRestrictions, openStackMultipleSvmParam);
+            case SvmDeploymentLocationType.Host:
                 var hypervisorMultipleSvmParam = new MultipleConfigureSvmBlueprint.MultipleConfigureSvmBlueprintParameters() { SvmScenario = svmConfigureScenario };
-                return _taskManager.StartTask<MultipleConfigureSvmBlueprint>(parameters: hypervisorMultipleSvmParam);
+                return _taskManager.StartTask<MultipleConfigureSvmBlueprint>(TaskAccessPolicy.NoRestrictions, hypervisorMultipleSvmParam);
             default:
                 throw new ArgumentOutOfRangeException("svmDeploymentLocationType");
         }
@@ -221,12 +221,12 @@ public class SvmManager : ISvmManager, IInitializableService, ITaskBlueprintProv
         var deploymentLocationType = svmDeleteScenario.SvmConfigs.First().DeploymentInfo.DeploymentLocationType;
         switch (deploymentLocationType)
         {
-            case SvmDeploymentLocationType.OpenStack:
+            case SvmDeploymentLocationType.OpenStackProject:
                 var openStackMultipleSvmParam = new MultipleOpenStackDeleteSvmBlueprint.MultipleDeleteSvmBlueprintParameters() { SvmScenario = svmDeleteScenario };
-                return _taskManager.StartTask<MultipleOpenStackDeleteSvmBlueprint>(parameters: openStackMultipleSvmParam);
-            case SvmDeploymentLocationType.Local:
+                return _taskManager.StartTask<MultipleOpenStackDeleteSvmBlueprint>(TaskAccessPolicy.NoRestrictions, openStackMultipleSvmParam);
+            case SvmDeploymentLocationType.Host:
                 var hypervisorMultipleSvmParam = new MultipleDeleteSvmBlueprint.MultipleDeleteSvmBlueprintParameters { SvmScenario = svmDeleteScenario };
-                return _taskManager.StartTask<MultipleDeleteSvmBlueprint>(parameters: hypervisorMultipleSvmParam);
+                return _taskManager.StartTask<MultipleDeleteSvmBlueprint>(TaskAccessPolicy.NoRestrictions, hypervisorMultipleSvmParam);
             default:
                 throw new ArgumentOutOfRangeException("svmDeleteLocationType");
         }

@@ -1,5 +1,4 @@
 using Configuration;
-using Extensions;
 using Daldario.Virtualization.Models.Inventory;
 using Daldario.Virtualization3.Interfaces;
 using Daldario.Virtualization3.Interfaces.Models.Infrastructure;

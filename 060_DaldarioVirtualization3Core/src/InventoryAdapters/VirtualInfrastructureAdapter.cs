@@ -32,7 +32,7 @@ public sealed class VirtualInfrastructureAdapter : InventoryObjectBase
 
     public IVirtualInfrastructureEx VirtualInfrastructure { get; }
 
-    public override InventoryObjectType Type => InventoryObjectType.Infrastructure;
+    public override InventoryObjectType Type => InventoryObjectType.Root;
 
     public static VirtualInfrastructureAdapter CreateAsRootObject(
         IVirtualInfrastructureEx virtualInfrastructure,

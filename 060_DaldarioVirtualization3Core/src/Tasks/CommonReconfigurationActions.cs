@@ -11,7 +11,6 @@ using Daldario.Viis.Hypervisors.Common.Extensions;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Exceptions;
 using Daldario.Viis.Hypervisors.Core.Extensions;
-using Daldario.Viis.Hypervisors.Core.Hypervisor;
 using Daldario.Viis.Hypervisors.SettingsManagement;
 using Daldario.Viis.Hypervisors.SettingsManagement.Extensions;
 using Daldario.VIIS.Logging;
@@ -32,17 +31,17 @@ namespace Daldario.Virtualization3.Core.Tasks
     public class CommonReconfigurationActions
     {
         /// <summary>
-        /// Only Dhcp and StaticPrivate have a counterpart here; any other value throws
+        /// Only Dynamic and Static have a counterpart here; any other value throws
         /// ArgumentOutOfRangeException rather than falling back to a default.
         /// </summary>
-        public static Daldario.Viis.Hypervisors.Deployment.NetworkAddressingType ToNetworkAddressingType(Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType addressingTypeInfo)
+        public static Daldario.Viis.Hypervisors.Deployment.Settings.NetworkAddressingType ToNetworkAddressingType(Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType addressingTypeInfo)
         {
             switch (addressingTypeInfo)
             {
-                case Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType.Dhcp:
-                    return Daldario.Viis.Hypervisors.Deployment.NetworkAddressingType.Dhcp;
-                case Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType.StaticPrivate:
-                    return Daldario.Viis.Hypervisors.Deployment.NetworkAddressingType.StaticPrivate;
+                case Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType.Dynamic:
+                    return Daldario.Viis.Hypervisors.Deployment.Settings.NetworkAddressingType.Dynamic;
+                case Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType.Static:
+                    return Daldario.Viis.Hypervisors.Deployment.Settings.NetworkAddressingType.Static;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(addressingTypeInfo));
             }
@@ -63,15 +62,15 @@ namespace Daldario.Virtualization3.Core.Tasks
             var svmNetworkListShouldBeModified = configurationSettings.AreSettingsPresent<SvmNetworkAdaptersSettings>();
             result.Add(ConfigStepType.SvmConfiguration,
                 new StartableJob("Apply settings to running SVM",
-                    () => ApplySettingsToRunningSvm(configurationSettings, svmVirtualMachine, klConfigPassword, svmNetworkListShouldBeModified, sshClientFactory, remotePortChecker, logger), startOnStatus: false));
+                    () => ApplySettingsToRunningSvm(configurationSettings, svmVirtualMachine, klConfigPassword, svmNetworkListShouldBeModified, sshClientFactory, remotePortChecker, logger)));
 
             if (svmNetworkListShouldBeModified)
             {
                 result.Add(ConfigStepType.NetworksReconfiguration,
                     new StartableJob("Modify SVM networks list",
-                        () => ModifySvmNetworksList(remotePortChecker, sshClientFactory, svmVirtualMachine, configurationSettings, klConfigPassword, logger), startOnStatus: false));
+                        () => ModifySvmNetworksList(remotePortChecker, sshClientFactory, svmVirtualMachine, configurationSettings, klConfigPassword, logger)));
                 // The Start SVM step is added only when the networks list is modified.
-                result.Add(ConfigStepType.StartSvm, new StartableJob("Start SVM", () => TaskJob.StartNew("Start SVM", (progressToken, cancellationToken) => GetTurnOnSvmJob(svmVirtualMachine, logger)), startOnStatus: false));
+                result.Add(ConfigStepType.StartSvm, new StartableJob("Start SVM", () => TaskJob.StartNew("Start SVM", (progressToken, cancellationToken) => GetTurnOnSvmJob(svmVirtualMachine, logger))));
             }
 
             // Validation logs in with the password from KlConfigPasswordSettings when those
@@ -79,7 +78,7 @@ namespace Daldario.Virtualization3.Core.Tasks
             // new password if this configuration changes it.
             result.Add(ConfigStepType.SvmFunctionalityValidation,
                 new StartableJob("Validate SVM functionality",
-                    () => new ValidateSvmFunctionalityStep(sshClientFactory, () => svmVirtualMachine, settings => SvmConnectionSettings.CreateForConfigurationAccount(configurationSettings.GetMaybeSettings<KlConfigPasswordSettings>().ResultOr(klconfigPasswordSettings => klconfigPasswordSettings.Password, klConfigPassword)), logger).Run(configurationSettings), startOnStatus: false))
+                    () => new ValidateSvmFunctionalityStep(sshClientFactory, () => svmVirtualMachine, settings => SvmConnectionSettings.CreateForConfigurationAccount(configurationSettings.GetMaybeSettings<KlConfigPasswordSettings>().ResultOr(klconfigPasswordSettings => klconfigPasswordSettings.Password, klConfigPassword)), logger).Run(configurationSettings)))
                 ;
 
             return result;
@@ -124,8 +123,8 @@ namespace Daldario.Virtualization3.Core.Tasks
                 }
 
                 using ISshClient sshClient = sshClientFactory
-                    .GetConnected(svmIp.AsString, new Maybe<ServicePort>(), "klconfig", klConfigPassword, waitForConnection: true,
-                        target: svmIp.AsString, waitForCoreServicesStabilization: false, logger: logger);
+                    .GetConnected(svmIp.AsString, new Maybe<ServicePort>(), "klconfig", klConfigPassword, useSudoAsPrivilegedExecutor: true,
+                        originalAddress: svmIp.AsString, checkKeyFingerprint: false, logger: logger);
                 // The reconfigurer waits to completion, and a failure is logged and rethrown so
                 // the whole job fails.
                 new SvmReconfigurer(svmVirtualMachine, svmIp, logger)
@@ -300,8 +299,8 @@ namespace Daldario.Virtualization3.Core.Tasks
                     // The SSH session is opened with the klconfig account and disposed right after
                     // the service start command.
                     using (ISshClient sshClient = sshClientFactory
-                        .GetConnected(svmIp.AsString, new Maybe<ServicePort>(), "klconfig", klConfigPassword, waitForConnection: true,
-                            target: svmIp.AsString, waitForCoreServicesStabilization: false, logger: logger))
+                        .GetConnected(svmIp.AsString, new Maybe<ServicePort>(), "klconfig", klConfigPassword, useSudoAsPrivilegedExecutor: true,
+                            originalAddress: svmIp.AsString, checkKeyFingerprint: false, logger: logger))
                     {
                         new VmWareGuestInfoStart(logger).Process(sshClient);
                     }

@@ -73,7 +73,7 @@ namespace Daldario.Virtualization3.Core.Tasks
                 // All child tasks are created up front, so progress averages over every machine,
                 // including those not yet started.
                 svmConfigToTask[svmConfig] = _taskManager.CreateTask<ChildTaskType>(TaskAccessPolicy.NoRestrictions, innerTaskTypeParameter,
-                    executionToken.TaskInfo.Id, taskStreamPath: taskStreamPath);
+                    executionToken.TaskInfo.Id, data: taskStreamPath);
             }
             // ParallelDeployments bounds how many children run at once; cancellation stops
             // starting new children.

@@ -9,7 +9,7 @@ namespace Daldario.Virtualization3.Core.Tasks
     {
         /// <summary>
         /// Any code without a case, including ones added later to ProblemCodes, becomes
-        /// SystemUnknownError, so new problem codes need a case here to be reported distinctly.
+        /// DEPLOY_UnknownProblem, so new problem codes need a case here to be reported distinctly.
         /// </summary>
         public static ErrorResponse.ErrorCode ToErrorCode(this ProblemCodes problemCode)
         {
@@ -18,18 +18,18 @@ namespace Daldario.Virtualization3.Core.Tasks
                 case ProblemCodes.SvmTemplateIsCorrupted:
                     return ErrorResponse.ErrorCode.ESVMTemplateIsCorrupted;
                 case ProblemCodes.SvmNameIsAlreadyInUse:
-                    return ErrorResponse.ErrorCode.ESVMNameIsAlreadyInUse;
+                    return ErrorResponse.ErrorCode.DEPLOY_VirtualMachineWithSuchNameAlreadyExists;
                 case ProblemCodes.SvmHardwareIsNotResponding:
                     return ErrorResponse.ErrorCode.ESVMHardwareIsNotResponding;
                 case ProblemCodes.SvmNoStorageFound:
-                    return ErrorResponse.ErrorCode.ESVMStorageNotFound;
+                    return ErrorResponse.ErrorCode.DEPLOY_StorageNotFound;
                 case ProblemCodes.SvmNoNetworkFound:
-                    return ErrorResponse.ErrorCode.ESVMNetworkNotFound;
+                    return ErrorResponse.ErrorCode.DEPLOY_NetworkNotFound;
                 // Creation timeout maps to the image creation timeout code, not a generic timeout.
                 case ProblemCodes.SvmTimeoutDuringCreation:
-                    return ErrorResponse.ErrorCode.ESVMImageCreationTimeout;
+                    return ErrorResponse.ErrorCode.DEPLOY_UploadImageTimeout;
                 case ProblemCodes.SvmNoAgentConnection:
-                    return ErrorResponse.ErrorCode.ESVMAgentConnectionFailed;
+                    return ErrorResponse.ErrorCode.DEPLOY_SvmCannotConnectToDaldarioSecurityCenter;
                 case ProblemCodes.SvmAgentApiIncompatibility:
                     return ErrorResponse.ErrorCode.ESVMAgentApiIncompatibility;
                 case ProblemCodes.SvmNoHardwareAcceleration:
@@ -42,37 +42,37 @@ namespace Daldario.Virtualization3.Core.Tasks
                 case ProblemCodes.SvmCannotBeDeletedOnError:
                     return ErrorResponse.ErrorCode.ESVMCannotBeDeletedOnError;
                 // Unexpected deployment errors keep a deployment-specific code instead of falling
-                // to SystemUnknownError.
+                // to DEPLOY_UnknownProblem.
                 case ProblemCodes.DeployUnexpectedError:
-                    return ErrorResponse.ErrorCode.ESVMDeploymentFailedDueToInternalError;
+                    return ErrorResponse.ErrorCode.DEPLOY_UnknownProblem;
                 case ProblemCodes.NotEnoughHardwareResources:
-                    return ErrorResponse.ErrorCode.ENotEnoughHardwareResources;
+                    return ErrorResponse.ErrorCode.DEPLOY_InsufficientResources;
                 case ProblemCodes.SvmTemplateUnavailable:
-                    return ErrorResponse.ErrorCode.ESVMTemplateUnavailable;
+                    return ErrorResponse.ErrorCode.DEPLOY_SvmImageNotFound;
                 case ProblemCodes.VirtualNetworkNotFound:
-                    return ErrorResponse.ErrorCode.EVirtualNetworkNotFound;
+                    return ErrorResponse.ErrorCode.DEPLOY_NetworkNotFound;
                 case ProblemCodes.InvalidUserInput:
                     return ErrorResponse.ErrorCode.EDeploymentFailedDueToInvalidUserInput;
                 case ProblemCodes.CannotDetectCompatibleEntity:
                     return ErrorResponse.ErrorCode.ECannotDetectCompatibleEntity;
                 case ProblemCodes.NetworkConnectionError:
-                    return ErrorResponse.ErrorCode.EDeploymentFailedDueToNetworkConnectionError;
+                    return ErrorResponse.ErrorCode.DEPLOY_ServerConnectionIsNotEstablished;
                 // Platform credential failures and machine credential failures map to separate
                 // codes; keep them apart.
                 case ProblemCodes.CredentialsAreInvalid:
-                    return ErrorResponse.ErrorCode.EDeploymentFailedDueToInvalidCredentials;
+                    return ErrorResponse.ErrorCode.DEPLOY_HypervisorConnectionUnauthorizedAccess;
                 case ProblemCodes.FailedToPowerOnSvm:
-                    return ErrorResponse.ErrorCode.EDeploymentFailedToPowerOnSvm;
+                    return ErrorResponse.ErrorCode.DEPLOY_CannotStartVirtualMachine;
                 case ProblemCodes.SvmCredentialsAreInvalid:
-                    return ErrorResponse.ErrorCode.EDeploymentFailedDueToInvalidSvmCredentials;
+                    return ErrorResponse.ErrorCode.DEPLOY_SshConnectionAuthentificationFailed;
                 case ProblemCodes.InvalidSettingsFile:
                     return ErrorResponse.ErrorCode.EDeploymentInvalidSettingsFile;
                 case ProblemCodes.SettingsValidationError:
                     return ErrorResponse.ErrorCode.ESettingValidationError;
                 case ProblemCodes.ValidationImageNotFound:
-                    return ErrorResponse.ErrorCode.EValidationImageNotFound;
+                    return ErrorResponse.ErrorCode.DEPLOY_SvmImageFileNotFound;
                 case ProblemCodes.ValidationIncorrectImageHash:
-                    return ErrorResponse.ErrorCode.EValidationIncorrectImageHash;
+                    return ErrorResponse.ErrorCode.DEPLOY_SvmImageInvalidFileHash;
                 case ProblemCodes.ValidationIncorrectImageSignature:
                     return ErrorResponse.ErrorCode.EValidationIncorrectImageSignature;
                 case ProblemCodes.ValidationImageUnsupported:
@@ -80,9 +80,9 @@ namespace Daldario.Virtualization3.Core.Tasks
                 case ProblemCodes.ValidationImageCompatibilityUnavailable:
                     return ErrorResponse.ErrorCode.EValidationImageCompatibilityUnavailable;
                 case ProblemCodes.HostIsNotWindowsMachine:
-                    return ErrorResponse.ErrorCode.EDeploymentFailedHostIsNotWindowsMachine;
+                    return ErrorResponse.ErrorCode.DEPLOY_OperatingSystemIsNotSupported;
                 default:
-                    return ErrorResponse.ErrorCode.SystemUnknownError;
+                    return ErrorResponse.ErrorCode.DEPLOY_UnknownProblem;
             }
         }
     }

@@ -67,7 +67,7 @@ namespace Daldario.Virtualization3.Core.Tasks
                         if (string.IsNullOrEmpty(checkSum) || checkSum != svmImageFileInfo.Hash)
                         {
                             logger.Trace($"Image [{svmImageId}] with type {imageFileType} has invalid file hash");
-                            throw new TaskFailedException(ErrorCode.ImageWithSuchHashAlreadyExistsError);
+                            throw new TaskFailedException(ErrorCode.DEPLOY_SvmImageInvalidFileHash);
                         }
 
                         // Counted only after the hash matches, so progress never includes a failed
@@ -77,7 +77,7 @@ namespace Daldario.Virtualization3.Core.Tasks
                     catch (FileNotFoundException ex)
                     {
                         logger.Error(ex, "Image file not found");
-                        throw new TaskFailedException(ErrorCode.FileNotFoundError, ex);
+                        throw new TaskFailedException(ErrorCode.DEPLOY_SvmImageFileNotFound, ex);
                     }
                     logger.Trace($"Image [{svmImageId}] with type {imageFileType} is valid");
                 }
@@ -87,7 +87,7 @@ namespace Daldario.Virtualization3.Core.Tasks
             catch (SvmImageNotFoundException ex)
             {
                 // A missing image id is reported as a task failure, not as a raw exception.
-                throw new TaskFailedException(ErrorCode.SvmImageIdNotFoundInRepositoryError, ex);
+                throw new TaskFailedException(ErrorCode.DEPLOY_SvmImageNotFound, ex);
             }
         }
 

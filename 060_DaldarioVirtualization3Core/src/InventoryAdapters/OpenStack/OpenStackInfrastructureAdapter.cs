@@ -29,7 +29,7 @@ namespace Daldario.Virtualization3.Core.InventoryAdapters.OpenStack
 
         public IVirtualInfrastructureEx VirtualInfrastructure { get; }
 
-        public override InventoryObjectType Type => InventoryObjectType.Infrastructure;
+        public override InventoryObjectType Type => InventoryObjectType.Root;
 
         public static OpenStackInfrastructureAdapter CreateAsRootObject(IVirtualInfrastructureEx virtualInfrastructure,
             string id, IComponentLogger logger) =>

@@ -54,7 +54,7 @@ namespace Daldario.Virtualization3.Core.InventoryAdapters.OpenStack
 		}
 		
 		public OpenStackProject Project { get; }
-		public override InventoryObjectType Type => InventoryObjectType.Tenant;
+		public override InventoryObjectType Type => InventoryObjectType.Project;
 		public HypervisorState State { get; set; }
 		public Lazy<IEnumerable<OpenStackVirtualNetwork>> Networks { get; }
 		public Lazy<IEnumerable<FlavorDetails>> Flavors { get; }
@@ -117,7 +117,7 @@ namespace Daldario.Virtualization3.Core.InventoryAdapters.OpenStack
 		private IList<OpenStackVirtualNetwork> GetVirtualNetworks_NoThrow()
 		{
 			return CallNoThrow(
-				() => Project.Networks.ToList(),
+				() => Project.Networks.Cast<OpenStackVirtualNetwork>().ToList(),
 				$"Failed to get project's virtual networks",
 				new List<OpenStackVirtualNetwork>());
 		}

@@ -27,6 +27,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
     using Daldario.Virtualization3.Interfaces.Models;
     using Daldario.Virtualization3.Interfaces.Models.Scenarios;
     using Daldario.Virtualization3.Interfaces.Models.Settings;
+    using NetworkAddressingType = Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType;
 
     /// <summary>
     /// Builds the reconfiguration settings for one security virtual machine from its config and
@@ -66,7 +67,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
                         out var hostInventoryObject)
                     || !(hostInventoryObject is HostAdapter hostAdapter))
                 {
-                    var deploymentTargetFailedException = new TaskFailedException(ErrorResponse.ErrorCode.HostNotFound);
+                    var deploymentTargetFailedException = new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_HostNotFound);
                     deploymentTargetFailedException.Data["hostId"] =
                         svmConfig.DeploymentInfo.DeploymentTarget.DeploymentLocation.Id;
 
@@ -99,11 +100,11 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
                             network => string.Equals(networkSettings.NetworkId, network.Id, StringComparison.OrdinalIgnoreCase));
 
                         // A configured network that the host does not expose stops the whole task
-                        // with NetworkMissedInSvmConfig and the missing id.
+                        // with DEPLOY_NetworkNotFound and the missing id.
                         if (network == null)
                         {
                             var networkInsufficientDataException =
-                                new TaskFailedException(ErrorResponse.ErrorCode.NetworkMissedInSvmConfig);
+                                new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_NetworkNotFound);
 
                             networkInsufficientDataException.Data["networkId"] =
                                 networkSettings.NetworkId;
@@ -117,7 +118,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
                             new NetworkAdapterSettings(
                                 network,
                                 networkSettings.IsPrimary,
-                                networkSettings.NetworkAddressingType.ToNetworkAddressingType(),
+                                CommonReconfigurationActions.ToNetworkAddressingType(networkSettings.NetworkAddressingType),
                                 networkSettings.NetworkAddressingType == NetworkAddressingType.Static
                                     ? new StaticIpAddressSettings(
                                         networkSettings.IpAddress,
@@ -138,7 +139,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
                     settingsManager.RegisterSettings(
                         new NetworkListSettings(
                             networkAdapterSettings,
-                            infrastructure.InfrastructureInfo.Type == InfrastructureType.Openstack
+                            infrastructure.InfrastructureInfo.Type == InfrastructureType.OpenStack
                             && deploymentSettings.NetworkSettings.Any(
                                 x => x.NetworkAddressingType == NetworkAddressingType.Static)));
 
@@ -216,7 +217,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
             {
                 // Maps a missing infrastructure to a task error code while keeping the original
                 // exception as the inner one.
-                throw new TaskFailedException(ErrorResponse.ErrorCode.InfrastructureNotFound, e);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_InfrastructureNotFound, e);
             }
             catch (DiagnosticsException e)
             {

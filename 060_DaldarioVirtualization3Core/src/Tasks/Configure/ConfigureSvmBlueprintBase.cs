@@ -77,7 +77,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
 
                 // Each subtask is parented to this task and tagged with its step name, so a step
                 // can be identified in the task list.
-                executeJobTasks.Add(_taskManager.CreateTask<ExecuteJobBlueprint>(TaskAccessPolicy.NoRestrictions, _executeJobParams, executionToken.TaskInfo.Id, customProperties: new List<KeyValuePair<string, string>>()
+                executeJobTasks.Add(_taskManager.CreateTask<ExecuteJobBlueprint>(TaskAccessPolicy.NoRestrictions, _executeJobParams, executionToken.TaskInfo.Id, data: new List<KeyValuePair<string, string>>()
                 {
                     KeyValuePair.Create("configStepName", job.Key.ToString()),
                 }));
@@ -155,7 +155,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
             if (!infrastructure.TryGetInventoryObject(svmId, out IInventoryObject inventoryObject)
                 || inventoryObject is not VirtualMachineAdapter svm)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.VmNotFound)
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_VirtualMachineNotFound)
                 {
                     Data = { ["vmId"] = svmId },
                 };
@@ -163,7 +163,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
 
             if (!svm.IsSvm)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.VmIsNotValidSvm)
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_VirtualMachineIsNotSvm)
                 {
                     Data = { ["vmId"] = svmId },
                 };
@@ -176,7 +176,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
             if (!_configDataProvider.Svm.SupportedSvmVersions.Any(
                 allowed => allowed.Major == svmVersion.Major && allowed.Minor == svmVersion.Minor))
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.SvmVersionIsNotSupported)
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_SvmVersionIsNotSupported)
                 {
                     Data = { ["svmVersion"] = svmVersion },
                 };

@@ -26,7 +26,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Delete
                 if (!infrastructure.TryGetInventoryObject(targetId, out var hostObject)
                  || hostObject is not HostAdapter hostAdapter)
                 {
-                    throw new TaskFailedException(ErrorResponse.ErrorCode.HostNotFoundInInventory)
+                    throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_HostNotFound)
                     {
                         Data = { [ErrorResponse.ErrorParameterName.HostId] = targetId }
                     };

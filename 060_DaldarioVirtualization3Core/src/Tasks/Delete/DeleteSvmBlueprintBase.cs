@@ -1,4 +1,5 @@
 using Daldario.Viis.Hypervisors.Core;
+using Daldario.Viis.Hypervisors.Core.Jobs;
 using Daldario.Viis.Hypervisors.Core.Exceptions;
 using Daldario.Viis.Hypervisors.Core.Extensions;
 using Daldario.Viis.Infrastructures.Model.Exceptions;
@@ -44,7 +45,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Delete
                 if (!pipeline.TryGetInventoryObject(vmId, out var vmObject)
                     || vmObject is not VirtualMachineAdapter svmVm)
                 {
-                    throw new TaskFailedException(ErrorResponse.ErrorCode.VmDatastoreVmInventoryObjectNotFound)
+                    throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_VirtualMachineNotFound)
                     {
                         Data = { [ErrorResponse.ErrorParameterName.VmId] = vmId }
                     };
@@ -54,7 +55,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Delete
                 // id.
                 if (!svmVm.IsSvm)
                 {
-                    throw new TaskFailedException(ErrorResponse.ErrorCode.VmIsNotSvm)
+                    throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_VirtualMachineIsNotSvm)
                     {
                         Data = { [ErrorResponse.ErrorParameterName.VmId] = vmId }
                     };
@@ -78,7 +79,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Delete
             }
             catch (InfrastructureNotFoundException ex)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.InfrastructureNotFound, ex);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_InfrastructureNotFound, ex);
             }
             catch (DiagnosticsException ex)
             {

@@ -74,7 +74,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
                         out var inventoryObject) ||
                     inventoryObject is not HostAdapter deploymentTarget)
                 {
-                    throw new TaskFailedException(ErrorCode.HostNotFoundError)
+                    throw new TaskFailedException(ErrorCode.DEPLOY_HostNotFound)
                     {
                         Data = { ["hostId"] = svmConfig.DeploymentInfo.DeploymentTarget.DeploymentLocation.Id }
                     };
@@ -86,7 +86,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
                 // deployment goes on.
                 if (GetHostVirtualMachineNames(deploymentTarget, logger).Contains(svmName))
                 {
-                    throw new TaskFailedException(ErrorCode.SvmWithSuchNameAlreadyExistsOnTheHostError);
+                    throw new TaskFailedException(ErrorCode.DEPLOY_VirtualMachineWithSuchNameAlreadyExists);
                 }
 
                 // Storage and network ids are matched without regard to case.
@@ -95,7 +95,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
 
                 if (destinationDisk == null)
                 {
-                    throw new TaskFailedException(ErrorCode.StorageNotFoundError)
+                    throw new TaskFailedException(ErrorCode.DEPLOY_StorageNotFound)
                     {
                         Data = { ["storageId"] = deploymentSettings.StorageId }
                     };
@@ -105,7 +105,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
                 // anything is uploaded.
                 if (destinationDisk.FreeSpace < svmImageManifestInfo.ImageSize)
                 {
-                    throw new TaskFailedException(ErrorCode.NotEnoughSpaceInDataStoreError);
+                    throw new TaskFailedException(ErrorCode.DEPLOY_NotEnoughSpaceForSvmImageUploading);
                 }
 
                 var hostNetworks = new List<IVirtualNetwork>();
@@ -119,7 +119,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
 
                     if (hostNetwork == null)
                     {
-                        throw new TaskFailedException(ErrorCode.NetworkNotFoundError)
+                        throw new TaskFailedException(ErrorCode.DEPLOY_NetworkNotFound)
                         {
                             Data = { ["networkId"] = network.NetworkId }
                         };
@@ -152,13 +152,13 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
                             : null,
                         null,
                         null)),
-                    infrastructure.InfrastructureInfo.Type == InfrastructureType.Nutanix &&
+                    infrastructure.InfrastructureInfo.Type == InfrastructureType.NutanixPrism &&
                     deploymentSettings.NetworkSettings.Any(x =>
                         x.NetworkAddressingType == Interfaces.Models.NetworkAddressingType.Static)));
                 settingsManager.RegisterSettings(new ImageUploadingSettings(svmImageFilePath, svmImageManifestInfo.ImageSize,
                     () => destinationDisk));
-                // Disks are always provisioned eager-zeroed thick here.
-                settingsManager.RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.EagerZeroedThick));
+                // Disks are always provisioned thick here.
+                settingsManager.RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thick));
                 settingsManager.RegisterSettings(
                     new MemoryChecksSettings(_configDataProvider.Deployment.SvmDisableMemoryChecks));
                 settingsManager.RegisterSettings(new KlConfigPasswordSettings(klConfigAccount.Password));
@@ -208,11 +208,11 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
             }
             catch (SvmImageNotFoundException ex)
             {
-                throw new TaskFailedException(ErrorCode.SvmImageIdNotFoundInRepositoryError, ex);
+                throw new TaskFailedException(ErrorCode.DEPLOY_SvmImageNotFound, ex);
             }
             catch (InfrastructureNotFoundException ex)
             {
-                throw new TaskFailedException(ErrorCode.InfrastructureNotFoundError, ex);
+                throw new TaskFailedException(ErrorCode.DEPLOY_InfrastructureNotFound, ex);
             }
             catch (DiagnosticsException ex)
             {

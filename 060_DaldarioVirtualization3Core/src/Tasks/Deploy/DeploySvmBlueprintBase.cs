@@ -23,6 +23,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
     using Daldario.Virtualization3.Interfaces.Models.Image;
     using Daldario.Virtualization3.Interfaces.Models.Scenarios;
     using Daldario.VIIS.Logging;
+    using NetworkAddressingType = Daldario.Viis.Hypervisors.Deployment.Settings.NetworkAddressingType;
 
     /// <summary>
     /// Base for single-machine deploy tasks: checks the image against configuration, then runs each
@@ -83,7 +84,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
                     {
                         Job = () => deploymentStep.Run(settingsProvider)
                     }, executionToken.TaskInfo.Id,
-                    extraData: new List<KeyValuePair<string, string>>(new[]
+                    data: new List<KeyValuePair<string, string>>(new[]
                     {
                         KeyValuePair.Create("deployStepName", Converters.ToDeployStepType(deploymentStep.GetType()).ToString())
                     })));
@@ -214,7 +215,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
             // Only major and minor are compared, so 3.2.5 is accepted when 3.2 is configured.
             if (!_configDataProvider.Svm.SupportedSvmVersions.Any(allowed => allowed.Major == svmVersion.Major && allowed.Minor == svmVersion.Minor))
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.InvalidSvmOvaVersion)
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_SvmVersionIsNotSupported)
                 {
                     Data = { ["svmVersion"] = svmVersion }
                 };
@@ -222,7 +223,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
 
             if (!svmImageManifestInfo.LanguageToVendorInfo.TryGetValue(svmImageInfo1.Localization, out svmVendorInfo))
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.SvmOvaFileDoesntContainExpectedSvmLocalization)
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_LocalizationNotFound)
                 {
                     Data = { ["localizationName"] = svmImageInfo1.Localization }
                 };
@@ -232,7 +233,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
             // manifest both fail with the same error.
             svmImageInfo = _svmImageManager.GetImageFileType(infrastructure.InfrastructureInfo.Type) is ImageFileType deployFileType && svmImageManifestInfo.ImageTypeToFileInfo.TryGetValue(deployFileType, out var svmImageFileInfo)
                 ? svmImageFileInfo
-                : throw new TaskFailedException(ErrorResponse.ErrorCode.SvmOvaFileDoesntContainFileForInfrastructure);
+                : throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_SvmImageFileNotFound);
         }
 
         /// <summary>

@@ -26,7 +26,6 @@ using Daldario.Virtualization3.Interfaces.Models.Settings;
 using Daldario.Virtualization3.Interfaces.Models.Settings.OpenStack;
 using OpenstackClient.Model;
 using Configuration;
-using Extensions;
 
 namespace Daldario.Virtualization3.Core.Tasks.Configure.OpenStack;
 
@@ -64,7 +63,7 @@ public class OpenStackConfigureSvmBlueprint : ConfigureSvmBlueprintBase<OpenStac
                  out var inventoryObject)
              || inventoryObject is not ProjectAdapter projectAdapter)
             {
-                throw new TaskFailedException(ErrorCode.ProjectNotFound)
+                throw new TaskFailedException(ErrorCode.DEPLOY_ProjectNotFound)
                 {
                     Data = { { "projectId", svmConfig.DeploymentInfo.DeploymentTarget.DeploymentLocation.Id } }
                 };
@@ -89,7 +88,7 @@ public class OpenStackConfigureSvmBlueprint : ConfigureSvmBlueprintBase<OpenStac
                             string.Equals(networkSettings.NetworkId, x.Id, StringComparison.OrdinalIgnoreCase));
                         if (network == null)
                         {
-                            throw new TaskFailedException(ErrorCode.ComputingResourceNotFoundInInfrastructure)
+                            throw new TaskFailedException(ErrorCode.DEPLOY_NetworkNotFound)
                             {
                                 Data = { { "networkId", networkSettings.NetworkId } }
                             };
@@ -212,7 +211,7 @@ public class OpenStackConfigureSvmBlueprint : ConfigureSvmBlueprintBase<OpenStac
         }
         catch (InfrastructureNotFoundException ex)
         {
-            throw new TaskFailedException(ErrorCode.InfrastructureNotFound, ex);
+            throw new TaskFailedException(ErrorCode.DEPLOY_InfrastructureNotFound, ex);
         }
         catch (DiagnosticsException ex)
         {

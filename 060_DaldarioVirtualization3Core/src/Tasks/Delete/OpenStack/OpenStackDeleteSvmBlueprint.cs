@@ -33,7 +33,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Delete.OpenStack
                     if (!infrastructure.TryGetInventoryObject(targetId, out var targetInventoryObject)
                         || !(targetInventoryObject is ProjectAdapter targetProjectAdapter))
                     {
-                        var deploymentTargetFailedException = new TaskFailedException(ErrorResponse.ErrorCode.ProjectNotFound);
+                        var deploymentTargetFailedException = new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_ProjectNotFound);
                         // The project id is attached so callers can report which target was
                         // missing alongside ProjectNotFound.
                         deploymentTargetFailedException.Data["projectId"] = targetId;

@@ -1,3 +1,4 @@
+using Configuration;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Exceptions;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
@@ -28,6 +29,7 @@ using OpenstackClient.Model;
 using System.Globalization;
 using System.Net;
 using System.Xml.Serialization;
+using NetworkAddressingType = Daldario.Virtualization3.Interfaces.Models.NetworkAddressingType;
 
 namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
 {
@@ -75,7 +77,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                 if (!infrastructure.TryGetInventoryObject(svmConfig.DeploymentInfo.DeploymentTarget.DeploymentLocation.Id, out var projectObject)
                     || projectObject is not ProjectAdapter deploymentTarget)
                 {
-                    throw new TaskFailedException(ErrorResponse.ErrorCode.SvmDeploymentInventoryObjectNotFound)
+                    throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_ProjectNotFound)
                     {
                         Data = { [ErrorResponse.ErrorParameterName.ProjectId] = svmConfig.DeploymentInfo.DeploymentTarget.DeploymentLocation.Id }
                     };
@@ -86,14 +88,14 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                 // the project, while the ids below are compared ignoring case.
                 if (deploymentTarget.Project.Machines.Select(x => x.Name).ToArray().Contains(svmName))
                 {
-                    throw new TaskFailedException(ErrorResponse.ErrorCode.VirtualMachineWithSuchNameAlreadyExists);
+                    throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_VirtualMachineWithSuchNameAlreadyExists);
                 }
 
                 // The flavor is required, unlike the volume type, zone and server group below.
                 FlavorDetails? flavor = deploymentTarget.Flavors.Value.FirstOrDefault(x => string.Equals(x.Id, deploymentSettings.FlavorId, StringComparison.OrdinalIgnoreCase));
                 if (flavor == null)
                 {
-                    throw new TaskFailedException(ErrorResponse.ErrorCode.FlavorIdIsNotFound)
+                    throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_FlavorNotFound)
                     {
                         Data = { [ErrorResponse.ErrorParameterName.FlavorId] = deploymentSettings.FlavorId }
                     };
@@ -105,7 +107,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                         allowed.Major == manifestInfo.SvmVersion.Major
                         && allowed.Minor == manifestInfo.SvmVersion.Minor))
                 {
-                    throw new TaskFailedException(ErrorResponse.ErrorCode.FlavorIdNotCorrespondsSvmVersion);
+                    throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_NotSuitableFlavor);
                 }
 
                 // An empty or whitespace-only id leaves this null, and the project default
@@ -116,7 +118,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                     volumeType = deploymentTarget.VolumeTypes.Value.FirstOrDefault(x => string.Equals(x.Id, deploymentSettings.VolumeTypeId, StringComparison.OrdinalIgnoreCase));
                     if (volumeType == null)
                     {
-                        throw new TaskFailedException(ErrorResponse.ErrorCode.VolumeTypeIdIsNotFound)
+                        throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_VolumeTypeNotFound)
                         {
                             Data = { [ErrorResponse.ErrorParameterName.VolumeTypeId] = deploymentSettings.VolumeTypeId }
                         };
@@ -130,7 +132,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                     availabilityZone = deploymentTarget.AvailabilityZones.Value.FirstOrDefault(x => string.Equals(x.ZoneName, deploymentSettings.AvailabilityZoneName, StringComparison.OrdinalIgnoreCase));
                     if (availabilityZone == null)
                     {
-                        throw new TaskFailedException(ErrorResponse.ErrorCode.AvailabilityZoneIsNotFound)
+                        throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_AvailabilityZoneNotFound)
                         {
                             Data = { [ErrorResponse.ErrorParameterName.AvailabilityZoneName] = deploymentSettings.AvailabilityZoneName }
                         };
@@ -143,7 +145,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                     serverGroup = deploymentTarget.ServerGroups.Value.FirstOrDefault(x => string.Equals(x.Id, deploymentSettings.ServerGroupId, StringComparison.OrdinalIgnoreCase));
                     if (serverGroup == null)
                     {
-                        throw new TaskFailedException(ErrorResponse.ErrorCode.ServerGroupIsNotFound)
+                        throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_ServerGroupNotFound)
                         {
                             Data = { [ErrorResponse.ErrorParameterName.ServerGroupId] = deploymentSettings.ServerGroupId }
                         };
@@ -178,7 +180,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                         network => network.Ports.Select(port =>
                             new NetworkAdapterSettings(
                                 deploymentTarget.Networks.Value.FirstOrDefault(x => string.Equals(network.NetworkId, x.Id, StringComparison.OrdinalIgnoreCase))
-                                ?? throw new TaskFailedException(ErrorResponse.ErrorCode.NetworkIdIsNotFound)
+                                ?? throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_NetworkNotFound)
                                 {
                                     Data = { [ErrorResponse.ErrorParameterName.NetworkId] = network.NetworkId }
                                 },
@@ -203,7 +205,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                     svmImagePath,
                     manifestInfo.ImageSize,
                     () => null));
-                settingsManager.RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.ThinProvision));
+                settingsManager.RegisterSettings(new DiskProvisioningSettings(DiskProvisioningPolicy.Thin));
                 settingsManager.RegisterSettings(new MemoryChecksSettings(_configDataProvider.Deployment.SvmDisableMemoryChecks));
                 settingsManager.RegisterSettings(new KlConfigPasswordSettings(svmSettingsKLConfigAccount.Password));
 
@@ -257,11 +259,11 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
             }
             catch (SvmImageNotFoundException ex)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.SvmImageIsNotFound, ex);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_SvmImageNotFound, ex);
             }
             catch (InfrastructureNotFoundException ex)
             {
-                throw new TaskFailedException(ErrorResponse.ErrorCode.InfrastructureNotFound, ex);
+                throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_InfrastructureNotFound, ex);
             }
             catch (DiagnosticsException ex)
             {
