@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CertificateHelper.Interfaces;
 using Configuration;
-using Daldario.Viis.Modularity;
+using Daldario.VIIS.Modularity;
 using Daldario.Virtualization.Common;
 using Daldario.Virtualization.Interfaces;
 using Daldario.Virtualization.Models;
@@ -43,7 +43,7 @@ namespace Daldario.Virtualization.Core
             _infrastructure = infrastructure.Clone();
             // StartProcess only starts from NotConnected, so the copy is reset whatever status the
             // caller passed in.
-            _infrastructure.Status = ConnectionStatus.NotConnected;
+            _infrastructure.Status = ConnectionStatus.Disconnected;
             _configDataProvider = configDataProvider;
 
             _virtualizationService = virtualizationServiceFactory.CreateVirtualizationService(infrastructure.Type,
@@ -58,7 +58,7 @@ namespace Daldario.Virtualization.Core
         {
             // Guards against a second loop: any status other than NotConnected means a loop is
             // already running or starting.
-            if (_infrastructure.Status != ConnectionStatus.NotConnected)
+            if (_infrastructure.Status != ConnectionStatus.Disconnected)
             {
                 _logger.Warn($"Unable to start the process. Current status is '{_infrastructure.Status}'. {_infrastructure}");
                 return;
@@ -199,7 +199,7 @@ namespace Daldario.Virtualization.Core
                             action = getUpdatesAction;
                             break;
 
-                        case ConnectionStatus.NotConnected:
+                        case ConnectionStatus.Disconnected:
                             return;
 
                         default:
@@ -226,7 +226,7 @@ namespace Daldario.Virtualization.Core
                 // The disconnect runs before the status reset, so StartProcess cannot begin a new
                 // loop while this one is still tearing down.
                 DisconnectImpl();
-                _infrastructure.Status = ConnectionStatus.NotConnected;
+                _infrastructure.Status = ConnectionStatus.Disconnected;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using Configuration;
+using Daldario.Viis.Infrastructures.Model;
 using Daldario.Viis.Infrastructures.Model.OpenStack;
 using Daldario.VIIS.Logging;
 using Daldario.Virtualization.Common;
@@ -55,13 +56,13 @@ namespace Daldario.Virtualization.Core
 
                 Infrastructure.ConnectionError = e.Error;
 
-                if (Infrastructure.ConnectionError == ConnectionError.XenAccessDenied)
+                if (Infrastructure.ConnectionError == ConnectionError.AccessDenied && Infrastructure.Type.IsXenPlatform())
                 {
                     // Post-increment: the first two access-denied failures retry, and the third
                     // stops the loop by setting NotConnected and returning false.
                     if (_accessDeniedReconnectionAttempts++ > 1)
                     {
-                        Infrastructure.Status = ConnectionStatus.NotConnected;
+                        Infrastructure.Status = ConnectionStatus.Disconnected;
                         return false;
                     }
                 }
@@ -70,7 +71,7 @@ namespace Daldario.Virtualization.Core
             catch (Exception e)
             {
                 Logger.Warn(e, $"Unknown error when connecting to infrastructure: {Infrastructure}");
-                Infrastructure.ConnectionError = ConnectionError.Unknown;
+                Infrastructure.ConnectionError = ConnectionError.ServerError;
             }
             
             // Other errors keep the status at Connecting, so retries go on indefinitely.
@@ -101,7 +102,7 @@ namespace Daldario.Virtualization.Core
                 // Each successful connect rebuilds the cache at version 0, so clients holding
                 // older versions get nulls and must reload everything.
                 cache = new InventoryUpdatesCache(Infrastructure.Id, inventoryObjects, _configDataProvider.Behaviours.InventoryUpdatesCacheMaxValue, Logger);
-                Infrastructure.ConnectionError = ConnectionError.Success;
+                Infrastructure.ConnectionError = ConnectionError.NoError;
                 // Set after the cache is assigned, so a reader that sees Connected also finds a
                 // cache.
                 Infrastructure.Status = ConnectionStatus.Connected;

@@ -31,7 +31,7 @@ namespace Daldario.Virtualization.Core
             catch (Exception e)
             {
                 Logger.Warn(e, $"Unknown error when connecting to infrastructure {Infrastructure}");
-                Infrastructure.ConnectionError = ConnectionError.Unknown;
+                Infrastructure.ConnectionError = ConnectionError.ServerError;
             }
 
             return true;

@@ -1,7 +1,7 @@
 using CertificateHelper.Interfaces;
 using Configuration;
 using Daldario.Viis.Infrastructures.Model;
-using Daldario.Viis.Modularity;
+using Daldario.VIIS.Modularity;
 using Daldario.Virtualization.Interfaces;
 using Daldario.Virtualization.Models;
 

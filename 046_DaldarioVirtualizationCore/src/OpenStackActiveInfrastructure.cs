@@ -5,7 +5,6 @@ using System.Threading;
 using Configuration;
 using CertificateHelper.Interfaces;
 using Daldario.Synchronization;
-using Daldario.Viis.Hypervisors.Common.Core;
 using Daldario.VIIS.Logging;
 using Daldario.VIIS.Modularity;
 using Daldario.Virtualization.Common;
@@ -83,7 +82,7 @@ namespace Daldario.Virtualization.Core
         public override bool TryGetMachineAreasInfo(
             Guid uuid,
             out VirtualMachineEncapsulatingAreasInfo info,
-            RequestFilterParameters filter = null
+            RequestFilterParameters filter = default
         )
         {
             ThrowIfNotConnected();
@@ -144,9 +143,9 @@ namespace Daldario.Virtualization.Core
             // The return value is ignored. If the query fails, whatever the out values hold is
             // written to the properties.
             _openStackServiceFacade.TryGetHostCpuInfoForVm(objectVm, out var totalCoresCount, out var cpuSpeedMhz);
-            host.Properties[PropertyKey.Cpu_cpu_speedMhz] =
+            host.Properties[PropertyKey.NumberOfCores] =
                 cpuSpeedMhz.ToString();
-            host.Properties[PropertyKey.Cpu_cpu_totalCoreCount] =
+            host.Properties[PropertyKey.NumberOfProcessors] =
                 totalCoresCount.ToString();
 
             return host;
@@ -174,7 +173,7 @@ namespace Daldario.Virtualization.Core
         {
             var inventory = GetFullInventory();
             // Only objects of this inventory are updated. The host found there gets CPU data for
-            // the security machine that matches the caller's area-type filter.
+            // the security machine that has the caller's IP address.
             UpdateSvmHostWithCpuCoreInfo(inventory.Objects.Values, inventory, inventoryCallerInfo);
 
             return inventory;
@@ -264,19 +263,19 @@ namespace Daldario.Virtualization.Core
             InventoryCallerInfo inventoryCallerInfo
         )
         {
-            // Nothing is done unless the caller filters by area type with a non-empty value. A
+            // Nothing is done unless the caller filters by IP address with a non-empty value. A
             // null caller info also exits here.
-            if (inventoryCallerInfo?.VmInventoryFilter != VmInventoryFilter.AreaTypes ||
+            if (inventoryCallerInfo?.VmInventoryFilter != VmInventoryFilter.IpAddress ||
                 string.IsNullOrEmpty(inventoryCallerInfo.VmInventoryFilterValue))
             {
                 return;
             }
 
-            // AreaTypes is a ';'-separated list matched by whole entries: a filter of "A" matches
-            // "A;B" but not "AB". The first matching machine is used, and a missing property
+            // IpAddresses is a ';'-separated list matched by whole entries: a filter of "10.0.0.1"
+            // matches "10.0.0.1;10.0.0.2" but not "10.0.0.10". The first matching machine is used, and a missing property
             // counts as no match.
             var svmInventoryObject = fullInventory.VirtualMachines.Values.FirstOrDefault(vm =>
-                vm.Properties[PropertyKey.AreaTypes]?.Split(';')
+                vm.Properties[PropertyKey.IpAddresses]?.Split(';')
                     .Contains(inventoryCallerInfo.VmInventoryFilterValue) == true);
 
             if (svmInventoryObject == null)
@@ -287,30 +286,30 @@ namespace Daldario.Virtualization.Core
             // The host must appear in the given objects. When the security machine's host is not
             // among the changed items, nothing is updated.
             InventoryObject host = inventoryObjects.FirstOrDefault(i =>
-                i.Type == InventoryObjectType.HypervisorHost &&
+                i.Type == InventoryObjectType.Host &&
                 string.Equals(i.Id, svmInventoryObject.ParentId, StringComparison.OrdinalIgnoreCase));
 
             if (host != null)
             {
                 _openStackServiceFacade.TryGetHostCpuInfoForVm(svmInventoryObject, out var totalCoresCount,
                     out var cpuSpeedMhz);
-                host.Properties[PropertyKey.Cpu_cpu_speedMhz] =
+                host.Properties[PropertyKey.NumberOfCores] =
                     cpuSpeedMhz.ToString();
-                host.Properties[PropertyKey.Cpu_cpu_totalCoreCount] =
+                host.Properties[PropertyKey.NumberOfProcessors] =
                     totalCoresCount.ToString();
             }
         }
 
         /// <summary>
-        /// Mapping of entities to OpenStack ids: Datacenter to project, Host to user, Cluster to
-        /// domain. Any other enum value throws.
+        /// Mapping of entities to OpenStack ids: project, server groups or availability zone. Any
+        /// other enum value throws.
         /// </summary>
         private string GetOpenStackEntityId(InventoryObject vm, OpenStackEntity openStackEntity) =>
             openStackEntity switch
             {
-                OpenStackEntity.Datacenter => vm.Properties[PropertyKey.OpenStackID_ProjectId],
-                OpenStackEntity.Host => vm.Properties[PropertyKey.OpenStackID_UserId],
-                OpenStackEntity.Cluster => vm.Properties[PropertyKey.OpenStackID_DomainId],
+                OpenStackEntity.Project => vm.Properties[PropertyKey.ProjectId],
+                OpenStackEntity.ServerGroup => vm.Properties[PropertyKey.ServerGroupIds],
+                OpenStackEntity.AvailabilityZone => vm.Properties[PropertyKey.AvailabilityZone],
                 _ => throw new ArgumentOutOfRangeException()
             };
     }

@@ -29,28 +29,28 @@ namespace Daldario.Virtualization.Core
         )
         {
             // Each infrastructure type maps to a single facade. Related types share one class: the
-            // Kvm and Libvirt variants, Xen and XCP-ng, and the Virtuozzo variants.
+            // libvirt-based ALT and Astra, Xen and Numa vServer, and the Virtuozzo-based ones.
             switch (infrastructureType)
             {
-                case InfrastructureType.Kvm:
+                case InfrastructureType.ALTVirtualizationServer:
                 case InfrastructureType.Libvirt:
-                case InfrastructureType.LibvirtQemu:
+                case InfrastructureType.AstraLinux:
                     return new LibvirtServiceFacade(logger);
-                case InfrastructureType.XenServer:
-                case InfrastructureType.XcpNg:
+                case InfrastructureType.Xen:
+                case InfrastructureType.NumaVServer:
                     // Xen and Virtuozzo facades get the exact type passed in, so the one class can
                     // tell its variants apart.
                     return new XenServiceFacade(infrastructureType, logger);
                 case InfrastructureType.Proxmox:
                     return new ProxmoxServiceFacade(logger);
-                case InfrastructureType.VmWareEsxi:
+                case InfrastructureType.VmWare:
                     return new VmWareServiceFacade(logger);
-                case InfrastructureType.Virtuozzo:
-                case InfrastructureType.VirtuozzoHybridServer:
+                case InfrastructureType.Rosplatforma:
+                case InfrastructureType.BasisVControl:
                     return new VmsServiceFacade(infrastructureType, logger);
-                case InfrastructureType.HuaweiFusionCompute:
+                case InfrastructureType.FusionCompute:
                     return new FusionComputeServiceFacade(logger);
-                case InfrastructureType.Nutanix:
+                case InfrastructureType.NutanixPrism:
                     return new NutanixServiceFacade(logger);
                 // All three OpenStack types use OpenStackServiceFacade and differ only in platform
                 // type. Only these get the certificate validator and configuration.
@@ -58,11 +58,11 @@ namespace Daldario.Virtualization.Core
                 case InfrastructureType.OpenStack:
                     return new OpenStackServiceFacade(OpenStackPlatformType.OpenStack, certificateValidator,
                         configDataProvider, logger);
-                case InfrastructureType.OpenStackBasic:
-                    return new OpenStackServiceFacade(OpenStackPlatformType.Basic, certificateValidator,
+                case InfrastructureType.TionixOpenStack:
+                    return new OpenStackServiceFacade(OpenStackPlatformType.Tionix, certificateValidator,
                         configDataProvider, logger);
-                case InfrastructureType.OpenStackExtended:
-                    return new OpenStackServiceFacade(OpenStackPlatformType.Extended, certificateValidator,
+                case InfrastructureType.VkCloudOpenStack:
+                    return new OpenStackServiceFacade(OpenStackPlatformType.VkCloudOpenStack, certificateValidator,
                         configDataProvider, logger);
                 default:
                     // An unlisted type is rejected here, so adding a new platform needs a case
