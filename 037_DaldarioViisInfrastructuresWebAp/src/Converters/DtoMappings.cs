@@ -6,7 +6,6 @@ using Daldario.Viis.Infrastructures.Model;
 using Daldario.Viis.Infrastructures.Model.Nsx;
 using Daldario.Viis.Infrastructures.Model.Threat;
 using OpenstackClient.Model;
-using OpenstackClient.Model.Exception;
 using System.Collections.Generic;
 using ProblemCode = Daldario.Virtualization.Models.ConnectionError;
 using ServiceType = OpenstackClient.Model.ServiceType;
@@ -23,29 +22,28 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
     {
         #region V1
         /// <summary>
-        /// V1 connection states. Each text is the member name taken through nameof, for example
-        /// "CONNECTED".
+        /// V1 connection states. The texts are upper-case literals, for example "CONNECTED".
         /// </summary>
         internal static readonly OneToOneEnumMapper<Virtualization.Models.ConnectionStatus> DtoToConnectionStatusV1 =
             new OneToOneEnumMapper<Virtualization.Models.ConnectionStatus>(new Dictionary<string, Virtualization.Models.ConnectionStatus>
             {
-                {nameof(Virtualization.Models.ConnectionStatus.DISCONNECTED), Virtualization.Models.ConnectionStatus.DISCONNECTED},
-                {nameof(Virtualization.Models.ConnectionStatus.CONNECTED), Virtualization.Models.ConnectionStatus.CONNECTED},
-                {nameof(Virtualization.Models.ConnectionStatus.CONNECTING), Virtualization.Models.ConnectionStatus.CONNECTING},
+                {"DISCONNECTED", Virtualization.Models.ConnectionStatus.Disconnected},
+                {"CONNECTED", Virtualization.Models.ConnectionStatus.Connected},
+                {"CONNECTING", Virtualization.Models.ConnectionStatus.Connecting},
             });
 
         /// <summary>
         /// V1 connection errors, using the ProblemCode alias from the using directives. The texts
-        /// are the member names of ConnectionError.
+        /// are upper-case literals, for example "NO_ERROR".
         /// </summary>
         internal static readonly OneToOneEnumMapper<ProblemCode> DtoToConnectionErrorV1 =
             new OneToOneEnumMapper<ProblemCode>(new Dictionary<string, ProblemCode>
             {
-                {nameof(ProblemCode.NO_ERROR), ProblemCode.NO_ERROR},
-                {nameof(ProblemCode.SERVER_ERROR), ProblemCode.SERVER_ERROR},
-                {nameof(ProblemCode.NETWORK_ERROR), ProblemCode.NETWORK_ERROR},
-                {nameof(ProblemCode.INVALID_CERTIFICATE), ProblemCode.INVALID_CERTIFICATE},
-                {nameof(ProblemCode.ACCESS_DENIED), ProblemCode.ACCESS_DENIED},
+                {"NO_ERROR", ProblemCode.NoError},
+                {"SERVER_ERROR", ProblemCode.ServerError},
+                {"NETWORK_ERROR", ProblemCode.NetworkError},
+                {"INVALID_CERTIFICATE", ProblemCode.InvalidCertificate},
+                {"ACCESS_DENIED", ProblemCode.AccessDenied},
             });
         #endregion
 
@@ -56,7 +54,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<NsxTTestConnectionStatus> DtoToNsxTTestConnectionStatusV1 =
             new OneToOneEnumMapper<NsxTTestConnectionStatus>(new Dictionary<string, NsxTTestConnectionStatus>
             {
-                { nameof(NsxTTestConnectionStatus.OK), NsxTTestConnectionStatus.OK },
+                { "OK", NsxTTestConnectionStatus.Ok },
                 { nameof(NsxTTestConnectionStatus.NetworkConnectionError), NsxTTestConnectionStatus.NetworkConnectionError },
                 { nameof(NsxTTestConnectionStatus.CertificateError), NsxTTestConnectionStatus.CertificateError },
                 { nameof(NsxTTestConnectionStatus.ProtocolError), NsxTTestConnectionStatus.ProtocolError },
@@ -67,26 +65,26 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
             });
 
         /// <summary>
-        /// Supported hypervisor platforms. The text is the upper-case member name. A platform
+        /// Supported hypervisor platforms. The text is an upper-case literal. A platform
         /// missing here has no text in this table.
         /// </summary>
         internal static readonly OneToOneEnumMapper<InfrastructureType> DtoToInfrastructureType =
             new OneToOneEnumMapper<InfrastructureType>(new Dictionary<string, InfrastructureType>
             {
-                {nameof(InfrastructureType.XEN), InfrastructureType.XEN},
-                {nameof(InfrastructureType.LIBVIRT), InfrastructureType.LIBVIRT},
-                {nameof(InfrastructureType.PROXMOX), InfrastructureType.PROXMOX},
-                {nameof(InfrastructureType.VMWARE), InfrastructureType.VMWARE},
-                {nameof(InfrastructureType.ROSPLATFORMA), InfrastructureType.ROSPLATFORMA},
-                {nameof(InfrastructureType.BASISVCONTROL), InfrastructureType.BASISVCONTROL},
-                {nameof(InfrastructureType.FUSIONCOMPUTE), InfrastructureType.FUSIONCOMPUTE},
-                {nameof(InfrastructureType.NUTANIXPRISM), InfrastructureType.NUTANIXPRISM},
-                {nameof(InfrastructureType.TIONIXOPENSTACK), InfrastructureType.TIONIXOPENSTACK},
-                {nameof(InfrastructureType.OPENSTACK), InfrastructureType.OPENSTACK},
-                {nameof(InfrastructureType.VKCLOUDOPENSTACK), InfrastructureType.VKCLOUDOPENSTACK},
-                {nameof(InfrastructureType.ALTVIRTUALIZATIONSERVER), InfrastructureType.ALTVIRTUALIZATIONSERVER},
-                {nameof(InfrastructureType.ASTRALINUX), InfrastructureType.ASTRALINUX},
-                {nameof(InfrastructureType.NUMAVSERVER), InfrastructureType.NUMAVSERVER},
+                {"XEN", InfrastructureType.Xen},
+                {"LIBVIRT", InfrastructureType.Libvirt},
+                {"PROXMOX", InfrastructureType.Proxmox},
+                {"VMWARE", InfrastructureType.VmWare},
+                {"ROSPLATFORMA", InfrastructureType.Rosplatforma},
+                {"BASISVCONTROL", InfrastructureType.BasisVControl},
+                {"FUSIONCOMPUTE", InfrastructureType.FusionCompute},
+                {"NUTANIXPRISM", InfrastructureType.NutanixPrism},
+                {"TIONIXOPENSTACK", InfrastructureType.TionixOpenStack},
+                {"OPENSTACK", InfrastructureType.OpenStack},
+                {"VKCLOUDOPENSTACK", InfrastructureType.VkCloudOpenStack},
+                {"ALTVIRTUALIZATIONSERVER", InfrastructureType.ALTVirtualizationServer},
+                {"ASTRALINUX", InfrastructureType.AstraLinux},
+                {"NUMAVSERVER", InfrastructureType.NumaVServer},
             });
 
         /// <summary>
@@ -97,9 +95,9 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus> DtoToConnectionStatusV3 =
             new OneToOneEnumMapper<Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus>(new()
             {
-                    { "DISCONNECTED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus.DISCONNECTED },
-                    { "CONNECTING", Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus.CONNECTING },
-                    { "CONNECTED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus.CONNECTED }
+                    { "DISCONNECTED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus.Disconnected },
+                    { "CONNECTING", Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus.Connecting },
+                    { "CONNECTED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionStatus.Connected }
             });
 
         /// <summary>
@@ -109,13 +107,13 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode> DtoToConnectionProblemCodeV3 =
             new OneToOneEnumMapper<Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode>(new()
             {
-                    { "NO_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.NO_ERROR },
-                    { "UNKNOWN_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.UNKNOWN_ERROR },
-                    { "SERVER_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.SERVER_ERROR },
-                    { "NETWORK_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.NETWORK_ERROR },
-                    { "INVALID_CERTIFICATE", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.INVALID_CERTIFICATE },
-                    { "ACCESS_DENIED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.ACCESS_DENIED },
-                    { "UNAUTHORIZED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.UNAUTHORIZED}
+                    { "NO_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.NoError },
+                    { "UNKNOWN_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.UnknownError },
+                    { "SERVER_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.RemoteServerError },
+                    { "NETWORK_ERROR", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.NetworkProblem },
+                    { "INVALID_CERTIFICATE", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.CertificateProblem },
+                    { "ACCESS_DENIED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.InsufficientPrivileges },
+                    { "UNAUTHORIZED", Virtualization3.Interfaces.Models.Infrastructure.ConnectionProblemCode.InvalidCredentials}
             });
 
         /// <summary>
@@ -125,21 +123,20 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<InfrastructureWarningType> DtoInfrastructureWarningTypeMapper =
             new OneToOneEnumMapper<InfrastructureWarningType>(new()
             {
-                    { nameof(InfrastructureWarningType.NSX_CONNECTION_PROBLEM), InfrastructureWarningType.NSX_CONNECTION_PROBLEM },
-                    { nameof(InfrastructureWarningType.NSX_CERTIFICATE_PROBLEM), InfrastructureWarningType.NSX_CERTIFICATE_PROBLEM }
+                    { "NSX_CONNECTION_PROBLEM", InfrastructureWarningType.NsxConnectionProblem },
+                    { "NSX_CERTIFICATE_PROBLEM", InfrastructureWarningType.NsxCertificateProblem }
             });
 
         /// <summary>
-        /// Keys come from nameof, so the wire text is the lower-case member name, for example
-        /// "compute". Renaming a ServiceType member changes what the API sends and accepts.
+        /// The wire text is a lower-case literal, for example "compute".
         /// </summary>
         internal static readonly OneToOneEnumMapper<OpenstackClient.Model.ServiceType> DtoToOpenStackServiceTypeMapper = new(
             new Dictionary<string, OpenstackClient.Model.ServiceType>
             {
-                { nameof(OpenstackClient.Model.ServiceType.compute), OpenstackClient.Model.ServiceType.compute },
-                { nameof(OpenstackClient.Model.ServiceType.neutron), OpenstackClient.Model.ServiceType.neutron },
-                { nameof(OpenstackClient.Model.ServiceType.cinder), OpenstackClient.Model.ServiceType.cinder},
-                { nameof(OpenstackClient.Model.ServiceType.glance), OpenstackClient.Model.ServiceType.glance }
+                { "compute", OpenstackClient.Model.ServiceType.Compute },
+                { "neutron", OpenstackClient.Model.ServiceType.Neutron },
+                { "cinder", OpenstackClient.Model.ServiceType.Cinder},
+                { "glance", OpenstackClient.Model.ServiceType.Glance }
             }
         );
 
@@ -152,10 +149,10 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<OpenstackClient.Model.ServiceType> RegionErrorDtoToOpenStackServiceTypeMapper = new(
             new Dictionary<string, OpenstackClient.Model.ServiceType>
             {
-                { "NO_COMPUTE_SERVICE", OpenstackClient.Model.ServiceType.compute },
-                { "NO_NEUTRON_SERVICE", OpenstackClient.Model.ServiceType.neutron },
-                { "NO_CINDER_SERVICE", OpenstackClient.Model.ServiceType.cinder },
-                { "NO_GLANCE_SERVICE", OpenstackClient.Model.ServiceType.glance }
+                { "NO_COMPUTE_SERVICE", OpenstackClient.Model.ServiceType.Compute },
+                { "NO_NEUTRON_SERVICE", OpenstackClient.Model.ServiceType.Neutron },
+                { "NO_CINDER_SERVICE", OpenstackClient.Model.ServiceType.Cinder },
+                { "NO_GLANCE_SERVICE", OpenstackClient.Model.ServiceType.Glance }
             }
         );
 
@@ -180,13 +177,13 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
             });
 
         /// <summary>
-        /// Model-side inventory object types. Every key equals the member name through nameof, so
-        /// these texts follow any rename of a member.
+        /// Model-side inventory object types. Keys equal the member names through nameof, except the
+        /// root, whose text is "VirtualInfrastructure".
         /// </summary>
         internal static readonly OneToOneEnumMapper<Virtualization.Models.Inventory.InventoryObjectType> DtoInventoryObjectTypeMapper =
             new OneToOneEnumMapper<Virtualization.Models.Inventory.InventoryObjectType>(new()
             {
-                { nameof(Virtualization.Models.Inventory.InventoryObjectType.VirtualInfrastructure), Virtualization.Models.Inventory.InventoryObjectType.VirtualInfrastructure },
+                { "VirtualInfrastructure", Virtualization.Models.Inventory.InventoryObjectType.Root },
                 { nameof(Virtualization.Models.Inventory.InventoryObjectType.Folder), Virtualization.Models.Inventory.InventoryObjectType.Folder },
                 { nameof(Virtualization.Models.Inventory.InventoryObjectType.Datacenter), Virtualization.Models.Inventory.InventoryObjectType.Datacenter },
                 { nameof(Virtualization.Models.Inventory.InventoryObjectType.Cluster), Virtualization.Models.Inventory.InventoryObjectType.Cluster },
@@ -256,11 +253,11 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
 
         /// <summary>
         /// A literal is used because the wire text "NSX-T" contains a hyphen and cannot be a member
-        /// name. NSX_T is the only entry, so no other NsxType value has a text in this table.
+        /// name. NsxT is the only entry, so no other NsxType value has a text in this table.
         /// </summary>
         internal static readonly OneToOneEnumMapper<NsxType> DtoToNsxType = new(new()
         {
-            { "NSX-T", NsxType.NSX_T },
+            { "NSX-T", NsxType.NsxT },
         });
 
         /// <summary>
@@ -270,7 +267,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus> DtoToNsxTestConnectionStatusV3 =
             new(new()
             {
-                { nameof(Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.OK), Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.OK },
+                { "OK", Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.Ok },
                 { nameof(Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.NetworkConnectionError), Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.NetworkConnectionError },
                 { nameof(Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.CertificateError), Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.CertificateError },
                 { nameof(Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.ProtocolError), Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx.NsxTestConnectionStatus.ProtocolError },
@@ -283,19 +280,19 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<Virtualization3.Interfaces.Models.NetworkAddressingType> DtoToNetworkAddressingType =
             new(new()
             {
-                { nameof(Virtualization3.Interfaces.Models.NetworkAddressingType.dynamic), Virtualization3.Interfaces.Models.NetworkAddressingType.dynamic },
-                { nameof(Virtualization3.Interfaces.Models.NetworkAddressingType.@static), Virtualization3.Interfaces.Models.NetworkAddressingType.@static },
+                { "dynamic", Virtualization3.Interfaces.Models.NetworkAddressingType.Dynamic },
+                { "static", Virtualization3.Interfaces.Models.NetworkAddressingType.Static },
             });
 
         /// <summary>
         /// Where a security VM is placed: in an OpenStack project or on a host. The texts are lower
-        /// camel case, matching the member names.
+        /// camel case literals.
         /// </summary>
         internal static readonly OneToOneEnumMapper<Virtualization3.Interfaces.Models.Scenarios.SvmDeploymentLocationType> DtoToSvmDeploymentLocationType =
             new(new()
             {
-                { nameof(Virtualization3.Interfaces.Models.Scenarios.SvmDeploymentLocationType.openstackProject), Virtualization3.Interfaces.Models.Scenarios.SvmDeploymentLocationType.openstackProject },
-                { nameof(Virtualization3.Interfaces.Models.Scenarios.SvmDeploymentLocationType.host), Virtualization3.Interfaces.Models.Scenarios.SvmDeploymentLocationType.host },
+                { "openstackProject", Virtualization3.Interfaces.Models.Scenarios.SvmDeploymentLocationType.OpenStackProject },
+                { "host", Virtualization3.Interfaces.Models.Scenarios.SvmDeploymentLocationType.Host },
             });
 
         /// <summary>
@@ -304,8 +301,8 @@ namespace Daldario.Viis.Infrastructures.WebApi.Converters
         internal static readonly OneToOneEnumMapper<ThreatType> DtoThreatTypeMapper =
             new OneToOneEnumMapper<ThreatType>(new()
             {
-                    { nameof(ThreatType.FILE), ThreatType.FILE },
-                    { nameof(ThreatType.NETWORK), ThreatType.NETWORK },
+                    { "FILE", ThreatType.File },
+                    { "NETWORK", ThreatType.Network },
             });
         #endregion
     }

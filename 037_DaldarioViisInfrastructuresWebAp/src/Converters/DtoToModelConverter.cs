@@ -18,7 +18,7 @@ using Daldario.Viis.Infrastructures.Model.Threat;
 using Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Nsx;
 using Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmImages;
 using Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmScenario;
-using Daldario.Viis.Infrastructures.WebApi.Converters.DtoMappings;
+using static Daldario.Viis.Infrastructures.WebApi.Converters.DtoMappings;
 using Daldario.VIIS.Logging;
 using Daldario.VIIS.Serialization;
 using Daldario.Virtualization3.Interfaces.Models.Image;
@@ -119,7 +119,7 @@ internal static class DtoToModelConverter
     {
         // This is the reverse lookup from enum to its string. A status with no mapping entry
         // raises ArgumentOutOfRangeException and is never given a default string.
-        if (!DtoMappings.DtoMappings.DtoToNsxTTestConnectionStatusV1.TryGetStringValue(status, out string statusString))
+        if (!DtoMappings.DtoToNsxTTestConnectionStatusV1.TryGetStringValue(status, out string statusString))
         {
             throw new ArgumentOutOfRangeException(nameof(status), status, "Unknown status");
         }
@@ -164,7 +164,7 @@ internal static class DtoToModelConverter
     {
         // From is used where input is expected to be valid already. Use the Try variant below when
         // an unknown value must not throw.
-        return DtoMappings.DtoMappings.DtoToInfrastructureType.From(dtoString);
+        return DtoMappings.DtoToInfrastructureType.From(dtoString);
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ internal static class DtoToModelConverter
     /// <returns>A value indicating whether the conversion succeeded.</returns>
     public static bool TryGetInfrastructureType(this string dtoString, out InfrastructureType infrastructureType)
     {
-        return DtoMappings.DtoMappings.DtoToInfrastructureType.TryGetEnumValue(dtoString, out infrastructureType);
+        return DtoMappings.DtoToInfrastructureType.TryGetEnumValue(dtoString, out infrastructureType);
     }
 
     /// <summary>
@@ -258,15 +258,15 @@ internal static class DtoToModelConverter
         // of accepted names.
         if (string.IsNullOrEmpty(outputTypeStr))
         {
-            return InventoryOutputType.Default;
+            return InventoryOutputType.GeneralInfo;
         }
 
-        if (!DtoMappings.DtoMappings.DtoToInventoryOutputType.TryGetEnumValue(
+        if (!DtoMappings.DtoToInventoryOutputType.TryGetEnumValue(
                 outputTypeStr, out InventoryOutputType outputType))
             throw new InvalidParameterFormatException(
                 "outputType",
                 $"Inventory object type must be one of the following types: " +
-                $"{string.Join(", ", DtoMappings.DtoMappings.DtoToInventoryOutputType.GetAllStringValues())}");
+                $"{string.Join(", ", DtoMappings.DtoToInventoryOutputType.GetAllStringValues())}");
 
         return outputType;
     }
@@ -281,13 +281,13 @@ internal static class DtoToModelConverter
         this string objectTypesStr,
         InfrastructureType infrastructureType)
     {
-        // A null or empty value falls back to a per-platform default: Image and Flavor for
-        // OpenStack platforms, and Datastore for every other platform.
+        // A null or empty value falls back to a per-platform default: domains and projects for
+        // OpenStack platforms, and hosts for every other platform.
         if (string.IsNullOrEmpty(objectTypesStr))
         {
             return infrastructureType.IsOpenStackPlatform()
-                ? new[] { Dto.Inventory.InventoryObjectType.Image, Dto.Inventory.InventoryObjectType.Flavor }
-                : new[] { Dto.Inventory.InventoryObjectType.Datastore };
+                ? new[] { Dto.Inventory.InventoryObjectType.OpenstackDomain, Dto.Inventory.InventoryObjectType.OpenstackProject }
+                : new[] { Dto.Inventory.InventoryObjectType.Host };
         }
 
         List<Dto.Inventory.InventoryObjectType> result = new();
@@ -324,7 +324,7 @@ internal static class DtoToModelConverter
         this string dtoString,
         out Dto.Inventory.InventoryObjectType returnedInventoryObjectType)
     {
-        return DtoMappings.DtoMappings.DtoToInventoryObjectType.TryGetEnumValue(
+        return DtoMappings.DtoToInventoryObjectType.TryGetEnumValue(
             dtoString,
             out returnedInventoryObjectType);
     }
@@ -350,7 +350,7 @@ internal static class DtoToModelConverter
     /// <param name="dtoString">String to convert.</param>
     public static NsxType ToNsxType(this string dtoString)
     {
-        return DtoMappings.DtoMappings.DtoToNsxType.From(dtoString);
+        return DtoMappings.DtoToNsxType.From(dtoString);
     }
 
     /// <summary>
@@ -551,7 +551,7 @@ internal static class DtoToModelConverter
         {
             switch (model.DeploymentLocationType)
             {
-                case SvmDeploymentLocationType.Hypervisor:
+                case SvmDeploymentLocationType.OpenStackProject:
                     {
                         OpenStackDeploymentSettingsDto o;
                         try
@@ -577,7 +577,7 @@ internal static class DtoToModelConverter
                         break;
                     }
 
-                case SvmDeploymentLocationType.Controller:
+                case SvmDeploymentLocationType.Host:
                     {
                         CommonDeploymentSettingsDto o;
                         try
@@ -966,7 +966,7 @@ internal static class DtoToModelConverter
         // carry a settings element that matches the location type.
         switch (model.DeploymentLocationType)
         {
-            case SvmDeploymentLocationType.Hypervisor:
+            case SvmDeploymentLocationType.OpenStackProject:
                 {
                     OpenStackDeploymentSettingsDto o;
                     try
@@ -993,7 +993,7 @@ internal static class DtoToModelConverter
                     break;
                 }
 
-            case SvmDeploymentLocationType.Controller:
+            case SvmDeploymentLocationType.Host:
                 {
                     CommonDeploymentSettingsDto o;
                     try
@@ -1145,7 +1145,7 @@ internal static class DtoToModelConverter
     public static SvmDeploymentLocationType ToSvmDeploymentLocationType(this string dto)
     {
         // This strict lookup is used after validation. Its Try counterpart follows.
-        return DtoMappings.DtoMappings.DtoToSvmDeploymentLocationType.From(dto);
+        return DtoMappings.DtoToSvmDeploymentLocationType.From(dto);
     }
 
     /// <summary>
@@ -1159,7 +1159,7 @@ internal static class DtoToModelConverter
     public static bool TryGetSvmDeploymentLocationType(
         this string dto, out SvmDeploymentLocationType svmDeploymentLocationType)
     {
-        return DtoMappings.DtoMappings.DtoToSvmDeploymentLocationType.TryGetEnumValue(
+        return DtoMappings.DtoToSvmDeploymentLocationType.TryGetEnumValue(
             dto,
             out svmDeploymentLocationType);
     }
@@ -1171,7 +1171,7 @@ internal static class DtoToModelConverter
     public static Virtualization3.Interfaces.Models.NetworkAddressingType ToNetworkAddressingType(this string dto)
     {
         // This strict lookup is used by both the config and deploy port and network mappings.
-        return DtoMappings.DtoMappings.DtoToNetworkAddressingType.From(dto);
+        return DtoMappings.DtoToNetworkAddressingType.From(dto);
     }
 
     /// <summary>
@@ -1186,7 +1186,7 @@ internal static class DtoToModelConverter
         this string dto,
         out Virtualization3.Interfaces.Models.NetworkAddressingType networkAddressingType)
     {
-        return DtoMappings.DtoMappings.DtoToNetworkAddressingType.TryGetEnumValue(dto, out networkAddressingType);
+        return DtoMappings.DtoToNetworkAddressingType.TryGetEnumValue(dto, out networkAddressingType);
     }
 
     /// <summary>
@@ -1232,7 +1232,7 @@ internal static class DtoToModelConverter
     public static ThreatType ToThreatTypeModel(this string threatType)
     {
         // Unknown threat types are rejected rather than mapped to a default value.
-        if (!DtoMappings.DtoMappings.DtoThreatTypeMapper.TryGetEnumValue(threatType, out ThreatType threatTypeEnum))
+        if (!DtoMappings.DtoThreatTypeMapper.TryGetEnumValue(threatType, out ThreatType threatTypeEnum))
         {
             throw new ArgumentOutOfRangeException(nameof(threatType), threatType, "Unknown threat type");
         }

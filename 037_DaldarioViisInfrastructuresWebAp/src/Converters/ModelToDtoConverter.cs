@@ -25,7 +25,7 @@ using Daldario.Viis.Infrastructures.Model.Nsx;
 using Daldario.Viis.Infrastructures.Model.OpenStack;
 using Daldario.Viis.Infrastructures.Model.Threat;
 using Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Nsx;
-using Daldario.Viis.Infrastructures.WebApi.DtoMappings;
+using static Daldario.Viis.Infrastructures.WebApi.Converters.DtoMappings;
 using Daldario.VIIS.Logging;
 using Daldario.VIIS.Serialization;
 using OpenstackClient.Model;
@@ -98,14 +98,14 @@ internal static partial class ModelToDtoConverter
 
     /// <summary>
     /// Validation runs first and throws on bad input, so no settings object is built from invalid
-    /// data. The type is always set to NsxType.M, whatever the DTO describes.
+    /// data. The type is always set to NsxType.NsxT, whatever the DTO describes.
     /// </summary>
     public static NsxConnectionSettings ToModel(this NsxTConnectionInfoDto dto, IComponentLogger logger)
     {
         NsxDtoValidator.ThrowIfInvalidNsxTSettings(dto, logger);
         return new NsxConnectionSettings
         {
-            Type = NsxType.M,
+            Type = NsxType.NsxT,
             Address = dto.Address,
             Username = dto.Username,
             Password = dto.Password
@@ -187,7 +187,7 @@ internal static partial class ModelToDtoConverter
     {
         // Unmapped enum values throw rather than sending an empty or made-up string to the client;
         // the same pattern is used by the other mapper-based overloads below.
-        if (!DtoMappings.DtoMappings.DtoInfrastructureWarningTypeMapper.TryGetStringValue(infrastructureWarning,
+        if (!DtoMappings.DtoInfrastructureWarningTypeMapper.TryGetStringValue(infrastructureWarning,
                 out var result))
         {
             throw new ArgumentOutOfRangeException(nameof(infrastructureWarning), infrastructureWarning,
@@ -357,8 +357,8 @@ internal static partial class ModelToDtoConverter
         var next = model.ChildLocations.Value.ToList();
         // Child VMs are only visited when some VM type was requested; otherwise the walk stays on
         // locations and never reads ChildVms.
-        if (requestedTypes.Contains(InventoryObjectType.Svm) ||
-            requestedTypes.Contains(InventoryObjectType.VirtualMachine))
+        if (requestedTypes.Contains(InventoryObjectType.SVM) ||
+            requestedTypes.Contains(InventoryObjectType.VM))
         {
             next.AddRange(model.ChildVms.Value);
         }
@@ -374,7 +374,7 @@ internal static partial class ModelToDtoConverter
             switch (child.Type)
             {
                 case ModelInventoryObjectType.Host:
-                    if (requestedTypes.Contains(InventoryObjectType.HyperVHost) && child is HostAdapter host)
+                    if (requestedTypes.Contains(InventoryObjectType.Host) && child is HostAdapter host)
                     {
                         result.Locations.AddNoThrow(() => host.ToDto(requestedOutputType),
                             ex => logger.Warn(ex, "Cannot load location (host)"));
@@ -382,8 +382,8 @@ internal static partial class ModelToDtoConverter
 
                     break;
 
-                case ModelInventoryObjectType.OpenStackProject:
-                    if (requestedTypes.Contains(InventoryObjectType.Openstack_Project) &&
+                case ModelInventoryObjectType.Project:
+                    if (requestedTypes.Contains(InventoryObjectType.OpenstackProject) &&
                         child is ProjectAdapter project)
                     {
                         result.Locations.AddNoThrow(() => project.ToDto(requestedOutputType),
@@ -392,8 +392,8 @@ internal static partial class ModelToDtoConverter
 
                     break;
 
-                case ModelInventoryObjectType.OpenStackDomain:
-                    if (requestedTypes.Contains(InventoryObjectType.Openstack_Domain) &&
+                case ModelInventoryObjectType.Domain:
+                    if (requestedTypes.Contains(InventoryObjectType.OpenstackDomain) &&
                         child is DomainAdapter domain)
                     {
                         result.Locations.AddNoThrow(() => domain.ToDto(),
@@ -406,7 +406,7 @@ internal static partial class ModelToDtoConverter
                     // A VM is routed by IsSvm: an SVM is returned only when Svm was requested, an
                     // ordinary VM only when VirtualMachine was requested. The break after an added
                     // SVM keeps the same VM from being tested against the second branch.
-                    if (requestedTypes.Contains(InventoryObjectType.Svm) &&
+                    if (requestedTypes.Contains(InventoryObjectType.SVM) &&
                         child is VirtualMachineAdapter svm && svm.IsSvm)
                     {
                         result.Vms.AddNoThrow(() => svm.ToDto(requestedOutputType),
@@ -414,7 +414,7 @@ internal static partial class ModelToDtoConverter
                         break;
                     }
 
-                    if (requestedTypes.Contains(InventoryObjectType.VirtualMachine) &&
+                    if (requestedTypes.Contains(InventoryObjectType.VM) &&
                         child is VirtualMachineAdapter vm && !vm.IsSvm)
                     {
                         result.Vms.AddNoThrow(() => vm.ToDto(requestedOutputType),
@@ -436,20 +436,20 @@ internal static partial class ModelToDtoConverter
     }
 
     public static VmLocationDto ToDto(this HostAdapter model, 
-        InventoryOutputType? requestedOutputType = InventoryOutputType.Full)
+        InventoryOutputType? requestedOutputType = InventoryOutputType.DetailedInfo)
     {
         var vmLocationDto = new VmLocationDto
         {
             Id = model.Id.Id,
             Name = model.DisplayName,
-            Type = InventoryObjectType.HyperVHost.ToDto(),
+            Type = InventoryObjectType.Host.ToDto(),
             ParentId = model.Id.ParentObjectId.Id,
             State = model.HypervisorState.Value.ToDto()
         };
 
         // Resources are filled only for the Full output type; a null output type is treated like a
         // reduced one and leaves them null.
-        if (requestedOutputType == InventoryOutputType.Full)
+        if (requestedOutputType == InventoryOutputType.DetailedInfo)
         {
             vmLocationDto.Resources = new CommonVmLocationResourcesDto
             {
@@ -462,19 +462,19 @@ internal static partial class ModelToDtoConverter
     }
 
     public static VmLocationDto ToDto(this ProjectAdapter project,
-        InventoryOutputType? requestedOutputType = InventoryOutputType.Full)
+        InventoryOutputType? requestedOutputType = InventoryOutputType.DetailedInfo)
     {
         var vmLocationDto = new VmLocationDto
         {
             Id = project.Id.Id,
             Name = project.DisplayName,
-            Type = InventoryObjectType.Openstack_Project.ToDto(),
+            Type = InventoryObjectType.OpenstackProject.ToDto(),
             ParentId = project.Id.ParentObjectId.Id,
             State = project.State.ToDto(),
         };
 
         // Each Value read may load data, so the reduced output also avoids that cost.
-        if (requestedOutputType == InventoryOutputType.Full)
+        if (requestedOutputType == InventoryOutputType.DetailedInfo)
         {
             vmLocationDto.Resources = new OpenStackVmLocationResourcesDto
             {
@@ -496,7 +496,7 @@ internal static partial class ModelToDtoConverter
         {
             Id = domain.Id.Id,
             Name = domain.DisplayName,
-            Type = InventoryObjectType.Openstack_Domain.ToDto(),
+            Type = InventoryObjectType.OpenstackDomain.ToDto(),
             ParentId = domain.Id.ParentObjectId.Id,
             State = domain.State.ToDto(),
         };
@@ -525,7 +525,7 @@ internal static partial class ModelToDtoConverter
         return storageDto;
     }
 
-    public static VmDto ToDto(this VirtualMachineAdapter model, InventoryOutputType? requestedOutputType = InventoryOutputType.Full)
+    public static VmDto ToDto(this VirtualMachineAdapter model, InventoryOutputType? requestedOutputType = InventoryOutputType.DetailedInfo)
     {
         var vmDto = new VmDto
         {
@@ -537,7 +537,7 @@ internal static partial class ModelToDtoConverter
             State = model.State.Value.ToDto()
         };
 
-        if (requestedOutputType == InventoryOutputType.Full)
+        if (requestedOutputType == InventoryOutputType.DetailedInfo)
         {
             // Adapters without an attached network id (null, empty or whitespace) are dropped, so
             // the list can be shorter than the VM's adapter count or empty.
@@ -683,21 +683,21 @@ internal static partial class ModelToDtoConverter
             NextUpdateVersion = updates.NextUpdateVersion
         };
 
-        // AddOrUpdate goes to AddObjects and Update to ModifyObjects; an unknown operation throws
+        // Add goes to AddObjects and Modify to ModifyObjects; an unknown operation throws
         // and discards the whole update batch.
         foreach (var update in updates.Items)
         {
             switch (update.Operation)
             {
-                case OperationType.AddOrUpdate:
+                case OperationType.Add:
                     result.AddObjects.Add(update.Object.ToDto());
                     break;
 
-                case OperationType.Update:
+                case OperationType.Modify:
                     result.ModifyObjects.Add(update.Object.ToDto());
                     break;
 
-                case OperationType.Remove:
+                case OperationType.Delete:
                     result.RemoveObjects.Add(update.Object.ToDto());
                     break;
 
@@ -726,7 +726,7 @@ internal static partial class ModelToDtoConverter
 
     public static string ToDto(this PropertyKey propertyKey)
     {
-        if (!DtoMappings.DtoMappings.DtoPropertyKeyMapper.TryGetStringValue(propertyKey, out var result))
+        if (!DtoMappings.DtoPropertyKeyMapper.TryGetStringValue(propertyKey, out var result))
         {
             throw new ArgumentOutOfRangeException(nameof(propertyKey), propertyKey, "Unknown property key");
         }
@@ -736,7 +736,7 @@ internal static partial class ModelToDtoConverter
 
     public static string ToDto(this ModelInventoryObjectType inventoryObject)
     {
-        if (!DtoMappings.DtoMappings.DtoInventoryObjectTypeMapper.TryGetStringValue(inventoryObject, out var result))
+        if (!DtoMappings.DtoInventoryObjectTypeMapper.TryGetStringValue(inventoryObject, out var result))
         {
             throw new ArgumentOutOfRangeException(nameof(inventoryObject), inventoryObject, "Unknown inventory object");
         }
@@ -746,7 +746,7 @@ internal static partial class ModelToDtoConverter
     
     public static string ToDto(this InventoryObjectType inventoryObject)
     {
-        if (!DtoMappings.DtoMappings.DtoToInventoryObjectType.TryGetStringValue(inventoryObject, out var result))
+        if (!DtoMappings.DtoToInventoryObjectType.TryGetStringValue(inventoryObject, out var result))
         {
             throw new ArgumentOutOfRangeException(nameof(inventoryObject), inventoryObject, "Unknown object type");
         }
@@ -778,7 +778,7 @@ internal static partial class ModelToDtoConverter
 
     public static string ToDto(this NsxType type)
     {
-        if (!DtoMappings.DtoMappings.DtoToNsxType.TryGetStringValue(type, out var result))
+        if (!DtoMappings.DtoToNsxType.TryGetStringValue(type, out var result))
         {
             throw new ArgumentOutOfRangeException(nameof(type), type, "Unknown NSX type");
         }
@@ -788,7 +788,7 @@ internal static partial class ModelToDtoConverter
 
     public static string ToDto(this NsxTestConnectionStatus status)
     {
-        if (!DtoMappings.DtoMappings.DtoToNsxTestConnectionStatusV3.TryGetStringValue(status, out var result))
+        if (!DtoMappings.DtoToNsxTestConnectionStatusV3.TryGetStringValue(status, out var result))
         {
             throw new ArgumentOutOfRangeException(nameof(status), status, "Unknown status");
         }
@@ -876,7 +876,7 @@ internal static partial class ModelToDtoConverter
 
     public static string ToDto(this ThreatType threatType)
     {
-        if (!DtoMappings.DtoMappings.DtoThreatTypeMapper.TryGetStringValue(threatType, out var result))
+        if (!DtoMappings.DtoThreatTypeMapper.TryGetStringValue(threatType, out var result))
         {
             throw new ArgumentOutOfRangeException(nameof(threatType), threatType, "Unknown threat type");
         }

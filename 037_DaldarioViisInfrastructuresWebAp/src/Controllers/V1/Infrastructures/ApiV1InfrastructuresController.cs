@@ -9,6 +9,7 @@ using Daldario.Viis.Infrastructures.Model;
 using Daldario.Viis.Infrastructures.Model.Exceptions;
 using Daldario.Viis.Infrastructures.NsxT.Converters;
 using Daldario.Viis.Infrastructures.WebApi.Converters;
+using DtoToModelConverter = Daldario.Viis.Infrastructures.WebApi.Converters.DtoToModelConverter;
 using Daldario.VIIS.Authorization.Xml;
 using Daldario.VIIS.Logging;
 using Daldario.Virtualization.Common;
@@ -16,7 +17,6 @@ using Daldario.Virtualization.Interfaces;
 using Daldario.Virtualization.Models.Exceptions;
 using Daldario.Virtualization.Models.Inventory;
 using Microsoft.AspNetCore.Mvc;
-using NsxApiCommon.Utils;
 
 namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures
 {
@@ -206,7 +206,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures
                 // The assignment inside the condition is never null, so the result equals whether
                 // the client IP was found; the out value stays null when it was not.
                 return HttpContext.PropertyTryGetClientIp(out var clientIp)
-                    && (inventoryCallerInfo = new InventoryCallerInfo{VmInventoryFilter = VmInventoryFilter.Ip, VmInventoryFilterValue = clientIp}) != null;
+                    && (inventoryCallerInfo = new InventoryCallerInfo{VmInventoryFilter = VmInventoryFilter.IpAddress, VmInventoryFilterValue = clientIp}) != null;
             }
         }
 
@@ -245,7 +245,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures
             {
                 inventoryCallerInfo = null;
                 return HttpContext.PropertyTryGetClientIp(out var clientIp)
-                       && (inventoryCallerInfo = new InventoryCallerInfo { VmInventoryFilter = VmInventoryFilter.Ip, VmInventoryFilterValue = clientIp }) != null;
+                       && (inventoryCallerInfo = new InventoryCallerInfo { VmInventoryFilter = VmInventoryFilter.IpAddress, VmInventoryFilterValue = clientIp }) != null;
             }
         }
 
@@ -323,8 +323,8 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures
             // groups. Input and virtualization errors map to 400, anything unmatched to 500.
             return e switch
             {
-                InfrastructureAlreadyExistsException ex => ErrorContent(System.Net.HttpStatusCode.Conflict, ErrorResponse.ErrorCode.InfrastructureAlreadyExists, ex),
-                InfrastructureNotFoundException ex => ErrorContent(System.Net.HttpStatusCode.NotFound, ErrorResponse.ErrorCode.InfrastructureDoesNotExist, ex),
+                InfrastructureAlreadyExistsException ex => ErrorContent(System.Net.HttpStatusCode.Conflict, ErrorResponse.ErrorCode.VIRINF_InfrastuctureAlreadyExists, ex),
+                InfrastructureNotFoundException ex => ErrorContent(System.Net.HttpStatusCode.NotFound, ErrorResponse.ErrorCode.VIRINF_InfrastructureNotFound, ex),
                 MandatoryParameterIsNotSpecifiedException _
                     or InvalidParameterFormatException _
                     or ErrorResponse.HandlerException _

@@ -25,7 +25,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures
             {
                 // A missing or unparsable body arrives as null and is reported as an invalid
                 // argument.
-                throw new HandlerException(ErrorCode.InvalidRequestArgument);
+                throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
             }
             if (string.IsNullOrWhiteSpace(dto.Address))
             {

@@ -87,27 +87,27 @@ public class ApiV1NsxTController(
         {
             using NsxTClient nsxClient = new(_logger);
             await nsxClient.TestConnection(nsxConnectionSettings.Address, nsxConnectionSettings.Username, nsxConnectionSettings.Password);
-            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.OK));
+            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.Ok));
         }
         catch (NsxTRestCertificateUntrustedException ex)
         {
-            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.CERT_UNTRUSTED, ex));
+            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.CertificateError, ex));
         }
         catch (NsxTRestConnectionException ex)
         {
-            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.HOST_UNREACHABLE, ex));
+            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.NetworkConnectionError, ex));
         }
         catch (NsxTRestForbiddenException ex)
         {
-            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.NOT_AUTHORIZED, ex));
+            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.NotEnoughPrivileges, ex));
         }
         catch (NsxTRestUnauthorizedException ex)
         {
-            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.BAD_AUTH, ex));
+            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.InvalidCredentials, ex));
         }
         catch (Exception ex)
         {
-            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.OTHER_ERROR, ex));
+            return Ok(CreateTestConnectionResult(NsxTTestConnectionStatus.ProtocolError, ex));
         }
     }
 

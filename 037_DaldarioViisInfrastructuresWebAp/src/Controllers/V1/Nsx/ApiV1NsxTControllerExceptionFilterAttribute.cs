@@ -31,11 +31,11 @@ public sealed class ApiV1NsxTControllerExceptionFilterAttribute(
         switch (ex)
         {
             case InfrastructureNotFoundException:
-                return ErrorContent(HttpStatusCode.NotFound, ErrorCode.NotFound, ex);
+                return ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRINF_InfrastructureNotFound, ex);
             case NsxConnectionNotFoundException:
                 // This case must come before the default branch, or a missing connection would be
                 // answered with 500.
-                return ErrorContent(HttpStatusCode.NotFound, ErrorCode.NsxConnectionNotFound, ex);
+                return ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRNSXT_ConnectionNotFound, ex);
             case InvalidParameterFormatException:
             case MandatoryParameterIsNotSpecifiedException:
             case HandlerException:

@@ -30,7 +30,7 @@ public class NsxDtoValidator
         // so callers can tell the two cases apart.
         if (dto == null)
         {
-            throw new HandlerException(ErrorCode.NoContent);
+            throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
         }
 
         // Whitespace-only values count as absent. Checks run in order Address, Username, Password,

@@ -34,7 +34,7 @@ public sealed class ApiV1ThreatsControllerExceptionFilterAttribute(
             case InfrastructureNotFoundException:
                 // Only this case sets an explicit error code. The 400 and 500 branches rely on the
                 // base class to choose one.
-                return ErrorContent(HttpStatusCode.NotFound, ErrorCode.NotFound, e);
+                return ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRINF_InfrastructureNotFound, e);
             case MandatoryParameterIsNotSpecifiedException:
             case InvalidParameterFormatException:
             // HandlerException and VirtualizationException are treated as client errors here, so

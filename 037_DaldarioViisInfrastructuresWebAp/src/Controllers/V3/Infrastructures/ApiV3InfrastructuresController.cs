@@ -284,17 +284,17 @@ public class ApiV3InfrastructuresController:
 		switch (inv.Type)
 		{
 			case InventoryObjectType.Host when inv is HostAdapter host:
-				return Ok(host.ToDto(InventoryOutputType.Detailed));
+				return Ok(host.ToDto(InventoryOutputType.DetailedInfo));
 			case InventoryObjectType.VirtualMachine when inv is VirtualMachineAdapter vm:
-				return Ok(vm.ToDto(InventoryOutputType.Detailed));
-			case InventoryObjectType.OpenStackProject when inv is ProjectAdapter project:
-				return Ok(project.ToDto(InventoryOutputType.Detailed));
-			case InventoryObjectType.OpenStackDomain when inv is DomainAdapter domain:
+				return Ok(vm.ToDto(InventoryOutputType.DetailedInfo));
+			case InventoryObjectType.Project when inv is ProjectAdapter project:
+				return Ok(project.ToDto(InventoryOutputType.DetailedInfo));
+			case InventoryObjectType.Domain when inv is DomainAdapter domain:
 				// Domains are converted without an output type, unlike the other detailed cases.
 				return Ok(domain.ToDto());
-			// A None type is treated as the object not existing and maps to 404 in the exception
+			// The root type is treated as the object not existing and maps to 404 in the exception
 			// filter.
-			case InventoryObjectType.None:
+			case InventoryObjectType.Root:
 				throw new InventoryObjectNotFoundException(objectId);
 			default:
 				throw new InventoryObjectTypeNotFoundException(inv.Type.ToString());

@@ -37,22 +37,22 @@ public sealed class ApiV3InfrastructuresControllerExceptionFilterAttribute :
 		switch ((ex: e, typeof(InfrastructureAlreadyExistsException)))
 		{
 			case (InfrastructureAlreadyExistsException, _):
-				return ErrorContent(HttpStatusCode.Conflict, InfrastructureCode.InfrastructureAlreadyExists, e);
+				return ErrorContent(HttpStatusCode.Conflict, ErrorCode.VIRINF_InfrastuctureAlreadyExists, e);
 
 			case (InfrastructureNotFoundException, _):
-				return ErrorContent(HttpStatusCode.NotFound, InfrastructureCode.InfrastructureNotFound, e);
+				return ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRINF_InfrastructureNotFound, e);
 
 			case (InventoryObjectNotFoundException, _):
-				return ErrorContent(HttpStatusCode.NotFound, InfrastructureCode.InventoryObjectNotFound, e);
+				return ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRINF_InventoryObjectNotFound, e);
 			
 			case (MandatoryParameterIsNotSpecifiedException, _):
-				return ErrorContent(HttpStatusCode.BadRequest, InputParametersErrorCode.MandatoryParameterIsNotSpecified, e);
+				return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.ERR_MandatoryParameterIsNotSpecified, e);
 				
 			case (InvalidParameterFormatException, _):
-				return ErrorContent(HttpStatusCode.BadRequest, InputParametersErrorCode.InvalidParameterFormat, e);
+				return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_InvalidParameterFormat, e);
 			
 			case (InfrastructureTypeChangeException, _):
-				return ErrorContent(HttpStatusCode.BadRequest, InfrastructureCode.InfrastructureTypeChangeError, e);
+				return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_ExistedInfrastructureTypeChanging, e);
 				
 			// HandlerException supplies its own error code, and the code is taken from the
 			// exception instead of a fixed constant.
@@ -60,10 +60,10 @@ public sealed class ApiV3InfrastructuresControllerExceptionFilterAttribute :
 				return ErrorContent(HttpStatusCode.BadRequest, typedException.Code, typedException);
 			
 			case (InventoryObjectTypeNotFoundException, _):
-				return ErrorContent(HttpStatusCode.BadRequest, InfrastructureCode.InventoryObjectTypeNotFound, e);
+				return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_InventoryObjectTypeNotFound, e);
 			
-			case (InfrastructureNotConnectedException, _):
-				return ErrorContent(HttpStatusCode.BadRequest, OpenstackCode.InfrastructureNotConnected, e);
+			case (Virtualization3.Interfaces.Exceptions.InfrastructureNotConnectedException, _):
+				return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_InfrastructureNotConnected, e);
 			
 			// Virtualization errors not matched above are reported as 400 without a specific code.
 			case (VirtualizationException, _):

@@ -25,7 +25,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Infrastructures
         {
             if (dto is null)
             {
-                throw new HandlerException(ErrorCode.InvalidRequest);
+                throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
             }
 
             // Address, type and type-specific settings are checked before accounts, so those
@@ -66,7 +66,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Infrastructures
         {
             if (dto is null)
             {
-                throw new HandlerException(ErrorCode.InvalidRequest);
+                throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
             }
 
             ValidateAddress(dto.Address, logger);
@@ -94,8 +94,8 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Infrastructures
                 case ServiceAddressCreationStatus.AddressIsEmpty:
                     logger.Info("Infrastructure address is not specified");
                     throw new MandatoryParameterIsNotSpecifiedException(nameof(address));
-                case ServiceAddressCreationStatus.InvalidFormat:
-                    // The logged status is always InvalidFormat here.
+                case ServiceAddressCreationStatus.InvalidAddressFormat:
+                    // The logged status is always InvalidAddressFormat here.
                     logger.Info($"Infrastructure address is invalid: {status}");
                     throw new InvalidParameterFormatException(nameof(address), "Invalid format of infrastructure address");
             }
@@ -189,9 +189,9 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Infrastructures
         {
             switch (infrastructureType)
             {
-                case InfrastructureType.Openstack:
-                case InfrastructureType.Openstack_Autodetect:
-                case InfrastructureType.Openstack_HCI:
+                case InfrastructureType.TionixOpenStack:
+                case InfrastructureType.OpenStack:
+                case InfrastructureType.VkCloudOpenStack:
                     // All three OpenStack variants share the same specific settings shape.
                     OpenStackSpecificSettingsDto spec = null;
 

@@ -59,31 +59,31 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Nsx
                     }
                     default:
                         // Thrown inside the try, so an unknown type ends up as
-                        // ErrorWhileConnecting with status 200 rather than as an error response.
+                        // ProtocolError with status 200 rather than as an error response.
                         throw new ArgumentOutOfRangeException("NSX type", model.Type, "Unknown NSX type");
                 }
 
-                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.Success));
+                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.Ok));
             }
             catch (NsxTRestCertificateUntrustedException ex)
             {
-                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.CertificateUntrusted, ex));
+                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.CertificateError, ex));
             }
             catch (NsxTRestConnectionException ex)
             {
-                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.UnableToConnect, ex));
+                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.NetworkConnectionError, ex));
             }
             catch (NsxTRestForbiddenException ex)
             {
-                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.Forbidden, ex));
+                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.NotEnoughPrivileges, ex));
             }
             catch (NsxTRestUnauthorizedException ex)
             {
-                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.Unauthorized, ex));
+                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.InvalidCredentials, ex));
             }
             catch (Exception ex)
             {
-                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.ErrorWhileConnecting, ex));
+                return Ok(CreateTestConnectionResult(NsxTestConnectionStatus.ProtocolError, ex));
             }
         }
 

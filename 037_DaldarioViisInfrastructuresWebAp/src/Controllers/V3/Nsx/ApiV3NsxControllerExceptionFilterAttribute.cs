@@ -27,24 +27,24 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Nsx
             switch (ex)
             {
                 case InfrastructureNotFoundException notFoundException:
-                    return ErrorContent(HttpStatusCode.NotFound, ErrorCode.InfrastructureNotFoundError, notFoundException);
+                    return ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRINF_InfrastructureNotFound, notFoundException);
 
                 // A missing mandatory parameter is reported with the invalid JSON error code,
                 // while a bad format uses the invalid model code.
                 case Common.Exceptions.MandatoryParameterIsNotSpecifiedException mandatoryEx:
-                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.InvalidJsonError, mandatoryEx);
+                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.ERR_MandatoryParameterIsNotSpecified, mandatoryEx);
 
                 case Common.Exceptions.InvalidParameterFormatException invalidParam:
-                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.InvalidModelError, invalidParam);
+                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_InvalidParameterFormat, invalidParam);
 
                 case NsxConnectionNotFoundException notFoundEx:
-                    return ErrorContent(HttpStatusCode.NotFound, ErrorCode.NsxConnectionNotFound, notFoundEx);
+                    return ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRNSX_ConnectionNotFound, notFoundEx);
 
                 case NsxNotConnectedException connectedEx:
-                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.NsxNotConnectedError, connectedEx);
+                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRNSX_NotConnected, connectedEx);
 
                 case NsxInfrastructureNotSupportedException notSupportedException:
-                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.NsxNotSupportedForCurrentInfrastructure, notSupportedException);
+                    return ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRNSX_NotSupportedByInfrastructure, notSupportedException);
 
                 // The handler exception carries its own error code, as for a null request body.
                 case HandlerException handlerEx:

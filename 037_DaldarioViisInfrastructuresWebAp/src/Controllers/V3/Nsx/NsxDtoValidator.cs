@@ -1,7 +1,7 @@
 using Daldario.Viis.Infrastructures.Dto.Infrastructure.V3.Nsx;
 using Daldario.Viis.Infrastructures.Model;
 using Daldario.Viis.Infrastructures.Model.Nsx;
-using Daldario.Viis.Infrastructures.WebApi.Converters.DtoMappings;
+using static Daldario.Viis.Infrastructures.WebApi.Converters.DtoMappings;
 using Common.Exceptions;
 using Daldario.VIIS.Logging;
 using Daldario.VIIS.Logging.Filters.Attributes;
@@ -19,7 +19,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Nsx
         {
             if (dto is null)
             {
-                throw new HandlerException(ErrorCode.InvalidRequest);
+                throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
             }
 
             // An empty or whitespace type is reported as missing rather than as an invalid value.
@@ -41,7 +41,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Nsx
                 case ServiceAddressCreationStatus.AddressIsEmpty:
                     logger.Info("NSX address is not specified");
                     throw new MandatoryParameterIsNotSpecifiedException(nameof(dto.Address));
-                case ServiceAddressCreationStatus.InvalidFormat:
+                case ServiceAddressCreationStatus.InvalidAddressFormat:
                     logger.Info("Invalid format of NSX address");
                     throw new InvalidParameterFormatException(nameof(dto.Address), "Invalid format of NSX address");
             };

@@ -40,11 +40,11 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmImages
                     SvmImageRegistrationException registrationException
                         => ErrorContent(HttpStatusCode.BadRequest, registrationException.RegistrationErrorCode, registrationException),
                     SvmImageNotFoundException
-                        => ErrorContent(HttpStatusCode.NotFound, ErrorCode.NotFoundSvmImage, e),
+                        => ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRINF_SvmImageNotFound, e),
                     MandatoryParameterIsNotSpecifiedException
-                        => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.MandatoryParameterIsNotSpecified, e),
+                        => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.ERR_MandatoryParameterIsNotSpecified, e),
                     InvalidParameterFormatException
-                        => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.InvalidParameterFormat, e),
+                        => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_InvalidParameterFormat, e),
                     HandlerException handlerException
                         => ErrorContent(HttpStatusCode.BadRequest, handlerException.Code, handlerException),
                     _ => ErrorContent(HttpStatusCode.InternalServerError, e),
@@ -71,7 +71,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmImages
                 // request rather than as a missing field.
                 if (dto == null)
                 {
-                    throw new HandlerException(ErrorCode.IncorrectRequest);
+                    throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
                 }
 
                 // Only null and empty are rejected; a whitespace-only manifest URL passes this

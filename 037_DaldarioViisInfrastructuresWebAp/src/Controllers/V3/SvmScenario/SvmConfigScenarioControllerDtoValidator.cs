@@ -36,7 +36,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmScenario
             // error per request.
             if (dto == null)
             {
-                throw new HandlerException(ErrorCode.IncorrectRequest);
+                throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
             }
 
             // A null count passes, since the pattern matches only a value that is present and is

@@ -31,7 +31,7 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmScenario
             // this scenario.
             if (dto == null)
             {
-                throw new HandlerException(ErrorCode.IncorrectRequest);
+                throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
             }
 
             if (dto.ParallelDeployments is <= 0)

@@ -23,7 +23,7 @@ public class SvmDeployScenarioControllerDtoValidator : SvmScenarioControllerDtoV
     {
         if (dto is null)
         {
-            throw new HandlerException(ErrorCode.INVALID_REQUEST);
+            throw new HandlerException(ErrorCode.ERR_CanNotParseRequestBody);
         }
         
         // At least one parallel deployment is required; zero and negative values are rejected.

@@ -26,10 +26,10 @@ public sealed class SvmScenarioControllerExceptionFilterAttribute : JsonViisExce
     protected override HttpResponseMessage CreateErrorContent(Exception e) =>
         e switch
         {
-            SvmLockedException => ErrorContent(HttpStatusCode.Conflict, ErrorCode.SVM_LOCKED, e),
-            SvmDuplicatedException => ErrorContent(HttpStatusCode.Conflict, ErrorCode.SVM_EXIST, e),
-            MandatoryParameterIsNotSpecifiedException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.REQUIRED_PARAMETER_IS_MISSING, e),
-            InvalidParameterFormatException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.INVALID_CONTENT_FORMAT, e),
+            SvmLockedException => ErrorContent(HttpStatusCode.Conflict, ErrorCode.VIRINF_SvmLocked, e),
+            SvmDuplicatedException => ErrorContent(HttpStatusCode.Conflict, ErrorCode.VIRINF_SvmDuplicated, e),
+            MandatoryParameterIsNotSpecifiedException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.ERR_MandatoryParameterIsNotSpecified, e),
+            InvalidParameterFormatException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_InvalidParameterFormat, e),
             _ => ErrorContent(HttpStatusCode.InternalServerError, e)
         };
 }

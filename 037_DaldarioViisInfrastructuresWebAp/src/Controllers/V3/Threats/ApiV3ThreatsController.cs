@@ -39,11 +39,11 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Threats
             // specific codes.
             return e switch
             {
-                InfrastructureNotFoundException => ErrorContent(HttpStatusCode.NotFound, ErrorCode.NotFoundInfrastructure, e),
-                MandatoryParameterIsNotSpecifiedException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.MandatoryParameterIsNotSpecified, e),
-                InvalidParameterFormatException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.InvalidParameterFormat, e),
-                NsxNotConnectedException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.NsxNotConnected, e),
-                NsxConnectionNotFoundException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.NsxConnectionNotFound, e),
+                InfrastructureNotFoundException => ErrorContent(HttpStatusCode.NotFound, ErrorCode.VIRINF_InfrastructureNotFound, e),
+                MandatoryParameterIsNotSpecifiedException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.ERR_MandatoryParameterIsNotSpecified, e),
+                InvalidParameterFormatException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.VIRINF_InvalidParameterFormat, e),
+                NsxNotConnectedException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.THREAT_SecurityServiceNotConnected, e),
+                NsxConnectionNotFoundException => ErrorContent(HttpStatusCode.BadRequest, ErrorCode.THREAT_SecurityServiceNotFound, e),
                 HandlerException handlerException => ErrorContent(HttpStatusCode.BadRequest, handlerException.Code, handlerException),
                 VirtualizationException => ErrorContent(HttpStatusCode.BadRequest, e),
                 { } => ErrorContent(HttpStatusCode.InternalServerError, e),
