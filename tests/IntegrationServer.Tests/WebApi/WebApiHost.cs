@@ -54,7 +54,7 @@ public sealed class WebApiHost : IDisposable
 
     private readonly IHost _host;
 
-    public WebApiHost(TestDatabase database)
+    public WebApiHost(TestDatabase database, Action<IServiceCollection> addServices = null)
     {
         var logger = ComponentLogger.CreateEmptyLogger();
         _host = new HostBuilder().ConfigureWebHost(web => web.UseTestServer().ConfigureServices(services =>
@@ -62,6 +62,7 @@ public sealed class WebApiHost : IDisposable
             services.AddControllers().AddXmlSerializerFormatters()
                 .AddJsonOptions(options => options.JsonSerializerOptions.DefaultIgnoreCondition = JsonIgnoreCondition.Never)
                 .AddApplicationPart(typeof(AboutController).Assembly)
+                .AddApplicationPart(typeof(Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures.ApiV1InfrastructuresController).Assembly)
                 .AddApplicationPart(typeof(AdminProbeController).Assembly);
             services.AddTransient<IViisBasicAuthenticationService, ViisBasicAuthenticationService>();
             services.AddTransient<IViisSessionTokenAuthenticationService, ViisSessionTokenAuthenticationService>();
@@ -81,6 +82,7 @@ public sealed class WebApiHost : IDisposable
             services.AddSingleton<ApiV1DefaultExceptionFilterAttribute>();
             services.AddSingleton<ApiV3DefaultExceptionFilterAttribute>();
             services.AddSingleton(logger);
+            addServices?.Invoke(services);
             services.AddAuthentication().AddSessionTokenAuthenticationSchema().AddBasicAuthenticationSchema()
                 .AddJwtAccessTokenAuthenticationSchema().AddJwtRefreshTokenAuthenticationSchema().AddGuestAuthenticationSchema();
             services.AddAuthorization(options =>
