@@ -75,7 +75,7 @@ public sealed class InfrastructureApi : IDisposable
         VCenter = StandInHost.Start("vcenter", 0, $"--vcenter:user={User}", $"--vcenter:password={Password}", "--vcenter:https=true");
         Host = new WebApiHost(_database, AddServices);
         var services = Host.Services;
-        services.GetRequiredService<SslRulesManager>().SetRule(new SslRule("127.0.0.1", VCenter.Services.GetRequiredService<X509Certificate2>().Thumbprint));
+        Trust(VCenter);
         HttpClientHandlerFactory.Initialize(services.GetRequiredService<ICertificateValidator>(), services.GetRequiredService<IConfigDataProvider>(),
             services.GetRequiredService<IComponentLogger>());
         services.GetRequiredService<IInfrastructuresManager>().Initialize();
@@ -95,7 +95,15 @@ public sealed class InfrastructureApi : IDisposable
 
     public WebApplication VCenter { get; }
 
-    public string VCenterAddress => $"127.0.0.1:{new Uri(StandInHost.Address(VCenter)).Port}";
+    public static string Address(WebApplication standIn) => $"127.0.0.1:{new Uri(StandInHost.Address(standIn)).Port}";
+
+    /// <summary>
+    /// Accepts the certificate of an HTTPS stand-in as the user would: a rule for its address.
+    /// </summary>
+    public void Trust(WebApplication standIn) =>
+        Get<SslRulesManager>().SetRule(new SslRule(Address(standIn), standIn.Services.GetRequiredService<X509Certificate2>().Thumbprint));
+
+    public string VCenterAddress => Address(VCenter);
 
     public WebApiHost Host { get; }
 
