@@ -184,7 +184,7 @@ namespace Daldario.Viis.Hypervisors.Proxmox
                 case VirtualMachineRequest.Run:
                     _proxmoxClient.StartVirtualMachine(Id);
                     return;
-                case VirtualMachineRequest.ForcePowerOff:
+                case VirtualMachineRequest.PowerOff:
                     _proxmoxClient.StopVirtualMachine(Id);
                     return;
                 case VirtualMachineRequest.Restart:

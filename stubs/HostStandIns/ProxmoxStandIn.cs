@@ -172,11 +172,13 @@ public class ProxmoxStandIn : IStandIn
             config["virtio0"] = string.Join(",", new[] { $"{storageAndSize[0]}:vm-{id}-disk-0", $"size={sizeGb}G" }.Concat(disk.Skip(1)));
             if (_volumes != null && storageAndSize[0] != "local")
             {
-                using var volume = new FileStream(Path.Combine(_volumes, $"vm-{id}-disk-0"), new FileStreamOptions
+                var volume = Path.Combine(_volumes, $"vm-{id}-disk-0");
+                using (var file = new FileStream(volume, FileMode.CreateNew))
                 {
-                    Mode = FileMode.CreateNew, Access = FileAccess.Write, UnixCreateMode = (UnixFileMode)0b110_110_110
-                });
-                volume.SetLength(sizeGb << 30);
+                    file.SetLength(sizeGb << 30);
+                }
+
+                File.SetUnixFileMode(volume, (UnixFileMode)0b110_110_110);
             }
         }
 

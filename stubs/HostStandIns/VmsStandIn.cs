@@ -10,6 +10,7 @@
 // "192.0.2.20"), vms:authorizedKeys (a file where the node's root SSH keys are written, if set).
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 namespace HostStandIns;
 
@@ -212,12 +213,14 @@ public class VmsStandIn : IStandIn
     }
 
     /// <summary>
-    /// Runs through the guest tools: a klconfig command answers as klconfig does, and "klconfig
-    /// network IFACE ADDRESS ..." gives the guest that address.
+    /// Runs through the guest tools: a klconfig command run as its account (su klconfig -c "klconfig
+    /// ...") answers as klconfig does, and "klconfig network IFACE ADDRESS ..." gives the guest that
+    /// address.
     /// </summary>
     private JsonObject Execute(Machine vm, string command)
     {
-        var klconfig = command.Split(' ', '"').SkipWhile(word => word != "klconfig").Skip(1).ToArray();
+        var shellCommand = Regex.Match(command, "^su klconfig -c \"(.*)\"$").Groups[1].Value.Split(' ');
+        var klconfig = shellCommand is ["klconfig", .. var arguments] ? arguments : [];
         var result = RunTask(() =>
             {
                 if (klconfig is ["network", _, var address, ..])

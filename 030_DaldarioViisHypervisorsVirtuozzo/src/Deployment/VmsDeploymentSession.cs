@@ -72,12 +72,12 @@ namespace Daldario.Viis.Hypervisors.Virtuozzo.Deployment
             var address = networkAddressResolver.ResolveToIpAddress(hostAddress);
             // A host address that resolves to nothing fails with a diagnostic carrying the address
             // as given, before any connection attempt.
-            if (address == null)
+            if (!address.HasValue)
             {
                 throw new ParametrizedDiagnosticsException(ParametrizedProblemCodes.VmsInvalidServerAddress, hostAddress.AsString);
             }
 
-            var ipAddress = address.ToString();
+            var ipAddress = address.Value.ToString();
             // Connects by the resolved IP while passing the original host address text as well; no
             // explicit port is given.
             return sshClientFactory.GetConnectedWithPrivateKeyAuthentication(ipAddress, new Maybe<ServicePort>(), username, privateKey, true, hostAddress.AsString, false, logger);
