@@ -2,6 +2,7 @@
 // IStandIn; Start finds it by its Name, so adding a server is adding a file.
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using CertificateGeneratorLib;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 
@@ -30,9 +31,14 @@ public static class StandInHost
 
     /// <summary>
     /// Starts the named server on 127.0.0.1 (port 0 takes a free one: see Address). Settings are
-    /// command-line style: "--ksc:user=admin".
+    /// command-line style: "--ksc:user=admin";
+    /// "--<name>:https=true" serves HTTPS with a certificate made at start, as the real servers of
+    /// some clients are reached over HTTPS only.
     /// </summary>
-    public static WebApplication Start(string name, int port, params string[] settings) => Start(name, port, null, settings);
+    public static WebApplication Start(string name, int port, params string[] settings) =>
+        Start(name, port, settings.Contains($"--{name}:https=true", StringComparer.OrdinalIgnoreCase)
+            ? CertificateGenerator.GenerateSvmCertificate(CertificateGenerator.GenerateCaCertificate(2048), 2048)
+            : null, settings);
 
     /// <summary>
     /// With a certificate the server answers HTTPS with it, for the clients that build "https://"
@@ -52,6 +58,8 @@ public static class StandInHost
         }
         else
         {
+            // The server can read its certificate from its services.
+            builder.Services.AddSingleton(certificate);
             builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
         }
 
