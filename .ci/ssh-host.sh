@@ -4,7 +4,10 @@
 #   .ci/ssh-host.sh start   installs openssh-server and sudo when missing, creates the account, starts
 #                           sshd on a free port and prints the VIIS_TEST_SSH_* exports (also kept in
 #                           $VIIS_SSH_HOST_DIR/env); the same sshd stands in for deployed SVMs on port
-#                           22, which the code uses for them, with their klconfig account (no password)
+#                           22, which the code uses for them, with their klconfig account (no password),
+#                           also at 127.0.0.2 (an address other than the loopback's own); root logs in
+#                           by key only, with the keys in the file $VIIS_TEST_SSH_ROOT_KEYS (where a
+#                           Virtuozzo node gets the deployment's temporary key)
 #   .ci/ssh-host.sh stop    stops that sshd
 # VIIS_SSH_HOST_DIR and VIIS_SSH_HOST_USER (the account, viistest) let several hosts run on one machine.
 set -euo pipefail
@@ -48,21 +51,26 @@ start() {
 Port $port
 Port 22
 ListenAddress 127.0.0.1
+ListenAddress 127.0.0.2
 HostKey $dir/host_key
 PidFile $dir/sshd.pid
 UsePAM no
 PasswordAuthentication yes
 KbdInteractiveAuthentication yes
-PermitRootLogin no
+PermitRootLogin prohibit-password
 StrictModes no
 PermitEmptyPasswords yes
-AllowUsers $user $svm_user
+AllowUsers $user $svm_user root
 SetEnv PATH=$path
+Match User root
+  AuthorizedKeysFile $dir/root_authorized_keys
 CONF
+  install -m 600 /dev/null "$dir/root_authorized_keys"
   /usr/sbin/sshd -f "$dir/sshd_config" -E "$dir/sshd.log"
   for _ in $(seq 50); do (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break; sleep 0.1; done
   printf 'export %s\n' "VIIS_TEST_SSH_HOST=127.0.0.1" "VIIS_TEST_SSH_PORT=$port" \
-    "VIIS_TEST_SSH_USER=$user" "VIIS_TEST_SSH_PASSWORD=$password" | tee "$dir/env"
+    "VIIS_TEST_SSH_USER=$user" "VIIS_TEST_SSH_PASSWORD=$password" \
+    "VIIS_TEST_SSH_ROOT_KEYS=$dir/root_authorized_keys" | tee "$dir/env"
 }
 
 case "${1:-}" in

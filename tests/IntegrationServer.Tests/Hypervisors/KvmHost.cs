@@ -60,7 +60,7 @@ internal sealed class KvmHost : IDisposable
         Run($"virsh define {Home}/{name}.xml", sudo: true);
     }
 
-    private static string PresentedHostKey()
+    internal static string PresentedHostKey()
     {
         string fingerprint = null;
         using var client = new Renci.SshNet.SshClient(SshClientTests.Env("HOST"), int.Parse(SshClientTests.Env("PORT")), "fake", "");

@@ -29,10 +29,10 @@ public sealed class RestStandIn : IDisposable
     {
         _certificate = CertificateGenerator.GenerateSvmCertificate(_ca, 2048);
         App = StandInHost.Start(name, 0, https ? _certificate : null, settings);
-        var rules = new SslRulesManager(
+        Rules = new SslRulesManager(
             new global::Persistence.NHibernateDatabase.TreeStorage.TreeStorage(_database.SessionFactory).GetOrCreateSubStorage("Certificates"), Logger);
-        rules.SetRule(new SslRule("127.0.0.1", _certificate.Thumbprint));
-        Validator = new CertificateValidator(rules, Logger);
+        Rules.SetRule(new SslRule("127.0.0.1", _certificate.Thumbprint));
+        Validator = new CertificateValidator(Rules, Logger);
         HttpClientHandlerFactory.Initialize(Validator, Config, Logger);
     }
 
@@ -41,6 +41,8 @@ public sealed class RestStandIn : IDisposable
     public ServiceAddress Address => ServiceAddress.Create(new Uri(StandInHost.Address(App)).Authority);
 
     public CertificateValidator Validator { get; }
+
+    public SslRulesManager Rules { get; }
 
     public ConfigDataProvider Config { get; } = new(new ConfigReader(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
     {

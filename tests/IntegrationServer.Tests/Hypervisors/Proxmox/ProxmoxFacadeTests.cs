@@ -12,12 +12,12 @@ namespace IntegrationServer.Tests.Hypervisors.Proxmox;
 /// </summary>
 public class ProxmoxFacadeTests
 {
-    private static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
+    private static readonly IComponentLogger Logger = RestStandIn.Logger;
 
     [Fact]
     public void ListsTheNodeAndItsMachinesAndReportsANewOne()
     {
-        using var standIn = new TrustedStandIn("proxmox", "--proxmox:user=admin@pve", "--proxmox:password=Pr0x-pass");
+        using var standIn = new RestStandIn("proxmox", true, "--proxmox:user=admin@pve", "--proxmox:password=Pr0x-pass");
         using var facade = new ProxmoxServiceFacade(Logger);
         facade.Connect(standIn.Address, "admin@pve", "Pr0x-pass");
 
@@ -43,7 +43,7 @@ public class ProxmoxFacadeTests
     [Fact]
     public void AWrongPasswordIsRefused()
     {
-        using var standIn = new TrustedStandIn("proxmox", "--proxmox:user=root@pam", "--proxmox:password=Pr0x-pass");
+        using var standIn = new RestStandIn("proxmox", true, "--proxmox:user=root@pam", "--proxmox:password=Pr0x-pass");
         using var facade = new ProxmoxServiceFacade(Logger);
 
         var error = Assert.Throws<VirtualizationServiceFacadeException>(() => facade.Connect(standIn.Address, "root", "wrong"));

@@ -13,12 +13,12 @@ namespace IntegrationServer.Tests.Hypervisors.Virtuozzo;
 /// </summary>
 public class VmsFacadeTests
 {
-    private static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
+    private static readonly IComponentLogger Logger = RestStandIn.Logger;
 
     [Fact]
     public async Task ListsClusterAndNodeAndReportsANewMachine()
     {
-        using var standIn = new TrustedStandIn("vms", "--vms:user=admin", "--vms:password=Vms-pass");
+        using var standIn = new RestStandIn("vms", true, "--vms:user=admin", "--vms:password=Vms-pass");
         using var facade = new VmsServiceFacade(InfrastructureType.BasisVControl, Logger);
         facade.Connect(standIn.Address, "admin", "Vms-pass");
 
@@ -46,7 +46,7 @@ public class VmsFacadeTests
     [Fact]
     public void AWrongPasswordIsRefused()
     {
-        using var standIn = new TrustedStandIn("vms", "--vms:user=admin", "--vms:password=Vms-pass");
+        using var standIn = new RestStandIn("vms", true, "--vms:user=admin", "--vms:password=Vms-pass");
         using var facade = new VmsServiceFacade(InfrastructureType.Rosplatforma, Logger);
 
         var error = Assert.Throws<VirtualizationServiceFacadeException>(() => facade.Connect(standIn.Address, "admin", "wrong"));
