@@ -31,9 +31,14 @@ public static class StandInHost
 
     /// <summary>
     /// Starts the named server on 127.0.0.1 (port 0 takes a free one: see Address). Settings are
-    /// command-line style: "--ksc:user=admin".
+    /// command-line style: "--ksc:user=admin";
+    /// "--<name>:https=true" serves HTTPS with a certificate made at start, as the real servers of
+    /// some clients are reached over HTTPS only.
     /// </summary>
-    public static WebApplication Start(string name, int port, params string[] settings) => Start(name, port, null, settings);
+    public static WebApplication Start(string name, int port, params string[] settings) =>
+        Start(name, port, settings.Contains($"--{name}:https=true", StringComparer.OrdinalIgnoreCase)
+            ? CertificateGenerator.GenerateSvmCertificate(CertificateGenerator.GenerateCaCertificate(2048), 2048)
+            : null, settings);
 
     /// <summary>
     /// With a certificate the server answers HTTPS with it, for the clients that build "https://"
@@ -47,20 +52,14 @@ public static class StandInHost
         }
 
         var builder = WebApplication.CreateSlimBuilder(settings);
-        // "--<name>:https=true": HTTPS with a certificate made at start (the server can read it
-        // from its services), as the real servers of some clients are reached over HTTPS only.
-        if (certificate == null && builder.Configuration[$"{name}:https"] == "true")
-        {
-            certificate = CertificateGenerator.GenerateSvmCertificate(CertificateGenerator.GenerateCaCertificate(2048), 2048);
-            builder.Services.AddSingleton(certificate);
-        }
-
         if (certificate == null)
         {
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
         }
         else
         {
+            // The server can read its certificate from its services.
+            builder.Services.AddSingleton(certificate);
             builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port, listen => listen.UseHttps(certificate)));
         }
 
