@@ -25,7 +25,7 @@ namespace Daldario.Virtualization3.Core.Tasks
                     return ErrorResponse.ErrorCode.DEPLOY_StorageNotFound;
                 case ProblemCodes.SvmNoNetworkFound:
                     return ErrorResponse.ErrorCode.DEPLOY_NetworkNotFound;
-                // Creation timeout maps to the image creation timeout code, not a generic timeout.
+                // Creation timeout maps to the image upload timeout code, not a generic timeout.
                 case ProblemCodes.SvmTimeoutDuringCreation:
                     return ErrorResponse.ErrorCode.DEPLOY_UploadImageTimeout;
                 case ProblemCodes.SvmNoAgentConnection:
@@ -41,8 +41,7 @@ namespace Daldario.Virtualization3.Core.Tasks
                     return ErrorResponse.ErrorCode.ESVMCannotBeDeletedWithoutSnapshot;
                 case ProblemCodes.SvmCannotBeDeletedOnError:
                     return ErrorResponse.ErrorCode.ESVMCannotBeDeletedOnError;
-                // Unexpected deployment errors keep a deployment-specific code instead of falling
-                // to DEPLOY_UnknownProblem.
+                // Unexpected deployment errors are reported as an unknown deployment problem.
                 case ProblemCodes.DeployUnexpectedError:
                     return ErrorResponse.ErrorCode.DEPLOY_UnknownProblem;
                 case ProblemCodes.NotEnoughHardwareResources:
