@@ -35,7 +35,8 @@ namespace IntegrationServer.Tests.WebApi;
 /// <summary>
 /// The service's web part as 079's Startup and ServiceExtensions join it (AddAuthorizationDependencies, the
 /// bindings and filters the web part resolves, the schemes and policies; the pipeline of Startup.Configure),
-/// over the test database, on a test server. 079 does not build yet: when it does, this becomes its host.
+/// over the test database, on a test server, with the controllers of 084 and 037 (Startup adds both) and the further
+/// registrations a test adds. 079 does not build yet: when it does, this becomes its host.
 /// </summary>
 public sealed class WebApiHost : IDisposable
 {
