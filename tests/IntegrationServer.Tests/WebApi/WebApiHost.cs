@@ -35,7 +35,8 @@ namespace IntegrationServer.Tests.WebApi;
 /// <summary>
 /// The service's web part as 079's Startup and ServiceExtensions join it (AddAuthorizationDependencies, the
 /// bindings and filters the web part resolves, the schemes and policies; the pipeline of Startup.Configure),
-/// over the test database, on a test server. 079 does not build yet: when it does, this becomes its host.
+/// over the test database, on a test server, with the controllers of 084 and 037 (Startup adds both) and the further
+/// registrations a test adds. 079 does not build yet: when it does, this becomes its host.
 /// </summary>
 public sealed class WebApiHost : IDisposable
 {
@@ -54,7 +55,7 @@ public sealed class WebApiHost : IDisposable
 
     private readonly IHost _host;
 
-    public WebApiHost(TestDatabase database)
+    public WebApiHost(TestDatabase database, Action<IServiceCollection> addServices = null)
     {
         var logger = ComponentLogger.CreateEmptyLogger();
         _host = new HostBuilder().ConfigureWebHost(web => web.UseTestServer().ConfigureServices(services =>
@@ -62,6 +63,7 @@ public sealed class WebApiHost : IDisposable
             services.AddControllers().AddXmlSerializerFormatters()
                 .AddJsonOptions(options => options.JsonSerializerOptions.DefaultIgnoreCondition = JsonIgnoreCondition.Never)
                 .AddApplicationPart(typeof(AboutController).Assembly)
+                .AddApplicationPart(typeof(Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures.ApiV1InfrastructuresController).Assembly)
                 .AddApplicationPart(typeof(AdminProbeController).Assembly);
             services.AddTransient<IViisBasicAuthenticationService, ViisBasicAuthenticationService>();
             services.AddTransient<IViisSessionTokenAuthenticationService, ViisSessionTokenAuthenticationService>();
@@ -81,6 +83,7 @@ public sealed class WebApiHost : IDisposable
             services.AddSingleton<ApiV1DefaultExceptionFilterAttribute>();
             services.AddSingleton<ApiV3DefaultExceptionFilterAttribute>();
             services.AddSingleton(logger);
+            addServices?.Invoke(services);
             services.AddAuthentication().AddSessionTokenAuthenticationSchema().AddBasicAuthenticationSchema()
                 .AddJwtAccessTokenAuthenticationSchema().AddJwtRefreshTokenAuthenticationSchema().AddGuestAuthenticationSchema();
             services.AddAuthorization(options =>
