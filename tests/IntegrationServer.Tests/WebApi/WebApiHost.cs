@@ -29,13 +29,16 @@ using webapi.Middleware;
 using webapi.Middleware.Authentication;
 using webapi.Middleware.Authentication.JWT.AccessToken;
 using webapi.Middleware.Authentication.JWT.RefreshToken;
+using ViisLaService;
+using ViisLaService.StartupConfig.ServiceExtensions;
 
 namespace IntegrationServer.Tests.WebApi;
 
 /// <summary>
 /// The service's web part as 079's Startup and ServiceExtensions join it (AddAuthorizationDependencies, the
 /// bindings and filters the web part resolves, the schemes and policies; the pipeline of Startup.Configure),
-/// over the test database, on a test server. 079 does not build yet: when it does, this becomes its host.
+/// over the test database, on a test server: the program's own host stops at the withheld key material before it
+/// serves (DESIGN.md, Start).
 /// </summary>
 public sealed class WebApiHost : IDisposable
 {
@@ -64,16 +67,7 @@ public sealed class WebApiHost : IDisposable
                 .AddApplicationPart(typeof(AboutController).Assembly)
                 .AddApplicationPart(typeof(Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures.ApiV1InfrastructuresController).Assembly)
                 .AddApplicationPart(typeof(AdminProbeController).Assembly);
-            services.AddTransient<IViisBasicAuthenticationService, ViisBasicAuthenticationService>();
-            services.AddTransient<IViisSessionTokenAuthenticationService, ViisSessionTokenAuthenticationService>();
-            services.AddTransient<webapi.Middleware.Authentication.JWT.AccessToken.IViisJwtAuthenticationService, ViisJwtAccessTokenAuthenticationService>();
-            services.AddTransient<webapi.Middleware.Authentication.JWT.RefreshToken.IViisJwtAuthenticationService, ViisJwtRefreshTokenAuthenticationService>();
-            services.AddTransient<IViisGuestAuthenticationService, ViisGuestAuthenticationService>();
-            services.AddSingleton<ISessionTokenService, SessionTokenService>();
-            services.AddSingleton<ITokenService, TokenService>();
-            services.AddSingleton<ISessionService, SessionService>();
-            services.AddSingleton<IIdentityEncryptionService, IdentityEncryptionService>();
-            services.AddSingleton<ISecretKeysProvider, DatabaseSecretKeysProvider>();
+            services.AddAuthorizationDependencies();
             services.AddSingleton<IAuthConfigDataReader>(s =>
                 new AuthConfigDataProvider(s.GetRequiredService<ISessionFactory>(), new TestEncryptionService(), logger));
             services.AddSingleton<IConfigDataProvider>(Settings(logger));
@@ -83,22 +77,8 @@ public sealed class WebApiHost : IDisposable
             services.AddSingleton<ApiV3DefaultExceptionFilterAttribute>();
             services.AddSingleton(logger);
             addServices?.Invoke(services);
-            services.AddAuthentication().AddSessionTokenAuthenticationSchema().AddBasicAuthenticationSchema()
-                .AddJwtAccessTokenAuthenticationSchema().AddJwtRefreshTokenAuthenticationSchema().AddGuestAuthenticationSchema();
-            services.AddAuthorization(options =>
-            {
-                foreach (var (policy, schemes) in new[]
-                         {
-                             (AuthPolicies.V3Auth, new[] { "Bearer", "GuestAuthentication" }),
-                             (AuthPolicies.RefreshToken, new[] { "RefreshTokenAuthentication", "GuestAuthentication" }),
-                             (AuthPolicies.V1Auth, new[] { "SessionTokenAuthentication", "BasicAuthentication", "GuestAuthentication" }),
-                             (AuthPolicies.V1AuthNoSessionCookie, new[] { "BasicAuthentication", "GuestAuthentication" }),
-                             (AuthPolicies.All, new[] { "SessionTokenAuthentication", "BasicAuthentication", "Bearer", "GuestAuthentication" })
-                         })
-                {
-                    options.AddPolicy(policy, builder => builder.AddAuthenticationSchemes(schemes).RequireAuthenticatedUser());
-                }
-            });
+            services.AddPlatfromDependentAuthentication();
+            services.AddPlatfromDependentAuthorization();
         }).Configure(app =>
         {
             app.UseRouting();
