@@ -21,18 +21,18 @@ namespace Daldario.Virtualization.Common
         AvailabilityZone,
 
         /// <summary>
-        /// Tenant, i.e. the project a VM belongs to.
+        /// Tenant: the project a VM belongs to.
         /// </summary>
-        Tenant,
+        Tenant = Project,
 
         /// <summary>
-        /// Conductor, i.e. the domain a VM belongs to.
+        /// Conductor: the server group a VM belongs to.
         /// </summary>
-        Conductor,
+        Conductor = ServerGroup,
 
         /// <summary>
-        /// Node, i.e. the user a VM belongs to.
+        /// Node: the availability zone of the compute node a VM runs on.
         /// </summary>
-        Node
+        Node = AvailabilityZone
     }
 }
