@@ -7,7 +7,7 @@ using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
 using Daldario.Viis.Hypervisors.Libvirt;
 using Daldario.Viis.Infrastructures.Model;
 using Daldario.VIIS.Logging;
-using IntegrationServer.Tests.Persistence;
+using IntegrationServer.Tests.Service;
 using IntegrationServer.Tests.Ssh;
 
 namespace IntegrationServer.Tests.Hypervisors;
@@ -15,18 +15,16 @@ namespace IntegrationServer.Tests.Hypervisors;
 /// <summary>
 /// The SSH test host as a KVM host (stubs/ssh-host: virsh, ip, mount ... keeping their state in
 /// ~/kvm-host of the test account). Its host key is trusted as the program trusts one: the key the
-/// host presents is stored as a rule of the SSL rules manager behind the certificate validator.
+/// host presents is stored as a rule of the service's SSL rules, behind the certificate validator that its start
+/// hands HttpClientHandlerFactory.
 /// </summary>
 internal sealed class KvmHost : IDisposable
 {
-    private readonly TestDatabase _database = new();
+    private readonly ServiceTestHost _service = new ServiceTestHost().Start();
 
     public KvmHost()
     {
-        var rules = new SslRulesManager(
-            new global::Persistence.NHibernateDatabase.TreeStorage.TreeStorage(_database.SessionFactory).GetOrCreateSubStorage("Certificates"), Logger);
-        rules.SetRule(new SslRule(SshClientTests.Env("HOST"), PresentedHostKey()));
-        HttpClientHandlerFactory.Initialize(new CertificateValidator(rules, Logger), TestDatabase.Settings(), Logger);
+        _service.Get<SslRulesManager>().SetRule(new SslRule(SshClientTests.Env("HOST"), PresentedHostKey()));
         Home = Run("echo -n $HOME");
         Run($"rm -rf {Home}/kvm-host ~klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
     }
@@ -73,5 +71,5 @@ internal sealed class KvmHost : IDisposable
         return fingerprint;
     }
 
-    public void Dispose() => _database.Dispose();
+    public void Dispose() => _service.Dispose();
 }

@@ -3,7 +3,7 @@ using CertificateHelper;
 using CertificateHelper.Models;
 using Daldario.VIIS.Logging;
 using HostStandIns;
-using IntegrationServer.Tests.Persistence;
+using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -11,21 +11,19 @@ namespace IntegrationServer.Tests.Hypervisors;
 
 /// <summary>
 /// A hypervisor stand-in on 127.0.0.1 over HTTPS, whose certificate the user has accepted: a rule
-/// with its thumbprint in the SSL rules, checked by the program's certificate validator.
+/// with its thumbprint in the SSL rules of the service, whose start hands its certificate validator to
+/// HttpClientHandlerFactory.
 /// </summary>
 public sealed class StandInConnection : IDisposable
 {
     public static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
-    private readonly TestDatabase _database = new();
+    private readonly ServiceTestHost _service = new ServiceTestHost().Start();
 
     public StandInConnection(string name, params string[] settings)
     {
         Server = StandInHost.Start(name, 0, settings.Append($"--{name}:https=true").ToArray());
         Address = new Uri(StandInHost.Address(Server));
-        var rules = new SslRulesManager(
-            new global::Persistence.NHibernateDatabase.TreeStorage.TreeStorage(_database.SessionFactory).GetOrCreateSubStorage("Certificates"), Logger);
-        rules.SetRule(new SslRule(Address.Host, Server.Services.GetRequiredService<X509Certificate2>().Thumbprint));
-        HttpClientHandlerFactory.Initialize(new CertificateValidator(rules, Logger), TestDatabase.Settings(), Logger);
+        _service.Get<SslRulesManager>().SetRule(new SslRule(Address.Host, Server.Services.GetRequiredService<X509Certificate2>().Thumbprint));
     }
 
     public WebApplication Server { get; }
@@ -35,6 +33,6 @@ public sealed class StandInConnection : IDisposable
     public void Dispose()
     {
         Server.DisposeAsync().AsTask().Wait();
-        _database.Dispose();
+        _service.Dispose();
     }
 }

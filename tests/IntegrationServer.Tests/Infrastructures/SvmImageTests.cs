@@ -2,7 +2,6 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text.Json;
 using Daldario.Viis.Tasks.Interfaces;
-using Daldario.Viis.Tasks.Interfaces.Extensions;
 using IntegrationServer.Tests.Hypervisors.VmWare;
 using Xunit;
 
@@ -44,9 +43,7 @@ public sealed class SvmImageTests : IDisposable
     {
         var (status, task) = await _api.Json(HttpMethod.Put, $"{Images}/{id}/validate");
         Assert.Equal(HttpStatusCode.Accepted, status);
-        var taskId = task.GetProperty("id").GetString();
-        await _api.Get<ITaskManager>().WaitForCompletionAsync(taskId).WaitAsync(TimeSpan.FromSeconds(30));
-        return _api.Get<ITaskManager>().GetTask(taskId);
+        return await _api.Host.Finished(task.GetProperty("id").GetString());
     }
 
     [Fact]

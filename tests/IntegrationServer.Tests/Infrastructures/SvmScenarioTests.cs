@@ -2,7 +2,6 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 using Daldario.Viis.Tasks.Interfaces;
-using Daldario.Viis.Tasks.Interfaces.Extensions;
 using IntegrationServer.Tests.Hypervisors;
 using Xunit;
 
@@ -30,8 +29,7 @@ public sealed class SvmScenarioTests : IDisposable
         var (status, task) = await _api.Json(method, Svm, scenario);
         Assert.True(HttpStatusCode.Accepted == status, task.ToString());
         var id = task.GetProperty("id").GetString();
-        await _api.Get<ITaskManager>().WaitForCompletionAsync(id).WaitAsync(TimeSpan.FromMinutes(2));
-        return _api.Get<ITaskManager>().GetTask(id);
+        return await _api.Host.Finished(id, 120);
     }
 
     private static object Scenario(string imageId, object settings, object deploymentInfo) => new

@@ -11,6 +11,7 @@ using Daldario.Virtualization.MultiTenancy.Dto.TaskResults;
 using Daldario.Virtualization.MultiTenancy.Interfaces;
 using Daldario.Virtualization.MultiTenancy.Interfaces.Models;
 using HostStandIns;
+using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
@@ -22,13 +23,12 @@ namespace IntegrationServer.Tests.MultiTenancy;
 public sealed class TenantTests : IDisposable
 {
     private readonly WebApplication _ksc = StandInHost.Start("ksc", 0, "--ksc:user=admin", "--ksc:password=Adm1n-pass");
-    private readonly TenantServices _services = new();
+    private readonly ServiceTestHost _services = new ServiceTestHost { Settings = { ["Ksc:ReconnectIntervalSeconds"] = "1" } }.Start();
     private readonly IMultiTenancyManager _tenants;
     private readonly IKscManager _kscManager;
 
     public TenantTests()
     {
-        _services.Start();
         _tenants = _services.Get<IMultiTenancyManager>();
         _kscManager = _services.Get<IKscManager>();
         _kscManager.SetKsc(new KscConfig
@@ -58,7 +58,7 @@ public sealed class TenantTests : IDisposable
     [Fact]
     public async Task CompleteTenantIsCreatedOnTheServerAndDeletedWithItsArtifacts()
     {
-        var created = await _services.Finished(_tenants.CreateNewTenant(Tenant("acme", TenantType.Complete)));
+        var created = await _services.Finished(_tenants.CreateNewTenant(Tenant("acme", TenantType.Complete)).Id);
         Assert.Equal(TaskState.Completed, created.State);
         var tenant = _tenants.GetTenant(((CreateTenantTaskResult)created.Result).Id);
 
@@ -73,7 +73,7 @@ public sealed class TenantTests : IDisposable
         var role = Assert.Single((await _kscManager.GetVServerAcl(vServerId)).Roles);
         Assert.Equal((user.Id, RoleConstants.MainAdministrator), (role.Account.KscInternalUserId, Assert.Single(role.Roles).AsString()));
 
-        var deleted = await _services.Finished(_tenants.DeleteTenant(tenant.Id, removeTenantArtifacts: true));
+        var deleted = await _services.Finished(_tenants.DeleteTenant(tenant.Id, removeTenantArtifacts: true).Id);
         Assert.Equal(TaskState.Completed, deleted.State);
         Assert.Equal("acme", ((DeleteTenantTaskResult)deleted.Result).Name);
         Assert.Empty(_tenants.GetTenantList());
@@ -85,17 +85,17 @@ public sealed class TenantTests : IDisposable
     [Fact]
     public async Task FailedCreationRollsBackItsServerObjectsAndUnknownTenantsFailToDelete()
     {
-        var simple = await _services.Finished(_tenants.CreateNewTenant(Tenant("beta", TenantType.Simple)));
+        var simple = await _services.Finished(_tenants.CreateNewTenant(Tenant("beta", TenantType.Simple)).Id);
         Assert.Equal(TaskState.Completed, simple.State);
 
         // The server objects are made first; the database then refuses the taken name.
-        var failed = await _services.Finished(_tenants.CreateNewTenant(Tenant("beta", TenantType.Complete)));
+        var failed = await _services.Finished(_tenants.CreateNewTenant(Tenant("beta", TenantType.Complete)).Id);
         Assert.Equal((TaskState.Failed, "VIRMT_TenantWithSpecifiedNameAlreadyExists"), (failed.State, failed.ErrorInfo.Code));
         Assert.Empty(await AllVirtualServers());
         Assert.Equal(KscGroupId.NotFound, await _kscManager.GetGroupId("Multitenancy KSV LA"));
         Assert.Equal(TenantType.Simple, Assert.Single(_tenants.GetTenantList()).Type);
 
-        var unknown = await _services.Finished(_tenants.DeleteTenant(Guid.NewGuid().ToString()));
+        var unknown = await _services.Finished(_tenants.DeleteTenant(Guid.NewGuid().ToString()).Id);
         Assert.Equal((TaskState.Failed, "VIRMT_TenantWithSpecifiedIdNotFound"), (unknown.State, unknown.ErrorInfo.Code));
     }
 }

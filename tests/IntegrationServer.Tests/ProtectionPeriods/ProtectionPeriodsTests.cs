@@ -1,10 +1,11 @@
 using Common;
 using Daldario.Viis.Tasks.Interfaces;
+using Daldario.VIIS.Logging;
 using Daldario.Virtualization.MultiTenancy.Dto.TaskResults;
 using Daldario.Virtualization.MultiTenancy.Interfaces;
 using Daldario.Virtualization.MultiTenancy.Interfaces.Models;
-using IntegrationServer.Tests.MultiTenancy;
-using Model.ProtectionPeriods;
+using IntegrationServer.Tests.Service;
+using Persistence.NHibernateDatabase.Manager;
 using ProtectionPeriods;
 using Xunit;
 using AgentProtectionPeriod = Daldario.Virtualization.MultiTenancy.Interfaces.Models.AgentProtectionPeriod;
@@ -16,14 +17,16 @@ namespace IntegrationServer.Tests.ProtectionPeriods;
 /// </summary>
 public sealed class ProtectionPeriodsTests : IDisposable
 {
-    private readonly TenantServices _services = new();
+    private readonly ServiceTestHost _services = new();
 
     public void Dispose() => _services.Dispose();
 
     [Fact]
     public async Task RecordsOlderThanTheirLifetimeArePurgedOnStart()
     {
-        using (var session = _services.Get<IProtectionPeriodsSessionFactory>().SessionFactory.OpenStatelessSession())
+        // The database as the program creates it, holding the records before the service starts.
+        using (var database = DatabaseFactory.CreateProtectionPeriodsDb(_services.Path("db/periods.db"), ComponentLogger.CreateEmptyLogger()).SessionFactory)
+        using (var session = database.OpenStatelessSession())
         {
             foreach (var (vm, daysAgo) in new[] { ("old", 500), ("recent", 1) })
             {
@@ -69,11 +72,11 @@ public sealed class ProtectionPeriodsTests : IDisposable
             });
 
         var from = start.AddMinutes(30);
-        var task = await _services.Finished(periods.SaveProtectionPeriodsReportToFile(tenantId, from, null));
+        var task = await _services.Finished(periods.SaveProtectionPeriodsReportToFile(tenantId, from, null).Id);
 
         Assert.Equal(TaskState.Completed, task.State);
         var report = _services.Get<ITenantsDataProvider>().GetReportInfo(((SaveProtectionReportTaskResult)task.Result).Id);
-        var lines = File.ReadAllLines(Path.Combine(_services.Folder, "reports", report.FileName));
+        var lines = File.ReadAllLines(_services.Path("reports/" + report.FileName));
         Assert.Equal($"{tenantId};acme;{vm};\"web;1\";{from:O};{start.AddHours(1):O}", Assert.Single(lines));
     }
 }

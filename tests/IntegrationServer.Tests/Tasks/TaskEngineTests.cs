@@ -8,6 +8,7 @@ using Daldario.VIIS.Logging;
 using ErrorResponse;
 using Microsoft.Extensions.DependencyInjection;
 using Persistence.NHibernateDatabase.Tasks;
+using ViisLaService;
 using Xunit;
 
 namespace IntegrationServer.Tests.Tasks;
@@ -104,10 +105,7 @@ public class TaskEngineTests
     {
         var services = new ServiceCollection();
         services.AddSingleton(ComponentLogger.CreateEmptyLogger());
-        services.AddSingleton(provider => new ServiceProviderBlueprintInstantiator(provider, false));
-        services.AddSingleton<ITaskBlueprintInstantiator>(s => s.GetService<ServiceProviderBlueprintInstantiator>());
-        services.AddSingleton<ITaskStageBlueprintInstantiator>(s => s.GetService<ServiceProviderBlueprintInstantiator>());
-        services.AddSingleton<ITaskBlueprintContainer, TaskBlueprintContainer>();
+        services.AddTaskBlueprint();
         services.AddSingleton<ITaskBlueprintProvider, TestBlueprints>();
         services.AddTransient<JobBlueprint>().AddTransient<StagedBlueprint>().AddTransient<ParentBlueprint>();
         services.AddTransient<StageA>().AddTransient<StageB>();

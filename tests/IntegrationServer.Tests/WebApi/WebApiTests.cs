@@ -1,11 +1,13 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Xml.Linq;
+using AspNet.WebApi.Core.Extension;
 using Common;
+using Daldario.VIIS.Authorization;
 using Daldario.VIIS.Authorization.Jwt.Services.Interfaces;
 using HttpUtilities;
-using IntegrationServer.Tests.Persistence;
-using Microsoft.Extensions.DependencyInjection;
+using IntegrationServer.Tests.Service;
+using Microsoft.AspNetCore.Mvc;
 using Users.Interfaces;
 using Xunit;
 using SessionUser = Daldario.VIIS.Authorization.Models.User;
@@ -16,26 +18,20 @@ namespace IntegrationServer.Tests.WebApi;
 public sealed class WebApiTests : IDisposable
 {
     private const string Password = "Pa55-word";
-    private readonly TestDatabase _database = new();
-    private readonly WebApiHost _host;
+    private readonly ServiceTestHost _host = new ServiceTestHost(typeof(AdminProbeController).Assembly).Start();
     // 076 caches users by name for the whole process, so each test has its own name.
     private readonly string _admin = "admin-" + Guid.NewGuid().ToString("N")[..8];
 
     public WebApiTests()
     {
-        _host = new WebApiHost(_database);
         var salt = Utils.MakeCryptoGuid().ToString();
-        _host.Services.GetRequiredService<IUsersDataProvider>().CreateUser(new User
+        _host.Get<IUsersDataProvider>().CreateUser(new User
         {
             Name = _admin, Roles = "Admin", Salt = salt, SaltedPasswordHash = Utils.GetSha256Hash(Password + salt)
         });
     }
 
-    public void Dispose()
-    {
-        _host.Dispose();
-        _database.Dispose();
-    }
+    public void Dispose() => _host.Dispose();
 
     private Task<HttpResponseMessage> Get(string path, AuthenticationHeaderValue authorization = null, string cookie = null, string clientIp = null)
     {
@@ -89,7 +85,7 @@ public sealed class WebApiTests : IDisposable
     [Fact]
     public async Task AccessTokenAuthenticatesItsSessionsUserFromTheSessionsAddressOnly()
     {
-        var tokens = _host.Services.GetRequiredService<ISessionTokenService>()
+        var tokens = _host.Get<ISessionTokenService>()
             .CreateSessionTokens(new SessionUser { Name = _admin, Ip = "10.1.2.3" });
         var bearer = new AuthenticationHeaderValue("Bearer", tokens.AccessToken.Value);
 
@@ -123,4 +119,18 @@ public sealed class WebApiTests : IDisposable
         Assert.Equal(HttpStatusCode.InternalServerError, broken.StatusCode);
         Assert.Equal("application/xml", broken.Content.Headers.ContentType!.MediaType);
     }
+}
+
+/// <summary>
+/// An Admin-only endpoint of each API version, as the service's controllers have (084 holds none).
+/// </summary>
+public sealed class AdminProbeController : ApiControllerBase
+{
+    [HttpGet("api/1.0/probe")]
+    [Daldario.VIIS.Authorization.Xml.AuthorizeRoles(AuthPolicies.V1Auth, RoleNames.AdminRole)]
+    public string GetV1() => User.Identity!.Name;
+
+    [HttpGet("api/3.0/probe")]
+    [Daldario.VIIS.Authorization.Json.AuthorizeRoles(AuthPolicies.V3Auth, RoleNames.AdminRole)]
+    public string GetV3() => User.Identity!.Name;
 }
