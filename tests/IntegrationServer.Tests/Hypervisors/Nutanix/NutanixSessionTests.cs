@@ -43,12 +43,12 @@ public sealed class NutanixSessionTests : IDisposable
         using var session = Session();
         session.Connect();
         var host = (IHypervisor)session.ManagedHosts.Single();
-        var image = RestDeployment.Image();
+        var image = SvmDeployment.Image();
 
-        RestDeployment.Run(host.CreateDeploymentToken(), RestDeployment.Settings("svm-1", host.Networks[0], host.Disks[0], image));
+        SvmDeployment.Run(host.CreateDeploymentToken(), SvmDeployment.Settings("svm-1", host.Networks[0], host.Disks[0], image));
 
         var svm = host.Machines.Single(machine => machine.Name == "svm-1");
-        Assert.Equal((RestDeployment.SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
+        Assert.Equal((SvmDeployment.SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
         Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
         Assert.Equal(new[] { "vlan0" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
         Assert.True(svm.ChangeState(VirtualMachineRequest.Shutdown).WaitCompletion().IsSucceeded());

@@ -63,15 +63,15 @@ public sealed class OpenStackSessionTests
         session.Connect();
         var project = Project(session);
         var network = project.Networks[1];
-        var image = RestDeployment.Image();
-        var settings = RestDeployment.Settings("svm-1", network, null, image);
+        var image = SvmDeployment.Image();
+        var settings = SvmDeployment.Settings("svm-1", network, null, image);
         settings.RegisterSettings(new OpenStackSvmSettings(project.Flavors[1], project.VolumeTypes[0], project.AvailabilityZones[0], project.ServerGroups[0]));
         settings.RegisterSettings(new OpenStackPortsSettings(new[] { new Port { NetworkId = network.Id } }));
 
-        RestDeployment.Run(project.CreateDeploymentToken(), settings);
+        SvmDeployment.Run(project.CreateDeploymentToken(), settings);
 
         var svm = project.Machines.Single(machine => machine.Name == "svm-1");
-        Assert.Equal((RestDeployment.SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
+        Assert.Equal((SvmDeployment.SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
         Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
         Assert.Equal(new[] { "private" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
         Assert.Contains(svm.Id, project.ServerGroups[0].Members);

@@ -87,11 +87,11 @@ public sealed class ProxmoxHypervisorTests : IDisposable
         }
 
         var token = hypervisor.CreateDeploymentToken();
-        RestDeployment.Run(token, RestDeployment.Settings("svm-new", hypervisor.Networks.First(), hypervisor.Disks.First(disk => disk.Name == "local-lvm"), image));
+        SvmDeployment.Run(token, SvmDeployment.Settings("svm-new", hypervisor.Networks.First(), hypervisor.Disks.First(disk => disk.Name == "local-lvm"), image));
 
         Assert.Equal(new[] { "127.0.0.2" }, token.DeploymentDetails.SvmIpAddresses);
         var svm = hypervisor.Machines.Single();
-        Assert.Equal((token.DeploymentDetails.SvmId, "svm-new", VirtualMachineState.Running, RestDeployment.SvmVersion),
+        Assert.Equal((token.DeploymentDetails.SvmId, "svm-new", VirtualMachineState.Running, SvmDeployment.SvmVersion),
             (svm.Id, svm.Name, svm.State, svm.SvmVersion.Value));
         Assert.Equal("vmbr0", Assert.Single(svm.NetworkAdapters).AttachedNetwork.Name);
         Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(content)),

@@ -73,8 +73,8 @@ public sealed class VmsSessionTests : IDisposable
     {
         using var session = Connect();
         var host = (VmsHost)session.ManagedHosts.Single();
-        var image = RestDeployment.Image();
-        var settings = RestDeployment.Settings("svm-new", host.Networks.First(), host.Disks.Single(), image)
+        var image = SvmDeployment.Image();
+        var settings = SvmDeployment.Settings("svm-new", host.Networks.First(), host.Disks.Single(), image)
             .RegisterSettings(new NetworkListSettings(new[]
             {
                 new NetworkAdapterSettings(host.Networks.First(), true, NetworkAddressingType.Static, new StaticIpAddressSettings("127.0.0.2", "255.0.0.0", null))
@@ -83,11 +83,11 @@ public sealed class VmsSessionTests : IDisposable
         var token = host.CreateDeploymentToken();
         try
         {
-            RestDeployment.Run(token, settings);
+            SvmDeployment.Run(token, settings);
 
             Assert.Equal(new[] { "127.0.0.2" }, token.DeploymentDetails.SvmIpAddresses);
             var svm = Assert.IsType<VmsVirtualMachine>(host.Machines.Single());
-            Assert.Equal((token.DeploymentDetails.SvmId, "svm-new", VirtualMachineState.Running, RestDeployment.SvmVersion),
+            Assert.Equal((token.DeploymentDetails.SvmId, "svm-new", VirtualMachineState.Running, SvmDeployment.SvmVersion),
                 (svm.Id, svm.Name, svm.State, svm.SvmVersion.Value));
             Assert.Equal("Public", Assert.Single(svm.NetworkAdapters).AttachedNetwork.Name);
             Assert.Equal(Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(image))),

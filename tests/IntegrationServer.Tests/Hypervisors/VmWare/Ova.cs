@@ -14,12 +14,12 @@ internal static class Ova
         var files = new Dictionary<string, byte[]>
         {
             ["svm.ovf"] = Encoding.UTF8.GetBytes(
-                """
+                $"""
                 <Envelope xmlns="http://schemas.dmtf.org/ovf/envelope/1" xmlns:ovf="http://schemas.dmtf.org/ovf/envelope/1"
                           xmlns:rasd="http://schemas.dmtf.org/wbem/wscim/1/cim-schema/2/CIM_ResourceAllocationSettingData">
                   <References><File ovf:id="file1" ovf:href="svm-disk1.vmdk"/></References>
                   <VirtualSystem ovf:id="svm">
-                    <ProductSection><Product>Light Agent SVM</Product><Version>6.2.0.200</Version><FullVersion>KSV LightAgent SVM 6.2.0.200</FullVersion></ProductSection>
+                    <ProductSection><Product>Light Agent SVM</Product><Version>{SvmDeployment.SvmVersion}</Version><FullVersion>KSV LightAgent SVM {SvmDeployment.SvmVersion}</FullVersion></ProductSection>
                     <VirtualHardwareSection>
                       <Item><rasd:ResourceType>4</rasd:ResourceType><rasd:VirtualQuantity>1024</rasd:VirtualQuantity></Item>
                       <Item><rasd:ElementName>Hard disk 1</rasd:ElementName><rasd:ResourceType>17</rasd:ResourceType></Item>
