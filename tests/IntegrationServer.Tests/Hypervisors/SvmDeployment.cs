@@ -16,7 +16,7 @@ namespace IntegrationServer.Tests.Hypervisors;
 /// </summary>
 internal static class SvmDeployment
 {
-    public static readonly Version SvmVersion = new(6, 2, 0, 100);
+    public static readonly Version SvmVersion = new(6, 2, 0, 200);
 
     public static SettingsManager Settings(string name, IVirtualNetwork network, IVirtualDisk disk, string imagePath)
     {
@@ -60,5 +60,21 @@ internal static class SvmDeployment
 
         token.FinalizeDeployment();
         Assert.Contains("klconfig nagent 127.0.0.1 13000 14000", KvmHost.Run("cat ~klconfig/klconfig.log", sudo: true));
+    }
+
+    /// <summary>
+    /// The SVM that Run made: its version, state, address and network; then stopped by the request and
+    /// deleted.
+    /// </summary>
+    public static void StopAndDelete(IHypervisor host, string name, string network, VirtualMachineRequest stop)
+    {
+        var svm = host.Machines.Single(machine => machine.Name == name);
+        Assert.Equal((SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
+        Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
+        Assert.Equal(new[] { network }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
+        Assert.True(svm.ChangeState(stop).WaitCompletion().IsSucceeded());
+        Assert.Equal(VirtualMachineState.PoweredOff, svm.State);
+        Assert.True(host.DeleteVirtualMachine(svm).WaitCompletion().IsSucceeded());
+        Assert.DoesNotContain(host.Machines, machine => machine.Name == name);
     }
 }

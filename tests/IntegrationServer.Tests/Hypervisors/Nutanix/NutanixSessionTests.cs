@@ -47,14 +47,7 @@ public sealed class NutanixSessionTests : IDisposable
 
         SvmDeployment.Run(host.CreateDeploymentToken(), SvmDeployment.Settings("svm-1", host.Networks[0], host.Disks[0], image));
 
-        var svm = host.Machines.Single(machine => machine.Name == "svm-1");
-        Assert.Equal((SvmDeployment.SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
-        Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
-        Assert.Equal(new[] { "vlan0" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
-        Assert.True(svm.ChangeState(VirtualMachineRequest.Shutdown).WaitCompletion().IsSucceeded());
-        Assert.Equal(VirtualMachineState.PoweredOff, svm.State);
-        Assert.True(host.DeleteVirtualMachine(svm).WaitCompletion().IsSucceeded());
-        Assert.DoesNotContain(host.Machines, machine => machine.Name == "svm-1");
+        SvmDeployment.StopAndDelete(host, "svm-1", "vlan0", VirtualMachineRequest.Shutdown);
         File.Delete(image);
     }
 

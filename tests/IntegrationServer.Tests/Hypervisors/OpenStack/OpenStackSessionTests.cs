@@ -70,15 +70,8 @@ public sealed class OpenStackSessionTests
 
         SvmDeployment.Run(project.CreateDeploymentToken(), settings);
 
-        var svm = project.Machines.Single(machine => machine.Name == "svm-1");
-        Assert.Equal((SvmDeployment.SvmVersion, VirtualMachineState.Running), (svm.SvmVersion.Value, svm.State));
-        Assert.Equal(new[] { "127.0.0.1" }, svm.IPs);
-        Assert.Equal(new[] { "private" }, svm.NetworkAdapters.Select(adapter => adapter.AttachedNetwork.Name));
-        Assert.Contains(svm.Id, project.ServerGroups[0].Members);
-        Assert.True(svm.ChangeState(VirtualMachineRequest.PowerOff).WaitCompletion().IsSucceeded());
-        Assert.Equal(VirtualMachineState.PoweredOff, svm.State);
-        Assert.True(project.DeleteVirtualMachine(svm).WaitCompletion().IsSucceeded());
-        Assert.DoesNotContain(project.Machines, machine => machine.Name == "svm-1");
+        Assert.Contains(project.Machines.Single(machine => machine.Name == "svm-1").Id, project.ServerGroups[0].Members);
+        SvmDeployment.StopAndDelete(project, "svm-1", "private", VirtualMachineRequest.PowerOff);
         File.Delete(image);
     }
 
