@@ -38,12 +38,6 @@ public class FusionComputeStandIn : IStandIn
         public int Percent { get; set; }
     }
 
-    private sealed class FcError(int status, string code, string message) : Exception(message)
-    {
-        public int Status { get; } = status;
-        public string Code { get; } = code;
-    }
-
     private readonly object _lock = new();
     private readonly HashSet<string> _tokens = new();
     private readonly Dictionary<string, Vm> _vms = new();
@@ -56,8 +50,8 @@ public class FusionComputeStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["fc:user"] ?? throw new InvalidOperationException("fc:user is not set");
-        _passwordHash = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(app.Configuration["fc:password"] ?? throw new InvalidOperationException("fc:password is not set"))));
+        (_user, var password) = StandInHost.Credentials(app, Name);
+        _passwordHash = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(password)));
         _guestIp = app.Configuration["fc:guestIp"] ?? _guestIp;
         var running = NewVm("app-01", "application server", new[] { PortGroups[0] });
         running.Status = "running";
@@ -72,10 +66,10 @@ public class FusionComputeStandIn : IStandIn
                 {
                     return Handle(context, (path ?? "").Split('/'), body ?? new JsonObject());
                 }
-                catch (FcError error)
+                catch (ApiError error)
                 {
                     var reply = new JsonObject { ["errorCode"] = error.Code, ["errorDes"] = error.Message };
-                    return Results.Content(reply.ToJsonString(), "application/json", statusCode: error.Status);
+                    return StandInHost.Json(reply, error.Status);
                 }
             }
         });
@@ -86,19 +80,14 @@ public class FusionComputeStandIn : IStandIn
     /// </summary>
     private void StartUploadServer(WebApplication app)
     {
-        var builder = WebApplication.CreateSlimBuilder();
-        builder.WebHost.UseUrls("http://127.0.0.1:0");
-        builder.Logging.ClearProviders();
-        var upload = builder.Build();
-        upload.MapPost("/upload/{leaseId}", async (string leaseId, HttpContext context) =>
+        var upload = StandInHost.Serve(0, null, [], server => server.MapPost("/upload/{leaseId}", async (string leaseId, HttpContext context) =>
         {
             await context.Request.Body.CopyToAsync(Stream.Null);
             lock (_lock)
             {
                 return _leases.TryGetValue(leaseId, out var lease) && (lease.Uploaded = true) ? Results.Ok() : Results.NotFound();
             }
-        });
-        upload.Start();
+        }));
         _uploadAddress = StandInHost.Address(upload);
         app.Lifetime.ApplicationStopping.Register(() => upload.DisposeAsync().AsTask().Wait());
     }
@@ -110,18 +99,18 @@ public class FusionComputeStandIn : IStandIn
         {
             if (request.Headers["X-Auth-User"] != _user || request.Headers["X-Auth-Key"] != _passwordHash)
             {
-                throw new FcError(401, "10100103", "invalid user name or password");
+                throw new ApiError(401, "10100103", "invalid user name or password");
             }
 
             var newToken = Guid.NewGuid().ToString("N");
             _tokens.Add(newToken);
             context.Response.Headers["X-Auth-Token"] = newToken;
-            return Results.Content("{}", "application/json");
+            return StandInHost.Json(new JsonObject());
         }
 
         if (!_tokens.Contains(request.Headers["X-Auth-Token"].ToString()))
         {
-            throw new FcError(401, "10000002", "not logged in");
+            throw new ApiError(401, "10000002", "not logged in");
         }
 
         // "sites/1/vms/i-3/action/start" reads "POST sites/*/vms/*/action/start".
@@ -139,7 +128,7 @@ public class FusionComputeStandIn : IStandIn
             },
             "GET sites/*/vms" => List("vms", _vms.Values.Select(VmBody).ToArray<JsonNode>()),
             "GET sites/*/vms/*" => VmBody(GetVm(id)),
-            "DELETE sites/*/vms/*" => _vms.Remove(id) ? NewTask() : throw new FcError(404, "10300001", "no such vm"),
+            "DELETE sites/*/vms/*" => _vms.Remove(id) ? NewTask() : throw new ApiError(404, "10300001", "no such vm"),
             "POST sites/*/vms/action/import" => Import(body),
             "POST sites/*/vms/*/action/start" => SetStatus(GetVm(id), "stopped", "running"),
             "POST sites/*/vms/*/action/stop" => SetStatus(GetVm(id), "running", "stopped"),
@@ -149,21 +138,21 @@ public class FusionComputeStandIn : IStandIn
             "POST sites/*/vms/*/action/uninstalltools" => SetTools(GetVm(id), "mounted", "empty", "10300039"),
             "POST sites/*/vms/*/virtualNics" => AddNic(GetVm(id), (string)body["portGroupUrn"]!),
             "DELETE sites/*/vms/*/virtualNics/*" => GetVm(id).Nics.RemoveAll(nic => nic.Urn.EndsWith(":" + path[5])) > 0
-                ? NewTask() : throw new FcError(404, "10300002", "no such nic"),
+                ? NewTask() : throw new ApiError(404, "10300002", "no such nic"),
             "GET sites/*/datastores" => List("datastores", new JsonObject { ["urn"] = "urn:sites:1:datastores:1", ["name"] = "datastore-1", ["freeSizeGB"] = 500 }),
             "GET sites/*/dvswitchs" => List("dvSwitchs", new JsonObject { ["urn"] = DvSwitch }),
             "GET sites/*/dvswitchs/*/portgroups" => List("portGroups", PortGroups.Select(PortGroupBody).ToArray<JsonNode>()),
-            "GET sites/*/dvswitchs/*/portgroups/*" => PortGroupBody(PortGroups.FirstOrDefault(urn => urn.EndsWith(":" + path[5])) ?? throw new FcError(404, "10400001", "no such port group")),
+            "GET sites/*/dvswitchs/*/portgroups/*" => PortGroupBody(PortGroups.FirstOrDefault(urn => urn.EndsWith(":" + path[5])) ?? throw new ApiError(404, "10400001", "no such port group")),
             "GET sites/*/tasks/*" => _tasks.TryGetValue(id, out var status)
                 ? new JsonObject { ["urn"] = $"{Site}:tasks:{id}", ["status"] = status, ["progress"] = status == "success" ? 100 : 50 }
-                : throw new FcError(404, "10800001", "no such task"),
+                : throw new ApiError(404, "10800001", "no such task"),
             "POST sites/*/tasks/*/cancel" => CancelTask(id),
             "GET sites/*/serverlease/*" => LeaseBody(GetLease(id)),
             "PUT sites/*/serverlease/*" => SetProgress(GetLease(id), (int)body["percent"]!),
             "POST sites/*/serverlease/*/action/complete" => Complete(GetLease(id)),
             _ => null
         };
-        return result == null ? Results.NotFound() : Results.Content(result.ToJsonString(), "application/json");
+        return result == null ? Results.NotFound() : StandInHost.Json(result);
     }
 
     private static JsonObject List(string name, params JsonNode[] items) => new()
@@ -180,9 +169,9 @@ public class FusionComputeStandIn : IStandIn
 
     private static JsonObject PortGroupBody(string urn) => new() { ["urn"] = urn, ["name"] = urn.EndsWith('1') ? "management" : "storage" };
 
-    private Vm GetVm(string id) => _vms.GetValueOrDefault(id) ?? throw new FcError(404, "10300001", "no such vm");
+    private Vm GetVm(string id) => _vms.GetValueOrDefault(id) ?? throw new ApiError(404, "10300001", "no such vm");
 
-    private Lease GetLease(string id) => _leases.GetValueOrDefault(id) ?? throw new FcError(404, "10300003", "no such server lease");
+    private Lease GetLease(string id) => _leases.GetValueOrDefault(id) ?? throw new ApiError(404, "10300003", "no such server lease");
 
     private JsonObject VmBody(Vm vm) => new()
     {
@@ -222,7 +211,7 @@ public class FusionComputeStandIn : IStandIn
     {
         if (vm.Status != from)
         {
-            throw new FcError(400, "10300044", $"the vm is {vm.Status}");
+            throw new ApiError(400, "10300044", $"the vm is {vm.Status}");
         }
 
         vm.Status = to;
@@ -233,7 +222,7 @@ public class FusionComputeStandIn : IStandIn
     {
         if (vm.ToolInstallStatus != from)
         {
-            throw new FcError(400, alreadyCode, $"tools are {vm.ToolInstallStatus}");
+            throw new ApiError(400, alreadyCode, $"tools are {vm.ToolInstallStatus}");
         }
 
         vm.ToolInstallStatus = to;
@@ -244,7 +233,7 @@ public class FusionComputeStandIn : IStandIn
     {
         if (!PortGroups.Contains(portGroup))
         {
-            throw new FcError(404, "10400001", "no such port group");
+            throw new ApiError(404, "10400001", "no such port group");
         }
 
         var number = ++_lastId;
@@ -262,7 +251,7 @@ public class FusionComputeStandIn : IStandIn
         var portGroups = body["vmConfig"]?["nics"]?.AsArray().Select(nic => (string)nic!["portGroupUrn"]!).ToArray() ?? [];
         if ((string?)body["location"] != Host || body["vmConfig"]?["disks"]?[0]?["datastoreUrn"]?.ToString() != "urn:sites:1:datastores:1")
         {
-            throw new FcError(400, "10300010", "unknown host or datastore");
+            throw new ApiError(400, "10300010", "unknown host or datastore");
         }
 
         var vm = NewVm((string)body["name"]!, (string?)body["description"] ?? "", portGroups);
@@ -284,7 +273,7 @@ public class FusionComputeStandIn : IStandIn
     {
         if (_tasks.GetValueOrDefault(id) != "running")
         {
-            throw new FcError(400, "10800002", "the task is not running");
+            throw new ApiError(400, "10800002", "the task is not running");
         }
 
         _tasks[id] = "cancelled";
@@ -301,7 +290,7 @@ public class FusionComputeStandIn : IStandIn
     {
         if (!lease.Uploaded)
         {
-            throw new FcError(400, "10300020", "no image was uploaded");
+            throw new ApiError(400, "10300020", "no image was uploaded");
         }
 
         _leases.Remove(lease.Id);

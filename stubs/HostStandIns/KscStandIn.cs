@@ -41,8 +41,7 @@ public class KscStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _adminName = app.Configuration["ksc:user"] ?? throw new InvalidOperationException("ksc:user is not set");
-        _adminPassword = app.Configuration["ksc:password"] ?? throw new InvalidOperationException("ksc:password is not set");
+        (_adminName, _adminPassword) = StandInHost.Credentials(app, Name);
         _groups[RootGroupId] = new Group(RootGroupId, "Managed devices", null, DateTime.UtcNow);
         app.MapPost("/api/v1.0/{method}", async (string method, HttpContext context) =>
         {
@@ -94,14 +93,12 @@ public class KscStandIn : IStandIn
                 "HstAccessControl.SetScVServerAcl" => SetAcl(GetVServer((int)body["nId"]!), body["pAclParams"]!),
                 _ => null
             };
-            return result == null
-                ? Results.NotFound()
-                : Results.Content(result.ToJsonString(), "application/json");
+            return result == null ? Results.NotFound() : StandInHost.Json(result);
         }
         catch (KscError error)
         {
             var reply = new JsonObject { ["PxgError"] = new JsonObject { ["code"] = error.Code, ["message"] = error.Message } };
-            return Results.Content(reply.ToJsonString(), "application/json");
+            return StandInHost.Json(reply);
         }
     }
 
@@ -134,7 +131,7 @@ public class KscStandIn : IStandIn
 
         var token = Guid.NewGuid().ToString("N");
         _sessions[token] = vServerId;
-        return Results.Content(Ret(token).ToJsonString(), "application/json");
+        return StandInHost.Json(Ret(token));
     }
 
     /// <summary>

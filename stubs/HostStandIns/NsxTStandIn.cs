@@ -3,7 +3,6 @@
 // and POST fabric/virtual-machines?action=update_tags, over virtual machines kept in memory whose
 // tags the calls change. Settings: nsxt:user, nsxt:password and nsxt:vms, a comma-separated list
 // of the BIOS UUIDs of the machines it starts with (each gets a new external id).
-using System.Text;
 using System.Text.Json.Nodes;
 
 namespace HostStandIns;
@@ -23,9 +22,7 @@ public class NsxTStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        var user = app.Configuration["nsxt:user"] ?? throw new InvalidOperationException("nsxt:user is not set");
-        var password = app.Configuration["nsxt:password"] ?? throw new InvalidOperationException("nsxt:password is not set");
-        _credentials = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+        _credentials = StandInHost.BasicAuthorization(app, Name);
         foreach (var biosUuid in (app.Configuration["nsxt:vms"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
         {
             _vms.Add(new Vm(Guid.NewGuid().ToString(), biosUuid.Trim(), $"vm-{_vms.Count + 1}"));
@@ -86,7 +83,7 @@ public class NsxTStandIn : IStandIn
                 reply["cursor"] = (start + pageSize).ToString();
             }
 
-            return Results.Content(reply.ToJsonString(), "application/json");
+            return StandInHost.Json(reply);
         }
     }
 

@@ -5,7 +5,6 @@
 // memory; the changing calls answer with a task, done when it is answered. A VM that is on reports the
 // guest address on its first NIC; "db-01" runs from the start. Settings: nutanix:user,
 // nutanix:password, nutanix:guestIp (the address, "192.0.2.30").
-using System.Text;
 using System.Text.Json.Nodes;
 
 namespace HostStandIns;
@@ -21,11 +20,6 @@ public class NutanixStandIn : IStandIn
         public string PowerState { get; set; } = "off";
         public List<(string Network, string Mac)> Nics { get; } = new();
         public List<string> Disks { get; } = new();
-    }
-
-    private sealed class ApiError(int status, string message) : Exception(message)
-    {
-        public int Status { get; } = status;
     }
 
     private readonly object _lock = new();
@@ -50,9 +44,7 @@ public class NutanixStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        var user = app.Configuration["nutanix:user"] ?? throw new InvalidOperationException("nutanix:user is not set");
-        var password = app.Configuration["nutanix:password"] ?? throw new InvalidOperationException("nutanix:password is not set");
-        _credentials = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+        _credentials = StandInHost.BasicAuthorization(app, Name);
         _guestIp = app.Configuration["nutanix:guestIp"] ?? _guestIp;
         var running = CreateVm(new JsonObject { ["name"] = "db-01", ["description"] = "database", ["memory_mb"] = 2048,
             ["vm_nics"] = new JsonArray(new JsonObject { ["network_uuid"] = Networks[0].Uuid }) });
@@ -81,7 +73,7 @@ public class NutanixStandIn : IStandIn
                 }
                 catch (ApiError error)
                 {
-                    return Results.Content(new JsonObject { ["message"] = error.Message }.ToJsonString(), "application/json", statusCode: error.Status);
+                    return StandInHost.Json(new JsonObject { ["message"] = error.Message }, error.Status);
                 }
             }
         });
@@ -152,7 +144,7 @@ public class NutanixStandIn : IStandIn
             "POST v2.0/tasks/*/cancel" => _tasks.ContainsKey(id) ? new JsonObject() : throw new ApiError(404, "no such task"),
             _ => null
         };
-        return result == null ? Results.NotFound() : Results.Content(result.ToJsonString(), "application/json");
+        return result == null ? Results.NotFound() : StandInHost.Json(result);
     }
 
     /// <summary>

@@ -23,11 +23,6 @@ public class OpenStackStandIn : IStandIn
 
     private sealed record Token(string? ProjectId, DateTime IssuedAt);
 
-    private sealed class ApiError(int status, string message) : Exception(message)
-    {
-        public int Status { get; } = status;
-    }
-
     private sealed class Server
     {
         public required string Id { get; init; }
@@ -52,8 +47,7 @@ public class OpenStackStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["openstack:user"] ?? throw new InvalidOperationException("openstack:user is not set");
-        _password = app.Configuration["openstack:password"] ?? throw new InvalidOperationException("openstack:password is not set");
+        (_user, _password) = StandInHost.Credentials(app, Name);
         _guestIp = app.Configuration["openstack:guestIp"] ?? _guestIp;
         // One machine runs from the start.
         var portId = (string)CreatePort(new JsonObject { ["network_id"] = "net-private", ["fixed_ips"] = new JsonArray(new JsonObject { ["ip_address"] = "10.0.0.5" }) })["port"]!["id"]!;
@@ -86,7 +80,7 @@ public class OpenStackStandIn : IStandIn
                 }
                 catch (ApiError error)
                 {
-                    return Results.Content(new JsonObject { ["error"] = error.Message }.ToJsonString(), "application/json", statusCode: error.Status);
+                    return StandInHost.Json(new JsonObject { ["error"] = error.Message }, error.Status);
                 }
             }
         });
@@ -206,7 +200,7 @@ public class OpenStackStandIn : IStandIn
             (4, "DELETE volumes/*") => _volumes.Remove(id!) ? new JsonObject() : null,
             _ => null
         };
-        return result == null ? Results.NotFound() : Results.Content(result.ToJsonString(), "application/json");
+        return result == null ? Results.NotFound() : StandInHost.Json(result);
     }
 
     /// <summary>
@@ -217,11 +211,11 @@ public class OpenStackStandIn : IStandIn
         if (service == 0)
         {
             var keystone = new JsonObject { ["versions"] = new JsonObject { ["values"] = new JsonArray(Version("v3.14", "stable", Url(0) + "/v3/")) } };
-            return Results.Content(keystone.ToJsonString(), "application/json", statusCode: StatusCodes.Status300MultipleChoices);
+            return StandInHost.Json(keystone, StatusCodes.Status300MultipleChoices);
         }
 
         var id = new[] { "", "v2.1", "v2", "v2.0", "v3" }[service];
-        return Results.Content(new JsonObject { ["versions"] = new JsonArray(Version(id, "CURRENT", $"{Url(service)}/{id}/")) }.ToJsonString(), "application/json");
+        return StandInHost.Json(new JsonObject { ["versions"] = new JsonArray(Version(id, "CURRENT", $"{Url(service)}/{id}/")) });
     }
 
     private static JsonObject Version(string id, string status, string self) => new()

@@ -37,8 +37,7 @@ public class ProxmoxStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["proxmox:user"] ?? throw new InvalidOperationException("proxmox:user is not set");
-        _password = app.Configuration["proxmox:password"] ?? throw new InvalidOperationException("proxmox:password is not set");
+        (_user, _password) = StandInHost.Credentials(app, Name);
         _node = app.Configuration["proxmox:node"] ?? _node;
         _address = app.Configuration["proxmox:address"] ?? _address;
         _guestIp = app.Configuration["proxmox:guestIp"] ?? _guestIp;
@@ -244,5 +243,5 @@ public class ProxmoxStandIn : IStandIn
         ["ip-addresses"] = new JsonArray(new JsonObject { ["ip-address"] = address, ["ip-address-type"] = "ipv4" })
     };
 
-    private static IResult Data(JsonNode? data) => Results.Content(new JsonObject { ["data"] = data }.ToJsonString(), "application/json");
+    private static IResult Data(JsonNode? data) => StandInHost.Json(new JsonObject { ["data"] = data });
 }

@@ -2,6 +2,8 @@
 // IStandIn; Start finds it by its Name, so adding a server is adding a file.
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.Json.Nodes;
 using CertificateGeneratorLib;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
@@ -51,6 +53,15 @@ public static class StandInHost
             throw new ArgumentException($"No stand-in named '{name}'; known: {string.Join(", ", Names)}");
         }
 
+        return Serve(port, certificate, settings, ((IStandIn)Activator.CreateInstance(type)!).Map);
+    }
+
+    /// <summary>
+    /// Starts a server on 127.0.0.1 with the endpoints that map adds (also a further server of a
+    /// stand-in, e.g. an upload address of its own).
+    /// </summary>
+    internal static WebApplication Serve(int port, X509Certificate2? certificate, string[] settings, Action<WebApplication> map)
+    {
         var builder = WebApplication.CreateSlimBuilder(settings);
         if (certificate == null)
         {
@@ -65,7 +76,7 @@ public static class StandInHost
 
         builder.Logging.ClearProviders();
         var app = builder.Build();
-        ((IStandIn)Activator.CreateInstance(type)!).Map(app);
+        map(app);
         app.Start();
         return app;
     }
@@ -75,4 +86,38 @@ public static class StandInHost
     /// </summary>
     public static string Address(WebApplication app) =>
         app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+
+    /// <summary>
+    /// The settings "<name>:user" and "<name>:password" that a server requires.
+    /// </summary>
+    internal static (string User, string Password) Credentials(WebApplication app, string name) =>
+        (app.Configuration[$"{name}:user"] ?? throw new InvalidOperationException($"{name}:user is not set"),
+            app.Configuration[$"{name}:password"] ?? throw new InvalidOperationException($"{name}:password is not set"));
+
+    /// <summary>
+    /// The Authorization header of the server's credentials under basic authentication.
+    /// </summary>
+    internal static string BasicAuthorization(WebApplication app, string name)
+    {
+        var (user, password) = Credentials(app, name);
+        return "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+    }
+
+    internal static IResult Json(JsonNode body, int? statusCode = null) =>
+        Results.Content(body.ToJsonString(), "application/json", statusCode: statusCode);
+}
+
+/// <summary>
+/// An error a server answers with: the HTTP status and, where the server has them, its own code.
+/// </summary>
+internal sealed class ApiError(int status, string code, string message) : Exception(message)
+{
+    public ApiError(int status, string message)
+        : this(status, "", message)
+    {
+    }
+
+    public int Status { get; } = status;
+
+    public string Code { get; } = code;
 }

@@ -41,12 +41,6 @@ public class VmsStandIn : IStandIn
         public Action? OnFirstRead { get; set; }
     }
 
-    private sealed class VmsError(int status, string code, string message) : Exception(message)
-    {
-        public int Status { get; } = status;
-        public string Code { get; } = code;
-    }
-
     private static readonly string[] Networks = { "Public", "Private" };
 
     private readonly object _lock = new();
@@ -62,8 +56,7 @@ public class VmsStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["vms:user"] ?? throw new InvalidOperationException("vms:user is not set");
-        _password = app.Configuration["vms:password"] ?? throw new InvalidOperationException("vms:password is not set");
+        (_user, _password) = StandInHost.Credentials(app, Name);
         _address = app.Configuration["vms:address"] ?? _address;
         _guestIp = app.Configuration["vms:guestIp"] ?? _guestIp;
         _authorizedKeys = app.Configuration["vms:authorizedKeys"];
@@ -74,7 +67,7 @@ public class VmsStandIn : IStandIn
             {
                 if (form["login"] != _user || form["password"] != _password)
                 {
-                    return Error(new VmsError(401, "UserUnauthorized", "Invalid login or password"));
+                    return Error(new ApiError(401, "UserUnauthorized", "Invalid login or password"));
                 }
 
                 var session = Guid.NewGuid().ToString("N");
@@ -92,13 +85,13 @@ public class VmsStandIn : IStandIn
                 {
                     if (!_sessions.Contains(context.Request.Cookies["session_id"] ?? ""))
                     {
-                        throw new VmsError(401, "UserInvalidToken", "The session is not valid");
+                        throw new ApiError(401, "UserInvalidToken", "The session is not valid");
                     }
 
                     string? Parameter(string name) => (form?[name] ?? context.Request.Query[name]).FirstOrDefault();
                     return Json(Handle(context.Request.Method, path.Split('/'), Parameter, context.Request.Query));
                 }
-                catch (VmsError error)
+                catch (ApiError error)
                 {
                     return Error(error);
                 }
@@ -167,7 +160,7 @@ public class VmsStandIn : IStandIn
         var name = Required(parameter("name"));
         if (_machines.Values.Any(machine => machine.Name == name))
         {
-            throw new VmsError(409, "VmAlreadyExists", $"A VM named '{name}' exists");
+            throw new ApiError(409, "VmAlreadyExists", $"A VM named '{name}' exists");
         }
 
         var vm = new Machine { Id = ++_lastId, Uuid = Guid.NewGuid(), Name = name, Description = Required(parameter("description")), GuestIp = _guestIp };
@@ -205,7 +198,7 @@ public class VmsStandIn : IStandIn
             "NETWORK_ADAPTER" => new Device(++_lastId, vm.Devices.Count(known => known.Type == type), type, null,
                 int.Parse(Required(parameter("virtual_network_id"))) is var network && network >= 1 && network <= Networks.Length ? network : throw NotFound("network"),
                 parameter("mac_address") ?? $"00:1C:42:{Random.Shared.Next(256):X2}:{Random.Shared.Next(256):X2}:{Random.Shared.Next(256):X2}"),
-            _ => throw new VmsError(400, "BadRequest", $"Unknown device type '{type}'")
+            _ => throw new ApiError(400, "BadRequest", $"Unknown device type '{type}'")
         };
         var result = RunTask(() => vm.Devices.Add(device));
         result["device_info"] = new JsonObject { ["device_index"] = device.Index };
@@ -353,17 +346,16 @@ public class VmsStandIn : IStandIn
     }
 
     private static string Required(string? value, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(value))] string name = "") =>
-        value ?? throw new VmsError(400, "BadRequest", $"{name} is missing");
+        value ?? throw new ApiError(400, "BadRequest", $"{name} is missing");
 
-    private static VmsError NotFound(string what) => new(404, "NotFound", $"The {what} is not found");
+    private static ApiError NotFound(string what) => new(404, "NotFound", $"The {what} is not found");
 
     private static IResult Json(JsonObject body)
     {
         body["request_id"] = Guid.NewGuid().ToString();
-        return Results.Content(body.ToJsonString(), "application/json");
+        return StandInHost.Json(body);
     }
 
-    private static IResult Error(VmsError error) => Results.Content(
-        new JsonObject { ["request_id"] = Guid.NewGuid().ToString(), ["code"] = error.Code, ["message"] = error.Message }.ToJsonString(),
-        "application/json", statusCode: error.Status);
+    private static IResult Error(ApiError error) => StandInHost.Json(
+        new JsonObject { ["request_id"] = Guid.NewGuid().ToString(), ["code"] = error.Code, ["message"] = error.Message }, error.Status);
 }

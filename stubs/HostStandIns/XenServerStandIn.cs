@@ -34,8 +34,7 @@ public class XenServerStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["xen:user"] ?? throw new InvalidOperationException("xen:user is not set");
-        _password = app.Configuration["xen:password"] ?? throw new InvalidOperationException("xen:password is not set");
+        (_user, _password) = StandInHost.Credentials(app, Name);
         _guestIp = app.Configuration["xen:guestIp"] ?? "127.0.0.1";
         CreateInventory();
 

@@ -46,8 +46,7 @@ public class VCenterStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["vcenter:user"] ?? throw new InvalidOperationException("vcenter:user is not set");
-        _password = app.Configuration["vcenter:password"] ?? throw new InvalidOperationException("vcenter:password is not set");
+        (_user, _password) = StandInHost.Credentials(app, Name);
         _guestIp = app.Configuration["vcenter:guestIp"] ?? "127.0.0.1";
         var certificate = app.Services.GetService<X509Certificate2>();
         _thumbprint = certificate == null ? "" : string.Join(":", Convert.FromHexString(certificate.Thumbprint).Select(b => b.ToString("X2")));
