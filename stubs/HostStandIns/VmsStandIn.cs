@@ -8,7 +8,6 @@
 // read. Settings: vms:user, vms:password, vms:address (the node's address, "127.0.0.1"),
 // vms:guestIp (the address a running machine's adapters report until klconfig sets one,
 // "192.0.2.20"), vms:authorizedKeys (a file where the node's root SSH keys are written, if set).
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 

@@ -259,9 +259,6 @@ public class XenServerStandIn : IStandIn
                 }
 
                 return "";
-            case ("task", "destroy"):
-                _objects.Remove(Get("task", target!).Ref);
-                return "";
             case (_, "get_all"):
                 return _objects.Values.Where(found => found.Class == className).Select(found => (object?)found.Ref).ToArray();
             case (_, "get_all_records"):

@@ -35,6 +35,4 @@ public class Task : XenObject<Task>
         ((object?[])session.Call("task.get_error_info", task.opaque_ref)!).Select(item => item?.ToString() ?? string.Empty).ToArray();
 
     public static void cancel(Session session, XenRef<Task> task) => session.Call("task.cancel", task.opaque_ref);
-
-    public static void destroy(Session session, XenRef<Task> task) => session.Call("task.destroy", task.opaque_ref);
 }

@@ -99,7 +99,6 @@ internal sealed class XmlRpcClient
         int i => new XElement("int", i),
         long l => new XElement("string", l.ToString(CultureInfo.InvariantCulture)),
         double d => new XElement("double", d.ToString(CultureInfo.InvariantCulture)),
-        DateTime t => new XElement("dateTime.iso8601", t.ToUniversalTime().ToString("yyyyMMddTHH:mm:ssZ", CultureInfo.InvariantCulture)),
         System.Collections.IDictionary map => new XElement("struct", map.Keys.Cast<object>().Select(k =>
             new XElement("member", new XElement("name", k.ToString()), Encode(map[k])))),
         System.Collections.IEnumerable items => new XElement("array", new XElement("data", items.Cast<object?>().Select(Encode))),
@@ -120,8 +119,6 @@ internal sealed class XmlRpcClient
             "int" or "i4" => int.Parse(typed.Value, CultureInfo.InvariantCulture),
             "boolean" => typed.Value == "1",
             "double" => double.Parse(typed.Value, CultureInfo.InvariantCulture),
-            "dateTime.iso8601" => DateTime.ParseExact(typed.Value, new[] { "yyyyMMddTHH:mm:ssZ", "yyyyMMddTHH:mm:ss" },
-                CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
             "array" => typed.Element("data")!.Elements("value").Select(Decode).ToArray(),
             "struct" => typed.Elements("member").ToDictionary(m => m.Element("name")!.Value, m => Decode(m.Element("value")!)),
             _ => typed.Value
