@@ -52,11 +52,11 @@ public class XenServerStandIn : IStandIn
                     value = Call(method, parameters);
                 }
 
-                answer = Struct(new Dictionary<string, object?> { ["Status"] = "Success", ["Value"] = value });
+                answer = Encode(new Dictionary<string, object?> { ["Status"] = "Success", ["Value"] = value });
             }
             catch (XenFailure failure)
             {
-                answer = Struct(new Dictionary<string, object?> { ["Status"] = "Failure", ["ErrorDescription"] = failure.Description });
+                answer = Encode(new Dictionary<string, object?> { ["Status"] = "Failure", ["ErrorDescription"] = failure.Description });
             }
 
             return Results.Content(new XDocument(new XElement("methodResponse", new XElement("params", new XElement("param", answer))))
@@ -383,8 +383,6 @@ public class XenServerStandIn : IStandIn
         task.Fields["progress"] = 1.0;
         task.Fields["result"] = result;
     }
-
-    private static XElement Struct(Dictionary<string, object?> members) => Encode(members);
 
     private static XElement Encode(object? value) => new("value", value switch
     {

@@ -190,11 +190,7 @@ internal sealed class VCenterInventory
     {
         foreach (var traversal in (selections ?? Enumerable.Empty<SelectionSpec>()).OfType<TraversalSpec>())
         {
-            if (traversal.name != null && namedSpecs.TryAdd(traversal.name, traversal))
-            {
-                CollectNamedSpecs(traversal.selectSet, namedSpecs);
-            }
-            else if (traversal.name == null)
+            if (traversal.name == null || namedSpecs.TryAdd(traversal.name, traversal))
             {
                 CollectNamedSpecs(traversal.selectSet, namedSpecs);
             }
