@@ -8,6 +8,7 @@
 // machine's guest agent reports, "192.0.2.10"), proxmox:volumes (a directory of the node where the
 // disks of LVM storages are made as files, writable by all, like the SSH test host's lvcreate does;
 // if set).
+using System.Collections.Specialized;
 using System.Text.Json.Nodes;
 using System.Web;
 
@@ -90,7 +91,7 @@ public class ProxmoxStandIn : IStandIn
         });
     }
 
-    private IResult Handle(string method, string[] path, System.Collections.Specialized.NameValueCollection query)
+    private IResult Handle(string method, string[] path, NameValueCollection query)
     {
         var vmId = path.Length >= 4 && path[2] == "qemu" ? int.Parse(path[3]) : 0;
         return (method, path) switch
@@ -149,7 +150,7 @@ public class ProxmoxStandIn : IStandIn
     /// <summary>
     /// The disk asked for as "storage:size" is allocated as the volume "vm-ID-disk-0" of that storage.
     /// </summary>
-    private void Create(System.Collections.Specialized.NameValueCollection query)
+    private void Create(NameValueCollection query)
     {
         var id = int.Parse(query["vmid"]!);
         if (_machines.ContainsKey(id))
@@ -184,7 +185,7 @@ public class ProxmoxStandIn : IStandIn
         _machines[id] = new Machine { Id = id, Config = config };
     }
 
-    private static void Configure(Machine machine, System.Collections.Specialized.NameValueCollection query)
+    private static void Configure(Machine machine, NameValueCollection query)
     {
         foreach (var key in query.AllKeys.Where(key => key != "delete"))
         {

@@ -8,6 +8,7 @@
 // read. Settings: vms:user, vms:password, vms:address (the node's address, "127.0.0.1"),
 // vms:guestIp (the address a running machine's adapters report until klconfig sets one,
 // "192.0.2.20"), vms:authorizedKeys (a file where the node's root SSH keys are written, if set).
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 
@@ -344,7 +345,7 @@ public class VmsStandIn : IStandIn
         };
     }
 
-    private static string Required(string? value, [System.Runtime.CompilerServices.CallerArgumentExpression(nameof(value))] string name = "") =>
+    private static string Required(string? value, [CallerArgumentExpression(nameof(value))] string name = "") =>
         value ?? throw new ApiError(400, "BadRequest", $"{name} is missing");
 
     private static ApiError NotFound(string what) => new(404, "NotFound", $"The {what} is not found");
