@@ -8,6 +8,7 @@
 // machine's guest agent reports, "192.0.2.10"), proxmox:volumes (a directory of the node where the
 // disks of LVM storages are made as files, writable by all, like the SSH test host's lvcreate does;
 // if set).
+using System.Collections.Specialized;
 using System.Text.Json.Nodes;
 using System.Web;
 
@@ -37,8 +38,7 @@ public class ProxmoxStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["proxmox:user"] ?? throw new InvalidOperationException("proxmox:user is not set");
-        _password = app.Configuration["proxmox:password"] ?? throw new InvalidOperationException("proxmox:password is not set");
+        (_user, _password) = StandInHost.Credentials(app, Name);
         _node = app.Configuration["proxmox:node"] ?? _node;
         _address = app.Configuration["proxmox:address"] ?? _address;
         _guestIp = app.Configuration["proxmox:guestIp"] ?? _guestIp;
@@ -91,7 +91,7 @@ public class ProxmoxStandIn : IStandIn
         });
     }
 
-    private IResult Handle(string method, string[] path, System.Collections.Specialized.NameValueCollection query)
+    private IResult Handle(string method, string[] path, NameValueCollection query)
     {
         var vmId = path.Length >= 4 && path[2] == "qemu" ? int.Parse(path[3]) : 0;
         return (method, path) switch
@@ -150,7 +150,7 @@ public class ProxmoxStandIn : IStandIn
     /// <summary>
     /// The disk asked for as "storage:size" is allocated as the volume "vm-ID-disk-0" of that storage.
     /// </summary>
-    private void Create(System.Collections.Specialized.NameValueCollection query)
+    private void Create(NameValueCollection query)
     {
         var id = int.Parse(query["vmid"]!);
         if (_machines.ContainsKey(id))
@@ -185,7 +185,7 @@ public class ProxmoxStandIn : IStandIn
         _machines[id] = new Machine { Id = id, Config = config };
     }
 
-    private static void Configure(Machine machine, System.Collections.Specialized.NameValueCollection query)
+    private static void Configure(Machine machine, NameValueCollection query)
     {
         foreach (var key in query.AllKeys.Where(key => key != "delete"))
         {
@@ -244,5 +244,5 @@ public class ProxmoxStandIn : IStandIn
         ["ip-addresses"] = new JsonArray(new JsonObject { ["ip-address"] = address, ["ip-address-type"] = "ipv4" })
     };
 
-    private static IResult Data(JsonNode? data) => Results.Content(new JsonObject { ["data"] = data }.ToJsonString(), "application/json");
+    private static IResult Data(JsonNode? data) => StandInHost.Json(new JsonObject { ["data"] = data });
 }

@@ -34,8 +34,7 @@ public class XenServerStandIn : IStandIn
 
     public void Map(WebApplication app)
     {
-        _user = app.Configuration["xen:user"] ?? throw new InvalidOperationException("xen:user is not set");
-        _password = app.Configuration["xen:password"] ?? throw new InvalidOperationException("xen:password is not set");
+        (_user, _password) = StandInHost.Credentials(app, Name);
         _guestIp = app.Configuration["xen:guestIp"] ?? "127.0.0.1";
         CreateInventory();
 
@@ -53,11 +52,11 @@ public class XenServerStandIn : IStandIn
                     value = Call(method, parameters);
                 }
 
-                answer = Struct(new Dictionary<string, object?> { ["Status"] = "Success", ["Value"] = value });
+                answer = Encode(new Dictionary<string, object?> { ["Status"] = "Success", ["Value"] = value });
             }
             catch (XenFailure failure)
             {
-                answer = Struct(new Dictionary<string, object?> { ["Status"] = "Failure", ["ErrorDescription"] = failure.Description });
+                answer = Encode(new Dictionary<string, object?> { ["Status"] = "Failure", ["ErrorDescription"] = failure.Description });
             }
 
             return Results.Content(new XDocument(new XElement("methodResponse", new XElement("params", new XElement("param", answer))))
@@ -260,9 +259,6 @@ public class XenServerStandIn : IStandIn
                 }
 
                 return "";
-            case ("task", "destroy"):
-                _objects.Remove(Get("task", target!).Ref);
-                return "";
             case (_, "get_all"):
                 return _objects.Values.Where(found => found.Class == className).Select(found => (object?)found.Ref).ToArray();
             case (_, "get_all_records"):
@@ -387,8 +383,6 @@ public class XenServerStandIn : IStandIn
         task.Fields["progress"] = 1.0;
         task.Fields["result"] = result;
     }
-
-    private static XElement Struct(Dictionary<string, object?> members) => Encode(members);
 
     private static XElement Encode(object? value) => new("value", value switch
     {
