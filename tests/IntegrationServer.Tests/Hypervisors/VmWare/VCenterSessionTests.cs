@@ -7,7 +7,6 @@ using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
 using Daldario.Viis.Hypervisors.VmWare;
 using Daldario.Viis.Hypervisors.VmWare.Settings;
 using Daldario.Viis.Infrastructures.Model;
-using IntegrationServer.Tests.Persistence;
 using Xunit;
 
 namespace IntegrationServer.Tests.Hypervisors.VmWare;
@@ -17,14 +16,14 @@ namespace IntegrationServer.Tests.Hypervisors.VmWare;
 /// </summary>
 public sealed class VCenterSessionTests : IDisposable
 {
-    private readonly StandInConnection _vCenter = new("vcenter", "--vcenter:user=administrator@vsphere.local", "--vcenter:password=Vc-pass1");
+    private readonly RestStandIn _vCenter = new("vcenter", true, "--vcenter:user=administrator@vsphere.local", "--vcenter:password=Vc-pass1");
 
     public void Dispose() => _vCenter.Dispose();
 
-    internal static VCenterSession Session(StandInConnection vCenter, string user, string password) => new(
-        new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"127.0.0.1:{vCenter.Address.Port}"), HypervisorType.VmWare,
-            new CredentialSettings(null, user, password)),
-        new SshClientFactory(), TestDatabase.Settings(), StandInConnection.Logger);
+    internal static VCenterSession Session(RestStandIn vCenter, string user, string password, string host = null) => new(
+        new VirtualInfrastructureConnectionSettings(host == null ? vCenter.Address : new ServiceAddress(new HostAddress(host), vCenter.Address.Port),
+            HypervisorType.VmWare, new CredentialSettings(null, user, password)),
+        new SshClientFactory(), vCenter.Config, RestStandIn.Logger);
 
     private VCenterSession Session(string password = "Vc-pass1") => Session(_vCenter, "administrator@vsphere.local", password);
 
@@ -78,8 +77,7 @@ public sealed class VCenterSessionTests : IDisposable
         using var refused = Session("wrong");
         Assert.Equal(ProblemCodes.InvalidCredentials, Assert.Throws<DiagnosticsException>(refused.Connect).Problem);
         Assert.False(refused.IsConnected);
-        using var untrusted = new VCenterSession(new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"localhost:{_vCenter.Address.Port}"),
-            HypervisorType.VmWare, new CredentialSettings(null, "administrator@vsphere.local", "Vc-pass1")), new SshClientFactory(), TestDatabase.Settings(), StandInConnection.Logger);
+        using var untrusted = Session(_vCenter, "administrator@vsphere.local", "Vc-pass1", "localhost");
         Assert.Equal(ProblemCodes.NotSafeConnection, Assert.Throws<DiagnosticsException>(untrusted.Connect).Problem);
 
         using var session = Session();

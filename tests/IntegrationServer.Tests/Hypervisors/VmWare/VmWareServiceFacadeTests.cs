@@ -1,5 +1,4 @@
 using Daldario.Viis.Hypervisors.Core.Extensions;
-using Daldario.Viis.Infrastructures.Model;
 using Daldario.Virtualization.Common;
 using Daldario.Virtualization.Models;
 using Daldario.Virtualization.Models.Inventory;
@@ -13,15 +12,15 @@ namespace IntegrationServer.Tests.Hypervisors.VmWare;
 /// </summary>
 public sealed class VmWareServiceFacadeTests : IDisposable
 {
-    private readonly StandInConnection _vCenter = new("vcenter", "--vcenter:user=reader", "--vcenter:password=Rd-pass1");
+    private readonly RestStandIn _vCenter = new("vcenter", true, "--vcenter:user=reader", "--vcenter:password=Rd-pass1");
 
     public void Dispose() => _vCenter.Dispose();
 
     [Fact]
     public void ListsHostsAndMachinesAndReportsTheirChanges()
     {
-        using var facade = new VmWareServiceFacade(StandInConnection.Logger);
-        var address = ServiceAddress.Create($"127.0.0.1:{_vCenter.Address.Port}");
+        using var facade = new VmWareServiceFacade(RestStandIn.Logger);
+        var address = _vCenter.Address;
         Assert.Equal(ConnectionError.AccessDenied,
             Assert.Throws<VirtualizationServiceFacadeException>(() => facade.Connect(address, "reader", "wrong")).Error);
         facade.Connect(address, "reader", "Rd-pass1");

@@ -6,7 +6,6 @@ using Daldario.Viis.Hypervisors.Core.Ssh;
 using Daldario.Viis.Hypervisors.Deployment.Settings.Credential;
 using Daldario.Viis.Hypervisors.Deployment.Settings.VirtualInfrastructure;
 using Daldario.Viis.Hypervisors.Xen;
-using Daldario.Viis.Infrastructures.Model;
 using Xunit;
 
 namespace IntegrationServer.Tests.Hypervisors.Xen;
@@ -17,14 +16,13 @@ namespace IntegrationServer.Tests.Hypervisors.Xen;
 /// </summary>
 public sealed class XenHypervisorTests : IDisposable
 {
-    private readonly StandInConnection _xen = new("xen", "--xen:user=root", "--xen:password=Xen-pass1");
+    private readonly RestStandIn _xen = new("xen", true, "--xen:user=root", "--xen:password=Xen-pass1");
 
     public void Dispose() => _xen.Dispose();
 
     private XenHypervisor Hypervisor(string password = "Xen-pass1") => new(
-        new VirtualInfrastructureConnectionSettings(ServiceAddress.Create($"127.0.0.1:{_xen.Address.Port}"), HypervisorType.Xen,
-            new CredentialSettings(null, "root", password)),
-        new SshClientFactory(), StandInConnection.Logger);
+        new VirtualInfrastructureConnectionSettings(_xen.Address, HypervisorType.Xen, new CredentialSettings(null, "root", password)),
+        new SshClientFactory(), RestStandIn.Logger);
 
     [Fact]
     public void ConnectsAndReadsTheInventory()

@@ -12,19 +12,19 @@ namespace IntegrationServer.Tests.Hypervisors.Xen;
 /// </summary>
 public sealed class XenServiceFacadeTests : IDisposable
 {
-    private readonly StandInConnection _xen = new("xen", "--xen:user=root", "--xen:password=Xen-pass1");
+    private readonly RestStandIn _xen = new("xen", true, "--xen:user=root", "--xen:password=Xen-pass1");
 
     public void Dispose() => _xen.Dispose();
 
     [Fact]
     public void ListsTheHostAndItsRunningMachines()
     {
-        using var facade = new XenServiceFacade(InfrastructureType.Xen, StandInConnection.Logger);
-        var address = ServiceAddress.Create($"127.0.0.1:{_xen.Address.Port}");
+        using var facade = new XenServiceFacade(InfrastructureType.Xen, RestStandIn.Logger);
+        var address = _xen.Address;
         Assert.Equal(ConnectionError.AccessDenied,
             Assert.Throws<VirtualizationServiceFacadeException>(() => facade.Connect(address, "root", "wrong")).Error);
         Assert.Equal(ConnectionError.InvalidCertificate, Assert.Throws<VirtualizationServiceFacadeException>(() =>
-            facade.Connect(ServiceAddress.Create($"localhost:{_xen.Address.Port}"), "root", "Xen-pass1")).Error);
+            facade.Connect(new ServiceAddress(new HostAddress("localhost"), address.Port), "root", "Xen-pass1")).Error);
         facade.Connect(address, "root", "Xen-pass1");
 
         Assert.Equal(("8.2.1", "linux: 4.19.0+1"), (facade.ServiceInfo.Version, facade.ServiceInfo.OsEdition));

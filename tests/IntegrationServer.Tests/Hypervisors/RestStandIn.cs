@@ -1,5 +1,4 @@
 using System.Security.Cryptography.X509Certificates;
-using CertificateGeneratorLib;
 using CertificateHelper;
 using CertificateHelper.Interfaces;
 using CertificateHelper.Models;
@@ -9,20 +8,19 @@ using Daldario.VIIS.Logging;
 using HostStandIns;
 using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace IntegrationServer.Tests.Hypervisors;
 
 /// <summary>
-/// A stand-in of stubs/HostStandIns started in-process on 127.0.0.1, over HTTPS with a generated
-/// certificate that the service's certificate rules trust (as a user's rule would), and the settings
+/// A stand-in of stubs/HostStandIns started in-process on 127.0.0.1, over HTTPS with the certificate it
+/// makes at start, which the service's certificate rules trust (as a user's rule would), and the settings
 /// and certificate validator that the service hands its hypervisor clients.
 /// </summary>
 public sealed class RestStandIn : IDisposable
 {
     public static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
 
-    private readonly X509Certificate2 _ca = CertificateGenerator.GenerateCaCertificate(2048);
-    private readonly X509Certificate2 _certificate;
     private readonly ServiceTestHost _service = new ServiceTestHost
     {
         Settings = { ["HypervisorSpecificSettings:Openstack:StandardAlgorithmSvmLocality"] = "Project", ["HypervisorSpecificSettings:Openstack:KeystoneApiVersion"] = "v3" }
@@ -30,9 +28,11 @@ public sealed class RestStandIn : IDisposable
 
     public RestStandIn(string name, bool https, params string[] settings)
     {
-        _certificate = CertificateGenerator.GenerateSvmCertificate(_ca, 2048);
-        App = StandInHost.Start(name, 0, https ? _certificate : null, settings);
-        Rules.SetRule(new SslRule("127.0.0.1", _certificate.Thumbprint));
+        App = StandInHost.Start(name, 0, https ? settings.Append($"--{name}:https=true").ToArray() : settings);
+        if (https)
+        {
+            Rules.SetRule(new SslRule("127.0.0.1", App.Services.GetRequiredService<X509Certificate2>().Thumbprint));
+        }
     }
 
     public WebApplication App { get; }
@@ -49,7 +49,5 @@ public sealed class RestStandIn : IDisposable
     {
         App.DisposeAsync().AsTask().Wait();
         _service.Dispose();
-        _certificate.Dispose();
-        _ca.Dispose();
     }
 }
