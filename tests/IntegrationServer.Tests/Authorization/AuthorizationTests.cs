@@ -1,13 +1,12 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
-using System.Text;
 using Configuration;
 using Daldario.VIIS.Authorization;
 using Daldario.VIIS.Authorization.Jwt.Services;
 using Daldario.VIIS.Authorization.Services.Sessions;
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Modularity;
 using IntegrationServer.Tests.Persistence;
+using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Abstractions;
@@ -24,23 +23,12 @@ namespace IntegrationServer.Tests.Authorization;
 
 public class AuthorizationTests
 {
-    /// <summary>
-    /// The program's IEncryptionService (071 DistributedEncryptor) cannot be built: its key material is
-    /// withheld (DESIGN.md, Start). So 069 gets this reversible one in its place, and only there.
-    /// </summary>
-    private sealed class TestEncryptionService : IEncryptionService
-    {
-        public string Encrypt(string data) => Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
-
-        public string Decrypt(string data) => Encoding.UTF8.GetString(Convert.FromBase64String(data));
-    }
-
     [Fact]
     public async Task AccessTokenOfASessionValidatesUnlessTamperedOrExpired()
     {
         using var database = new TestDatabase();
         var logger = ComponentLogger.CreateEmptyLogger();
-        var authConfig = new AuthConfigDataProvider(database.SessionFactory, new TestEncryptionService(), logger);
+        var authConfig = new AuthConfigDataProvider(database.SessionFactory, new ReversingEncryption(), logger);
         authConfig.Initialize();
         var encryption = new IdentityEncryptionService(new DatabaseSecretKeysProvider(authConfig));
         var config = new ConfigDataProvider(new ConfigReader(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>

@@ -7,9 +7,9 @@ using Daldario.Viis.Infrastructures.Model.Threat;
 using Daldario.Viis.Infrastructures.NsxT;
 using Daldario.Viis.Infrastructures.NsxT.Exceptions;
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Modularity;
 using HostStandIns;
 using IntegrationServer.Tests.Persistence;
+using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Builder;
 using TreeStorage.Interfaces;
 using Xunit;
@@ -37,17 +37,6 @@ public sealed class NsxTests : IDisposable
         _nsx.DisposeAsync().AsTask().Wait();
     }
 
-    /// <summary>
-    /// The program's IEncryptionService (071 DistributedEncryptor) cannot be built: its key material is
-    /// withheld (DESIGN.md), so the storages get this reversible one.
-    /// </summary>
-    private sealed class TestEncryptionService : IEncryptionService
-    {
-        public string Encrypt(string data) => "enc:" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(data));
-
-        public string Decrypt(string data) => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(data["enc:".Length..]));
-    }
-
     private NsxConnectionSettings Settings(string password = "Nsx-pass1") =>
         new() { Type = NsxType.NsxT, Address = StandInHost.Address(_nsx), Username = "nsx-admin", Password = password };
 
@@ -58,7 +47,7 @@ public sealed class NsxTests : IDisposable
             Id = InfrastructureId.NewId(), Type = type, Address = ServiceAddress.Create("vcenter.example.com"),
             AdminAccount = new InfrastructureAccount { Name = "admin", Password = "Adm1n" }
         };
-        new InfrastructuresStorage(_storage, new TestEncryptionService(), Logger).SaveInfrastructure(info);
+        new InfrastructuresStorage(_storage, new ReversingEncryption(), Logger).SaveInfrastructure(info);
         // NsxManager reads only the adapter's id and type; the two hypervisor connections stay unset.
         return new InfrastructureAdapter(info, null, null);
     }
@@ -91,7 +80,7 @@ public sealed class NsxTests : IDisposable
     [Fact]
     public void InfrastructuresAreStoredEncryptedReadBackAndDeleted()
     {
-        var storage = new InfrastructuresStorage(_storage, new TestEncryptionService(), Logger);
+        var storage = new InfrastructuresStorage(_storage, new ReversingEncryption(), Logger);
         var info = new CreateInfrastructureInfo
         {
             Id = InfrastructureId.NewId(), Type = InfrastructureType.OpenStack, Address = ServiceAddress.Create("keystone.example.com:5000"),
@@ -118,7 +107,7 @@ public sealed class NsxTests : IDisposable
     public void SettingsAreSetRestoredAndDeletedAndThreatsTagTheMachine()
     {
         var infrastructure = SaveInfrastructure(InfrastructureType.VmWare);
-        var repository = new NsxTRepository(_storage, new TestEncryptionService(), Logger);
+        var repository = new NsxTRepository(_storage, new ReversingEncryption(), Logger);
         var manager = new NsxManager(repository, new IdMappingsCache(), Logger);
         manager.RegisterNsxForInfrastructure(infrastructure, Settings());
 

@@ -1,5 +1,5 @@
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Modularity;
+using IntegrationServer.Tests.Service;
 using Persistence.NHibernateDatabase.Auth;
 using Persistence.NHibernateDatabase.Boards;
 using Persistence.NHibernateDatabase.Multitenancy;
@@ -115,22 +115,13 @@ public class StorageProvidersTests : IDisposable
     [Fact]
     public void AuthConfigurationKeepsThreeEncryptedKeys()
     {
-        // The program's own encryptor (071 DistributedEncryptor) is blocked by the withheld key
-        // material, so this test hands the provider an encryption service of its own.
-        var provider = new AuthConfigDataProvider(_database.SessionFactory, new ReversingEncryptionService(), _logger);
+        var provider = new AuthConfigDataProvider(_database.SessionFactory, new ReversingEncryption(), _logger);
 
         provider.Initialize();
 
         var stored = provider.GetAuthConfiguration().Jwt;
-        Assert.Equal(provider.GetAccessTokenSigningSecretKey(), new ReversingEncryptionService().Decrypt(stored.AccessTokenSigningSecretKeyEncrypted));
+        Assert.Equal(provider.GetAccessTokenSigningSecretKey(), new ReversingEncryption().Decrypt(stored.AccessTokenSigningSecretKeyEncrypted));
         Assert.NotEqual(provider.GetAccessTokenSigningSecretKey(), provider.GetRefreshTokenSigningSecretKey());
         Assert.False(string.IsNullOrEmpty(provider.GetAccessTokenEncryptingSecretKey()));
-    }
-
-    private class ReversingEncryptionService : IEncryptionService
-    {
-        public string Encrypt(string data) => new(data.Reverse().ToArray());
-
-        public string Decrypt(string data) => new(data.Reverse().ToArray());
     }
 }

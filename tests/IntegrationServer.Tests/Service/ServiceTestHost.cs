@@ -84,9 +84,8 @@ public sealed class ServiceTestHost : IDisposable
                 {
                     // What the withheld key material blocks (DESIGN.md, Start and Tests): CreateMainDb stops at the
                     // default users after exporting the schema, so the main database's session factory is opened over
-                    // that schema; and the program's IEncryptionService (071 FactoryDistributedEncryptor) cannot be
-                    // built, so the parts that encrypt (069's JWT keys, 033's and 036's credentials, 011's KSC
-                    // settings) get this reversible one.
+                    // that schema; and the parts that encrypt (069's JWT keys, 033's and 036's credentials, 011's KSC
+                    // settings) get ReversingEncryption.
                     services.AddSingleton(Database.SessionFactory);
                     services.AddSingleton<IEncryptionService, ReversingEncryption>();
                     if (_testControllers != null)
@@ -111,12 +110,5 @@ public sealed class ServiceTestHost : IDisposable
         _host?.Dispose();
         Database.Dispose();
         Directory.Delete(Folder, true);
-    }
-
-    private sealed class ReversingEncryption : IEncryptionService
-    {
-        public string Encrypt(string data) => new(data.Reverse().ToArray());
-
-        public string Decrypt(string data) => new(data.Reverse().ToArray());
     }
 }
