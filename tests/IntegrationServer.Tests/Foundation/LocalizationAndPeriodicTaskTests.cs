@@ -24,10 +24,7 @@ public class LocalizationAndPeriodicTaskTests
 
         var task = StaticPeriodicTask.RunThenWait(() => Interlocked.Increment(ref runs), TimeSpan.FromMilliseconds(20),
             cancellation.Token, ComponentLogger.CreateEmptyLogger());
-        while (Volatile.Read(ref runs) < 3)
-        {
-            await Task.Delay(10);
-        }
+        Poll.Until(() => Volatile.Read(ref runs) >= 3);
 
         cancellation.Cancel();
         await task.WaitAsync(TimeSpan.FromSeconds(5));

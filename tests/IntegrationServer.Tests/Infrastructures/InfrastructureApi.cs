@@ -115,22 +115,13 @@ public sealed class InfrastructureApi : IDisposable
         var (status, body) = await Json(HttpMethod.Post, "api/3.0/infrastructures", VCenterDto());
         Assert.Equal(HttpStatusCode.OK, status);
         var id = body.GetProperty("infrastructureId").GetString();
-        WaitFor(async () =>
+        Poll.Until(async () =>
         {
             var connection = (await Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}")).Body.GetProperty("connectionInfo");
             return connection.GetProperty("admin").GetProperty("status").GetString() == "CONNECTED" &&
                    connection.GetProperty("readOnly").GetProperty("status").GetString() == "CONNECTED";
         });
         return id;
-    }
-
-    public static void WaitFor(Func<Task<bool>> condition)
-    {
-        for (var i = 0; !condition().Result; i++)
-        {
-            Assert.True(i < 300, "timed out");
-            Thread.Sleep(100);
-        }
     }
 
     public void Dispose()

@@ -31,7 +31,7 @@ public sealed class InfrastructureRegisterTests : IDisposable
         // balancing side keeps its stored account and connects again.
         var (updated, changed) = await _api.Json(HttpMethod.Put, $"api/3.0/infrastructures/{id}", _api.VCenterDto("wrong"));
         Assert.Equal((HttpStatusCode.OK, id), (updated, changed.GetProperty("infrastructureId").GetString()));
-        InfrastructureApi.WaitFor(async () => Statuses((await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}")).Body) == ("DISCONNECTED", "CONNECTED"));
+        Poll.Until(async () => Statuses((await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}")).Body) == ("DISCONNECTED", "CONNECTED"));
 
         Assert.Equal(HttpStatusCode.OK, (await _api.Json(HttpMethod.Delete, $"api/3.0/infrastructures/{id}")).Status);
         var (gone, notFound) = await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}");
@@ -48,7 +48,7 @@ public sealed class InfrastructureRegisterTests : IDisposable
         Assert.Equal(HttpStatusCode.OK, status);
         var id = (string)added.Attribute("id");
 
-        InfrastructureApi.WaitFor(async () => (string)(await _api.Xml(HttpMethod.Get, "api/1.0/virtualization/infrastructures")).Body
+        Poll.Until(async () => (string)(await _api.Xml(HttpMethod.Get, "api/1.0/virtualization/infrastructures")).Body
             .Elements("infrastructure").Single(item => (string)item.Attribute("id") == id).Element("connectionStatus") == "CONNECTED");
         Assert.Contains("VMWARE", (await _api.Xml(HttpMethod.Get, "api/1.0/virtualization/infrastructureTypes")).Body.Value);
     }

@@ -51,7 +51,7 @@ public sealed class InventoryTests : IDisposable
         }
 
         var version = inventory.GetProperty("version").GetInt32();
-        InfrastructureApi.WaitFor(async () => (await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}/inventory/updates?version={version}"))
+        Poll.Until(async () => (await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}/inventory/updates?version={version}"))
             .Body.GetProperty("removeObjects").EnumerateArray().Any(item => item.GetProperty("id").GetString() == machines["web server"].GetProperty("id").GetString()));
         Assert.Equal(HttpStatusCode.BadRequest, (await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures?vmUuid={webServer}")).Status);
     }

@@ -47,11 +47,11 @@ public sealed class NsxControllerTests : IDisposable
         var (_, stored) = await _api.Json(HttpMethod.Get, $"{nsx}/nsx");
         Assert.Equal(("NSX-T", "nsx-admin"), (stored.GetProperty("type").GetString(), stored.GetProperty("username").GetString()));
 
-        InfrastructureApi.WaitFor(async () => (await _api.Json(HttpMethod.Post, $"{nsx}/{BiosUuid}/threats",
+        Poll.Until(async () => (await _api.Json(HttpMethod.Post, $"{nsx}/{BiosUuid}/threats",
             new { type = "FILE", timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() })).Status == HttpStatusCode.OK);
-        InfrastructureApi.WaitFor(() => Task.FromResult(Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" })));
+        Poll.Until(() => Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
         Assert.Equal(HttpStatusCode.OK, (await _api.Json(HttpMethod.Delete, $"{nsx}/{BiosUuid}/threats?type=FILE")).Status);
-        InfrastructureApi.WaitFor(() => Task.FromResult(Tags().Length == 0));
+        Poll.Until(() => Tags().Length == 0);
 
         Assert.Equal(HttpStatusCode.OK, (await _api.Json(HttpMethod.Delete, $"{nsx}/nsx")).Status);
         var (status, error) = await _api.Json(HttpMethod.Get, $"{nsx}/nsx");

@@ -52,16 +52,6 @@ public sealed class NsxTests : IDisposable
         return new InfrastructureAdapter(info, null, null);
     }
 
-    private static void WaitFor(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < deadline, "timed out");
-            Thread.Sleep(50);
-        }
-    }
-
     private List<string> Tags()
     {
         using var client = new NsxTClient(Logger);
@@ -119,10 +109,10 @@ public sealed class NsxTests : IDisposable
         Assert.Equal(Settings().Address, manager.GetNsxConnectionForInfrastructure(infrastructure.Id).NsxConnectionSettings.Address);
 
         var security = manager.GetSecurityServiceForInfrastructure(infrastructure.Id);
-        WaitFor(() => Record.Exception(() => security.RegisterThreat(BiosUuid, new Threat { Type = ThreatType.File, Timestamp = DateTime.UtcNow })) == null);
-        WaitFor(() => Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
+        Poll.Until(() => Record.Exception(() => security.RegisterThreat(BiosUuid, new Threat { Type = ThreatType.File, Timestamp = DateTime.UtcNow })) == null);
+        Poll.Until(() => Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
         security.UnregisterThreat(BiosUuid, ThreatType.File);
-        WaitFor(() => Tags().Count == 0);
+        Poll.Until(() => Tags().Count == 0);
 
         manager.RemoveNsxConnection(infrastructure.Id);
         Assert.False(repository.TryGetConnectionInfo(infrastructure.Id, out _));

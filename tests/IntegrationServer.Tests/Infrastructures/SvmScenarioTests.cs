@@ -74,7 +74,7 @@ public sealed class SvmScenarioTests : IDisposable
         Assert.Equal(TaskState.Completed, (await Run(HttpMethod.Delete, Scenario(imageId, null, new { type = "host", target = svmTarget }))).State);
         // The registered deploy connection keeps the tree it has read until it is refreshed.
         Assert.Equal(HttpStatusCode.OK, (await _api.Json(HttpMethod.Post, $"api/3.0/infrastructures/{id}/refresh")).Status);
-        InfrastructureApi.WaitFor(async () => (await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}/objects?parentId={hostId}&objectTypes=SVM")) is
+        Poll.Until(async () => (await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}/objects?parentId={hostId}&objectTypes=SVM")) is
             { Status: HttpStatusCode.OK } svms && svms.Body.GetProperty("vms").EnumerateArray().All(vm => vm.GetProperty("name").GetString() != "svm-2"));
     }
 

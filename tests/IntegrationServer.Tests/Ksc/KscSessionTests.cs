@@ -50,21 +50,11 @@ public sealed class KscSessionTests : IDisposable
         return session;
     }
 
-    private static void WaitFor(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < deadline, "timed out");
-            Thread.Sleep(50);
-        }
-    }
-
     [Fact]
     public async Task ManagesVirtualServersUsersGroupsAndAcls()
     {
         using var session = Connect("Adm1n-pass");
-        WaitFor(() => session.ConnectionStatus.ConnectionState == ConnectionState.Connected);
+        Poll.Until(() => session.ConnectionStatus.ConnectionState == ConnectionState.Connected);
 
         var root = await session.GetPredifinedRootGroupId();
         var vServer = await session.AddVirtualServer("Tenant A", root);
@@ -100,7 +90,7 @@ public sealed class KscSessionTests : IDisposable
     {
         using var session = Connect("wrong password");
 
-        WaitFor(() => session.ConnectionStatus.ConnectionStateReason == ConnectionStateReason.InvalidCredentials);
+        Poll.Until(() => session.ConnectionStatus.ConnectionStateReason == ConnectionStateReason.InvalidCredentials);
         Assert.Equal(ConnectionState.Reconnecting, session.ConnectionStatus.ConnectionState);
     }
 }

@@ -35,11 +35,7 @@ public sealed class TenantTests : IDisposable
         {
             ConnectionSettings = new ConnectionSettings { Address = StandInHost.Address(_ksc), Username = "admin", Password = "Adm1n-pass" }
         });
-        for (var i = 0; _kscManager.GetConnectionStatus().ConnectionState != ConnectionState.Connected; i++)
-        {
-            Assert.True(i < 400, "timed out");
-            Thread.Sleep(50);
-        }
+        Poll.Until(() => _kscManager.GetConnectionStatus().ConnectionState == ConnectionState.Connected);
     }
 
     public void Dispose()

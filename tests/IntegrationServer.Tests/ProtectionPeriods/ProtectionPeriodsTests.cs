@@ -22,7 +22,7 @@ public sealed class ProtectionPeriodsTests : IDisposable
     public void Dispose() => _services.Dispose();
 
     [Fact]
-    public async Task RecordsOlderThanTheirLifetimeArePurgedOnStart()
+    public void RecordsOlderThanTheirLifetimeArePurgedOnStart()
     {
         // The database as the program creates it, holding the records before the service starts.
         using (var database = DatabaseFactory.CreateProtectionPeriodsDb(_services.Path("db/periods.db"), ComponentLogger.CreateEmptyLogger()).SessionFactory)
@@ -38,11 +38,7 @@ public sealed class ProtectionPeriodsTests : IDisposable
         // The default records lifetime is 450 days.
         _services.Start();
         var periods = _services.Get<IProtectionPeriodsManager>();
-        for (var i = 0; periods.GetAgentProtectionPeriods(null, null, null).Count() != 1; i++)
-        {
-            Assert.True(i < 200, "timed out");
-            await Task.Delay(50);
-        }
+        Poll.Until(() => periods.GetAgentProtectionPeriods(null, null, null).Count() == 1);
 
         Assert.Equal("recent", periods.GetAgentProtectionPeriods(null, null, null).Single().VmId);
     }

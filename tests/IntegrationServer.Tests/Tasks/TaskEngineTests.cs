@@ -129,15 +129,6 @@ public class TaskEngineTests
         return taskManager.GetTask(id);
     }
 
-    private static async Task Until(Func<bool> condition)
-    {
-        for (int i = 0; !condition(); i++)
-        {
-            Assert.True(i < 2000, "timed out");
-            await Task.Delay(10);
-        }
-    }
-
     [Fact]
     public async Task TaskRunsToCompletedAndItsResultIsReadThroughTheManager()
     {
@@ -191,7 +182,7 @@ public class TaskEngineTests
         var taskManager = StartEngine();
         var job = new Job { Gate = new TaskCompletionSource() };
         var info = taskManager.StartTask<JobBlueprint>(TaskAccessPolicy.NoRestrictions, job);
-        await Until(() => job.Running == 1);
+        Poll.Until(() => job.Running == 1);
 
         await taskManager.CancelTaskAsync(info.Id);
 
@@ -220,7 +211,7 @@ public class TaskEngineTests
         await taskManager.CancelTaskAsync(queued.Id);
         Assert.Equal(TaskState.Cancelled, taskManager.GetTask(queued.Id).State);
 
-        await Until(() => job.Running == 2);
+        Poll.Until(() => job.Running == 2);
         job.Gate.SetResult();
         foreach (var info in running)
             Assert.Equal(TaskState.Completed, (await Finished(taskManager, info.Id)).State);

@@ -27,11 +27,7 @@ public sealed class TasksPersistenceTests : IDisposable
         var running = first.StartTask<JobBlueprint>(TaskAccessPolicy.NoRestrictions, gated);
         await first.WaitForCompletionAsync(done.Id).WaitAsync(TimeSpan.FromSeconds(20));
         await first.WaitForCompletionAsync(failed.Id).WaitAsync(TimeSpan.FromSeconds(20));
-        for (int i = 0; gated.Running == 0; i++)
-        {
-            Assert.True(i < 2000, "timed out");
-            await Task.Delay(10);
-        }
+        Poll.Until(() => gated.Running != 0);
 
         // The first engine is left as a stopped service would leave it: the gated task still Running.
         var second = TaskEngineTests.StartEngine(database: _database.SessionFactory);
