@@ -1,6 +1,5 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
-using Configuration;
 using Daldario.VIIS.Authorization;
 using Daldario.VIIS.Authorization.Jwt.Services;
 using Daldario.VIIS.Authorization.Services.Sessions;
@@ -12,7 +11,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Routing;
-using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using Persistence.NHibernateDatabase.Auth;
 using Xunit;
@@ -31,13 +29,7 @@ public class AuthorizationTests
         var authConfig = new AuthConfigDataProvider(database.SessionFactory, new ReversingEncryption(), logger);
         authConfig.Initialize();
         var encryption = new IdentityEncryptionService(new DatabaseSecretKeysProvider(authConfig));
-        var config = new ConfigDataProvider(new ConfigReader(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["Server:Address"] = "http://127.0.0.1:8080", ["Auth:Jwt:AccessTokenLifetimeInMinutes"] = "5",
-            ["Db:MainDatabasePath"] = "/tmp/main.db", ["Db:ProtectionPeriodsDatabasePath"] = "/tmp/periods.db",
-            ["Multitenancy:ProtectionPeriodsReportsFolderPath"] = "/tmp/reports", ["Deployment:SvmImagesFolderPath"] = "/tmp/images",
-            ["Logging:NLog:targets:ServiceLog:fileName"] = "/tmp/s.log", ["Logging:NLog:targets:SvmManagementLog:fileName"] = "/tmp/m.log"
-        }).Build(), logger), logger);
+        var config = TestDatabase.Settings(new() { ["Server:Address"] = "http://127.0.0.1:8080", ["Auth:Jwt:AccessTokenLifetimeInMinutes"] = "5" });
         var tokenService = new TokenService(encryption, config);
         var tokens = new SessionTokenService(new SessionService(), tokenService)
             .CreateSessionTokens(new SessionUser { Name = "admin", Ip = "127.0.0.1" });

@@ -8,8 +8,8 @@ using Daldario.Ksc.Management.Model.User;
 using Daldario.Ksc.Management.Model.VServer;
 using Daldario.VIIS.Logging;
 using HostStandIns;
+using IntegrationServer.Tests.Persistence;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.Configuration;
 using Xunit;
 
 namespace IntegrationServer.Tests.Ksc;
@@ -22,17 +22,7 @@ public sealed class KscSessionTests : IDisposable
     private static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
     private readonly WebApplication _ksc = StandInHost.Start("ksc", 0, "--ksc:user=admin", "--ksc:password=Adm1n-pass");
 
-    private readonly ConfigDataProvider _config = new(new ConfigReader(new ConfigurationBuilder().AddInMemoryCollection(
-        new Dictionary<string, string>
-        {
-            ["Db:MainDatabasePath"] = "/tmp/viis/main.db",
-            ["Db:ProtectionPeriodsDatabasePath"] = "/tmp/viis/periods.db",
-            ["Multitenancy:ProtectionPeriodsReportsFolderPath"] = "/tmp/viis/reports",
-            ["Deployment:SvmImagesFolderPath"] = "/tmp/viis/images",
-            ["Logging:NLog:targets:ServiceLog:fileName"] = "/tmp/viis/service.log",
-            ["Logging:NLog:targets:SvmManagementLog:fileName"] = "/tmp/viis/svm.log",
-            ["Ksc:ReconnectIntervalSeconds"] = "1"
-        }).Build(), Logger), Logger);
+    private readonly ConfigDataProvider _config = TestDatabase.Settings(new() { ["Ksc:ReconnectIntervalSeconds"] = "1" });
 
     public void Dispose()
     {

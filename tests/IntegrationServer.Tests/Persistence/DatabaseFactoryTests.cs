@@ -2,7 +2,6 @@ using Daldario.VIIS.Logging;
 using Model.ProtectionPeriods;
 using NHibernate.Tool.hbm2ddl;
 using Persistence.NHibernateDatabase.Manager;
-using Persistence.NHibernateDatabase.Scheme.Models.Boards;
 using Xunit;
 
 namespace IntegrationServer.Tests.Persistence;
@@ -33,12 +32,6 @@ public class DatabaseFactoryTests
 
         Assert.IsType<FormatException>(database.StopException);
         Assert.Contains("DistributedEncryptor", database.StopException.StackTrace);
-        var configuration = new NHibernate.Cfg.Configuration().SetProperties(new Dictionary<string, string>
-        {
-            ["dialect"] = typeof(NHibernate.Dialect.SQLiteDialect).AssemblyQualifiedName,
-            ["connection.driver_class"] = typeof(NHibernate.Driver.SQLite20Driver).AssemblyQualifiedName,
-            ["connection.connection_string"] = $"Data Source={database.Path};Version=3"
-        }).AddAssembly(typeof(Board).Assembly);
-        new SchemaValidator(configuration).Validate();
+        new SchemaValidator(database.Configuration).Validate();
     }
 }

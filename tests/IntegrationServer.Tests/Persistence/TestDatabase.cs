@@ -24,35 +24,37 @@ public sealed class TestDatabase : IDisposable
     {
         Path = System.IO.Path.Combine(_folder, "main.db");
         StopException = Record.Exception(() => DatabaseFactory.CreateMainDb(Path, SecurityParameters(), ComponentLogger.CreateEmptyLogger()));
-        var configuration = new NHibernate.Cfg.Configuration().SetProperties(new Dictionary<string, string>
+        Configuration = new NHibernate.Cfg.Configuration().SetProperties(new Dictionary<string, string>
         {
             ["dialect"] = typeof(SQLiteDialect).AssemblyQualifiedName,
             ["connection.driver_class"] = typeof(SQLite20Driver).AssemblyQualifiedName,
             ["connection.connection_string"] = $"Data Source={Path};Version=3",
             ["query.substitutions"] = "true=1;false=0"
         });
-        SessionFactory = configuration.AddAssembly(typeof(Board).Assembly).BuildSessionFactory();
+        SessionFactory = Configuration.AddAssembly(typeof(Board).Assembly).BuildSessionFactory();
     }
 
     public string Path { get; }
 
     public Exception StopException { get; }
 
+    public NHibernate.Cfg.Configuration Configuration { get; }
+
     public ISessionFactory SessionFactory { get; }
 
     public static ISecurityParametersProvider SecurityParameters() => new SecurityParametersProvider(Settings());
 
     /// <summary>
-    /// The settings provider over the required keys only; every other setting has its default.
+    /// The settings provider over the required keys and the given ones; every other setting has its default.
     /// </summary>
-    public static ConfigDataProvider Settings() =>
+    public static ConfigDataProvider Settings(Dictionary<string, string> more = null) =>
         new(new ConfigReader(new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string>
             {
                 ["Db:MainDatabasePath"] = "/tmp/main.db", ["Db:ProtectionPeriodsDatabasePath"] = "/tmp/periods.db",
                 ["Multitenancy:ProtectionPeriodsReportsFolderPath"] = "/tmp/reports", ["Deployment:SvmImagesFolderPath"] = "/tmp/images",
                 ["Logging:NLog:targets:ServiceLog:fileName"] = "/tmp/s.log", ["Logging:NLog:targets:SvmManagementLog:fileName"] = "/tmp/m.log"
-            }).Build(), ComponentLogger.CreateEmptyLogger()), ComponentLogger.CreateEmptyLogger());
+            }).AddInMemoryCollection(more ?? new()).Build(), ComponentLogger.CreateEmptyLogger()), ComponentLogger.CreateEmptyLogger());
 
     public void Dispose()
     {
