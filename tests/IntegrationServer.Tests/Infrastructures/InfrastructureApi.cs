@@ -6,14 +6,12 @@ using System.Text.Json;
 using System.Xml.Linq;
 using CertificateHelper;
 using CertificateHelper.Models;
-using Common;
 using Daldario.VIIS.Authorization.Jwt.Services.Interfaces;
 using HostStandIns;
 using HttpUtilities;
 using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
-using Users.Interfaces;
 using Xunit;
 using SessionUser = Daldario.VIIS.Authorization.Models.User;
 
@@ -27,7 +25,7 @@ public sealed class InfrastructureApi : IDisposable
 {
     public const string User = "administrator@vsphere.local", Password = "Vc-pass1";
     private const string ClientIp = "10.1.2.3";
-    private readonly string _admin = "admin-" + Guid.NewGuid().ToString("N")[..8];
+    private readonly string _admin;
     private readonly AuthenticationHeaderValue _bearer;
 
     public InfrastructureApi()
@@ -38,11 +36,7 @@ public sealed class InfrastructureApi : IDisposable
             Settings = { ["Behaviours:HypervisorsWithUpdatesSupportedPollIntervalSeconds"] = "1", ["Behaviours:InfrastructuresReconnectIntervalSeconds"] = "1" }
         }.Start();
         Trust(VCenter);
-        var salt = Utils.MakeCryptoGuid().ToString();
-        Get<IUsersDataProvider>().CreateUser(new global::Persistence.NHibernateDatabase.Scheme.Models.Users.User
-        {
-            Name = _admin, Roles = "Admin", Salt = salt, SaltedPasswordHash = Utils.GetSha256Hash("Pa55-word" + salt)
-        });
+        _admin = Host.AddAdmin("Pa55-word");
         _bearer = new AuthenticationHeaderValue("Bearer", Get<ISessionTokenService>()
             .CreateSessionTokens(new SessionUser { Name = _admin, Ip = ClientIp }).AccessToken.Value);
     }

@@ -16,17 +16,15 @@ namespace IntegrationServer.Tests.Service;
 /// </summary>
 public class ServiceStartTests
 {
-    private const string SettingsFolder = "/var/opt/daldario/viis/common";
-
     private static readonly string[] SettingsFiles = ["appsettings.json", "appsettings.logging.json", "appsettings.logging.Development.json"];
 
     private static IConfiguration InstallShippedSettings()
     {
         var shipped = Path.Combine(AppContext.BaseDirectory, "config");
-        Directory.CreateDirectory(SettingsFolder);
+        Directory.CreateDirectory(ServiceTestHost.SettingsFolder);
         foreach (var file in Directory.GetFiles(shipped, "*.json"))
         {
-            File.Copy(file, Path.Combine(SettingsFolder, Path.GetFileName(file)), true);
+            File.Copy(file, Path.Combine(ServiceTestHost.SettingsFolder, Path.GetFileName(file)), true);
         }
 
         var configuration = new ConfigurationBuilder().LoadConfigurationFromFiles(SettingsFiles).Build();

@@ -1,4 +1,5 @@
 using System.Reflection;
+using Common;
 using Daldario.Viis.Tasks.Interfaces;
 using Daldario.Viis.Tasks.Interfaces.Extensions;
 using Daldario.VIIS.Logging;
@@ -10,7 +11,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using ViisLaService;
+using Users.Interfaces;
 using ViisLaService.ProgramConfig.HostConfig;
+using User = Persistence.NHibernateDatabase.Scheme.Models.Users.User;
 
 namespace IntegrationServer.Tests.Service;
 
@@ -23,7 +26,7 @@ namespace IntegrationServer.Tests.Service;
 /// </summary>
 public sealed class ServiceTestHost : IDisposable
 {
-    private const string SettingsFolder = "/var/opt/daldario/viis/common";
+    internal const string SettingsFolder = "/var/opt/daldario/viis/common";
     private readonly Assembly _testControllers;
     private IHost _host;
 
@@ -95,6 +98,21 @@ public sealed class ServiceTestHost : IDisposable
                 }))
             .ConfigureLogging().Start();
         return this;
+    }
+
+    /// <summary>
+    /// Adds an Admin user with the password; its name is new each time, as 076 caches users by name for the
+    /// whole process.
+    /// </summary>
+    public string AddAdmin(string password)
+    {
+        var name = "admin-" + Guid.NewGuid().ToString("N")[..8];
+        var salt = Utils.MakeCryptoGuid().ToString();
+        Get<IUsersDataProvider>().CreateUser(new User
+        {
+            Name = name, Roles = "Admin", Salt = salt, SaltedPasswordHash = Utils.GetSha256Hash(password + salt)
+        });
+        return name;
     }
 
     public async Task<TaskInfo> Finished(string taskId, int seconds = 30)

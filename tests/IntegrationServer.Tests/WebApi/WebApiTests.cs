@@ -8,10 +8,8 @@ using Daldario.VIIS.Authorization.Jwt.Services.Interfaces;
 using HttpUtilities;
 using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Mvc;
-using Users.Interfaces;
 using Xunit;
 using SessionUser = Daldario.VIIS.Authorization.Models.User;
-using User = Persistence.NHibernateDatabase.Scheme.Models.Users.User;
 
 namespace IntegrationServer.Tests.WebApi;
 
@@ -19,17 +17,9 @@ public sealed class WebApiTests : IDisposable
 {
     private const string Password = "Pa55-word";
     private readonly ServiceTestHost _host = new ServiceTestHost(typeof(AdminProbeController).Assembly).Start();
-    // 076 caches users by name for the whole process, so each test has its own name.
-    private readonly string _admin = "admin-" + Guid.NewGuid().ToString("N")[..8];
+    private readonly string _admin;
 
-    public WebApiTests()
-    {
-        var salt = Utils.MakeCryptoGuid().ToString();
-        _host.Get<IUsersDataProvider>().CreateUser(new User
-        {
-            Name = _admin, Roles = "Admin", Salt = salt, SaltedPasswordHash = Utils.GetSha256Hash(Password + salt)
-        });
-    }
+    public WebApiTests() => _admin = _host.AddAdmin(Password);
 
     public void Dispose() => _host.Dispose();
 
