@@ -1,6 +1,4 @@
 using System.Net;
-using Daldario.Viis.Infrastructures.NsxT;
-using Daldario.VIIS.Logging;
 using HostStandIns;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -13,7 +11,7 @@ namespace IntegrationServer.Tests.Infrastructures;
 /// </summary>
 public sealed class NsxControllerTests : IDisposable
 {
-    private const string BiosUuid = "4210a1b2-c3d4-e5f6-0718-293a4b5c6d7e";
+    private const string BiosUuid = NsxTests.BiosUuid;
     private readonly InfrastructureApi _api = new();
     private readonly WebApplication _nsx = StandInHost.Start("nsxt", 0, "--nsxt:user=nsx-admin", "--nsxt:password=Nsx-pass1", "--nsxt:https=true",
         $"--nsxt:vms={BiosUuid}");
@@ -29,12 +27,7 @@ public sealed class NsxControllerTests : IDisposable
     private object Settings(string password = "Nsx-pass1") =>
         new { type = "NSX-T", address = InfrastructureApi.Address(_nsx), username = "nsx-admin", password };
 
-    private string[] Tags()
-    {
-        using var client = new NsxTClient(ComponentLogger.CreateEmptyLogger());
-        client.Connect(InfrastructureApi.Address(_nsx), "nsx-admin", "Nsx-pass1").Wait();
-        return client.GetVirtualMachines().Result.Single(vm => vm.BiosUuid == BiosUuid).Tags.Select(tag => tag.Scope + "|" + tag.TagName).ToArray();
-    }
+    private string[] Tags() => NsxTests.Tags(InfrastructureApi.Address(_nsx));
 
     [Fact]
     public async Task SettingsAreTestedSetReadAndDeletedAndThreatsTagTheMachine()

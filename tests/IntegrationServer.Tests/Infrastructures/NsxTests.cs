@@ -22,7 +22,7 @@ namespace IntegrationServer.Tests.Infrastructures;
 /// </summary>
 public sealed class NsxTests : IDisposable
 {
-    private const string BiosUuid = "4210a1b2-c3d4-e5f6-0718-293a4b5c6d7e";
+    internal const string BiosUuid = "4210a1b2-c3d4-e5f6-0718-293a4b5c6d7e";
     private static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
     private readonly WebApplication _nsx = StandInHost.Start("nsxt", 0, "--nsxt:user=nsx-admin", "--nsxt:password=Nsx-pass1",
         $"--nsxt:vms=9a0e2c61-1111-2222-3333-444455556666,{BiosUuid}");
@@ -52,11 +52,14 @@ public sealed class NsxTests : IDisposable
         return new InfrastructureAdapter(info, null, null);
     }
 
-    private List<string> Tags()
+    /// <summary>
+    /// The tags of the machine BiosUuid on the NSX-T stand-in at the address.
+    /// </summary>
+    internal static string[] Tags(string address)
     {
         using var client = new NsxTClient(Logger);
-        client.Connect(Settings().Address, "nsx-admin", "Nsx-pass1").Wait();
-        return client.GetVirtualMachines().Result.Single(vm => vm.BiosUuid == BiosUuid).Tags.Select(tag => tag.Scope + "|" + tag.TagName).ToList();
+        client.Connect(address, "nsx-admin", "Nsx-pass1").Wait();
+        return client.GetVirtualMachines().Result.Single(vm => vm.BiosUuid == BiosUuid).Tags.Select(tag => tag.Scope + "|" + tag.TagName).ToArray();
     }
 
     [Fact]
@@ -110,9 +113,9 @@ public sealed class NsxTests : IDisposable
 
         var security = manager.GetSecurityServiceForInfrastructure(infrastructure.Id);
         Poll.Until(() => Record.Exception(() => security.RegisterThreat(BiosUuid, new Threat { Type = ThreatType.File, Timestamp = DateTime.UtcNow })) == null);
-        Poll.Until(() => Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
+        Poll.Until(() => Tags(Settings().Address).SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
         security.UnregisterThreat(BiosUuid, ThreatType.File);
-        Poll.Until(() => Tags().Count == 0);
+        Poll.Until(() => Tags(Settings().Address).Length == 0);
 
         manager.RemoveNsxConnection(infrastructure.Id);
         Assert.False(repository.TryGetConnectionInfo(infrastructure.Id, out _));
