@@ -26,7 +26,8 @@ internal sealed class KvmHost : IDisposable
     {
         _service.Get<SslRulesManager>().SetRule(new SslRule(SshClientTests.Env("HOST"), PresentedHostKey()));
         Home = Run("echo -n $HOME");
-        Run($"rm -rf {Home}/kvm-host ~klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
+        Run($"rm -rf {Home}/kvm-host", sudo: true);
+        ResetKlconfig();
     }
 
     public static IComponentLogger Logger { get; } = ComponentLogger.CreateEmptyLogger();
@@ -44,6 +45,12 @@ internal sealed class KvmHost : IDisposable
         using var client = SshClientTests.Connect();
         return client.GetCommandResultOrThrow(command, sudo);
     }
+
+    /// <summary>
+    /// The klconfig account starts without a password, as a new SVM's does, and with no log of the
+    /// configuration klconfig was given.
+    /// </summary>
+    public static void ResetKlconfig() => Run("rm -f ~klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
 
     /// <summary>
     /// Defines a domain on the stand-in host; an SVM carries its version in the libvirt metadata.

@@ -45,13 +45,9 @@ internal static class SvmDeployment
         return path;
     }
 
-    /// <summary>
-    /// The SSH test host's klconfig account starts without a password, as a new SVM's does; klconfig
-    /// logs the configuration it was given.
-    /// </summary>
     public static void Run(IDeploymentToken token, ISettingsProvider settings)
     {
-        KvmHost.Run("rm -f ~klconfig/klconfig.log; passwd -d klconfig >/dev/null", sudo: true);
+        KvmHost.ResetKlconfig();
         foreach (var step in token.DeploymentSteps)
         {
             var job = step.Run(settings).WaitCompletion();

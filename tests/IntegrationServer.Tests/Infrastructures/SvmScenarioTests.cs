@@ -18,7 +18,7 @@ public sealed class SvmScenarioTests : IDisposable
     private const string Svm = "api/3.0/management/deployment/svm";
     private readonly InfrastructureApi _api = new();
 
-    public SvmScenarioTests() => KvmHost.Run("passwd -d klconfig >/dev/null; rm -f ~klconfig/klconfig.log", sudo: true);
+    public SvmScenarioTests() => KvmHost.ResetKlconfig();
 
     public void Dispose() => _api.Dispose();
 

@@ -9,7 +9,7 @@ namespace IntegrationServer.Tests.Ssh;
 
 /// <summary>
 /// Against the SSH test host that .ci/ssh-host.sh starts (VIIS_TEST_SSH_*). The host key is not
-/// checked (checkKeyFingerprint false): trusting it needs the SSL rules' tree storage, not yet built.
+/// checked (checkKeyFingerprint false).
 /// </summary>
 public class SshClientTests
 {

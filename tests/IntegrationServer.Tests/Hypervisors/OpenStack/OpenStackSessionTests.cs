@@ -22,17 +22,15 @@ public sealed class OpenStackSessionTests
     /// </summary>
     internal static readonly RestStandIn Cloud = new("openstack", false, "--openstack:user=admin", "--openstack:password=secret", "--openstack:guestIp=127.0.0.1");
 
-    private readonly RestStandIn _cloud = Cloud;
-
     private OpenStackSession Session(string password = "secret") => new(
-        new OpenStackConnectionSettings(_cloud.Address, "http", "RegionOne", HypervisorType.OpenStack, new CredentialSettings("Default", "admin", password)),
+        new OpenStackConnectionSettings(Cloud.Address, "http", "RegionOne", HypervisorType.OpenStack, new CredentialSettings("Default", "admin", password)),
         new OpenStackConfigSettings
         {
             OpenstackKeystoneApiVersion = "v3", OpenstackEndpointInterfaceType = EndpointInterfaceType.Public,
             OpenstackConnectionStatusPeriod = TimeSpan.FromSeconds(30), OpenstackCreateVolumeTimeout = TimeSpan.FromMinutes(1),
             SupportedSvmVersions = new[] { new Version(6, 2) }
         },
-        _cloud.Validator, new SshClientFactory(), RestStandIn.Logger);
+        Cloud.Validator, new SshClientFactory(), RestStandIn.Logger);
 
     private static OpenStackProject Project(OpenStackSession session) =>
         (OpenStackProject)Assert.Single(Assert.Single(session.ManagedHosts).ManagedHosts);
