@@ -31,14 +31,29 @@ public class JobBlueprint : TaskBlueprintBase<Job, string, string>
         token.SetRollbackInfo("undo " + token.TaskInfo.Id);
         Interlocked.Increment(ref job.Started);
         int running = Interlocked.Increment(ref job.Running);
-        lock (job) job.MaxRunning = Math.Max(job.MaxRunning, running);
+        lock (job)
+        {
+            job.MaxRunning = Math.Max(job.MaxRunning, running);
+        }
+
         try
         {
-            if (job.Gate != null) await job.Gate.Task.WaitAsync(token.CancellationToken);
-            if (job.Throw != null) throw job.Throw;
+            if (job.Gate != null)
+            {
+                await job.Gate.Task.WaitAsync(token.CancellationToken);
+            }
+
+            if (job.Throw != null)
+            {
+                throw job.Throw;
+            }
+
             return "done";
         }
-        finally { Interlocked.Decrement(ref job.Running); }
+        finally
+        {
+            Interlocked.Decrement(ref job.Running);
+        }
     }
 
     protected override Task PerformRollbackAsyncCore(TaskRollbackToken<string> token)
@@ -110,8 +125,15 @@ public class TaskEngineTests
         services.AddTransient<JobBlueprint>().AddTransient<StagedBlueprint>().AddTransient<ParentBlueprint>();
         services.AddTransient<StageA>().AddTransient<StageB>();
         // 079 registers 074's TasksDataProvider over the main database; without one, 043's StubTaskStorage keeps nothing.
-        if (database != null) services.AddSingleton(database).AddSingleton<ITasksDataProvider, TasksDataProvider>();
-        else services.AddSingleton(storage ?? new StubTaskStorage());
+        if (database != null)
+        {
+            services.AddSingleton(database).AddSingleton<ITasksDataProvider, TasksDataProvider>();
+        }
+        else
+        {
+            services.AddSingleton(storage ?? new StubTaskStorage());
+        }
+
         services.AddSingleton(s => new TaskManager(s.GetRequiredService<ITaskBlueprintContainer>(),
             s.GetRequiredService<ServiceProviderBlueprintInstantiator>(), s.GetRequiredService<ITasksDataProvider>(),
             s.GetRequiredService<IComponentLogger>(), maxRunning, maxQueued, true, TimeSpan.FromHours(1), TimeSpan.FromHours(1)));
@@ -214,7 +236,10 @@ public class TaskEngineTests
         Poll.Until(() => job.Running == 2);
         job.Gate.SetResult();
         foreach (var info in running)
+        {
             Assert.Equal(TaskState.Completed, (await Finished(taskManager, info.Id)).State);
+        }
+
         Assert.Equal(2, job.MaxRunning);
         Assert.Equal(2, job.Started);
         Assert.Equal(TaskState.Cancelled, taskManager.GetTask(queued.Id).State);

@@ -26,8 +26,16 @@ public sealed class WebApiTests : IDisposable
     private Task<HttpResponseMessage> Get(string path, AuthenticationHeaderValue authorization = null, string cookie = null, string clientIp = null)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, path) { Headers = { Authorization = authorization } };
-        if (cookie != null) request.Headers.Add("Cookie", cookie);
-        if (clientIp != null) request.Headers.Add("X-Forwarded-For", clientIp);
+        if (cookie != null)
+        {
+            request.Headers.Add("Cookie", cookie);
+        }
+
+        if (clientIp != null)
+        {
+            request.Headers.Add("X-Forwarded-For", clientIp);
+        }
+
         return _host.Server.CreateClient().SendAsync(request);
     }
 
