@@ -1,19 +1,16 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
-using System.Text;
-using Configuration;
 using Daldario.VIIS.Authorization;
 using Daldario.VIIS.Authorization.Jwt.Services;
 using Daldario.VIIS.Authorization.Services.Sessions;
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Modularity;
 using IntegrationServer.Tests.Persistence;
+using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Abstractions;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Routing;
-using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using Persistence.NHibernateDatabase.Auth;
 using Xunit;
@@ -24,32 +21,15 @@ namespace IntegrationServer.Tests.Authorization;
 
 public class AuthorizationTests
 {
-    /// <summary>
-    /// The program's IEncryptionService (071 DistributedEncryptor) cannot be built: its key material is
-    /// withheld (DESIGN.md, Start). So 069 gets this reversible one in its place, and only there.
-    /// </summary>
-    private sealed class TestEncryptionService : IEncryptionService
-    {
-        public string Encrypt(string data) => Convert.ToBase64String(Encoding.UTF8.GetBytes(data));
-
-        public string Decrypt(string data) => Encoding.UTF8.GetString(Convert.FromBase64String(data));
-    }
-
     [Fact]
     public async Task AccessTokenOfASessionValidatesUnlessTamperedOrExpired()
     {
         using var database = new TestDatabase();
         var logger = ComponentLogger.CreateEmptyLogger();
-        var authConfig = new AuthConfigDataProvider(database.SessionFactory, new TestEncryptionService(), logger);
+        var authConfig = new AuthConfigDataProvider(database.SessionFactory, new ReversingEncryption(), logger);
         authConfig.Initialize();
         var encryption = new IdentityEncryptionService(new DatabaseSecretKeysProvider(authConfig));
-        var config = new ConfigDataProvider(new ConfigReader(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["Server:Address"] = "http://127.0.0.1:8080", ["Auth:Jwt:AccessTokenLifetimeInMinutes"] = "5",
-            ["Db:MainDatabasePath"] = "/tmp/main.db", ["Db:ProtectionPeriodsDatabasePath"] = "/tmp/periods.db",
-            ["Multitenancy:ProtectionPeriodsReportsFolderPath"] = "/tmp/reports", ["Deployment:SvmImagesFolderPath"] = "/tmp/images",
-            ["Logging:NLog:targets:ServiceLog:fileName"] = "/tmp/s.log", ["Logging:NLog:targets:SvmManagementLog:fileName"] = "/tmp/m.log"
-        }).Build(), logger), logger);
+        var config = TestDatabase.Settings(new() { ["Server:Address"] = "http://127.0.0.1:8080", ["Auth:Jwt:AccessTokenLifetimeInMinutes"] = "5" });
         var tokenService = new TokenService(encryption, config);
         var tokens = new SessionTokenService(new SessionService(), tokenService)
             .CreateSessionTokens(new SessionUser { Name = "admin", Ip = "127.0.0.1" });

@@ -1,6 +1,4 @@
 using System.Net;
-using Daldario.Viis.Infrastructures.NsxT;
-using Daldario.VIIS.Logging;
 using HostStandIns;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -13,7 +11,7 @@ namespace IntegrationServer.Tests.Infrastructures;
 /// </summary>
 public sealed class NsxControllerTests : IDisposable
 {
-    private const string BiosUuid = "4210a1b2-c3d4-e5f6-0718-293a4b5c6d7e";
+    private const string BiosUuid = NsxTests.BiosUuid;
     private readonly InfrastructureApi _api = new();
     private readonly WebApplication _nsx = StandInHost.Start("nsxt", 0, "--nsxt:user=nsx-admin", "--nsxt:password=Nsx-pass1", "--nsxt:https=true",
         $"--nsxt:vms={BiosUuid}");
@@ -29,12 +27,7 @@ public sealed class NsxControllerTests : IDisposable
     private object Settings(string password = "Nsx-pass1") =>
         new { type = "NSX-T", address = InfrastructureApi.Address(_nsx), username = "nsx-admin", password };
 
-    private string[] Tags()
-    {
-        using var client = new NsxTClient(ComponentLogger.CreateEmptyLogger());
-        client.Connect(InfrastructureApi.Address(_nsx), "nsx-admin", "Nsx-pass1").Wait();
-        return client.GetVirtualMachines().Result.Single(vm => vm.BiosUuid == BiosUuid).Tags.Select(tag => tag.Scope + "|" + tag.TagName).ToArray();
-    }
+    private string[] Tags() => NsxTests.Tags(InfrastructureApi.Address(_nsx));
 
     [Fact]
     public async Task SettingsAreTestedSetReadAndDeletedAndThreatsTagTheMachine()
@@ -47,11 +40,11 @@ public sealed class NsxControllerTests : IDisposable
         var (_, stored) = await _api.Json(HttpMethod.Get, $"{nsx}/nsx");
         Assert.Equal(("NSX-T", "nsx-admin"), (stored.GetProperty("type").GetString(), stored.GetProperty("username").GetString()));
 
-        InfrastructureApi.WaitFor(async () => (await _api.Json(HttpMethod.Post, $"{nsx}/{BiosUuid}/threats",
+        Poll.Until(async () => (await _api.Json(HttpMethod.Post, $"{nsx}/{BiosUuid}/threats",
             new { type = "FILE", timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() })).Status == HttpStatusCode.OK);
-        InfrastructureApi.WaitFor(() => Task.FromResult(Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" })));
+        Poll.Until(() => Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
         Assert.Equal(HttpStatusCode.OK, (await _api.Json(HttpMethod.Delete, $"{nsx}/{BiosUuid}/threats?type=FILE")).Status);
-        InfrastructureApi.WaitFor(() => Task.FromResult(Tags().Length == 0));
+        Poll.Until(() => Tags().Length == 0);
 
         Assert.Equal(HttpStatusCode.OK, (await _api.Json(HttpMethod.Delete, $"{nsx}/nsx")).Status);
         var (status, error) = await _api.Json(HttpMethod.Get, $"{nsx}/nsx");

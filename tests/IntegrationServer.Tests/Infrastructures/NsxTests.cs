@@ -7,9 +7,9 @@ using Daldario.Viis.Infrastructures.Model.Threat;
 using Daldario.Viis.Infrastructures.NsxT;
 using Daldario.Viis.Infrastructures.NsxT.Exceptions;
 using Daldario.VIIS.Logging;
-using Daldario.VIIS.Modularity;
 using HostStandIns;
 using IntegrationServer.Tests.Persistence;
+using IntegrationServer.Tests.Service;
 using Microsoft.AspNetCore.Builder;
 using TreeStorage.Interfaces;
 using Xunit;
@@ -22,7 +22,7 @@ namespace IntegrationServer.Tests.Infrastructures;
 /// </summary>
 public sealed class NsxTests : IDisposable
 {
-    private const string BiosUuid = "4210a1b2-c3d4-e5f6-0718-293a4b5c6d7e";
+    internal const string BiosUuid = "4210a1b2-c3d4-e5f6-0718-293a4b5c6d7e";
     private static readonly IComponentLogger Logger = ComponentLogger.CreateEmptyLogger();
     private readonly WebApplication _nsx = StandInHost.Start("nsxt", 0, "--nsxt:user=nsx-admin", "--nsxt:password=Nsx-pass1",
         $"--nsxt:vms=9a0e2c61-1111-2222-3333-444455556666,{BiosUuid}");
@@ -37,17 +37,6 @@ public sealed class NsxTests : IDisposable
         _nsx.DisposeAsync().AsTask().Wait();
     }
 
-    /// <summary>
-    /// The program's IEncryptionService (071 DistributedEncryptor) cannot be built: its key material is
-    /// withheld (DESIGN.md), so the storages get this reversible one.
-    /// </summary>
-    private sealed class TestEncryptionService : IEncryptionService
-    {
-        public string Encrypt(string data) => "enc:" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(data));
-
-        public string Decrypt(string data) => System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(data["enc:".Length..]));
-    }
-
     private NsxConnectionSettings Settings(string password = "Nsx-pass1") =>
         new() { Type = NsxType.NsxT, Address = StandInHost.Address(_nsx), Username = "nsx-admin", Password = password };
 
@@ -58,26 +47,19 @@ public sealed class NsxTests : IDisposable
             Id = InfrastructureId.NewId(), Type = type, Address = ServiceAddress.Create("vcenter.example.com"),
             AdminAccount = new InfrastructureAccount { Name = "admin", Password = "Adm1n" }
         };
-        new InfrastructuresStorage(_storage, new TestEncryptionService(), Logger).SaveInfrastructure(info);
+        new InfrastructuresStorage(_storage, new ReversingEncryption(), Logger).SaveInfrastructure(info);
         // NsxManager reads only the adapter's id and type; the two hypervisor connections stay unset.
         return new InfrastructureAdapter(info, null, null);
     }
 
-    private static void WaitFor(Func<bool> condition)
-    {
-        var deadline = DateTime.UtcNow.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.UtcNow < deadline, "timed out");
-            Thread.Sleep(50);
-        }
-    }
-
-    private List<string> Tags()
+    /// <summary>
+    /// The tags of the machine BiosUuid on the NSX-T stand-in at the address.
+    /// </summary>
+    internal static string[] Tags(string address)
     {
         using var client = new NsxTClient(Logger);
-        client.Connect(Settings().Address, "nsx-admin", "Nsx-pass1").Wait();
-        return client.GetVirtualMachines().Result.Single(vm => vm.BiosUuid == BiosUuid).Tags.Select(tag => tag.Scope + "|" + tag.TagName).ToList();
+        client.Connect(address, "nsx-admin", "Nsx-pass1").Wait();
+        return client.GetVirtualMachines().Result.Single(vm => vm.BiosUuid == BiosUuid).Tags.Select(tag => tag.Scope + "|" + tag.TagName).ToArray();
     }
 
     [Fact]
@@ -91,7 +73,7 @@ public sealed class NsxTests : IDisposable
     [Fact]
     public void InfrastructuresAreStoredEncryptedReadBackAndDeleted()
     {
-        var storage = new InfrastructuresStorage(_storage, new TestEncryptionService(), Logger);
+        var storage = new InfrastructuresStorage(_storage, new ReversingEncryption(), Logger);
         var info = new CreateInfrastructureInfo
         {
             Id = InfrastructureId.NewId(), Type = InfrastructureType.OpenStack, Address = ServiceAddress.Create("keystone.example.com:5000"),
@@ -118,7 +100,7 @@ public sealed class NsxTests : IDisposable
     public void SettingsAreSetRestoredAndDeletedAndThreatsTagTheMachine()
     {
         var infrastructure = SaveInfrastructure(InfrastructureType.VmWare);
-        var repository = new NsxTRepository(_storage, new TestEncryptionService(), Logger);
+        var repository = new NsxTRepository(_storage, new ReversingEncryption(), Logger);
         var manager = new NsxManager(repository, new IdMappingsCache(), Logger);
         manager.RegisterNsxForInfrastructure(infrastructure, Settings());
 
@@ -130,10 +112,10 @@ public sealed class NsxTests : IDisposable
         Assert.Equal(Settings().Address, manager.GetNsxConnectionForInfrastructure(infrastructure.Id).NsxConnectionSettings.Address);
 
         var security = manager.GetSecurityServiceForInfrastructure(infrastructure.Id);
-        WaitFor(() => Record.Exception(() => security.RegisterThreat(BiosUuid, new Threat { Type = ThreatType.File, Timestamp = DateTime.UtcNow })) == null);
-        WaitFor(() => Tags().SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
+        Poll.Until(() => Record.Exception(() => security.RegisterThreat(BiosUuid, new Threat { Type = ThreatType.File, Timestamp = DateTime.UtcNow })) == null);
+        Poll.Until(() => Tags(Settings().Address).SequenceEqual(new[] { "security|ANTI-VIRUS.VirusFound.threat=high" }));
         security.UnregisterThreat(BiosUuid, ThreatType.File);
-        WaitFor(() => Tags().Count == 0);
+        Poll.Until(() => Tags(Settings().Address).Length == 0);
 
         manager.RemoveNsxConnection(infrastructure.Id);
         Assert.False(repository.TryGetConnectionInfo(infrastructure.Id, out _));

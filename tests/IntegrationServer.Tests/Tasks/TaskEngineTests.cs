@@ -31,14 +31,29 @@ public class JobBlueprint : TaskBlueprintBase<Job, string, string>
         token.SetRollbackInfo("undo " + token.TaskInfo.Id);
         Interlocked.Increment(ref job.Started);
         int running = Interlocked.Increment(ref job.Running);
-        lock (job) job.MaxRunning = Math.Max(job.MaxRunning, running);
+        lock (job)
+        {
+            job.MaxRunning = Math.Max(job.MaxRunning, running);
+        }
+
         try
         {
-            if (job.Gate != null) await job.Gate.Task.WaitAsync(token.CancellationToken);
-            if (job.Throw != null) throw job.Throw;
+            if (job.Gate != null)
+            {
+                await job.Gate.Task.WaitAsync(token.CancellationToken);
+            }
+
+            if (job.Throw != null)
+            {
+                throw job.Throw;
+            }
+
             return "done";
         }
-        finally { Interlocked.Decrement(ref job.Running); }
+        finally
+        {
+            Interlocked.Decrement(ref job.Running);
+        }
     }
 
     protected override Task PerformRollbackAsyncCore(TaskRollbackToken<string> token)
@@ -110,8 +125,15 @@ public class TaskEngineTests
         services.AddTransient<JobBlueprint>().AddTransient<StagedBlueprint>().AddTransient<ParentBlueprint>();
         services.AddTransient<StageA>().AddTransient<StageB>();
         // 079 registers 074's TasksDataProvider over the main database; without one, 043's StubTaskStorage keeps nothing.
-        if (database != null) services.AddSingleton(database).AddSingleton<ITasksDataProvider, TasksDataProvider>();
-        else services.AddSingleton(storage ?? new StubTaskStorage());
+        if (database != null)
+        {
+            services.AddSingleton(database).AddSingleton<ITasksDataProvider, TasksDataProvider>();
+        }
+        else
+        {
+            services.AddSingleton(storage ?? new StubTaskStorage());
+        }
+
         services.AddSingleton(s => new TaskManager(s.GetRequiredService<ITaskBlueprintContainer>(),
             s.GetRequiredService<ServiceProviderBlueprintInstantiator>(), s.GetRequiredService<ITasksDataProvider>(),
             s.GetRequiredService<IComponentLogger>(), maxRunning, maxQueued, true, TimeSpan.FromHours(1), TimeSpan.FromHours(1)));
@@ -127,15 +149,6 @@ public class TaskEngineTests
     {
         await taskManager.WaitForCompletionAsync(id).WaitAsync(TimeSpan.FromSeconds(20));
         return taskManager.GetTask(id);
-    }
-
-    private static async Task Until(Func<bool> condition)
-    {
-        for (int i = 0; !condition(); i++)
-        {
-            Assert.True(i < 2000, "timed out");
-            await Task.Delay(10);
-        }
     }
 
     [Fact]
@@ -191,7 +204,7 @@ public class TaskEngineTests
         var taskManager = StartEngine();
         var job = new Job { Gate = new TaskCompletionSource() };
         var info = taskManager.StartTask<JobBlueprint>(TaskAccessPolicy.NoRestrictions, job);
-        await Until(() => job.Running == 1);
+        Poll.Until(() => job.Running == 1);
 
         await taskManager.CancelTaskAsync(info.Id);
 
@@ -220,10 +233,13 @@ public class TaskEngineTests
         await taskManager.CancelTaskAsync(queued.Id);
         Assert.Equal(TaskState.Cancelled, taskManager.GetTask(queued.Id).State);
 
-        await Until(() => job.Running == 2);
+        Poll.Until(() => job.Running == 2);
         job.Gate.SetResult();
         foreach (var info in running)
+        {
             Assert.Equal(TaskState.Completed, (await Finished(taskManager, info.Id)).State);
+        }
+
         Assert.Equal(2, job.MaxRunning);
         Assert.Equal(2, job.Started);
         Assert.Equal(TaskState.Cancelled, taskManager.GetTask(queued.Id).State);
