@@ -7,7 +7,8 @@ using Daldario.VIIS.Logging;
 namespace webapi.Controllers.Tasks;
 
 /// <summary>
-/// XML counterpart of <see cref="ApiV3TasksControllerExceptionFilterAttribute"/>.
+/// XML counterpart of <see cref="ApiV3TasksControllerExceptionFilterAttribute"/>: a missing task is answered 404,
+/// any other fault as <see cref="ApiV1DefaultExceptionFilterAttribute"/> answers it.
 /// </summary>
 public sealed class ApiV2TasksControllerExceptionFilterAttribute : ApiV1DefaultExceptionFilterAttribute
 {
