@@ -1,20 +1,7 @@
 #!/bin/sh
 # Usage: decompress_gz_lvm.sh <image.gz> <logical volume device> <task directory>
-# Decompresses the image onto the block device, writing N% of the compressed input read to
-# decompress_status, and flushes the device at the end. Stops when decompress_cancel_request
-# appears.
+# Decompresses the image onto the block device as decompress_gz_core.sh does (uploaded beside it
+# with decompress_gz.sh), then flushes the device.
 set -e
-gzip -dc < "$1" > "$2" &
-pid=$!
-total=$(stat -c %s "$1")
-while kill -0 $pid 2>/dev/null; do
-  if [ -e "$3/decompress_cancel_request" ]; then
-    kill $pid
-    exit 1
-  fi
-  read=$(sed -n 's/^pos:[[:space:]]*//p' /proc/$pid/fdinfo/0 2>/dev/null || echo 0)
-  [ "$total" -gt 0 ] && printf "%s%%" "$(( ${read:-0} * 100 / total ))" > "$3/decompress_status"
-  sleep 1
-done
-wait $pid
+sh "$(dirname "$0")/decompress_gz_core.sh" "$@"
 sync
