@@ -183,7 +183,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute
             }
             catch (Exception exception)
             {
-                _logger.Debug("The response cannot be parsed as an ErrorInfoDto, exception: " + exception);
+                _logger.Debug("The response cannot be parsed as an ErrorInfoDto, exception: " + exception.ToDetailedString());
 
                 // The error is in the HTTP Response the default error handler will be called and handle it.
                 response.EnsureSuccessStatusCode();
