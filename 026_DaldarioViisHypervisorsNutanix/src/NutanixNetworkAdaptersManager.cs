@@ -25,19 +25,12 @@ public sealed class NutanixNetworkAdaptersManager : INetworkAdaptersManager
         _logger = parentComponentLogger.CreateChildLogger(GetType());
     }
 
-    public IJob SetAdapters(IEnumerable<INetworkAdapter> networkAdapters)
-    {
-        var jobFactory = networkAdapters
-            .Select<INetworkAdapter, Func<IJob>>(adapter => () => _apiClient.AddNicV2Async(_vmUuid,
-                    new NetworkAdapterSettings(adapter.AttachedNetwork, false, NetworkAddressingType.Dynamic, macAddress: adapter.MacAddress.ValueOrDefault))
-                .GetResult()
-                .AsJob(_apiClient, _logger, nameof(SetAdapters)))
-            .ToArray();
+    public IJob SetAdapters(IEnumerable<INetworkAdapter> networkAdapters) =>
+        AddNics(networkAdapters.Select(adapter =>
+            new NetworkAdapterSettings(adapter.AttachedNetwork, false, NetworkAddressingType.Dynamic, macAddress: adapter.MacAddress.ValueOrDefault)), nameof(SetAdapters));
 
-        return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, nameof(SetAdapters));
-    }
-
-    public IJob SetAdaptersWithSettings(NetworkListSettings networkListSettings) => JobQueueProcessor.Start(networkListSettings.NetworkSettingsCollection.Select<NetworkAdapterSettings, Func<IJob>>(settings => () => _apiClient.AddNicV2Async(_vmUuid, settings).GetResult().AsJob(_apiClient, _logger, nameof(SetAdaptersWithSettings))).ToArray(), _logger, continueOnError: true, nameof(SetAdaptersWithSettings));
+    public IJob SetAdaptersWithSettings(NetworkListSettings networkListSettings) =>
+        AddNics(networkListSettings.NetworkSettingsCollection, nameof(SetAdaptersWithSettings));
 
     public IJob ClearAdapters()
     {
@@ -48,5 +41,16 @@ public sealed class NutanixNetworkAdaptersManager : INetworkAdaptersManager
             .ToArray();
 
         return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, nameof(ClearAdapters));
+    }
+
+    private IJob AddNics(IEnumerable<NetworkAdapterSettings> nics, string name)
+    {
+        var jobFactory = nics
+            .Select<NetworkAdapterSettings, Func<IJob>>(settings => () => _apiClient.AddNicV2Async(_vmUuid, settings)
+                .GetResult()
+                .AsJob(_apiClient, _logger, name))
+            .ToArray();
+
+        return JobQueueProcessor.Start(jobFactory, _logger, continueOnError: true, name);
     }
 }
