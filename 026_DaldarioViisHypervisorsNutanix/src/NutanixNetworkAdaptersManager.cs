@@ -1,7 +1,6 @@
 using Daldario.Viis.Hypervisors.Common.Extensions;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Jobs;
-using Daldario.Viis.Hypervisors.Deployment;
 using Daldario.Viis.Hypervisors.Deployment.Settings;
 using Daldario.Viis.Hypervisors.Nutanix.Extensions;
 using Daldario.Viis.Hypervisors.Nutanix.Interfaces;

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http;
 using System.Security.Authentication;
 using Daldario.Viis.Hypervisors.Common.Extensions;
 using Daldario.Viis.Hypervisors.Core;
