@@ -344,7 +344,6 @@ namespace Daldario.Viis.Hypervisors.Core
         PauseRequest = 32768,
         SuspendRequest = 32769,
         ResumeRequest = 11,
-        ForcePowerOff = 12,
         SaveAndContinue = 13,
         UpdateAndContinue = 14,
 
