@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Daldario.Viis.Hypervisors.OpenStack.Extensions;
 using Common.Extensions;
-using Daldario.Viis.Hypervisors.Common.Extensions;
 using Daldario.Viis.Hypervisors.Core;
 using Daldario.Viis.Hypervisors.Core.Interfaces;
 using Daldario.Viis.Hypervisors.Deployment;

@@ -12,7 +12,6 @@ using Daldario.Viis.Tasks.Interfaces.Exceptions;
 using Daldario.Viis.Tasks.Interfaces.Extensions;
 using Daldario.Viis.Tasks.Interfaces.Persistence;
 using Daldario.VIIS.Logging;
-using static Daldario.VIIS.Logging.LoggerExtensions;
 
 namespace Daldario.Viis.Tasks.Core
 {

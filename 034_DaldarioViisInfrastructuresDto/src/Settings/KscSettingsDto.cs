@@ -1,4 +1,3 @@
-using Common.Attributes;
 using System.Text.Json.Serialization;
 
 namespace Daldario.Viis.Infrastructures.Dto.Settings

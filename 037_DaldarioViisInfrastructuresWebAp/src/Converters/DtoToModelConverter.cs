@@ -18,7 +18,6 @@ using Daldario.Viis.Infrastructures.Model.Threat;
 using Daldario.Viis.Infrastructures.WebApi.Controllers.V3.Nsx;
 using Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmImages;
 using Daldario.Viis.Infrastructures.WebApi.Controllers.V3.SvmScenario;
-using static Daldario.Viis.Infrastructures.WebApi.Converters.DtoMappings;
 using Daldario.VIIS.Logging;
 using Daldario.VIIS.Serialization;
 using Daldario.Virtualization3.Interfaces.Models.Image;
