@@ -125,7 +125,6 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
                     {
                         [PropertyKey.Uuid] = ParentlessSvmHostId,
                         [PropertyKey.Name] = _address,
-                        [PropertyKey.Name] = _address,
                     }
                 },
                 new InventoryObject
@@ -136,7 +135,6 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
                     Properties =
                     {
                         [PropertyKey.Uuid] = ParentlessAgentHostId,
-                        [PropertyKey.Name] = _address,
                         [PropertyKey.Name] = _address,
                     }
                 },
@@ -374,7 +372,6 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
             {
                 [PropertyKey.Uuid] = x.Id,
                 [PropertyKey.Name] = _address,
-                [PropertyKey.Name] = _address,
             }
         });
 
@@ -387,7 +384,6 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
             Properties =
             {
                 [PropertyKey.Uuid] = x.Id,
-                [PropertyKey.Name] = _address,
                 [PropertyKey.Name] = _address,
             }
         });
@@ -405,7 +401,6 @@ public class OpenStackServiceFacade: IOpenStackServiceFacade
             Properties =
             {
                 [PropertyKey.Uuid] = x.ZoneName,
-                [PropertyKey.Name] = _address,
                 [PropertyKey.Name] = _address,
             }
         });
