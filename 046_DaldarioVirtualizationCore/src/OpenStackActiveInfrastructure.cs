@@ -272,8 +272,8 @@ namespace Daldario.Virtualization.Core
             }
 
             // IpAddresses is a ';'-separated list matched by whole entries: a filter of "10.0.0.1"
-            // matches "10.0.0.1;10.0.0.2" but not "10.0.0.10". The first matching machine is used, and a missing property
-            // counts as no match.
+            // matches "10.0.0.1;10.0.0.2" but not "10.0.0.10". The first matching machine is used,
+            // and a missing property counts as no match.
             var svmInventoryObject = fullInventory.VirtualMachines.Values.FirstOrDefault(vm =>
                 vm.Properties[PropertyKey.IpAddresses]?.Split(';')
                     .Contains(inventoryCallerInfo.VmInventoryFilterValue) == true);

@@ -188,7 +188,7 @@ namespace Daldario.Virtualization3.Core
             {
                 // The connection details are built before the status becomes Connected, so
                 // GetInventoryRoot never sees Connected without details.
-                InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Connected, ConnectionProblemCode.NoError,  CreateConnectionDetails(_hypervisor));
+                InfrastructureInfo.ConnectionInfo = new ConnectionInfo(ConnectionStatus.Connected, ConnectionProblemCode.NoError, CreateConnectionDetails(_hypervisor));
                 InfrastructureInfo.Name = _hypervisor.Name;
             }
         }
