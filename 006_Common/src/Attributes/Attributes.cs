@@ -28,7 +28,7 @@ namespace Common.Attributes
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter)]
     public class WrappingEnumAttribute : Attribute
     {
-        public WrappingEnumAttribute(Type enumType, Type? wrapperType = null, string? converterClassName = null)
+        public WrappingEnumAttribute(Type enumType, string? converterClassName = null)
         {
         }
     }
