@@ -20,8 +20,6 @@ namespace Boards.Interfaces
 
         void UpdateBoardWithItems(Board board, ItemList items);
 
-        void UpdateBoardWithItemsAsync(Board board, ItemList items);
-
         void RemoveBoardItemsByLastChangeTimeout(uint unixTimeThreshold);
     }
 }

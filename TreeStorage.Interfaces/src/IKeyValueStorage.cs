@@ -7,7 +7,5 @@ namespace TreeStorage.Interfaces
         string[] GetKeys();
 
         bool TryGetValue(string key, out string value);
-
-        bool Contains(string key);
     }
 }

@@ -5,7 +5,5 @@ namespace TreeStorage.Interfaces
         string this[string key] { get; set; }
 
         void Remove(string key);
-
-        IKeyValueStorage AsKeyValueStorage();
     }
 }

@@ -13,7 +13,5 @@ namespace TreeStorage.Interfaces
         IWritableTreeStorageNode GetOrCreateSubnode(string name);
 
         void RemoveSubnode(string name);
-
-        ITreeStorageNode AsTreeStorageNode();
     }
 }
