@@ -1,5 +1,5 @@
 using System;
-using System.Text;
+using System.Security.Cryptography;
 
 #nullable enable
 namespace CertificateHelper;
@@ -16,10 +16,5 @@ public static class CertificateUtils
 	/// </summary>
 	public static string CreatePrivateKeyPem(string privateKeyInBase64) => CreatePem("PRIVATE KEY", privateKeyInBase64);
 
-	private static string CreatePem(string label, string base64) =>
-		new StringBuilder()
-			.AppendLine($"-----BEGIN {label}-----")
-			.AppendLine(Convert.ToBase64String(Convert.FromBase64String(base64), Base64FormattingOptions.InsertLineBreaks))
-			.AppendLine($"-----END {label}-----")
-			.ToString();
+	private static string CreatePem(string label, string base64) => new(PemEncoding.Write(label, Convert.FromBase64String(base64)));
 }

@@ -61,16 +61,10 @@ public class CertificateValidator : ICertificateValidator
 		return false;
 	}
 
-	public bool ValidateSshKey(Uri hostAddress, string sshKey)
-	{
-		var isTrusted = _certificateInfoProvider.IsTrustedThumbprint(hostAddress, sshKey);
-		if (!isTrusted)
-		{
-			_logger.Warn($"SSH key {sshKey} of {hostAddress} is not trusted");
-		}
-
-		return isTrusted;
-	}
+	/// <summary>
+	/// The caller, HttpClientHandlerFactory.ValidateSshKeyCallback, logs a refused key.
+	/// </summary>
+	public bool ValidateSshKey(Uri hostAddress, string sshKey) => _certificateInfoProvider.IsTrustedThumbprint(hostAddress, sshKey);
 
 	/// <summary>
 	/// A copy that outlives the TLS connection which presented the certificate.
