@@ -189,8 +189,8 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 				}
 				catch (Exception ex)
 				{
-					// Any failure against the primary is reported as SomethingWrong, so bad
-					// credentials on the primary are not reported as InvalidCredentials.
+					// Any failure against the primary is reported as ServerError, so bad
+					// credentials on the primary are not reported as AccessDenied.
 					throw new XenConnectionToPrimaryServerException(
 						primaryExplicitServiceAddress.AsString,
 						ConnectionError.ServerError,
@@ -347,8 +347,8 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 		// http://docs.vmd.citrix.com/XenServer/6.5.0/1.0/en_gb/api/?cat=session
 		var errorType = ex.ErrorDescription.FirstOrDefault();
 
-		// Only this error code maps to InvalidCredentials; every other code, and an empty
-		// description, becomes SomethingWrong.
+		// Only this error code maps to AccessDenied; every other code, and an empty
+		// description, becomes ServerError.
 		if (errorType == "SESSION_AUTHENTICATION_FAILED")
 		{
 			throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, ex);
