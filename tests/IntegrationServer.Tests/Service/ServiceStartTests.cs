@@ -12,36 +12,43 @@ namespace IntegrationServer.Tests.Service;
 
 /// <summary>
 /// The service as its start installs it: the shipped settings in the fixed settings folder (the
-/// EULA not accepted), the folders they name created.
+/// EULA not accepted), the folders they name created and empty. What a test finds installed there is put back when
+/// it ends.
 /// </summary>
-public class ServiceStartTests
+public sealed class ServiceStartTests : IDisposable
 {
     private static readonly string[] SettingsFiles = ["appsettings.json", "appsettings.logging.json", "appsettings.logging.Development.json"];
 
-    private static IConfiguration InstallShippedSettings()
+    private readonly InstallationGuard _installation = new();
+
+    private IConfiguration InstallShippedSettings()
     {
-        var shipped = Path.Combine(AppContext.BaseDirectory, "config");
-        Directory.CreateDirectory(ServiceTestHost.SettingsFolder);
-        foreach (var file in Directory.GetFiles(shipped, "*.json"))
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "config"), "*.json"))
         {
-            File.Copy(file, Path.Combine(ServiceTestHost.SettingsFolder, Path.GetFileName(file)), true);
+            var installed = Path.Combine(ServiceTestHost.SettingsFolder, Path.GetFileName(file));
+            _installation.MoveAside(installed);
+            Directory.CreateDirectory(ServiceTestHost.SettingsFolder);
+            File.Copy(file, installed);
         }
 
         var configuration = new ConfigurationBuilder().LoadConfigurationFromFiles(SettingsFiles).Build();
-        foreach (var folder in new[] { "Db:MainDatabasePath", "Db:ProtectionPeriodsDatabasePath", "Logging:NLog:targets:ServiceLog:fileName" })
+        var folders = new[] { "Db:MainDatabasePath", "Db:ProtectionPeriodsDatabasePath", "Logging:NLog:targets:ServiceLog:fileName" }
+            .Select(key => Path.GetDirectoryName(configuration[key])!)
+            .Concat([configuration["Multitenancy:ProtectionPeriodsReportsFolderPath"]!, configuration["Deployment:SvmImagesFolderPath"]!]);
+        foreach (var folder in folders.Distinct())
         {
-            var path = Path.GetDirectoryName(configuration[folder])!;
-            if (folder.StartsWith("Db:") && Directory.Exists(path))
-            {
-                Directory.Delete(path, true);
-            }
-
-            Directory.CreateDirectory(path);
+            _installation.MoveAside(folder);
+            Directory.CreateDirectory(folder);
         }
 
-        Directory.CreateDirectory(configuration["Multitenancy:ProtectionPeriodsReportsFolderPath"]!);
-        Directory.CreateDirectory(configuration["Deployment:SvmImagesFolderPath"]!);
         return configuration;
+    }
+
+    public void Dispose()
+    {
+        // The logger that the second test configures writes to the log folder through NLog's process-wide configuration.
+        NLog.LogManager.Configuration = null;
+        _installation.Dispose();
     }
 
     [Fact]

@@ -22,7 +22,8 @@ namespace IntegrationServer.Tests.Service;
 /// StartInternalComponents), on a test server instead of Kestrel. Its settings are the test's own: databases,
 /// reports, images and the log targets in a temp folder (no log rules: nothing is written), changeable before Start.
 /// Startup's constructor reads the certificate manager's settings from the fixed settings folder: the shipped file is
-/// installed there when missing, as the README's start command does.
+/// installed there when missing, as the README's start command does, and removed again once the host has started
+/// (Startup reads it once), so that a host that is never disposed leaves the settings folder as it was too.
 /// </summary>
 public sealed class ServiceTestHost : IDisposable
 {
@@ -67,8 +68,10 @@ public sealed class ServiceTestHost : IDisposable
     public ServiceTestHost Start()
     {
         var shipped = System.IO.Path.Combine(SettingsFolder, "appsettings.certificate_manager.json");
+        using var installation = new InstallationGuard();
         if (!File.Exists(shipped))
         {
+            installation.MoveAside(shipped);
             Directory.CreateDirectory(SettingsFolder);
             File.Copy(System.IO.Path.Combine(AppContext.BaseDirectory, "config", "appsettings.certificate_manager.json"), shipped);
         }
