@@ -1,8 +1,11 @@
 using System;
+using System.Diagnostics;
+using System.Reflection;
 using Common.ErrorHandling;
 using Daldario.VIIS.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using Utilities.CommandLine.Command;
+using Utilities.CommandLine.Command.Attributes;
 using Utilities.CommandLine.Command.Help;
 using Utilities.CommandLine.Exceptions;
 using Utilities.CommandLine.Logging;
@@ -40,23 +43,26 @@ public class CustomRootCommand : IRootCommand
     public void Invoke ( string[] args )
     {
         ICommand command = null;
+        string name = null;
+        Stopwatch stopwatch = Stopwatch.StartNew ();
         try
         {
             // An empty or unknown command name falls back to help.
             command = _commandManager.GetCommand ( args , serviceProvider => serviceProvider.GetRequiredService <HelpCommand>());
+            name = command.GetType ().GetCustomAttribute<CommandNameAttribute> ()?.Name;
             // Help skips the start and completion messages so its output stays plain.
             bool isHelpCommand = command is HelpCommand;
             if ( !isHelpCommand )
             {
-                _programLogger.Info ( LocalizationStrings.GetString_CommandExecutionStarted () , interactive: true );
+                _programLogger.Info ( LocalizationStrings.GetString_CommandExecutionStarted ().Replace ( "{Name}" , name ) , interactive: true );
             }
             command.Process ( args );
             if ( !isHelpCommand )
             {
-                _programLogger.Info ( LocalizationStrings.GetString_CommandExecutionCompleted () , interactive: true );
+                _programLogger.Info ( LocalizationStrings.GetString_CommandExecutionCompleted ().Replace ( "{Name}" , name ) , interactive: true );
             }
 
-            _programLogger.Info ( LocalizationStrings.GetString_CommandFinishedText () , interactive: true );
+            _programLogger.Info ( string.Format ( LocalizationStrings.GetString_CommandFinishedText () , stopwatch.Elapsed.TotalSeconds , name ) , interactive: true );
         }
 
         catch ( InteractiveException ce)
@@ -67,9 +73,9 @@ public class CustomRootCommand : IRootCommand
         }
         catch ( Exception ue )
         {
-            // Any other exception shows a generic localized message and keeps the details in the
-            // log.
-            _programLogger.Error ( log: LocalizationStrings.GetString_CommandUnexpectedExceptionText () , e: ue , interactive: true );
+            // Any other exception shows a localized message with the command's name and the
+            // exception, and the log keeps the exception too.
+            _programLogger.Error ( log: string.Format ( LocalizationStrings.GetString_CommandUnexpectedExceptionText () , name , ue ) , e: ue , interactive: true );
         }
         finally
         {

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Daldario.VIIS.Logging;
 using Microsoft.Extensions.DependencyInjection;
 using Utilities.CommandLine.Command;
@@ -24,6 +25,18 @@ public class CommandLineTests
 
         Assert.Equal("world", GreetCommand.LastGreeted);
         Assert.DoesNotContain(writer.Lines, l => l.Contains("exception"));
+        Assert.Contains("Command 'greet' execution started.", writer.Lines);
+        Assert.Contains(writer.Lines, l => Regex.IsMatch(l, @"^FINISHED \(\d+[.,]\d{3}s\): greet$"));
+    }
+
+    [Fact]
+    public void UnexpectedExceptionIsReportedWithTheCommandName()
+    {
+        var (root, writer) = CreateRootCommand();
+
+        root.Invoke(new[] { "fail" });
+
+        Assert.Contains(writer.Lines, l => l.StartsWith("Command 'fail' has thrown unexpected exception: System.InvalidOperationException: broken"));
     }
 
     [Fact]
@@ -73,6 +86,18 @@ public class GreetCommand : ICommand
     }
 
     public string GetHelpText() => "greet --name <name>";
+
+    public void Dispose()
+    {
+    }
+}
+
+[CommandName("fail")]
+public class FailCommand : ICommand
+{
+    public void Process(string[] args) => throw new InvalidOperationException("broken");
+
+    public string GetHelpText() => "fail";
 
     public void Dispose()
     {
