@@ -85,17 +85,19 @@ namespace AspNet.WebApi.Core.Extension
 		protected virtual void LogException(ExceptionContext context)
 		{
 			string exceptionText = context.Exception.ToString();
+			string exceptionMessage = context.Exception.Message;
 			if (context.Exception is NHibernate.Exceptions.GenericADOException)
 			{
 				// Greedy match: everything from the first to the last square bracket is replaced,
 				// hiding SQL and parameter detail from the log.
 				var regex = new Regex("\\[.+\\]", RegexOptions.CultureInvariant);
 				exceptionText = regex.Replace(exceptionText, "<REPLACED>");
+				exceptionMessage = regex.Replace(exceptionMessage, "<REPLACED>");
 			}
 
 			// Logs the message separately, since the database exception text may have had its
 			// detail replaced.
-			Logger.Error("VIISLA EXCEPTION: " + context.Exception.Message + ", " + exceptionText);
+			Logger.Error("VIISLA EXCEPTION: " + exceptionMessage + ", " + exceptionText);
 		}
 	}
 }
