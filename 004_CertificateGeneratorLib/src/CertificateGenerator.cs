@@ -124,6 +124,16 @@ public static class CertificateGenerator
             }
         };
 
+        // Build the Subject Alternative Name extension, with the same entries as the authority
+        var addresses = NetworkInterfaces.GetAdapterAddresses(AddressSelectionType.IpV4)
+            .Select(x => x.IpAddress).ToList();
+        var sanBuilder = new SubjectAlternativeNameBuilder();
+        foreach (var address in addresses) sanBuilder.AddIpAddress(address);
+        var dnsNames = addresses.Select(x => x.ToString()).ToList();
+        dnsNames.Add(Dns.GetHostEntry("localhost").HostName);
+        foreach (var dnsName in dnsNames) sanBuilder.AddDnsName(dnsName);
+        request.CertificateExtensions.Add(sanBuilder.Build(false));
+
         // The leaf takes the issuer's whole validity window, so it never outlives the authority;
         // the issuer must hold a private key to sign.
         return request.Create(issuerCertificate, issuerCertificate.NotBefore, issuerCertificate.NotAfter, rnd)

@@ -45,7 +45,7 @@ public class CertificateValidationTests
             .GetValidationResult(validator.ValidateCertificate(address, info), address, info);
         Assert.False(result.IsAccepted);
         Assert.Equal(new[] { CertificateValidationStatus.PartialChain }, result.ValidationErrors);
-        Assert.Equal(new[] { CertificateValidationStatus.CertificateNameMismatch }, result.ValidationWarnings);
+        Assert.Empty(result.ValidationWarnings);
 
         rules.SetRule(new SslRule(address.Host, serverCertificate.Thumbprint));
 
