@@ -30,9 +30,13 @@ namespace Common
             var fullDirectoryPath = Path.GetFullPath(directoryPath).TrimEnd('\\');
             var fullBaseDirectoryPath = Path.GetFullPath(baseDirectoryPath).TrimEnd('\\');
 
-            // This is a plain prefix test: a base of /a/b also matches /a/bc, and a path counts as
-            // under itself.
-            return fullDirectoryPath.StartsWith(fullBaseDirectoryPath, StringComparison.OrdinalIgnoreCase);
+            // The prefix must end at a directory separator: a base of /a/b does not match /a/bc, and
+            // a path counts as under itself.
+            return fullDirectoryPath.StartsWith(fullBaseDirectoryPath, StringComparison.OrdinalIgnoreCase)
+                && (fullDirectoryPath.Length == fullBaseDirectoryPath.Length
+                    || fullBaseDirectoryPath.EndsWith(Path.DirectorySeparatorChar.ToString())
+                    || fullDirectoryPath[fullBaseDirectoryPath.Length] == Path.DirectorySeparatorChar
+                    || fullDirectoryPath[fullBaseDirectoryPath.Length] == Path.AltDirectorySeparatorChar);
         }
     }
 }
