@@ -36,7 +36,7 @@ namespace Configuration
         /// </summary>
         public string Read(string key)
         {
-            if (_configuration.AsEnumerable().Any(x => x.Key == key))
+            if (_configuration.AsEnumerable().Any(x => string.Equals(x.Key, key, StringComparison.OrdinalIgnoreCase)))
             {
                 return _configuration[key];
             }
@@ -51,7 +51,7 @@ namespace Configuration
         /// </summary>
         public T[] ReadArray<T>(string key)
         {
-            if (_configuration.AsEnumerable().Any(x => x.Key == key))
+            if (_configuration.AsEnumerable().Any(x => string.Equals(x.Key, key, StringComparison.OrdinalIgnoreCase)))
             {
                 return _configuration.GetSection(key).Get<T[]>();
             }
