@@ -181,7 +181,6 @@ namespace HttpUtilities
         /// <returns></returns>
         public static AuthenticationHeaderValue GetBasicAuthHeader(string userName, string userPassword)
         {
-            userName = Uri.EscapeDataString(userName);
             return new AuthenticationHeaderValue(BasicAuthorizationScheme,
                 EncodeCredentialsToBase64(userName, userPassword));
         }
