@@ -36,6 +36,10 @@ public class KscSessionAuthManager : KscAuthManagerBase
         {
             _client.SetDefaultHeader("X-KSC-VServer", new []{Convert.ToBase64String(Encoding.UTF8.GetBytes(vKscName))});
         }
+        else
+        {
+            _client.RemoveDefaultHeader("X-KSC-VServer");
+        }
 
         var sessionDto = await _client.PostAsync<SessionTokenDto>(UrlBuilder.Api.V10.Session.StartSession,
             new EmptyDto(), new Dictionary<string, string[]>()
