@@ -29,10 +29,10 @@ public class VirtualServerId
 
     public static bool operator ==(VirtualServerId? a, VirtualServerId? b)
     {
-        // A null operand is never equal, even to another null, so `x == null` is always false.
+        // Two null operands are equal; a null operand is never equal to a non-null one.
         if (a is null || b is null)
         {
-            return false;
+            return a is null && b is null;
         }
 
         return a._value == b._value;
