@@ -275,6 +275,7 @@ namespace Daldario.Unix.Ssh
             // connection open.
             DisposeExistingClientConnection(_sshClient);
             DisposeExistingClientConnection(_scpClient);
+            SwapClientsOn(null, null);
 
             _logger.Info($"Connecting to {serverAddress}:{port ?? SshPort} as {userName}");
 
