@@ -91,13 +91,12 @@ namespace Daldario.Viis.Hypervisors.Common.Extensions
         }
 
         /// <summary>
-        /// The counter is captured, so enumerating the result a second time continues from where
-        /// the first pass ended rather than restarting at zero.
+        /// Each enumeration of the result passes zero-based positions, restarting at zero on every
+        /// pass.
         /// </summary>
         public static IEnumerable<TOut> SelectEx<TIn, TOut>(this IEnumerable<TIn> items, Func<TIn, int, TOut> selector)
         {
-            var currentItemIndex = 0;
-            return items.Select(item => selector(item, currentItemIndex++));
+            return items.Select((item, currentItemIndex) => selector(item, currentItemIndex));
         }
 
         /// <summary>
