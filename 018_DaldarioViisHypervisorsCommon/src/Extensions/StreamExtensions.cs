@@ -19,9 +19,17 @@ namespace Daldario.Viis.Hypervisors.Common.Extensions
             stream.Position = 0;
 
             var bytes = new byte[stream.Length];
-            // A single Read may return fewer bytes than requested, and its return value is not
-            // checked. The checked cast throws for streams over 2 GB.
-            stream.Read(bytes, 0, checked((int)stream.Length));
+            // A single Read may return fewer bytes than requested, so reads repeat until the
+            // array is full or the stream ends. The checked cast throws for streams over 2 GB.
+            var length = checked((int)stream.Length);
+            var offset = 0;
+            while (offset < length)
+            {
+                var read = stream.Read(bytes, offset, length - offset);
+                if (read == 0)
+                    break;
+                offset += read;
+            }
 
             return bytes;
         }
