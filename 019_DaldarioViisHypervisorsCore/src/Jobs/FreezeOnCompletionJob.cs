@@ -55,9 +55,9 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
                 Name = jobToFreeze.Name;
                 State = jobToFreeze.State;
                 Progress = jobToFreeze.Progress;
-                // Result is kept only for Completed. It is dropped for CompletedWithWarnings and
+                // Result is kept for Completed and CompletedWithWarnings. It is dropped
                 // for failed or terminated jobs.
-                Result = jobToFreeze.State == JobState.Completed ? jobToFreeze.Result : null;
+                Result = State == JobState.Completed || State == JobState.CompletedWithWarnings ? jobToFreeze.Result : null;
                 Exception = jobToFreeze.Exception;
             }
 
