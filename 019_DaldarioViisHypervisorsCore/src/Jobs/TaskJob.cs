@@ -133,14 +133,26 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
             _cancellationToken.RequestCancellation();
             // Waits for the action to finish. The action must watch the token, or Cancel blocks
             // until it ends by itself.
-            _task.Wait();
+            try
+            {
+                _task.Wait();
+            }
+            catch (AggregateException) when (_task.IsCanceled)
+            {
+            }
         }
 
         public int Progress => _progressToken.Progress;
 
         public IJob WaitCompletion()
         {
-            _task.Wait();
+            try
+            {
+                _task.Wait();
+            }
+            catch (AggregateException) when (_task.IsCanceled)
+            {
+            }
 
             return this;
         }
