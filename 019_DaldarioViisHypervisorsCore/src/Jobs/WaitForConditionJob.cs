@@ -13,8 +13,8 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
         private const int DefaultPollIntervalInSeconds = 1;
         private readonly TaskJob _wrappedJob;
         /// <summary>
-        /// Set by the timer callback when the condition holds or the check throws, and read by
-        /// TrackProgress without blocking.
+        /// Set by the timer callback when the condition holds or the check throws, and waited on by
+        /// TrackProgress for up to one poll interval per step.
         /// </summary>
         private readonly EventWaitHandle _conditionSatisfiedEvent = new AutoResetEvent(false);
         private readonly object _exceptionSyncRoot = new object();
@@ -97,11 +97,17 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
             {
                 StartSequentialConditionCheck();
                 
-                var conditionSatisfied = TrackProgress(progressToken, cancellationToken, timeout, pollInterval);
-                
-                // Stopping runs before the timeout check, so an exception from checkCondition
-                // takes priority over the timeout exception.
-                StopSequentialConditionCheck();
+                var conditionSatisfied = false;
+                try
+                {
+                    conditionSatisfied = TrackProgress(progressToken, cancellationToken, timeout, pollInterval);
+                }
+                finally
+                {
+                    // Stopping runs before the timeout check, so an exception from checkCondition
+                    // takes priority over the timeout exception.
+                    StopSequentialConditionCheck();
+                }
 
                 if (!conditionSatisfied)
                     throw getExceptionToThrowOnTimeout.Invoke();
@@ -119,10 +125,11 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
 
         private bool TrackProgress(ProgressToken progressToken, JobCancellationToken cancellationToken, TimeSpan timeout, TimeSpan pollInterval)
         {
-            // The number of steps comes from whole seconds of the timeout, not from pollInterval.
-            // For a 10 minute timeout that gives 600 steps, and the real wait is about 600 ×
-            // pollInterval. A timeout under one second gives zero steps and fails at once.
-            var numOfPollingSteps = (int) timeout.TotalSeconds;
+            // The number of steps is the timeout divided by pollInterval, rounded up.
+            // For a 10 minute timeout and a one-second interval that gives 600 steps.
+            var numOfPollingSteps = pollInterval > TimeSpan.Zero
+                ? (int) Math.Ceiling(timeout.TotalMilliseconds / pollInterval.TotalMilliseconds)
+                : (int) timeout.TotalSeconds;
 
             for (var pollingStepNo = 0; pollingStepNo < numOfPollingSteps; pollingStepNo++)
             {
@@ -130,12 +137,11 @@ namespace Daldario.Viis.Hypervisors.Core.Jobs
                 // For example, step 300 of 600 gives 50.
                 progressToken.Progress = 100 * pollingStepNo / numOfPollingSteps;
                 
-                if (_conditionSatisfiedEvent.WaitOne(TimeSpan.Zero))
+                if (_conditionSatisfiedEvent.WaitOne(pollInterval))
                 {
                     progressToken.Progress = 100;
                     return true;
                 }
-                Thread.Sleep(pollInterval);
             }
             return false;
         }
