@@ -49,7 +49,7 @@ public class StopVirtualMachineStep : IDeployStep
                 {
                     virtualMachine.Stop().WaitCompletion();
 
-                    return true;
+                    return virtualMachine.IsStopped();
                 }
                 catch (Exception exception)
                 {
