@@ -20,9 +20,9 @@ public class UnixLineEndingsPolicy: DocumentDataStreamPolicyBase
     }
 
     /// <summary>
-    /// Only the local platform's newline is replaced; on Unix Environment.NewLine is "\n", so the
-    /// text passes through unchanged.
+    /// Windows (<c>\r\n</c>) line endings are replaced with <c>\n</c> regardless of the local
+    /// platform's newline.
     /// </summary>
     protected override string ModifyContent(string originalString) =>
-        originalString.Replace(Environment.NewLine, "\n");
+        originalString.Replace("\r\n", "\n");
 }
