@@ -69,7 +69,7 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Deployment
 
         /// <summary>
         /// The file path points under the first mount point; the image is mounted again at a new
-        /// random path, so the path is only valid if it still resolves at removal time.
+        /// random path, so the file name is re-resolved under the new mount point.
         /// </summary>
         protected override IJob RemoveParametersForStaticIpAddressConfigurationRequest(UnixPath firstBootFilePath)
         {
@@ -77,14 +77,16 @@ namespace Daldario.Viis.Hypervisors.Kvm.Common.Deployment
             {
                 var localSvmImageFilePath = _getSvmImageFilePath();
 
-                using var _ = RemoteMountSession.Initialize(localSvmImageFilePath,
+                using var remoteMountSession = RemoteMountSession.Initialize(localSvmImageFilePath,
                                                             RemoteMountSession.GenerateRandomSvmImageMountPath(),
                                                             _getScriptExecutionSession(),
                                                              Logger);
 
-                Logger.Debug($"Removing file '{firstBootFilePath}'.");
+                var mountedFirstBootFilePath = UnixPath.Combine(remoteMountSession.MountPath.AsString, "/var/opt/daldario/la/patches/default_patch_index/bin/" + UnixPath.GetFileName(firstBootFilePath));
+
+                Logger.Debug($"Removing file '{mountedFirstBootFilePath}'.");
                 // Runs through sudo because the file was given root ownership on upload.
-                RemoteFileSystemManager.RemoveFile(firstBootFilePath, _getActiveKvmSession(), executeThroughSudo: true);
+                RemoteFileSystemManager.RemoveFile(mountedFirstBootFilePath, _getActiveKvmSession(), executeThroughSudo: true);
             });
         }
     }
