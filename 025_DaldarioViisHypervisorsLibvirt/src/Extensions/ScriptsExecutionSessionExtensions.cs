@@ -99,10 +99,12 @@ namespace Daldario.Viis.Hypervisors.Libvirt.Extensions
                 case VirtualMachineRequest.Reset:
                     return "reboot";
 
-                // Pause and Resume both send the same "suspend" action.
+                // Pause sends the "suspend" action and Resume sends the "resume" action.
                 case VirtualMachineRequest.Pause:
-                case VirtualMachineRequest.Resume:
                     return "suspend";
+
+                case VirtualMachineRequest.Resume:
+                    return "resume";
 
                 // Any request not listed, including future enum values, throws
                 // NotSupportedException.
