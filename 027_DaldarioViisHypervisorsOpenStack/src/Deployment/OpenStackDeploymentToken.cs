@@ -55,7 +55,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 			Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep item5 = new Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep(sshClientFactory, getSvm, (ISettingsProvider deploymentSettings) => SvmConnectionSettings.CreateForConfigurationAccount(deploymentSettings.GetSettings<KlConfigPasswordSettings>().Password), logger);
 			// Order matters: each step reads values that earlier steps set through the lambdas
 			// above.
-			DeploymentSteps = new IDeployStep[8] { uploadVirtualMachineStep, createVirtualMachineStep, item, item2, item3, searchForSshSessionIpAddressStep, item4, item5 };
+			DeploymentSteps = new IDeployStep[8] { uploadVirtualMachineStep, createVirtualMachineStep, item, item3, searchForSshSessionIpAddressStep, item4, item5, item2 };
 			// Evaluated on read; logs and suppresses the failure when no server was created.
 			_getSuccessDeploymentDetails = () => new DeploymentDetails(ThrowHelper.SuppressExceptions(getSvm, "Created SVM is null", logger));
 		}
