@@ -67,7 +67,16 @@ namespace Daldario.Viis.Hypervisors.Proxmox
 
             // Scripts are uploaded before the session object exists, so a failed upload throws and
             // no half-ready session is returned.
-            var sessionRootPath = UploadSessionScripts(sshClient, parentComponentLogger);
+            UnixPath sessionRootPath;
+            try
+            {
+                sessionRootPath = UploadSessionScripts(sshClient, parentComponentLogger);
+            }
+            catch
+            {
+                sshClient.Dispose();
+                throw;
+            }
 
             return new ActiveProxmoxConnectionSession(
                 sshClient,
