@@ -77,6 +77,7 @@ public class UploadImageStep : IDeployStep
             UploadImageJobName,
             (progressToken, cancellationToken) =>
             {
+                var uploaded = false;
                 try
                 {
                     // Only the first device URL is used, so the package is expected to hold a
@@ -126,11 +127,13 @@ public class UploadImageStep : IDeployStep
                         }
                     };
 
-                    httpClient
+                    using var response = httpClient
                         .SendAsync(requestMessage, cancellationToken.GetCancellationToken())
                         .GetResult();
+                    response.EnsureSuccessStatusCode();
 
                     _logger.Debug("Uploading successfully completed.");
+                    uploaded = true;
                 }
                 catch (TaskCanceledException e) when (e.InnerException is TimeoutException)
                 {
@@ -140,8 +143,22 @@ public class UploadImageStep : IDeployStep
                 }
                 finally
                 {
-                    // The lease is completed whether the upload succeeds, times out or fails.
-                    vimService.HttpNfcLeaseCompleteAsync(httpNcfLeaseInfo.lease).GetResult();
+                    // The lease is completed when the upload succeeds and aborted when it times out or fails.
+                    if (uploaded)
+                    {
+                        vimService.HttpNfcLeaseCompleteAsync(httpNcfLeaseInfo.lease).GetResult();
+                    }
+                    else
+                    {
+                        try
+                        {
+                            vimService.HttpNfcLeaseAbortAsync(httpNcfLeaseInfo.lease, null).GetResult();
+                        }
+                        catch (Exception abortException)
+                        {
+                            _logger.Error(abortException, "Aborting the lease failed.");
+                        }
+                    }
                 }
             },
             _logger);
