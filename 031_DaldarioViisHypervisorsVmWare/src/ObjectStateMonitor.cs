@@ -19,6 +19,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
 
         private ManagedObjectReference? _changesFilter;
         private PropertyChange[]? _propertyChanges;
+        private string _version = string.Empty;
 
         public ObjectStateMonitor(
             VCenterSession vCenterSession,
@@ -42,7 +43,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
 
         public bool WaitForChanges(int timeoutSeconds)
         {
-            return WaitForChanges(new WaitOptions { maxWaitSeconds = timeoutSeconds });
+            return WaitForChanges(new WaitOptions { maxWaitSeconds = timeoutSeconds, maxWaitSecondsSpecified = true });
         }
 
         /// <summary>
@@ -69,13 +70,13 @@ namespace Daldario.Viis.Hypervisors.VmWare
         }
 
         /// <summary>
-        /// An empty version string asks for the full current state on each call rather than changes
-        /// since a previous version.
+        /// The first call passes an empty version string and gets the full current state; later calls
+        /// pass the last returned version and wait for changes since it.
         /// </summary>
         private bool WaitForChanges(WaitOptions waitOptions)
         {
             UpdateSet result = Service
-                .WaitForUpdatesExAsync(Content.propertyCollector, string.Empty, waitOptions)
+                .WaitForUpdatesExAsync(Content.propertyCollector, _version, waitOptions)
                 .GetResult();
 
             // A null update set means the wait timed out without changes, so any earlier change
@@ -85,10 +86,23 @@ namespace Daldario.Viis.Hypervisors.VmWare
                 return false;
             }
 
+            _version = result.version;
+
             // The collector is shared by the whole session, so updates are matched to this filter
             // by both type and value.
-            var filterSet = result.filterSet.First(pfu => pfu.filter.type == _changesFilter!.type && pfu.filter.Value == _changesFilter.Value);
-            _propertyChanges = filterSet.objectSet[0].changeSet;
+            var filterSet = result.filterSet?.FirstOrDefault(pfu => pfu.filter.type == _changesFilter!.type && pfu.filter.Value == _changesFilter.Value);
+            if (filterSet == null)
+            {
+                return false;
+            }
+
+            // A later update carries only the properties that changed, so it is merged into the
+            // ones already known.
+            var changes = filterSet.objectSet[0].changeSet ?? Array.Empty<PropertyChange>();
+            _propertyChanges = (_propertyChanges ?? Array.Empty<PropertyChange>())
+                .Where(previous => changes.All(change => change.name != previous.name))
+                .Concat(changes)
+                .ToArray();
             return true;
         }
     }
