@@ -167,9 +167,9 @@ namespace Daldario.Viis.Hypervisors.Xen
             get
             {
                 ThrowIfNotConnected();
-                // The machine list is fetched once and cached for the lifetime of this object. It
-                // is not cleared on reconnect or after DeleteVirtualMachine, so it can go stale.
-                _machines ??= _session.SelectVirtualMachinesFromOriginalHost(_logger).ToList();
+                // The machine list is fetched again from the current session on every read, so it
+                // reflects deletions and reconnects.
+                _machines = _session.SelectVirtualMachinesFromOriginalHost(_logger).ToList();
                 return _machines;
             }
         }
