@@ -98,9 +98,8 @@ namespace Daldario.Viis.Hypervisors.Xen
                 throw ToDiagnosticsException(e);
             }
 
-            // The session variable is the first, non-redirected one, so after a redirect Id comes
-            // from that session rather than from CoreSession.
-            Id = session.uuid;
+            // Id is taken from CoreSession, so after a redirect it comes from the primary's session.
+            Id = CoreSession.uuid;
             // Stores the first resolved IP of the address originally given, not the primary's, so
             // OriginalHost still refers to the host the user named.
             _originalHostIpAddress = Dns.GetHostAddresses(address.Host.AsString).First().ToString();
