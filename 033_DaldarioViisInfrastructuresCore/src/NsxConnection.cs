@@ -84,17 +84,14 @@ namespace Daldario.Viis.Infrastructures.Core
         #endregion
 
         /// <summary>
-        /// Does nothing if no check has succeeded yet. Otherwise it cancels the periodic task and
-        /// waits at most one minute for it before disconnecting the facade.
+        /// Cancels the periodic task and waits at most one minute for it before disconnecting the
+        /// facade.
         /// </summary>
         public void Disconnect()
         {
-            if (_connected)
-            {
-                _cancellationTokenSource.Cancel();
-                _checkConnectionStateTask.Wait(TimeSpan.FromMinutes(1));
-                _nsxFacade.Disconnect();
-            }
+            _cancellationTokenSource.Cancel();
+            _checkConnectionStateTask?.Wait(TimeSpan.FromMinutes(1));
+            _nsxFacade.Disconnect();
         }
 
         /// <summary>
@@ -113,6 +110,7 @@ namespace Daldario.Viis.Infrastructures.Core
                 }
 
                 _connected = true;
+                ConnectionWarning = null;
             }
             catch (Exception e)
             {
