@@ -76,8 +76,7 @@ public class NsxTFacade : INsxFacade
     }
 
     /// <summary>
-    /// Blocks on async calls; the tag update is neither awaited nor blocked on, so its failures do
-    /// not reach the caller.
+    /// Blocks on async calls, including the tag update, so its failures reach the caller.
     /// </summary>
     public void RegisterThreat(string machineUuid, Threat threat)
     {
@@ -98,7 +97,7 @@ public class NsxTFacade : INsxFacade
 
         currentTags.Add(tagToAdd);
         // The whole current list plus the new tag is sent, because the update replaces all tags.
-        NsxTClient.UpdateVirtualMachineTags(externalId, currentTags);
+        NsxTClient.UpdateVirtualMachineTags(externalId, currentTags).GetAwaiter().GetResult();
     }
 
     public void UnregisterThreat(string machineUuid, ThreatType threatType)
@@ -119,7 +118,7 @@ public class NsxTFacade : INsxFacade
 
         // Only the first matching tag is removed.
         currentTags.Remove(tagToRemoveExisting);
-        NsxTClient.UpdateVirtualMachineTags(externalId, currentTags);
+        NsxTClient.UpdateVirtualMachineTags(externalId, currentTags).GetAwaiter().GetResult();
     }
 
     private static Tag GetNsxTTag(ThreatType threatType)
