@@ -142,8 +142,8 @@ public class ApiV3InfrastructuresController:
 
 		_infrastructuresManager.UpdateInfrastructure(infrastructureId, infrastructure);
 
-		// The read-back uses the Id from the converted body, not the route id.
-		IInfrastructureAdapter newInfrInfo = _infrastructuresManager.GetInfrastructure(infrastructure.Id);
+		// The read-back uses the route id, the same id the update was applied to.
+		IInfrastructureAdapter newInfrInfo = _infrastructuresManager.GetInfrastructure(infrastructureId);
 		return Ok(newInfrInfo.ToDto());
 	}
 
