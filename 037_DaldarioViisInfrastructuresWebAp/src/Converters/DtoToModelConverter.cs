@@ -44,7 +44,7 @@ internal static class DtoToModelConverter
     {
         Controllers.V1.Infrastructures.InfrastructuresControllerDtoValidator.ThrowIfInvalidInfrastructureDto(dto, logger);
         // The V1 add maps the single credential set to AdminAccount. The V1 update below maps the
-        // same fields to ReadonlyAccount instead.
+        // same fields to AdminAccount and ReadonlyAccount.
         CreateInfrastructureInfo model = new CreateInfrastructureInfo
         {
             Type = dto.Type.ToInfrastructureType(),
@@ -74,8 +74,8 @@ internal static class DtoToModelConverter
     public static CreateInfrastructureInfo ToUpdateModel(this InfrastructureDtoV1 dto, IComponentLogger logger)
     {
         Controllers.V1.Infrastructures.InfrastructuresControllerDtoValidator.ThrowIfInvalidInfrastructureDto(dto, logger);
-        // The V1 update stores the credentials as ReadonlyAccount, not AdminAccount. Otherwise it
-        // builds the model the same way as the V1 add.
+        // The V1 update stores the credentials as both AdminAccount and ReadonlyAccount. Otherwise
+        // it builds the model the same way as the V1 add.
         CreateInfrastructureInfo model = new CreateInfrastructureInfo
         {
             Type = dto.Type.ToInfrastructureType(),
@@ -84,10 +84,12 @@ internal static class DtoToModelConverter
         if (model.Type.IsOpenStackPlatform())
         {
             model.SpecificSettings = new OpenStackSpecificSettings { Protocol = dto.Protocol };
+            model.AdminAccount = new() { Domain = dto.Domain, Name = dto.Username, Password = dto.Password };
             model.ReadonlyAccount = new() { Domain = dto.Domain, Name = dto.Username, Password = dto.Password };
         }
         else
         {
+            model.AdminAccount = new() { Name = dto.Username, Password = dto.Password };
             model.ReadonlyAccount = new() { Name = dto.Username, Password = dto.Password };
         }
 
