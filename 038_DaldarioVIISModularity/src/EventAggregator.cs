@@ -19,35 +19,29 @@ public class EventAggregator : IEventAggregator
 
     public void Subscribe<T>(Action<T> action) where T : class
     {
-        if (_data.TryGetValue(typeof(T), out var data))
+        var data = _data.GetOrAdd(typeof(T), _ => new EventData());
+        lock (data)
         {
             data.Actions.Add(action);
-        }
-        else
-        {
-            var eventData = new EventData();
-            eventData.Actions.Add(action);
-            _data[typeof(T)] = eventData;
         }
     }
 
     public void Publish<T>(T message) where T : class
     {
-        if (_data.TryGetValue(typeof(T), out var data))
+        // Publishing with no subscribers still records the message so GetMessage can return it
+        // later.
+        var data = _data.GetOrAdd(typeof(T), _ => new EventData());
+        data.Message = message;
+        Action<T>[] actions;
+        lock (data)
         {
-            data.Message = message;
             // OfType filters by the handler's Action<T> signature, skipping any entry whose type
             // argument differs.
-            foreach (var action in data.Actions.OfType<Action<T>>())
-            {
-                action(message);
-            }
+            actions = data.Actions.OfType<Action<T>>().ToArray();
         }
-        else
+        foreach (var action in actions)
         {
-            // Publishing with no subscribers still records the message so GetMessage can return it
-            // later.
-            _data[typeof(T)] = new EventData() { Message = message };
+            action(message);
         }
     }
 
