@@ -161,7 +161,7 @@ namespace Daldario.VIIS.Serialization
 
         /// <summary>
         /// Asynchronously reads the stream of an HttpContent object and deserializes the XML document it contains,
-        /// using the encoding taken from the <see cref="HttpContentHeaders.ContentEncoding">Content-Encoding</see> header.
+        /// using the encoding taken from the charset of the <see cref="HttpContentHeaders.ContentType">Content-Type</see> header.
         /// </summary>
         /// <typeparam name="T">The type of the object to deserialize.</typeparam>
         /// <param name="content">The HTTP message content.</param>
@@ -228,7 +228,7 @@ namespace Daldario.VIIS.Serialization
         /// <summary>
         /// Gets an <see cref="Encoding">encoding</see> from <see cref="HttpContent"/>
         /// or, in case of any exceptions, returns an <see cref="Encoding.UTF8">UTF-8</see>.
-        /// Returns an <see cref="Encoding.UTF8">UTF-8</see> if no <see cref="HttpContentHeaders.ContentEncoding"/> is defined.
+        /// Returns an <see cref="Encoding.UTF8">UTF-8</see> if no charset in <see cref="HttpContentHeaders.ContentType"/> is defined.
         /// </summary>
         /// <param name="content">The HTTP content to get encoding from.</param>
         /// <returns>The <see cref="Encoding">encoding</see> field extracted from <see cref="HttpContent"/>.</returns>
@@ -238,10 +238,8 @@ namespace Daldario.VIIS.Serialization
             // than failing the read.
             try
             {
-                // Only the first Content-Encoding value is used. That header normally names
-                // compressions such as gzip, which are not text encodings and so end in the UTF-8
-                // fallback.
-                string encodingString = content.Headers?.ContentEncoding?.FirstOrDefault();
+                // The charset parameter of the Content-Type header names the text encoding.
+                string encodingString = content.Headers?.ContentType?.CharSet?.Trim('"');
                 if (!string.IsNullOrWhiteSpace(encodingString))
                 {
                     // Throws for a name not known to the runtime; the catch below turns that into
