@@ -71,8 +71,8 @@ namespace Daldario.Viis.Tasks.Core
         }
 
         /// <summary>
-        /// Only clears the flag; the registered blueprints stay in the list, so a later Initialize
-        /// returns at once without registering again.
+        /// Clears the flag and the registered blueprints, so a later Initialize registers the
+        /// providers' blueprints again.
         /// </summary>
         public void Stop()
         {
@@ -83,6 +83,7 @@ namespace Daldario.Viis.Tasks.Core
                     return;
                 }
 
+                _blueprints.Clear();
                 IsInitialized = false;
             }
         }
