@@ -113,6 +113,7 @@ namespace Daldario.Viis.Tasks.Core
             // Restore runs before IsInitialized is set, so callers blocked on the lock cannot see
             // a half-restored task set.
             RestorePersistedTasks_NeedsWriteLock();
+            _removeOldTasksTaskCancellationTokenSource ??= new();
             _removeOldTasksTask = StaticPeriodicTask.Run(
                 RemoveOldTasks_NeedsNoLock,
                 _removeOldTasksInterval,
@@ -304,26 +305,31 @@ namespace Daldario.Viis.Tasks.Core
         /// </summary>
         public void Stop()
         {
-            using var _ = TaskManagerLock.WriteLock();
-
-            // Once stopped, the manager cannot be re-initialized with a working cleanup loop,
-            // because the token source is now null.
-            if (!IsInitialized)
+            CancellationTokenSource? cancellationTokenSource;
+            Task? removeOldTasksTask;
+            using (TaskManagerLock.WriteLock())
             {
-                return;
-            }
+                // Once stopped, the token source is null; Initialize creates a new one.
+                if (!IsInitialized)
+                {
+                    return;
+                }
 
-            if (_removeOldTasksTaskCancellationTokenSource != null)
-            {
-                _removeOldTasksTaskCancellationTokenSource.Cancel();
-                // do not use _removeOldTasksTask.Wait() due to .net framework version of synchronization library
-                _removeOldTasksTask!.GetAwaiter().GetResult();
-                _removeOldTasksTaskCancellationTokenSource.Dispose();
+                cancellationTokenSource = _removeOldTasksTaskCancellationTokenSource;
+                removeOldTasksTask = _removeOldTasksTask;
                 _removeOldTasksTaskCancellationTokenSource = null;
-                _removeOldTasksTask!.Dispose();
+                cancellationTokenSource?.Cancel();
+
+                IsInitialized = false;
             }
 
-            IsInitialized = false;
+            if (cancellationTokenSource != null)
+            {
+                // do not use _removeOldTasksTask.Wait() due to .net framework version of synchronization library
+                removeOldTasksTask!.GetAwaiter().GetResult();
+                cancellationTokenSource.Dispose();
+                removeOldTasksTask!.Dispose();
+            }
         }
 
         /// <summary>
