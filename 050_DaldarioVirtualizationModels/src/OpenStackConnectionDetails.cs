@@ -46,7 +46,7 @@ namespace Daldario.Virtualization.Models
                         .ToDictionary(
                             typeToService => typeToService.Key,
                             typeToService => typeToService
-                                .DistinctBy(serviceConnectionStatus => serviceConnectionStatus.ServiceType)
+                                .DistinctBy(serviceConnectionStatus => serviceConnectionStatus.ServiceAddress)
                                 .SelectNonDefault(
                                     serviceConnectionStatus =>
                                     {
