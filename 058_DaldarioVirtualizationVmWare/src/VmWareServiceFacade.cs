@@ -96,13 +96,29 @@ public sealed class VmWareServiceFacade : IVirtualizationServiceFacade
             var client = VimConnectorFactory.Create(options, _logger);
             client.ConnectAsync().GetAwaiter().GetResult();
 
-            CheckApiVersion(client);
+            try
+            {
+                CheckApiVersion(client);
 
-            _logger.Debug($"Trying to log in with username='{username}'...");
+                _logger.Debug($"Trying to log in with username='{username}'...");
 
-            client.LoginAsync().GetAwaiter().GetResult();
+                client.LoginAsync().GetAwaiter().GetResult();
 
-            CheckPermissions(client);
+                CheckPermissions(client);
+            }
+            catch
+            {
+                try
+                {
+                    client.DisconnectAsync().GetAwaiter().GetResult();
+                }
+                catch (Exception e)
+                {
+                    _logger.Error($"Disconnection of VmWare client '{address}' failed with error: {e}");
+                }
+
+                throw;
+            }
 
             ConnectedClient = client;
             // The handler constructor already makes server calls and discards the initial update
