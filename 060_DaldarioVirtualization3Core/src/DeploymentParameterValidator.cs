@@ -269,7 +269,7 @@ namespace Daldario.Virtualization3.Core
                 TaskId = taskInfo.Id,
                 InfrastructureId = infrastructureId,
                 SvmId = svmId,
-                SvmName = null
+                SvmName = (taskInfo.Parameter as DeployBlueprintParametersBase)?.SvmConfig?.SvmSettings?.Name
             };
         }
     }
