@@ -109,9 +109,10 @@ namespace OpenstackClient.Client
 		{
 			lock (Lock)
 			{
-				// Endpoints are read from the current token without replacing _endpoints, so
-				// GetEndpoints still returns the set captured at connect time.
+				// Endpoints are read from the current token and replace _endpoints, so recreated
+				// clients and GetEndpoints use the current set.
 				var endpointsByServiceType       = ExtractEndpointsFromToken(_sessionToken, SettingsProvider.EndpointInterfaceType);
+				_endpoints                       = endpointsByServiceType;
 				var requiredServiceInterfaceType = new Dictionary<Type, EndpointInfo>();
 				foreach (var serviceType in ServicesToConnect)
 				{
@@ -131,12 +132,27 @@ namespace OpenstackClient.Client
 					}
 				}
 
-				foreach (var serviceClientsValue in _serviceClients)
+				foreach (var serviceType in _serviceClients.Keys.ToList())
 				{
-					var serviceClient = serviceClientsValue.Value;
-					RecreateServiceIfNeeds(ref serviceClient, ref requiredServiceInterfaceType);
+					switch (serviceType)
+					{
+						case ServiceType.Compute: RecreateService_NoLock<IComputeServiceClient>(serviceType, requiredServiceInterfaceType); break;
+						case ServiceType.Glance: RecreateService_NoLock<IGlanceServiceClient>(serviceType, requiredServiceInterfaceType); break;
+						case ServiceType.Neutron: RecreateService_NoLock<INeutronServiceClient>(serviceType, requiredServiceInterfaceType); break;
+						case ServiceType.Cinder: RecreateService_NoLock<ICinderServiceClient>(serviceType, requiredServiceInterfaceType); break;
+					}
 				}
 			}
+		}
+
+		private void RecreateService_NoLock<T>(ServiceType serviceType, Dictionary<Type, EndpointInfo> serviceInterfaceToEndpoint) where T : class, IServiceClient
+		{
+			var serviceClient = _serviceClients[serviceType] as T;
+			if (serviceClient == null) return;
+			RecreateServiceIfNeeds(ref serviceClient, ref serviceInterfaceToEndpoint);
+			if (serviceClient != null) return;
+			_serviceClients.Remove(serviceType);
+			if (TryCreateService_NoLock(out T newClient)) _serviceClients[serviceType] = newClient;
 		}
 
 		private static void RecreateServiceIfNeeds<T>(ref T serviceClient, ref Dictionary<Type, EndpointInfo> serviceInterfaceToEndpoint) where T : class, IServiceClient
