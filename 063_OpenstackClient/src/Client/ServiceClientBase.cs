@@ -39,7 +39,7 @@ namespace OpenstackClient.Client
         }
 
         /// <summary>
-        /// The session cookie argument is not used here; a cookie is set later through
+        /// The session cookie argument is applied here; it can be replaced later through
         /// UpdateSessionCookie.
         /// </summary>
         public ServiceClientBase(Uri address, string apiVersion, string regionId, string sessionCookie,
@@ -47,6 +47,7 @@ namespace OpenstackClient.Client
             IComponentLogger logger)
             : this(address, apiVersion, regionId, settingsProvider, httpExtensionsFactory, logger)
         {
+            UpdateSessionCookie_NoLock(sessionCookie);
         }
 
         private BaseHttpClientHandler HttpHandler { get; }
