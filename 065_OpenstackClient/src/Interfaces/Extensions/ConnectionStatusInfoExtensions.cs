@@ -61,35 +61,35 @@ namespace OpenstackClient.Interfaces.Extensions
         /// <returns>Exception.</returns>
         public static Exception ToException(this ConnectionStateReason state, string message = null)
         {
-            // Every branch throws, so this method never returns a value despite its signature.
+            // Every branch returns a new exception without throwing it.
             // None and UnknownError both reach the default case.
             switch (state)
             {
                 case ConnectionStateReason.Disposed:
                     // This ObjectDisposedException constructor takes the text as the object name,
                     // not as the message.
-                    throw new ObjectDisposedException(message);
+                    return new ObjectDisposedException(message);
 
                 case ConnectionStateReason.NetworkError:
-                    throw new OpenstackConnectionException(message);
+                    return new OpenstackConnectionException(message);
 
                 case ConnectionStateReason.Disconnected:
-                    throw new OpenstackDisconnectedException(message);
+                    return new OpenstackDisconnectedException(message);
 
                 case ConnectionStateReason.InvalidCertificate:
-                    throw new OpenstackCertificateException(message);
+                    return new OpenstackCertificateException(message);
 
                 case ConnectionStateReason.Unauthorized:
-                    throw new OpenstackUnauthorizedException(message);
+                    return new OpenstackUnauthorizedException(message);
 
                 case ConnectionStateReason.NotEnoughPrivileges:
-                    throw new OpenstackForbiddenException(message);
+                    return new OpenstackForbiddenException(message);
 
                 case ConnectionStateReason.ServerError:
-                    throw new OpenstackServiceUnavailableException(message);
+                    return new OpenstackServiceUnavailableException(message);
 
                 default:
-                    throw new OpenstackException(message);
+                    return new OpenstackException(message);
             }
         }
     }
