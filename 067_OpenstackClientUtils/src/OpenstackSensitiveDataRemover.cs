@@ -74,7 +74,7 @@ public class OpenstackSensitiveDataRemover : ISensitiveDataRemover
     private static readonly IEnumerable<Regex> SpecificOpenstackHttpBodyFilters = new[]
     {
         new Regex(
-            "(?i)(?<before>(?:'|\")[\\s\\t]*[\\w]*password[\\w]*[\\s\\t]*(?:'|\")[\\s\\t]*:[\\s\\t]*(?:'|\"))([^(?:'|\")]*)(?<after><?)",
+            "(?i)(?<before>(?:'|\")[\\s\\t]*[\\w]*password[\\w]*[\\s\\t]*(?:'|\")[\\s\\t]*:[\\s\\t]*(?:'|\"))([^'\"]*)(?<after><?)",
             RegexOptions.Compiled | RegexOptions.CultureInvariant),
         new Regex(
             "(?i)(?<before>(?:'|\")token(?:'|\")[\\s\\t]*:[\\s\\t]*{[\\s\\t]*\\n[\\s\\t]*(?:'|\")id(?:'|\")[\\s\\t]*:[\\s\\t]*(?:'|\"))([^(?:'|\")]*)(?<after><?)",
