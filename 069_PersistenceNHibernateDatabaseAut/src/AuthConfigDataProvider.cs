@@ -45,10 +45,12 @@ namespace Persistence.NHibernateDatabase.Auth
                     return;
                 }
 
-                // Each Initialize on a fresh instance inserts a new record without checking for an
-                // existing one.
-                CreateAuthConfiguration_NeedsWriteLock();
-                // The key steps rely on the record inserted just above. Each step reads and writes
+                // A new record is inserted only when none exists yet.
+                if (GetAuthConfiguration_NoLock() == null)
+                {
+                    CreateAuthConfiguration_NeedsWriteLock();
+                }
+                // The key steps rely on the record found or inserted just above. Each step reads and writes
                 // the record in its own transaction, so a failure part way leaves a record with
                 // only some keys set, and IsInitialized stays false.
                 CreateEncryptedAccessTokenSigningSecretKey_NeedsWriteLock();
