@@ -166,6 +166,16 @@ namespace Persistence.NHibernateDatabase.Boards
                     _logger.Error(e, "Failed to save items to DB.");
                 }
             }
+            try
+            {
+                await _databaseSemaphore.WaitAsync();
+                try { FlushBoardUpdateCacheToDatabase(); }
+                finally { _databaseSemaphore.Release(); }
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Failed to save items to DB.");
+            }
             _logger.Debug($"{nameof(UpdateBoardWithItemsCycle)}: Exit");
         }
 
@@ -246,9 +256,23 @@ namespace Persistence.NHibernateDatabase.Boards
                 sw = Stopwatch.StartNew();
             }
 
-            // If this write throws, the swapped-out items are dropped; the cycle only logs the
-            // error.
-            UpdateBoardWithItemsImpl(items.Values, null);
+            // If this write throws, the swapped-out items go back to the buffer unless a newer
+            // update for the same id arrived; the cycle logs the error.
+            try
+            {
+                UpdateBoardWithItemsImpl(items.Values, null);
+            }
+            catch
+            {
+                using (new ReadLocker(_itemsLock))
+                {
+                    foreach (var pending in items)
+                    {
+                        _items.TryAdd(pending.Key, pending.Value);
+                    }
+                }
+                throw;
+            }
             if (_logger.DebugEnabled)
             {
                 _logger.Debug($"{nameof(FlushBoardUpdateCacheToDatabase)}: updated {items.Count} items in {sw?.ElapsedMilliseconds} ms");
