@@ -279,9 +279,6 @@ public class Startup
     var periodsManager = serviceProvider.GetRequiredService<IProtectionPeriodsManager>();
     periodsManager.Stop();
 
-    var infrastructuresManager = serviceProvider.GetRequiredService<IInfrastructuresManager>();
-    infrastructuresManager.Stop();
-
     var taskManager = serviceProvider.GetRequiredService<ITaskManager>();
     taskManager.Stop();
 
