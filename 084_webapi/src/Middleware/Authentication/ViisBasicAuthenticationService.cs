@@ -65,6 +65,7 @@ namespace webapi.Middleware.Authentication
       if (user == null)
       {
         Logger.Warn(LogPrefix + ": No such user exist: " + username);
+        SleepForRandomValueToPreventPasswordBruteforcing();
         return null;
       }
 
