@@ -179,13 +179,7 @@ namespace Daldario.Viis.Hypervisors.ImageValidation.OvaValidation
 
             _packageFileStream.Position = offset;
 
-            var bytesRead = 0;
-            do
-            {
-                count -= bytesRead;
-                bytesRead = _packageFileStream.Read(buffer, 0, count);
-            }
-            while (bytesRead < count && _packageFileStream.Position != _packageFileStream.Length);
+            _packageFileStream.ReadExactly(buffer, 0, count);
         }
 
         /// <summary>
