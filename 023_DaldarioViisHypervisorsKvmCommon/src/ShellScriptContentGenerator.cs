@@ -24,9 +24,8 @@ public static class ShellScriptContentGenerator
     /// </returns>
     public static string Generate(string scriptBody, bool stopOnError = true)
     {
-        // Turns the host's line endings into Unix ones. On a host whose newline is already "\n"
-        // the text is left unchanged.
-        var scriptBodyUnix = scriptBody.Replace(Environment.NewLine, UnixEnvironment.NewLine);
+        // Turns Windows line endings into Unix ones, whatever the host's newline is.
+        var scriptBodyUnix = scriptBody.Replace("\r\n", UnixEnvironment.NewLine);
         
         // The shebang has to be the first line, so "set -e" comes after it. With stopOnError
         // false, only the shebang is put before the body.
