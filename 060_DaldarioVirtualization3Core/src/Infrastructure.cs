@@ -296,7 +296,7 @@ namespace Daldario.Virtualization3.Core
                                 Endpoints = regionToServices.GroupBy(serviceConnectionStatus => serviceConnectionStatus.ServiceType)
                                     .ToDictionary(
                                         typeToService => typeToService.Key,
-                                        typeToService => typeToService.DistinctBy(serviceConnectionStatus => serviceConnectionStatus.ServiceType)
+                                        typeToService => typeToService.DistinctBy(serviceConnectionStatus => serviceConnectionStatus.ServiceAddress)
                                             .SelectNonDefault(serviceConnectionStatus =>
                                             {
                                                 var serviceAddressString = $"{serviceConnectionStatus.ServiceAddress.Host}:{serviceConnectionStatus.ServiceAddress.Port}";
