@@ -69,11 +69,11 @@ public sealed class NutanixDeploymentToken : IDeploymentToken
             uploadVirtualMachineStep,
             createVirtualMachineStep,
             startVirtualMachineStep,
-            deleteImageStep,
             waitForIpAddressesDetectionStep,
             searchForSshSessionIpAddressStep,
             configureVirtualMachineStep,
-            validateSvmFunctionalityStep
+            validateSvmFunctionalityStep,
+            deleteImageStep
         };
 
         // Exceptions from resolving the VM are suppressed here, so reading deployment details does
