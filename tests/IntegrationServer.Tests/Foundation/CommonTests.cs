@@ -22,6 +22,14 @@ public class CommonTests
     }
 
     [Fact]
+    public void SubdirectoryCheckStopsAtAFolderBoundary()
+    {
+        Assert.False(DirectoryHelpers.IsSubdirectoryOf("/var/opt/viis/db2", "/var/opt/viis/db"));
+        Assert.True(DirectoryHelpers.IsSubdirectoryOf("/var/opt/viis/db/x", "/var/opt/viis/db"));
+        Assert.True(DirectoryHelpers.IsSubdirectoryOf("/var/opt/viis/db", "/var/opt/viis/db"));
+    }
+
+    [Fact]
     public void SensitiveDataIsMaskedInUrlsHeadersAndSshCommands()
     {
         var remover = new SensitiveDataRemover(new[] { new Regex("(?<before>password=)[^&]*(?<after>)") });

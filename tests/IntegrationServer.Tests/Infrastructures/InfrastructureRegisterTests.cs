@@ -54,6 +54,22 @@ public sealed class InfrastructureRegisterTests : IDisposable
     }
 
     [Fact]
+    public async Task TheV1UpdateChangesTheAccountOfBothSides()
+    {
+        string Body(string id, string user) => $"<infrastructure {(id == null ? "" : $"id=\"{id}\" ")}type=\"VMWARE\"><address>{_api.VCenterAddress}</address>" +
+            $"<username>{user}</username><password>{InfrastructureApi.Password}</password></infrastructure>";
+        var (_, added) = await _api.Xml(HttpMethod.Post, "api/1.0/virtualization/infrastructures", Body(null, InfrastructureApi.User));
+        var id = (string)added.Attribute("id");
+
+        var (status, updated) = await _api.Xml(HttpMethod.Put, "api/1.0/virtualization/infrastructures", Body(id, "other@vsphere.local"));
+        Assert.Equal(HttpStatusCode.OK, status);
+        Assert.Equal("other@vsphere.local", (string)updated.Element("username"));
+        var accounts = (await _api.Json(HttpMethod.Get, $"api/3.0/infrastructures/{id}")).Body.GetProperty("accounts");
+        Assert.Equal(("other@vsphere.local", "other@vsphere.local"),
+            (accounts.GetProperty("admin").GetProperty("name").GetString(), accounts.GetProperty("readOnly").GetProperty("name").GetString()));
+    }
+
+    [Fact]
     public async Task TestConnectionReportsBothSidesAndAWrongPassword()
     {
         var (status, tested) = await _api.Json(HttpMethod.Post, "api/3.0/infrastructures/testConnection", _api.VCenterDto());

@@ -41,6 +41,19 @@ public class ConfigurationTests
     }
 
     [Fact]
+    public void KeysAreReadWhateverTheirCase()
+    {
+        var reader = new ConfigReader(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["db:maindatabasepath"] = "/var/lib/viis/db/main.db",
+            ["server:availableserversecurityprotocols:0"] = "Tls12"
+        }).Build(), ComponentLogger.CreateEmptyLogger());
+
+        Assert.Equal("/var/lib/viis/db/main.db", reader.Read("Db:MainDatabasePath"));
+        Assert.Equal(new[] { "Tls12" }, reader.ReadArray<string>("Server:AvailableServerSecurityProtocols"));
+    }
+
+    [Fact]
     public void MissingRequiredKeysAreReportedTogether()
     {
         var values = RequiredKeys();

@@ -87,6 +87,19 @@ public class StorageProvidersTests : IDisposable
     }
 
     [Fact]
+    public void BufferedBoardItemsAreSavedWhenTheProviderIsDisposed()
+    {
+        Board board;
+        using (var boards = new CachingBoardsDataProvider(_database.SessionFactory, TestDatabase.Settings(), _logger))
+        {
+            board = boards.GetKsvLaBoard();
+            boards.UpdateBoardWithItemsAsync(board, new ItemList { Items = new List<Item> { new() { Key = "vm/9", Value = "v" } } });
+        }
+
+        Assert.Single(new BoardsDataProvider(_database.SessionFactory, _logger).GetBoardItemsByMask(board, "vm/9"));
+    }
+
+    [Fact]
     public void TenantsKeepTheirVirtualServerUserAndMachines()
     {
         var tenants = new TenantsDataProvider(_database.SessionFactory, _logger);
@@ -123,5 +136,18 @@ public class StorageProvidersTests : IDisposable
         Assert.Equal(provider.GetAccessTokenSigningSecretKey(), new ReversingEncryption().Decrypt(stored.AccessTokenSigningSecretKeyEncrypted));
         Assert.NotEqual(provider.GetAccessTokenSigningSecretKey(), provider.GetRefreshTokenSigningSecretKey());
         Assert.False(string.IsNullOrEmpty(provider.GetAccessTokenEncryptingSecretKey()));
+    }
+
+    [Fact]
+    public void AuthConfigurationStaysOneRecordAcrossRestarts()
+    {
+        new AuthConfigDataProvider(_database.SessionFactory, new ReversingEncryption(), _logger).Initialize();
+        var provider = new AuthConfigDataProvider(_database.SessionFactory, new ReversingEncryption(), _logger);
+
+        provider.Initialize();
+
+        using var session = _database.SessionFactory.OpenStatelessSession();
+        Assert.Equal(1, session.Query<global::Persistence.NHibernateDatabase.Scheme.Models.Authentication.AuthConfiguration>().Count());
+        Assert.False(string.IsNullOrEmpty(provider.GetAccessTokenSigningSecretKey()));
     }
 }

@@ -38,6 +38,19 @@ public sealed class NutanixSessionTests : IDisposable
     }
 
     [Fact]
+    public void ConnectsWithADomainUserName()
+    {
+        using var prism = new RestStandIn("nutanix", true, "--nutanix:user=admin@corp.local", "--nutanix:password=secret", "--nutanix:guestIp=127.0.0.1");
+        using var session = new NutanixSession(
+            new VirtualInfrastructureConnectionSettings(prism.Address, HypervisorType.Nutanix, new CredentialSettings(null, "admin@corp.local", "secret")),
+            new SshClientFactory(), RestStandIn.Logger);
+
+        session.Connect();
+
+        Assert.True(session.IsConnected);
+    }
+
+    [Fact]
     public void DeploysAnSvmChangesItsStateAndDeletesIt()
     {
         using var session = Session();

@@ -32,4 +32,21 @@ public class OpenStackFacadeTests
         facade.TryGetHostCpuInfoForVm(vm, out var sockets, out var cores);
         Assert.Equal((2, 8), (sockets, cores));
     }
+
+    [Fact]
+    public void ConnectionDetailsKeepEveryEndpointOfAServiceType()
+    {
+        var status = new OpenstackClient.Interfaces.ConnectionStatusInfo(OpenstackClient.Interfaces.ConnectionState.Connected, OpenstackClient.Interfaces.ConnectionStateReason.None)
+        {
+            ServicesConnectionStatuses = new[] { "http://127.0.0.1:8774/v2.1", "http://127.0.0.2:8774/v2.1" }
+                .Select(url => new OpenstackClient.Interfaces.ServiceConnectionStatusInfo(ServiceType.Compute, new Uri(url), "http", "v2.1", "RegionOne",
+                    OpenstackClient.Interfaces.ConnectionState.Connected, OpenstackClient.Interfaces.ConnectionStateReason.None, string.Empty))
+                .ToList()
+        };
+
+        var details = new OpenStackConnectionDetails(status, new[] { ServiceType.Compute }, RestStandIn.Logger);
+
+        var region = Assert.Single(details.Regions);
+        Assert.Equal(new[] { "127.0.0.1:8774", "127.0.0.2:8774" }, region.Endpoints[ServiceType.Compute].Select(x => x.Address.AsString));
+    }
 }

@@ -90,4 +90,20 @@ public sealed class VCenterSessionTests : IDisposable
         Assert.Equal(ProblemCodes.DuplicateNameOfVirtualMachineInVirtualInfrastructure, ((DiagnosticsException)job.Exception).Problem);
         Directory.Delete(folder, true);
     }
+
+    [Fact]
+    public void AMonitorReportsTheStateOnceAndThenWaitsForAChange()
+    {
+        using var session = Session();
+        session.Connect();
+        var host = (Host)session.ManagedHosts.Single();
+        using var monitor = new ObjectStateMonitor(host.Session, host.ManagedObjectReference,
+            new VimApi.PropertySpec { type = "HostSystem", pathSet = new[] { "name" } });
+
+        Assert.True(monitor.WaitForChanges(1));
+        Assert.Equal("127.0.0.1", monitor.GetChangedProperty<string>("name"));
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        Assert.False(monitor.WaitForChanges(1));
+        Assert.InRange(watch.Elapsed, TimeSpan.FromMilliseconds(500), TimeSpan.FromSeconds(10));
+    }
 }

@@ -73,4 +73,17 @@ public sealed class XenHypervisorTests : IDisposable
         Assert.Equal(ProblemCodes.XenIncorrectLoginOrPassword, Assert.Throws<DiagnosticsException>(hypervisor.Connect).Problem);
         Assert.False(hypervisor.IsConnected);
     }
+
+    [Fact]
+    public void MachinesFollowADeletionAndAReconnect()
+    {
+        using var hypervisor = Hypervisor();
+        hypervisor.Connect();
+        Assert.True(hypervisor.DeleteVirtualMachine(hypervisor.Machines.Single(machine => machine.Name == "svm-1")).WaitCompletion().IsSucceeded());
+        Assert.DoesNotContain(hypervisor.Machines, machine => machine.Name == "svm-1");
+
+        hypervisor.Disconnect();
+        hypervisor.Connect();
+        Assert.Equal(VirtualMachineState.On, hypervisor.Machines.Single(machine => machine.Name == "web server").State);
+    }
 }
