@@ -4,7 +4,7 @@ namespace IntegrationServer.Tests.Service;
 
 /// <summary>
 /// The program's IEncryptionService (071 FactoryDistributedEncryptor) cannot be built: its key material is
-/// withheld (DESIGN.md, Start and Tests). So the parts that encrypt get this reversible one in its place, and only there.
+/// withheld (README, where the start stops). So the parts that encrypt get this reversible one in its place, and only there.
 /// </summary>
 internal sealed class ReversingEncryption : IEncryptionService
 {

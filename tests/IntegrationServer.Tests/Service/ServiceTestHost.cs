@@ -88,7 +88,7 @@ public sealed class ServiceTestHost : IDisposable
                 .UseTestServer()
                 .ConfigureTestServices(services =>
                 {
-                    // What the withheld key material blocks (DESIGN.md, Start and Tests): CreateMainDb stops at the
+                    // What the withheld key material blocks (README, where the start stops): CreateMainDb stops at the
                     // default users after exporting the schema, so the main database's session factory is opened over
                     // that schema; and the parts that encrypt (069's JWT keys, 033's and 036's credentials, 011's KSC
                     // settings) get ReversingEncryption.
