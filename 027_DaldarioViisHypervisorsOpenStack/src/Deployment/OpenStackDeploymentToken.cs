@@ -37,25 +37,25 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 			_rollbackSteps = new Stack<IDeployStep>();
 			// Shared by every step so each registers its undo step on the same stack as it creates
 			// a resource.
-			Action<IDeployStep> action = delegate(IDeployStep rollbackStep)
+			Action<IDeployStep> registerRollbackStep = delegate(IDeployStep rollbackStep)
 			{
 				_rollbackSteps.Push(rollbackStep);
 			};
-			OpenStackUploadImageStep uploadVirtualMachineStep = new OpenStackUploadImageStep(projectClient, action, openStackImageUploadManager, logger);
+			OpenStackUploadImageStep uploadVirtualMachineStep = new OpenStackUploadImageStep(projectClient, registerRollbackStep, openStackImageUploadManager, logger);
 			// The image id is read lazily because it exists only after the upload step runs.
-			OpenStackCreateVirtualMachineStep createVirtualMachineStep = new OpenStackCreateVirtualMachineStep(() => uploadVirtualMachineStep.ImageUuid, projectClient, project, openStackSettingsProvider, action, logger);
+			OpenStackCreateVirtualMachineStep createVirtualMachineStep = new OpenStackCreateVirtualMachineStep(() => uploadVirtualMachineStep.ImageUuid, projectClient, project, openStackSettingsProvider, registerRollbackStep, logger);
 			Func<IVirtualMachine> getSvm = () => createVirtualMachineStep.CreatedVirtualMachine;
-			Daldario.Viis.Hypervisors.Deployment.StartVirtualMachineStep item = new Daldario.Viis.Hypervisors.Deployment.StartVirtualMachineStep(project, getSvm, action, logger);
-			OpenStackDeleteImageStep item2 = new OpenStackDeleteImageStep(projectClient, openStackImageUploadManager);
-			Daldario.Viis.Hypervisors.Deployment.WaitForIpAddressesDetectionStep item3 = new Daldario.Viis.Hypervisors.Deployment.WaitForIpAddressesDetectionStep(getSvm, logger);
+			Daldario.Viis.Hypervisors.Deployment.StartVirtualMachineStep startVirtualMachineStep = new Daldario.Viis.Hypervisors.Deployment.StartVirtualMachineStep(project, getSvm, registerRollbackStep, logger);
+			OpenStackDeleteImageStep deleteImageStep = new OpenStackDeleteImageStep(projectClient, openStackImageUploadManager);
+			Daldario.Viis.Hypervisors.Deployment.WaitForIpAddressesDetectionStep waitForIpAddressesDetectionStep = new Daldario.Viis.Hypervisors.Deployment.WaitForIpAddressesDetectionStep(getSvm, logger);
 			// Candidate addresses are read after the server exists; null while no server has been
 			// created.
 			SearchForSshSessionIpAddressStep searchForSshSessionIpAddressStep = new SearchForSshSessionIpAddressStep(() => createVirtualMachineStep.CreatedVirtualMachine?.IPs.ToArray(), (ISettingsProvider d) => SvmConnectionSettings.CreateDefaultForConfigurationAccount(""), sshClientFactory, logger);
-			Daldario.Viis.Hypervisors.Deployment.ConfigureVirtualMachineStep item4 = new Daldario.Viis.Hypervisors.Deployment.ConfigureVirtualMachineStep(() => searchForSshSessionIpAddressStep.SshSessionIpAddress, sshClientFactory, getSvm, logger);
-			Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep item5 = new Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep(sshClientFactory, getSvm, (ISettingsProvider deploymentSettings) => SvmConnectionSettings.CreateForConfigurationAccount(deploymentSettings.GetSettings<KlConfigPasswordSettings>().Password), logger);
+			Daldario.Viis.Hypervisors.Deployment.ConfigureVirtualMachineStep configureVirtualMachineStep = new Daldario.Viis.Hypervisors.Deployment.ConfigureVirtualMachineStep(() => searchForSshSessionIpAddressStep.SshSessionIpAddress, sshClientFactory, getSvm, logger);
+			Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep validateSvmFunctionalityStep = new Daldario.Viis.Hypervisors.Deployment.ValidateSvmFunctionalityStep(sshClientFactory, getSvm, (ISettingsProvider deploymentSettings) => SvmConnectionSettings.CreateForConfigurationAccount(deploymentSettings.GetSettings<KlConfigPasswordSettings>().Password), logger);
 			// Order matters: each step reads values that earlier steps set through the lambdas
 			// above.
-			DeploymentSteps = new IDeployStep[8] { uploadVirtualMachineStep, createVirtualMachineStep, item, item3, searchForSshSessionIpAddressStep, item4, item5, item2 };
+			DeploymentSteps = new IDeployStep[8] { uploadVirtualMachineStep, createVirtualMachineStep, startVirtualMachineStep, waitForIpAddressesDetectionStep, searchForSshSessionIpAddressStep, configureVirtualMachineStep, validateSvmFunctionalityStep, deleteImageStep };
 			// Evaluated on read; logs and suppresses the failure when no server was created.
 			_getSuccessDeploymentDetails = () => new DeploymentDetails(ThrowHelper.SuppressExceptions(getSvm, "Created SVM is null", logger));
 		}
