@@ -28,9 +28,9 @@ namespace Daldario.Viis.Hypervisors.Deployment
                     // The password is masked in the log and never written out.
                     logger.Debug(
                         $"Trying connect with parameters: ({serverAddress},{connectionSettings.CredentialSettings.UserName},****)..");
-                    var r = connectionLogic(serverAddress);
+                    var connection = connectionLogic(serverAddress);
                     logger.Debug("Connection has been successfully established.");
-                    return r;
+                    return connection;
                 },
                 exceptionHandlers,
                 () => throw new ConnectionFailedException("Connection with remote server could not be established."));

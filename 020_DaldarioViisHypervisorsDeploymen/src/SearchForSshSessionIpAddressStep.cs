@@ -89,8 +89,8 @@ namespace Daldario.Viis.Hypervisors.Deployment
 
                     // All candidate addresses are tried through the queue processor, and this poll
                     // waits for every attempt to finish before checking the result.
-                    var jqp = JobQueueProcessor.Start(tryEstablishConnectionJobs, _logger);
-                    jqp.WaitCompletion();
+                    var connectionAttemptsJob = JobQueueProcessor.Start(tryEstablishConnectionJobs, _logger);
+                    connectionAttemptsJob.WaitCompletion();
 
                     // If more than one address connects, the one that wrote SshSessionIpAddress
                     // last is kept. The value is never cleared, so once it is set, every later

@@ -76,7 +76,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute.Deployment
                 logger);
 
             // Depends on the SSH search step having already chosen an address.
-            var tune = new ConfigureVirtualMachineStep(
+            var configureVirtualMachineStep = new ConfigureVirtualMachineStep(
                 () => searchForSshSessionIpAddressStep.SshSessionIpAddress,
                 sshClientFactory,
                 getSvm,
@@ -98,7 +98,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute.Deployment
                 installVmToolsStep,
                 waitForIpAddressesDetectionStep,
                 searchForSshSessionIpAddressStep,
-                tune,
+                configureVirtualMachineStep,
                 validateSvmFunctionalityStep,
             };
 

@@ -83,7 +83,6 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 			// Shared across the queued jobs; later jobs rely on earlier jobs having set these.
 			string volumeId = null;
 			List<string> portIds = new List<string>();
-			string text = Name;
 			return JobQueueProcessor.Start(new Func<IJob>[5]
 			{
 				delegate
@@ -192,7 +191,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 						return vmDetails.Status == VmStatus.Active;
 					}, () => new TimeoutException(), TimeSpan.FromMinutes(5.0), TimeSpan.FromSeconds(3.0));
 				}
-			}, _logger, continueOnError: false, text);
+			}, _logger, continueOnError: false, Name);
 		}
 
 		/// <summary>
@@ -209,10 +208,10 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 		/// </summary>
 		private static IEnumerable<ISshCommand> BuildSvmStartupCommands(NetworkListSettings networkListSettings, DnsServerSettings dnsServerSettings, IComponentLogger logger)
 		{
-			IEnumerable<ISshCommand> enumerable = NetworkCommandsBuilder.BuildNetworkCommands(networkListSettings, logger);
-			foreach (ISshCommand item in enumerable)
+			IEnumerable<ISshCommand> networkCommands = NetworkCommandsBuilder.BuildNetworkCommands(networkListSettings, logger);
+			foreach (ISshCommand networkCommand in networkCommands)
 			{
-				yield return item;
+				yield return networkCommand;
 			}
 			if (dnsServerSettings != null)
 			{

@@ -44,9 +44,9 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 				{
 					_projectClient.DeletePortAsync(_getPortUuid()).GetResult();
 				}
-				catch (OpenstackNotFoundException arg)
+				catch (OpenstackNotFoundException ex)
 				{
-					_logger.Trace($"Port is already deleted: {arg}");
+					_logger.Trace($"Port is already deleted: {ex}");
 				}
 			}, _logger);
 		}

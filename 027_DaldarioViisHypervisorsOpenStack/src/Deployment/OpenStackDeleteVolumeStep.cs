@@ -42,9 +42,9 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 				{
 					_projectClient.DeleteVolumeAsync(_getVolumeUuid()).GetResult();
 				}
-				catch (OpenstackNotFoundException arg)
+				catch (OpenstackNotFoundException ex)
 				{
-					_logger.Trace($"Volume is already deleted: {arg}");
+					_logger.Trace($"Volume is already deleted: {ex}");
 				}
 			}, _logger);
 		}
