@@ -14,12 +14,10 @@ public static class DtoExtensions
     /// </summary>
     public static IJob AsJob(this TaskUrn? taskUrn, FcApiClient apiClient, [CallerMemberName] string? name = null)
     {
-        var actualTaskUrn = taskUrn;
-
-        if (actualTaskUrn is null)
+        if (taskUrn is null)
             return new CompletedJob();
 
-        return apiClient.GetTaskAsync(actualTaskUrn).GetResult().AsJob(apiClient, name);
+        return apiClient.GetTaskAsync(taskUrn).GetResult().AsJob(apiClient, name);
     }
 
     /// <summary>

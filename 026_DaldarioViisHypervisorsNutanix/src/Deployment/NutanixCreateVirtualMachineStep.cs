@@ -61,7 +61,6 @@ public class NutanixCreateVirtualMachineStep : IDeployStep
         // Filled in by the first queued action and read by the second, so the actions must stay in
         // this order.
         var createVmTaskUuid = string.Empty;
-        var name = Name;
         return JobQueueProcessor.Start([
             () =>
             {
@@ -99,7 +98,7 @@ public class NutanixCreateVirtualMachineStep : IDeployStep
                 var attachVirtualDiskTask = _apiClient.AttachDiskToVmV2Async(_createdVmUuid, _getImageVmDiskId(), ((NutanixVirtualDisk)svmGeneralSettings.SvmDisk).Id).GetResult();
                 return attachVirtualDiskTask.AsJob(_apiClient, _logger).LogAndThrowIfFailed(_logger).WaitCompletion();
             }
-        ], _logger, false, name);
+        ], _logger, false, Name);
     }
 
     /// <summary>

@@ -60,7 +60,6 @@ public class NutanixUploadImageStep : IDeployStep
         // Registered before the upload so a failed or cancelled upload still removes the image.
         _registerRollbackStep(new NutanixDeleteImageStep(_apiClient, () => imageUuid, _logger));
 
-        var name = Name;
         return JobQueueProcessor.Start(
         [
             () =>
@@ -101,6 +100,6 @@ public class NutanixUploadImageStep : IDeployStep
                     return ImageVmDiskId != null;
                 }, () => throw new DiagnosticsException(problemCode: ProblemCodes.ImageUploadFailed, recommendationCode: RecommendationCodes.ToDo), TimeSpan.FromMinutes(5), TimeSpan.FromSeconds(3));
             }
-        ], _logger, false, name);
+        ], _logger, false, Name);
     }
 }

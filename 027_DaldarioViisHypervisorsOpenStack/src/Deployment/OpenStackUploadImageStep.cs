@@ -36,8 +36,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
         /// </summary>
         public IJob Run(ISettingsProvider settingsProvider)
         {
-            var stepName = Name;
-            var job = JobQueueProcessor.Start(new Func<IJob>[]
+            return JobQueueProcessor.Start(new Func<IJob>[]
             {
                 () => _openStackImageUploadManager.UploadImage(settingsProvider, _projectClient, _registerRollbackStep, 
                     imageUuid => { ImageUuid = imageUuid; }),
@@ -58,9 +57,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
                     return string.Equals(image.Status, "active", StringComparison.OrdinalIgnoreCase);
                 }, () => throw new DiagnosticsException(ProblemCodes.ImageStatusActiveRequestTimeout), 
                     TimeSpan.FromMinutes(5), TimeSpan.FromSeconds(3))
-            }, _logger, false, stepName);
-
-            return job;
+            }, _logger, false, Name);
         }
     }
 }

@@ -42,7 +42,6 @@ namespace Daldario.Viis.Hypervisors.Virtuozzo.Deployment
             // Filled by the first job and read by the second; it is shared through the closure
             // because the jobs run in sequence.
             DeviceInfoDto? hardDiskInfo = null;
-            var taskName = Name;
             return JobQueueProcessor.Start(new Func<IJob>[]
             {
                 () =>
@@ -67,7 +66,7 @@ namespace Daldario.Viis.Hypervisors.Virtuozzo.Deployment
                     var networkAdapters = svmGeneralSettings.SvmNetworks.Select(virtualNetwork => new NetworkAdapter(virtualNetwork));
                     return vm.NetworkAdaptersManager.SetAdapters(networkAdapters);
                 }
-            }, _logger, false, taskName);
+            }, _logger, false, Name);
         }
         
         public bool TreatErrorAsWarning => false;

@@ -48,9 +48,7 @@ namespace Daldario.Viis.Hypervisors.Virtuozzo.Deployment
             // commands are issued in order after the guest tools are up.
             var startSvmJobSequence = GetStaticIpConfigurationJobSequence(vm, dnsServerSettings, networkListSettings, staticNetworkAdapters);
             
-            var taskName = Name; 
-            var startSvmJob = JobQueueProcessor.Start(startSvmJobSequence.ToArray(), _logger, false, taskName);
-            return startSvmJob;
+            return JobQueueProcessor.Start(startSvmJobSequence.ToArray(), _logger, false, Name);
         }
         private IEnumerable<Func<IJob>> GetStaticIpConfigurationJobSequence(
             VmsVirtualMachine vm,

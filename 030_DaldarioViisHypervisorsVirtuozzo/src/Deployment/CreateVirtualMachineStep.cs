@@ -40,7 +40,6 @@ namespace Daldario.Viis.Hypervisors.Virtuozzo.Deployment
             // Set by the creation job and consumed by the next one, which runs only after creation
             // completes.
             VmInfoDto? vmInfo = null;
-            var taskName = Name;
             return JobQueueProcessor.Start(new Func<IJob>[]
             {
                 () =>
@@ -61,7 +60,7 @@ namespace Daldario.Viis.Hypervisors.Virtuozzo.Deployment
                         },
                         _logger);
                 }
-            }, _logger, false, taskName);
+            }, _logger, false, Name);
         }
 
         public bool TreatErrorAsWarning => false;
