@@ -88,7 +88,7 @@ namespace Daldario.Virtualization.Core
             ThrowIfNotConnected();
             // Only machines already in the cache are answered; an unknown uuid gives false and a
             // null info rather than an exception, so the caller can try other infrastructures.
-            if (!_cache.TryFindMachine(uuid, out var stubVm))
+            if (!_cache.TryFindMachine(uuid, out var machine))
             {
                 info = null;
                 return false;
@@ -101,11 +101,11 @@ namespace Daldario.Virtualization.Core
                 Uuid = uuid,
                 InfrastructureId = Model.Id,
                 InfrastructureType = Model.Type,
-                Host = GetOpenStackEntityId(stubVm,
+                Host = GetOpenStackEntityId(machine,
                     _configDataProvider.HypervisorSpecificSettings.OpenstackSettings.HostMapping),
-                Cluster = GetOpenStackEntityId(stubVm,
+                Cluster = GetOpenStackEntityId(machine,
                     _configDataProvider.HypervisorSpecificSettings.OpenstackSettings.ClusterMapping),
-                Datacenter = GetOpenStackEntityId(stubVm,
+                Datacenter = GetOpenStackEntityId(machine,
                     _configDataProvider.HypervisorSpecificSettings.OpenstackSettings.DatacenterMapping)
             };
 

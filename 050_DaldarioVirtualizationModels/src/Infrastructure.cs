@@ -67,11 +67,11 @@ namespace Daldario.Virtualization.Models
             if (Type.IsOpenStackPlatform())
             {
                 infrastructure.Account.Domain = Account.Domain;
-                var biosSettings = (OpenStackSpecificSettings)SpecificSettings;
+                var openStackSettings = (OpenStackSpecificSettings)SpecificSettings;
                 infrastructure.SpecificSettings = new OpenStackSpecificSettings
                 {
-                    Protocol = biosSettings.Protocol,
-                    RegionId = biosSettings.RegionId,
+                    Protocol = openStackSettings.Protocol,
+                    RegionId = openStackSettings.RegionId,
                 };
                 infrastructure.ConnectionDetails = ConnectionDetails?.Clone();
             }

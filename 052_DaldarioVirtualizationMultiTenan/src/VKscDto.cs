@@ -20,7 +20,7 @@ public class VKscDto
     {
         get => Id?.ToString();
         // Text that is not an integer becomes a null Id instead of throwing.
-        set => Id = int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var obj) ? obj : null;
+        set => Id = int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var id) ? id : null;
     }
 
     [JsonPropertyName("user")]

@@ -293,8 +293,8 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
 
     /// <summary>
     /// Maps client failures to connection errors: login or privilege failures become
-    /// InvalidCredentials, TLS failures become CertificateValidationFailure, socket errors become
-    /// ConnectionFailure, and anything else becomes Unknown.
+    /// AccessDenied, TLS failures become InvalidCertificate, socket errors become
+    /// NetworkError, and anything else becomes ServerError.
     /// </summary>
     private T HandleExceptions<T>(Func<T> func)
     {
@@ -302,13 +302,13 @@ public sealed class ProxmoxServiceFacade : IVirtualizationServiceFacade, IDispos
         {
             return func();
         }
-        catch (ProxmoxAuthenticationException proxmoxAuthNotEx)
+        catch (ProxmoxAuthenticationException authenticationException)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, proxmoxAuthNotEx);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, authenticationException);
         }
-        catch (ProxmoxNoPermissionsException proxmoxNotEx)
+        catch (ProxmoxNoPermissionsException noPermissionsException)
         {
-            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, proxmoxNotEx);
+            throw new VirtualizationServiceFacadeException(ConnectionError.AccessDenied, noPermissionsException);
         }
         catch (HttpRequestException rqEx) when (rqEx.InnerException is AuthenticationException)
         {

@@ -24,17 +24,17 @@ namespace Persistence.NHibernateDatabase.Manager
         {
             // Opens the database and reports whether it was just created, which decides whether
             // defaults are inserted.
-            var session = StartNHibernateSession(databasePath, typeof(Board).Assembly, logger, out var needToPopulateWithDefaultValues);
+            var sessionFactory = StartNHibernateSession(databasePath, typeof(Board).Assembly, logger, out var needToPopulateWithDefaultValues);
             logger.Debug($"Creating default values provider. Will populate database with default values: {needToPopulateWithDefaultValues}");
             var defaultValueProvider = new DatabaseFactoryUtils(securityParametersProvider, logger);
             if (needToPopulateWithDefaultValues)
             {
-                defaultValueProvider.PopulateDatabaseWithDefaultValues(session);
+                defaultValueProvider.PopulateDatabaseWithDefaultValues(sessionFactory);
             }
             // Always runs after population; on a fresh database the versions already match, so it
             // returns without changes.
-            defaultValueProvider.FinishMigration(session);
-            return session;
+            defaultValueProvider.FinishMigration(sessionFactory);
+            return sessionFactory;
         }
 
         public static IProtectionPeriodsSessionFactory CreateProtectionPeriodsDb(string databasePath, IComponentLogger logger)

@@ -81,7 +81,7 @@ namespace Persistence.NHibernateDatabase.TreeStorage
 
             // Children are removed depth-first before this node, so no row is left with a parent
             // that no longer exists. Deep trees recurse once per level.
-            foreach (var name2 in subnode.GetSubnodeNames()) subnode.RemoveSubnode(name2);
+            foreach (var childName in subnode.GetSubnodeNames()) subnode.RemoveSubnode(childName);
 
             using (var handle = _getSessionHandleFunc())
             {

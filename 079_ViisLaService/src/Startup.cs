@@ -288,9 +288,9 @@ public class Startup
     var authConfigReader = serviceProvider.GetRequiredService<IAuthConfigDataReader>();
     authConfigReader.Stop();
 
-    var infrastructuresManager2 =
+    var infrastructuresManager =
       serviceProvider.GetRequiredService<IInfrastructuresManager>();
-    infrastructuresManager2.Stop();
+    infrastructuresManager.Stop();
 
     // Cancelled last so the integrity-check work keeps its token until all components have
     // stopped. DisposeResources disposes the source afterwards.

@@ -44,7 +44,7 @@ public static class StartupController
         var mainDatabaseDir                = GetDirectoryFromFileName(viisConfigDataProvider.Db.MainDatabasePath);
         var protectionPeriodsDatabaseDir   = GetDirectoryFromFileName(viisConfigDataProvider.Db.ProtectionPeriodsDatabasePath);
         var serviceLogFileDir              = GetDirectoryFromFileName(viisConfigDataProvider.Logging.ServiceLogPath);
-        var vaultServiceManagementLogFilDir = GetDirectoryFromFileName(viisConfigDataProvider.Logging.SvmManagementLogPath);
+        var svmManagementLogFileDir = GetDirectoryFromFileName(viisConfigDataProvider.Logging.SvmManagementLogPath);
 
         // Log folders count as secured and database folders as unsecured; the two groups must
         // share no folder and must not nest inside each other.
@@ -52,7 +52,7 @@ public static class StartupController
         {
             certificatesManagerLogDir,
             serviceLogFileDir,
-            vaultServiceManagementLogFilDir
+            svmManagementLogFileDir
         };
         string[] nonSecuredFolders = { mainDatabaseDir, protectionPeriodsDatabaseDir };
 

@@ -103,13 +103,13 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
                         // with DEPLOY_NetworkNotFound and the missing id.
                         if (network == null)
                         {
-                            var networkInsufficientDataException =
+                            var networkNotFoundException =
                                 new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_NetworkNotFound);
 
-                            networkInsufficientDataException.Data["networkId"] =
+                            networkNotFoundException.Data["networkId"] =
                                 networkSettings.NetworkId;
 
-                            throw networkInsufficientDataException;
+                            throw networkNotFoundException;
                         }
 
                         // Static addressing carries IP, mask and gateway; any other addressing

@@ -35,14 +35,14 @@ namespace Daldario.Virtualization3.Core.Tasks.Delete
                 IComponentLogger logger = executionToken.Parameter.Logger.CreateChildLogger(this.GetType(), executionToken.TaskInfo.Id);
                 SvmConfig svmConfig = executionToken.Parameter.SvmConfig;
 
-                IInfrastructure pipeline = executionToken.Parameter.InfrastructurePool.GetInfrastructureAsync(svmConfig.DeploymentInfo.DeploymentTarget.InfrastructureId).GetAwaiter().GetResult();
+                IInfrastructure infrastructure = executionToken.Parameter.InfrastructurePool.GetInfrastructureAsync(svmConfig.DeploymentInfo.DeploymentTarget.InfrastructureId).GetAwaiter().GetResult();
 
                 // The hypervisor is resolved before the VM check, so a bad location fails the task
                 // even when the VM id is also wrong.
-                IHypervisor deploymentTarget = getDeploymentTarget(pipeline, svmConfig.DeploymentInfo.DeploymentTarget.DeploymentLocation.Id);
+                IHypervisor deploymentTarget = getDeploymentTarget(infrastructure, svmConfig.DeploymentInfo.DeploymentTarget.DeploymentLocation.Id);
 
                 var vmId = svmConfig.DeploymentInfo.DeploymentTarget.SvmId;
-                if (!pipeline.TryGetInventoryObject(vmId, out var vmObject)
+                if (!infrastructure.TryGetInventoryObject(vmId, out var vmObject)
                     || vmObject is not VirtualMachineAdapter svmVm)
                 {
                     throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_VirtualMachineNotFound)

@@ -208,8 +208,8 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
         protected void GetSvmImageInfo(DeployBlueprintParametersBase deployBlueprintParameters, IInfrastructure infrastructure,
             out SvmImageFileInfo svmImageInfo, out SvmImageVendorInfo svmVendorInfo, out SvmImageManifestInfo svmImageManifestInfo)
         {
-            SvmScenarioImageInfo svmImageInfo1 = deployBlueprintParameters.SvmImageInfo;
-            svmImageManifestInfo = _svmImageManager.GetSvmImageInfo(svmImageInfo1.SvmImageId).ManifestInfo;
+            SvmScenarioImageInfo scenarioImageInfo = deployBlueprintParameters.SvmImageInfo;
+            svmImageManifestInfo = _svmImageManager.GetSvmImageInfo(scenarioImageInfo.SvmImageId).ManifestInfo;
 
             var svmVersion = svmImageManifestInfo.SvmVersion;
             // Only major and minor are compared, so 3.2.5 is accepted when 3.2 is configured.
@@ -221,11 +221,11 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy
                 };
             }
 
-            if (!svmImageManifestInfo.LanguageToVendorInfo.TryGetValue(svmImageInfo1.Localization, out svmVendorInfo))
+            if (!svmImageManifestInfo.LanguageToVendorInfo.TryGetValue(scenarioImageInfo.Localization, out svmVendorInfo))
             {
                 throw new TaskFailedException(ErrorResponse.ErrorCode.DEPLOY_LocalizationNotFound)
                 {
-                    Data = { ["localizationName"] = svmImageInfo1.Localization }
+                    Data = { ["localizationName"] = scenarioImageInfo.Localization }
                 };
             }
 

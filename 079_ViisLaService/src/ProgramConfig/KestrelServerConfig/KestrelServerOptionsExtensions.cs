@@ -108,22 +108,21 @@ public static class KestrelServerOptionsExtensions
 
     public static X509Certificate2 LoadCertificate(this KestrelServerOptions kestrelServerOptions)
     {
-        var certificate = LoadProductionCertificate(kestrelServerOptions);
-        return certificate;
+        return LoadProductionCertificate(kestrelServerOptions);
     }
 
     private static X509Certificate2 LoadProductionCertificate(KestrelServerOptions options)
     {
         var certificateProvider = options.ApplicationServices.GetRequiredService<IDerCertificateProvider>();
-        var part1 = certificateProvider.GetCertificateBodyInBase64(CertificateType.LocalAccess);
-        var part2 = certificateProvider.GetCertificatePrivateKeyInBase64(CertificateType.LocalAccess);
+        var certificateBodyBase64 = certificateProvider.GetCertificateBodyInBase64(CertificateType.LocalAccess);
+        var privateKeyBase64 = certificateProvider.GetCertificatePrivateKeyInBase64(CertificateType.LocalAccess);
 
-        var testCertPublicPem = CertificateHelper.CertificateUtils.CreateBodyPem(part1);
-        var testCertPrivatePem = CertificateHelper.CertificateUtils.CreatePrivateKeyPem(part2);
+        var certificatePem = CertificateHelper.CertificateUtils.CreateBodyPem(certificateBodyBase64);
+        var privateKeyPem = CertificateHelper.CertificateUtils.CreatePrivateKeyPem(privateKeyBase64);
 
         // The certificate is re-imported from PFX bytes so the returned object owns its private
         // key after the temporary one is disposed.
-        using (var x509 = X509Certificate2.CreateFromPem(testCertPublicPem, testCertPrivatePem))
+        using (var x509 = X509Certificate2.CreateFromPem(certificatePem, privateKeyPem))
         {
             return new X509Certificate2(x509.Export(X509ContentType.Pfx));
         }

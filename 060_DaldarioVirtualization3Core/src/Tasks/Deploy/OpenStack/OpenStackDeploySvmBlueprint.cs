@@ -69,8 +69,8 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
 
                 // The version in the manifest is later compared with the flavor, and the image
                 // path and size feed the upload settings.
-                GetSvmImageInfo(executionToken.Parameter, infrastructure, out var ksvSetupSettings, out var svmImageCommonInfo, out SvmImageManifestInfo manifestInfo);
-                string svmImagePath = ksvSetupSettings.SvmImageFilePath;
+                GetSvmImageInfo(executionToken.Parameter, infrastructure, out var svmImageFileInfo, out var svmImageVendorInfo, out SvmImageManifestInfo manifestInfo);
+                string svmImagePath = svmImageFileInfo.SvmImageFilePath;
 
                 // The deployment location must resolve to a project; any other inventory object
                 // type is reported the same way as a missing one.
@@ -169,7 +169,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Deploy.OpenStack
                 settingsManager.RegisterSettings(SvmConnectionSettings.CreateDefaultForConfigurationAccount(""));
                 settingsManager.RegisterSettings(new SvmNameSettings(svmName));
                 settingsManager.RegisterSettings(new SvmGeneralSettings(
-                    svmName, new ProductInfo(manifestInfo.SvmVersion, svmImageCommonInfo.ProductName, svmImageCommonInfo.Description, manifestInfo.ImageSize),
+                    svmName, new ProductInfo(manifestInfo.SvmVersion, svmImageVendorInfo.ProductName, svmImageVendorInfo.Description, manifestInfo.ImageSize),
                     virtualNetwors: null, virtualDisk: null,
                     ramSize: _configDataProvider.Svm.RAMSize));
                 // Each port of each network becomes one adapter, so a network listed with two
