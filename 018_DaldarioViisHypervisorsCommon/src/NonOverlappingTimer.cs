@@ -57,7 +57,7 @@ namespace Daldario.Viis.Hypervisors.Common
 
                 // Timeout.Infinite as the period makes each arming fire at most once.
                 timer.Change(
-                    requestImmediateTickProcessing ? 0 : (long) _tickInterval.TotalMilliseconds,
+                    requestImmediateTickProcessing ? ZeroMilliseconds : (long) _tickInterval.TotalMilliseconds,
                     Timeout.Infinite);
             });
         }

@@ -86,7 +86,7 @@ namespace Daldario.Viis.Hypervisors.FusionCompute
             }
 
             // Handle expired token
-            if ((string.Compare(errorInfoDto.ErrorCode, "10000002", System.StringComparison.Ordinal) == 0)
+            if ((string.Compare(errorInfoDto.ErrorCode, KnownErrorCodes.NotLoggedIn, System.StringComparison.Ordinal) == 0)
                 && authorizeIfNeeded)
             {
                 await AuthorizeAsync(cancellationToken).ConfigureAwait(false);

@@ -131,7 +131,7 @@ namespace Daldario.Viis.Hypervisors.VmWare
                 {
                     // Every 10 minutes (600000 ms) the session is checked so the server does not
                     // drop it for being idle.
-                    await Task.Delay((int)TimeSpan.FromMinutes(10).TotalMilliseconds, _cancellationTokenSource!.Token);
+                    await Task.Delay(ConnectionDefaults.RefreshConnectionStateTimeoutMilliseconds, _cancellationTokenSource!.Token);
 
                     if (IsConnected)
                     {

@@ -66,7 +66,7 @@ public class InstallVmToolsStep : IDeployStep
         {
             // This error code means the tools are already mounted. It is handled as success, and
             // no mount task is created.
-            if (exception.Code == "10300038")
+            if (exception.Code == KnownErrorCodes.ToolsAlreadyMounted)
             {
                 _logger.Debug("Tools are already mounted.");
                 _toolsWasAlreadyMounted = true;
@@ -85,7 +85,7 @@ public class InstallVmToolsStep : IDeployStep
         TaskInfoDto mountToolsTaskStatus = _apiClient.GetTaskAsync(new TaskUrn(_mountToolsTaskInfo.TaskUrn)).GetResult();
         // This failure reason is only logged. The check then keeps returning false until the wait
         // times out.
-        if (mountToolsTaskStatus.Status == "failed" && mountToolsTaskStatus.Reason == "10300810")
+        if (mountToolsTaskStatus.Status == "failed" && mountToolsTaskStatus.Reason == KnownErrorCodes.ToolsIsNotAvaliableForCurrentOSType)
         {
             _logger.Debug("No Tools is available for the OS of this type.");
         }
@@ -105,7 +105,7 @@ public class InstallVmToolsStep : IDeployStep
         {
             // Only this code is logged; any other unmount error is also swallowed without
             // rethrowing, and no task is recorded.
-            if (exception.Code == "10300039")
+            if (exception.Code == KnownErrorCodes.ToolsAlreadyUnmounted)
             {
                 _logger.Debug("Tools are already unmounted.");
             }

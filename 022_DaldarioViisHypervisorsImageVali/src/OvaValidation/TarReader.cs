@@ -137,7 +137,7 @@ namespace Daldario.Viis.Hypervisors.ImageValidation.OvaValidation
         private string ReadFileName(long headerOffset)
         {
             byte[] nameBytes = GetBuffer(FileNameFieldLength);
-            Read(nameBytes, headerOffset, FileNameFieldLength);
+            Read(nameBytes, headerOffset + FileNameFieldOffset, FileNameFieldLength);
             return ConvertToString(nameBytes);
         }
 

@@ -27,9 +27,6 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 	/// </summary>
 	public class OpenStackCreateVirtualMachineStep : IDeployStep
 	{
-		/// <summary>
-		/// Not read here; the volume request below passes its own literal size.
-		/// </summary>
 		private const int SvmSizeInGb = 30;
 
 		private readonly Func<string> _getImageUuid;
@@ -93,7 +90,7 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
 						{
 							Name = "Volume for " + svmGeneralSettings.Name,
 							ImageRef = _getImageUuid(),
-							Size = 30,
+							Size = SvmSizeInGb,
 							VolumeType = openStackSvmSettings.VolumeType?.Id,
 							AvailabilityZone = openStackSvmSettings.AvailabilityZone?.ZoneName
 						}).GetResult();
