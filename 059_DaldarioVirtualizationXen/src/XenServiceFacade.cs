@@ -124,8 +124,7 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 	{
 		this.ThrowIfNotConnected();
 
-		var inventory = this.GetInventoryObjectsImpl().ToArray();
-		return inventory;
+		return this.GetInventoryObjectsImpl().ToArray();
 	}
 
 	/// <inheritdoc />
@@ -144,8 +143,7 @@ public sealed class XenServiceFacade : IVirtualizationServiceFacade
 			this.Trace("InventoryUpdatesHandler initialized");
 		}
 
-		var updates = this._inventoryUpdatesHandler.GetUpdates(inventory);
-		return updates;
+		return this._inventoryUpdatesHandler.GetUpdates(inventory);
 	}
 
 	/// <inheritdoc />

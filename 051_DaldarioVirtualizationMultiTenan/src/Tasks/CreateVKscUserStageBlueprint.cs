@@ -37,7 +37,7 @@ namespace Daldario.Virtualization.MultiTenancy.Core.Tasks
                 var user = allUsers.SingleOrDefault(x => x.Name == parameter.UserName);
                 // Creation may have failed before any user existed, so a missing user is logged
                 // and skipped instead of failing rollback.
-                if ((object)user == null)
+                if (user == null)
                 {
                     _logger.Warn($"{nameof(CreateVKscUserStageBlueprint)}: " +
                         $"No user with name '{parameter.UserName}' was found, skipping");

@@ -41,16 +41,8 @@ namespace Daldario.Virtualization3.Core.InventoryAdapters.OpenStack
 			ServerGroups = new Lazy<IEnumerable<ServerGroupDetails>>(() => GetServerGroups_NoThrow());
 			AvailabilityZones = new Lazy<IEnumerable<AvailabilityZoneDetails>>(() => GetAvailabilityZones_NoThrow());
 			SecurityGroups = new Lazy<IEnumerable<SecurityGroupDetails>>(() => GetSecurityGroups_NoThrow());
-			ChildLocations = new Lazy<IInventoryObject[]>(() =>
-			{
-				var res = GetManagedProjects();
-				return res;
-			});
-			ChildVms = new Lazy<IInventoryObject[]>(() =>
-			{
-				var res = GetManagedVms();
-				return res;
-			});
+			ChildLocations = new Lazy<IInventoryObject[]>(() => GetManagedProjects());
+			ChildVms = new Lazy<IInventoryObject[]>(() => GetManagedVms());
 		}
 		
 		public OpenStackProject Project { get; }
@@ -88,11 +80,9 @@ namespace Daldario.Virtualization3.Core.InventoryAdapters.OpenStack
 		{
 			// Same per-item rule for machines: one bad machine is skipped with a warning instead
 			// of emptying the list.
-			var vms = GetProjectVirtualMachines_NoThrow().SelectNoThrow(
+			return GetProjectVirtualMachines_NoThrow().SelectNoThrow(
 				x => new OpenStackVirtualMachineAdapter(x, Id, _logger),
 				(vm, ex) => _logger.Warn(ex, $"Cannot load vm {vm.Id}")).ToArray();
-
-			return vms;
 		}
 
 		private IList<IVirtualMachine> GetProjectVirtualMachines_NoThrow()

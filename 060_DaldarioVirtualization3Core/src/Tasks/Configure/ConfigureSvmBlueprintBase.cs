@@ -59,7 +59,7 @@ namespace Daldario.Virtualization3.Core.Tasks.Configure
 
             // Percent done after n steps, capped at 100. For example, 3 of 4 steps gives 100 * 3 /
             // 4 = 75.
-            uint progressCapacity(uint n) => Math.Min(100u, 100u * n / (uint)stepCount);
+            uint progressCapacity(uint n) => Math.Min(100u, 100u * n / stepCount);
 
             // Create framework tasks (ExecuteJob) for all configuration steps
             var executeJobTasks = new List<TaskInfo>();
