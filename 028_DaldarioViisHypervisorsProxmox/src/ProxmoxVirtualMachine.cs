@@ -24,9 +24,6 @@ namespace Daldario.Viis.Hypervisors.Proxmox
     /// </summary>
     public class ProxmoxVirtualMachine : VirtualMachineBase<ProxmoxVirtualMachine>
     {
-        /// <summary>
-        /// Declared but unused in the code shown.
-        /// </summary>
         private const int FiveMinutes = 5;
 
         private const int OneSecond = 1;
