@@ -85,24 +85,24 @@ public class ConfigureSvmNetworkAddressingSettingsStep : IDeployStep
             .Select(
                 networkAdapterSettings =>
                 {
-                    VimApi.CustomizationIPSettings networkAdapterSettings2;
+                    VimApi.CustomizationIPSettings customizationIpSettings;
                     // Every addressing type other than Dynamic is treated as static. Static
                     // addressing reads the DNS settings unconditionally, so they must be present
                     // for any non-dynamic adapter.
                     if (networkAdapterSettings.AddressingType != NetworkAddressingType.Dynamic)
                     {
-                        networkAdapterSettings2 = CreateSettingsForAdapterWithStaticAddressing(
+                        customizationIpSettings = CreateSettingsForAdapterWithStaticAddressing(
                             networkAdapterSettings.StaticIpAddressSettings,
                             maybeDnsServerSettings.Value);
                     }
                     else
                     {
-                        networkAdapterSettings2 = CreateSettingsForAdapterWithDynamicAddressing(maybeDnsServerSettings);
+                        customizationIpSettings = CreateSettingsForAdapterWithDynamicAddressing(maybeDnsServerSettings);
                     }
 
                     var customizationAdapterMapping = new VimApi.CustomizationAdapterMapping
                     {
-                        adapter = networkAdapterSettings2,
+                        adapter = customizationIpSettings,
                     };
                     return customizationAdapterMapping;
                 })

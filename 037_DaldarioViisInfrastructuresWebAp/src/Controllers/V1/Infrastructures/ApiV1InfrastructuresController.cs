@@ -300,9 +300,9 @@ namespace Daldario.Viis.Infrastructures.WebApi.Controllers.V1.Infrastructures
         static ApiV1InfrastructuresController()
         {
             InfrastructureTypes = new InfrastructureTypesDtoV1();
-            foreach (var infratypestr in DtoMappings.DtoToInfrastructureType.GetAllStringValues())
+            foreach (var infrastructureType in DtoMappings.DtoToInfrastructureType.GetAllStringValues())
             {
-                InfrastructureTypes.Items.Add(infratypestr);
+                InfrastructureTypes.Items.Add(infrastructureType);
             }
         }
     }
