@@ -1,4 +1,4 @@
-// Stands in for a FusionCompute management server (/service/) as 021's and 047's clients call it: POST
+// Stands in for a FusionCompute management server (/service/) as Daldario.Viis.Hypervisors.FusionCompute's and Daldario.Virtualization.Huawei's clients call it: POST
 // session with X-Auth-User and X-Auth-Key (lower-case hex SHA-256 of the password; the token comes back
 // in X-Auth-Token, and any other call without it answers error 10000002), versions, sites, and per
 // site hosts (with statistics), VMs (by host scope), datastores, distributed switches and their port

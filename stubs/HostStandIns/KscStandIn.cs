@@ -1,4 +1,4 @@
-// Stands in for the remote management server (KSC) that 010's client calls: POST
+// Stands in for the remote management server (KSC) that Daldario.Ksc.Management.Client's client calls: POST
 // /api/v1.0/{Class}.{Method} with JSON bodies under the client's own parameter names, KSCBasic login
 // with session tokens, and groups, virtual servers, users, ACLs and asynchronous actions kept in
 // memory and changed by the calls. Settings: ksc:user and ksc:password, the main administrator

@@ -1,4 +1,4 @@
-// Stands in for the NSX-T manager that 036's client calls under /api/v1/ with Basic credentials:
+// Stands in for the NSX-T manager that Daldario.Viis.Infrastructures.NsxT's client calls under /api/v1/ with Basic credentials:
 // GET fabric/virtual-machines (page_size and cursor paging, included_fields, external_id filter)
 // and POST fabric/virtual-machines?action=update_tags, over virtual machines kept in memory whose
 // tags the calls change. Settings: nsxt:user, nsxt:password and nsxt:vms, a comma-separated list

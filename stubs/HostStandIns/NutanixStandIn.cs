@@ -1,4 +1,4 @@
-// Stands in for a Nutanix cluster's Prism Element API (/api/nutanix/) as 026's and 054's clients call
+// Stands in for a Nutanix cluster's Prism Element API (/api/nutanix/) as Daldario.Viis.Hypervisors.Nutanix's and Daldario.Virtualization.Nutanix's clients call
 // it, with basic authentication: v3 versions (X-NTNX-ENV "pe") and clusters/list; v2.0 clusters, hosts,
 // networks, storage containers, VMs (paged by offset/length or page) with their NICs, power state,
 // disk attach and delete, images, tasks; v0.8 image data upload into a storage container. All kept in

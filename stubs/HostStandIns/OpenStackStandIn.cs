@@ -1,4 +1,4 @@
-// Stands in for an OpenStack cloud as 063's clients call it, over plain http on 127.0.0.1: Keystone v3
+// Stands in for an OpenStack cloud as OpenstackClient's clients call it, over plain http on 127.0.0.1: Keystone v3
 // on the given port (version discovery, password and token logins with X-Subject-Token, token check
 // and revoke, the user's projects, domains) and Nova v2.1, Glance v2, Neutron v2.0 and Cinder v3 each
 // on a port of its own that the token's catalog names (version discovery at "/", servers with their

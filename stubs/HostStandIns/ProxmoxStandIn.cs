@@ -1,4 +1,4 @@
-// Stands in for the REST API of a Proxmox VE node (/api2/json) that 028's and 056's clients call:
+// Stands in for the REST API of a Proxmox VE node (/api2/json) that Daldario.Viis.Hypervisors.Proxmox's and Daldario.Virtualization.Proxmox's clients call:
 // ticket login (POST access/ticket; PVEAuthCookie cookie, CSRFPreventionToken header on writes),
 // version, nodes, the node's status, network, storage and tasks, cluster/nextid, and the node's qemu
 // machines (create, config, status, start/shutdown/stop/suspend, the guest agent's addresses,

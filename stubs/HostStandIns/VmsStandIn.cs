@@ -1,4 +1,4 @@
-// Stands in for the Virtuozzo management service (VMS) REST API (/api/0/) that 030's and 057's
+// Stands in for the Virtuozzo management service (VMS) REST API (/api/0/) that Daldario.Viis.Hypervisors.Virtuozzo's and Daldario.Virtualization.Virtuozzo's
 // clients call: POST auth (session cookie), /api/version, paged lists (page, limit) of nodes,
 // clusters, machines, devices and virtual networks, one node (with its storage cluster), machine
 // create/state/delete/status refresh, hard disks and network adapters, boot order, command

@@ -1,6 +1,6 @@
 // Stands in for a XenServer (Citrix Hypervisor) host: the XenAPI over XML-RPC at POST / (answers
 // {Status, Value} or {Status: Failure, ErrorDescription}) with the session, host, host_metrics,
-// network, PBD, SR, VM, VM_guest_metrics, VIF, VBD, VDI and task calls that 032, 059 and 035 make
+// network, PBD, SR, VM, VM_guest_metrics, VIF, VBD, VDI and task calls that Daldario.Viis.Hypervisors.Xen, Daldario.Virtualization.Xen and Daldario.Viis.Infrastructures.Model make
 // ("Async." calls answer with a task that has already ended), and the VM import by HTTP
 // (PUT /import?session_id=&task_id=&sr_id=: the body becomes the disk of a new halted VM, named in
 // the task's result). One host with local and shared storage, a pool network and the management

@@ -1,12 +1,12 @@
 // Stands in for a VMware vCenter server: the vim25 SOAP service at POST /sdk (namespace urn:vim25,
-// the session in the vmware_soap_session cookie) with the operations that 031, 058 and the
+// the session in the vmware_soap_session cookie) with the operations that Daldario.Viis.Hypervisors.VmWare, Daldario.Virtualization.VmWare and the
 // VmWareConnector call, and the disk upload to an import lease's URL (POST /nfc/{lease}/{file}).
 // One datacenter with one standalone host, a datastore, a network, a web server VM and an SVM (a
 // VM whose vApp product's full version starts "KSV LightAgent SVM") are kept in memory and changed
 // by the calls; tasks end at once. Settings: vcenter:user, vcenter:password, vcenter:https=true
 // (the clients use HTTPS), vcenter:guestIp: the address a powered-on VM reports (default
 // 127.0.0.1, where the SSH test host answers for an SVM) unless it was customized with a fixed one.
-// The request and answer bodies are read and written with the XmlSerializer types of 083 VimApi.
+// The request and answer bodies are read and written with the XmlSerializer types of VimApi.
 using System.Collections.Concurrent;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;

@@ -11,7 +11,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors;
 
 /// <summary>
-/// Deploys an SVM as 060's deploy blueprints do: their settings, then the token's steps in order. The
+/// Deploys an SVM as Daldario.Virtualization3.Core's deploy blueprints do: their settings, then the token's steps in order. The
 /// SVM's address is the SSH test host's, where klconfig answers.
 /// </summary>
 internal static class SvmDeployment

@@ -17,7 +17,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Infrastructures;
 
 /// <summary>
-/// NSX-T settings and threats through 033's NsxManager and 036's facade, repository and client,
+/// NSX-T settings and threats through Daldario.Viis.Infrastructures.Core's NsxManager and Daldario.Viis.Infrastructures.NsxT's facade, repository and client,
 /// against the NSX-T stand-in and a tree storage over the test database.
 /// </summary>
 public sealed class NsxTests : IDisposable

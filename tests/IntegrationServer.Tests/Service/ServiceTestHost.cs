@@ -18,7 +18,7 @@ using User = Persistence.NHibernateDatabase.Scheme.Models.Users.User;
 namespace IntegrationServer.Tests.Service;
 
 /// <summary>
-/// The service as Program.CreateHostBuilder builds it, with 079's Startup (its registrations, its pipeline and
+/// The service as Program.CreateHostBuilder builds it, with ViisLaService's Startup (its registrations, its pipeline and
 /// StartInternalComponents), on a test server instead of Kestrel. Its settings are the test's own: databases,
 /// reports, images and the log targets in a temp folder (no log rules: nothing is written), changeable before Start.
 /// Startup's constructor reads the certificate manager's settings from the fixed settings folder: the shipped file is
@@ -90,7 +90,7 @@ public sealed class ServiceTestHost : IDisposable
                 {
                     // What the withheld key material blocks (README, where the start stops): CreateMainDb stops at the
                     // default users after exporting the schema, so the main database's session factory is opened over
-                    // that schema; and the parts that encrypt (069's JWT keys, 033's and 036's credentials, 011's KSC
+                    // that schema; and the parts that encrypt (Persistence.NHibernateDatabase.Auth's JWT keys, Daldario.Viis.Infrastructures.Core's and Daldario.Viis.Infrastructures.NsxT's credentials, Daldario.Ksc.Management.Core's KSC
                     // settings) get ReversingEncryption.
                     services.AddSingleton(Database.SessionFactory);
                     services.AddSingleton<IEncryptionService, ReversingEncryption>();
@@ -104,7 +104,7 @@ public sealed class ServiceTestHost : IDisposable
     }
 
     /// <summary>
-    /// Adds an Admin user with the password; its name is new each time, as 076 caches users by name for the
+    /// Adds an Admin user with the password; its name is new each time, as Persistence.NHibernateDatabase.Users caches users by name for the
     /// whole process.
     /// </summary>
     public string AddAdmin(string password)

@@ -22,7 +22,7 @@ public class Job
     public int Started, Running, MaxRunning;
 }
 
-// Blueprints defined in the test stand for the real ones of 051, 060 and 077.
+// Blueprints defined in the test stand for the real ones of Daldario.Virtualization.MultiTenancy.Core, Daldario.Virtualization3.Core and ProtectionPeriods.
 public class JobBlueprint : TaskBlueprintBase<Job, string, string>
 {
     protected override async Task<string> InvokeAsyncCore(TaskExecutionToken<Job, string> token)
@@ -114,7 +114,7 @@ public class TestBlueprints : ITaskBlueprintProvider
 
 public class TaskEngineTests
 {
-    /// <summary>Joins the engine as 079's ServiceExtensions (AddTaskBlueprint, AddTasks) and Startup do.</summary>
+    /// <summary>Joins the engine as ViisLaService's ServiceExtensions (AddTaskBlueprint, AddTasks) and Startup do.</summary>
     internal static ITaskManager StartEngine(uint maxRunning = 15, uint maxQueued = 1000, ITasksDataProvider storage = null,
         NHibernate.ISessionFactory database = null)
     {
@@ -124,7 +124,7 @@ public class TaskEngineTests
         services.AddSingleton<ITaskBlueprintProvider, TestBlueprints>();
         services.AddTransient<JobBlueprint>().AddTransient<StagedBlueprint>().AddTransient<ParentBlueprint>();
         services.AddTransient<StageA>().AddTransient<StageB>();
-        // 079 registers 074's TasksDataProvider over the main database; without one, 043's StubTaskStorage keeps nothing.
+        // ViisLaService registers Persistence.NHibernateDatabase.Tasks's TasksDataProvider over the main database; without one, Daldario.Viis.Tasks.Interfaces's StubTaskStorage keeps nothing.
         if (database != null)
         {
             services.AddSingleton(database).AddSingleton<ITasksDataProvider, TasksDataProvider>();
@@ -246,8 +246,8 @@ public class TaskEngineTests
     }
 
     /// <summary>
-    /// 074's TasksDataProvider keeps no task parameters (TasksPersistenceTests goes through it), and StubTaskStorage
-    /// keeps nothing; this small stand-in of the 043 interface hands over stored tasks with their parameters.
+    /// Persistence.NHibernateDatabase.Tasks's TasksDataProvider keeps no task parameters (TasksPersistenceTests goes through it), and StubTaskStorage
+    /// keeps nothing; this small stand-in of the Daldario.Viis.Tasks.Interfaces interface hands over stored tasks with their parameters.
     /// </summary>
     private class StoredTasks(params PersistentTaskInfo[] tasks) : StubTaskStorage, ITasksDataProvider
     {

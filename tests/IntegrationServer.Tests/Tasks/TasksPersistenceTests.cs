@@ -9,7 +9,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Tasks;
 
 /// <summary>
-/// The task engine over 074's TasksDataProvider and the test database: a second engine restores what the first stored.
+/// The task engine over Persistence.NHibernateDatabase.Tasks's TasksDataProvider and the test database: a second engine restores what the first stored.
 /// </summary>
 public sealed class TasksPersistenceTests : IDisposable
 {

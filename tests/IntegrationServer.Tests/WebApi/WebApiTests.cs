@@ -120,7 +120,7 @@ public sealed class WebApiTests : IDisposable
 }
 
 /// <summary>
-/// An Admin-only endpoint of each API version, as the service's controllers have (084 holds none).
+/// An Admin-only endpoint of each API version, as the service's controllers have (webapi holds none).
 /// </summary>
 public sealed class AdminProbeController : ApiControllerBase
 {

@@ -10,7 +10,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.FusionCompute;
 
 /// <summary>
-/// An FcSession as 060's Infrastructure.CreateHypervisor makes it, against the FusionCompute stand-in.
+/// An FcSession as Daldario.Virtualization3.Core's Infrastructure.CreateHypervisor makes it, against the FusionCompute stand-in.
 /// </summary>
 public sealed class FcSessionTests : IDisposable
 {

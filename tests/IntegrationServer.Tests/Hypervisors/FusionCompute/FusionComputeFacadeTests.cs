@@ -7,7 +7,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.FusionCompute;
 
 /// <summary>
-/// The old-generation facade (047) as 046's factory makes it, against the FusionCompute stand-in.
+/// The old-generation facade (Daldario.Virtualization.Huawei) as Daldario.Virtualization.Core's factory makes it, against the FusionCompute stand-in.
 /// </summary>
 public class FusionComputeFacadeTests
 {

@@ -7,7 +7,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Nutanix;
 
 /// <summary>
-/// The old-generation facade (054) as 046's factory makes it, against the Prism Element stand-in.
+/// The old-generation facade (Daldario.Virtualization.Nutanix) as Daldario.Virtualization.Core's factory makes it, against the Prism Element stand-in.
 /// </summary>
 public class NutanixFacadeTests
 {

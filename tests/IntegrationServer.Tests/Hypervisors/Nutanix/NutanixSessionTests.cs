@@ -10,7 +10,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Nutanix;
 
 /// <summary>
-/// A NutanixSession as 060's Infrastructure.CreateHypervisor makes it, against the Prism Element
+/// A NutanixSession as Daldario.Virtualization3.Core's Infrastructure.CreateHypervisor makes it, against the Prism Element
 /// stand-in.
 /// </summary>
 public sealed class NutanixSessionTests : IDisposable

@@ -9,7 +9,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.OpenStack;
 
 /// <summary>
-/// The old-generation facade (055) as 046's factory makes it, against the OpenStack stand-in.
+/// The old-generation facade (Daldario.Virtualization.OpenStack) as Daldario.Virtualization.Core's factory makes it, against the OpenStack stand-in.
 /// </summary>
 public class OpenStackFacadeTests
 {

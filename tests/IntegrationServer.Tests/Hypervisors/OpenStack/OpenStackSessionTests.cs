@@ -11,7 +11,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.OpenStack;
 
 /// <summary>
-/// An OpenStackSession as 060's Infrastructure.CreateHypervisor makes it, against the OpenStack
+/// An OpenStackSession as Daldario.Virtualization3.Core's Infrastructure.CreateHypervisor makes it, against the OpenStack
 /// stand-in (Keystone over plain http, as the infrastructure's protocol setting allows).
 /// </summary>
 public sealed class OpenStackSessionTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Proxmox;
 
 /// <summary>
-/// The old-generation Proxmox facade (056) against the Proxmox stand-in.
+/// The old-generation Proxmox facade (Daldario.Virtualization.Proxmox) against the Proxmox stand-in.
 /// </summary>
 public class ProxmoxFacadeTests
 {

@@ -16,7 +16,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Proxmox;
 
 /// <summary>
-/// A ProxmoxHypervisor as 060 creates it, against the Proxmox stand-in (the API, over HTTPS) and the
+/// A ProxmoxHypervisor as Daldario.Virtualization3.Core creates it, against the Proxmox stand-in (the API, over HTTPS) and the
 /// SSH test host (the node's shell, whose host key is trusted too; the node's LVM volumes are the
 /// stand-in's files under ~/kvm-host/lvm/pve). A running machine's guest agent reports 127.0.0.2,
 /// where the SSH test host answers as the SVM.

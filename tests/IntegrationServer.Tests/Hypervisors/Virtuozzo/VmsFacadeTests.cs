@@ -9,7 +9,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Virtuozzo;
 
 /// <summary>
-/// The old-generation Virtuozzo facade (057) against the VMS stand-in.
+/// The old-generation Virtuozzo facade (Daldario.Virtualization.Virtuozzo) against the VMS stand-in.
 /// </summary>
 public class VmsFacadeTests
 {

@@ -15,7 +15,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Virtuozzo;
 
 /// <summary>
-/// A VmsSession as 060 creates it, against the VMS stand-in (over HTTPS). Its node is the SSH test
+/// A VmsSession as Daldario.Virtualization3.Core creates it, against the VMS stand-in (over HTTPS). Its node is the SSH test
 /// host at 127.0.0.2, where the stand-in lets the deployment's temporary key log in as root
 /// (VIIS_TEST_SSH_ROOT_KEYS) and where a deployed machine answers SSH once klconfig, run through the
 /// guest tools, has given it that address.

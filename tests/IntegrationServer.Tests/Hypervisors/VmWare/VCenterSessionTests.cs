@@ -12,7 +12,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.VmWare;
 
 /// <summary>
-/// A VCenterSession as 060's Infrastructure.CreateHypervisor makes it, against the vCenter stand-in.
+/// A VCenterSession as Daldario.Virtualization3.Core's Infrastructure.CreateHypervisor makes it, against the vCenter stand-in.
 /// </summary>
 public sealed class VCenterSessionTests : IDisposable
 {

@@ -8,7 +8,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.VmWare;
 
 /// <summary>
-/// The old-generation VMware facade, as 046's VirtualizationServiceFacadeFactory makes it.
+/// The old-generation VMware facade, as Daldario.Virtualization.Core's VirtualizationServiceFacadeFactory makes it.
 /// </summary>
 public sealed class VmWareServiceFacadeTests : IDisposable
 {

@@ -11,7 +11,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Xen;
 
 /// <summary>
-/// A XenHypervisor as 060's Infrastructure.CreateHypervisor makes it, against the XenServer
+/// A XenHypervisor as Daldario.Virtualization3.Core's Infrastructure.CreateHypervisor makes it, against the XenServer
 /// stand-in through the XenAPI replacement.
 /// </summary>
 public sealed class XenHypervisorTests : IDisposable

@@ -8,7 +8,7 @@ using Xunit;
 namespace IntegrationServer.Tests.Hypervisors.Xen;
 
 /// <summary>
-/// The old-generation Xen facade, as 046's VirtualizationServiceFacadeFactory makes it.
+/// The old-generation Xen facade, as Daldario.Virtualization.Core's VirtualizationServiceFacadeFactory makes it.
 /// </summary>
 public sealed class XenServiceFacadeTests : IDisposable
 {
