@@ -43,17 +43,6 @@ public static class CertificateGenerator
             var request = new CertificateRequest(distinguishedName, rsa, HashAlgorithmName.SHA256,
                 RSASignaturePadding.Pkcs1);
 
-            // Build the Subject Alternative Name extension
-            var addresses = NetworkInterfaces.GetAdapterAddresses(AddressSelectionType.IpV4)
-                .Select(x => x.IpAddress).ToList();
-            // Each IPv4 address goes in twice, as an IP entry and as a DNS-name string, followed
-            // by the resolved host name, so clients matching either form accept it.
-            var sanBuilder = new SubjectAlternativeNameBuilder();
-            foreach (var address in addresses) sanBuilder.AddIpAddress(address);
-            var dnsNames = addresses.Select(x => x.ToString()).ToList();
-            dnsNames.Add(Dns.GetHostEntry("localhost").HostName);
-            foreach (var dnsName in dnsNames) sanBuilder.AddDnsName(dnsName);
-
             //extensions
             request.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, false));
             // KeyCertSign is what lets this certificate sign the ones from GenerateSvmCertificate;
@@ -66,7 +55,7 @@ public static class CertificateGenerator
             // with the leaf certificates.
             request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection
             { new("1.3.6.1.5.5.7.3.1"), new("1.3.6.1.5.5.7.3.2") }, false));
-            request.CertificateExtensions.Add(sanBuilder.Build(false));
+            request.CertificateExtensions.Add(BuildSubjectAlternativeNameExtension());
             // The subject key identifier is derived from the request's public key; the authority
             // key identifier reuses it because the certificate is self-issued.
             var ski = new X509SubjectKeyIdentifierExtension(request.PublicKey, false);
@@ -124,19 +113,27 @@ public static class CertificateGenerator
             }
         };
 
-        // Build the Subject Alternative Name extension, with the same entries as the authority
-        var addresses = NetworkInterfaces.GetAdapterAddresses(AddressSelectionType.IpV4)
-            .Select(x => x.IpAddress).ToList();
-        var sanBuilder = new SubjectAlternativeNameBuilder();
-        foreach (var address in addresses) sanBuilder.AddIpAddress(address);
-        var dnsNames = addresses.Select(x => x.ToString()).ToList();
-        dnsNames.Add(Dns.GetHostEntry("localhost").HostName);
-        foreach (var dnsName in dnsNames) sanBuilder.AddDnsName(dnsName);
-        request.CertificateExtensions.Add(sanBuilder.Build(false));
+        // The same Subject Alternative Name entries as the authority
+        request.CertificateExtensions.Add(BuildSubjectAlternativeNameExtension());
 
         // The leaf takes the issuer's whole validity window, so it never outlives the authority;
         // the issuer must hold a private key to sign.
         return request.Create(issuerCertificate, issuerCertificate.NotBefore, issuerCertificate.NotAfter, rnd)
             .CopyWithPrivateKey(rsa);
+    }
+
+    // Build the Subject Alternative Name extension
+    private static X509Extension BuildSubjectAlternativeNameExtension()
+    {
+        var addresses = NetworkInterfaces.GetAdapterAddresses(AddressSelectionType.IpV4)
+            .Select(x => x.IpAddress).ToList();
+        // Each IPv4 address goes in twice, as an IP entry and as a DNS-name string, followed
+        // by the resolved host name, so clients matching either form accept it.
+        var sanBuilder = new SubjectAlternativeNameBuilder();
+        foreach (var address in addresses) sanBuilder.AddIpAddress(address);
+        var dnsNames = addresses.Select(x => x.ToString()).ToList();
+        dnsNames.Add(Dns.GetHostEntry("localhost").HostName);
+        foreach (var dnsName in dnsNames) sanBuilder.AddDnsName(dnsName);
+        return sanBuilder.Build(false);
     }
 }

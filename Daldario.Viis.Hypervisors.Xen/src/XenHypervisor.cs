@@ -36,7 +36,6 @@ namespace Daldario.Viis.Hypervisors.Xen
         private readonly ISshClientFactory _sshClientFactory;
         private readonly ILogger _logger;
         private XenSession _session;
-        private IList<IVirtualMachine> _machines;
 
         public XenHypervisor(VirtualInfrastructureConnectionSettings connectionSettings, 
             ISshClientFactory sshClientFactory, ILogger parentComponentLogger)
@@ -169,8 +168,7 @@ namespace Daldario.Viis.Hypervisors.Xen
                 ThrowIfNotConnected();
                 // The machine list is fetched again from the current session on every read, so it
                 // reflects deletions and reconnects.
-                _machines = _session.SelectVirtualMachinesFromOriginalHost(_logger).ToList();
-                return _machines;
+                return _session.SelectVirtualMachinesFromOriginalHost(_logger).ToList();
             }
         }
         
