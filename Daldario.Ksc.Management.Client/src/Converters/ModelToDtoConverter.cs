@@ -37,8 +37,7 @@ namespace Daldario.Ksc.Management.Client.Converters
         }
 
         /// <summary>
-        /// Inerasable and ReadOnly are always true here, whatever the model holds; only permission
-        /// entries copy these flags from the model.
+        /// Inerasable and ReadOnly are copied from the model, as for permission entries.
         /// </summary>
         private static AclRolesDto ToAclRolesDto(this AclRoles aclRoles)
         {
@@ -50,9 +49,9 @@ namespace Daldario.Ksc.Management.Client.Converters
                     Value = aclRoles.Account.ToAclAccountDto()
                 },
 
-                Inerasable = true,
+                Inerasable = aclRoles.Inerasable,
 
-                ReadOnly = true,
+                ReadOnly = aclRoles.ReadOnly,
 
                 Roles = aclRoles.Roles.Select(model => model.AsString()).ToArray()
             };

@@ -72,7 +72,9 @@ public sealed class KscSessionTests : IDisposable
         });
         await session.SetVServerAcl(vServerId, acl, true);
         var role = Assert.Single((await session.GetVServerAcl(vServerId)).Roles);
-        Assert.Equal((userId.AsInt(), RoleConstants.MainAdministrator), (role.Account.KscInternalUserId, Assert.Single(role.Roles).AsString()));
+        // An entry that the model leaves erasable and editable stays so on the server.
+        Assert.Equal((userId.AsInt(), RoleConstants.MainAdministrator, false, false),
+            (role.Account.KscInternalUserId, Assert.Single(role.Roles).AsString(), role.Inerasable, role.ReadOnly));
     }
 
     [Fact]
