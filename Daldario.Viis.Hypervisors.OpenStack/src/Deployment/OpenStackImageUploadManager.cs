@@ -54,9 +54,11 @@ namespace Daldario.Viis.Hypervisors.OpenStack.Deployment
                             progressToken.Progress = newPercent;
                         };
                         imageUploadInfo.ProgressChangedAction = progressChangedAction;
-                        imageUploadInfo.ProjectClient = projectClient;
 
                         var image = projectClient.CreateImage(imageName).GetResult();
+                        // Marked as started only once the image exists, so that after a failed
+                        // creation the next SVM of the project creates it again.
+                        imageUploadInfo.ProjectClient = projectClient;
                         imageUploadInfo.ImageUuid = image.Id;
                         _logger.Info($"Image created with id {imageUploadInfo.ImageUuid} " +
                                      $"for project {projectClient.ProjectDetails?.Name}");
