@@ -95,11 +95,10 @@ namespace Daldario.Viis.Hypervisors.OpenStack
                     openStackRequestType = VirtualMachineRequestType.SuspendRequest;
                     requestedState = VmStatus.Suspended;
                     break;
-                // Resume waits for Paused, not Running, so the wait job completes only once the
-                // server reports Paused.
+                // A resumed server is active again.
                 case VirtualMachineRequest.Resume:
                     openStackRequestType = VirtualMachineRequestType.ResumeRequest;
-                    requestedState = VmStatus.Paused;
+                    requestedState = VmStatus.Active;
                     break;
                 case VirtualMachineRequest.Restart:
                     openStackRequestType = VirtualMachineRequestType.RebootRequest;
