@@ -264,7 +264,8 @@ public class VmsServiceFacade : IVirtualizationServiceFacade
                 ConnectionError.NetworkError,
                 exception);
         }
-        catch (Exception exception)
+        // An error that a nested call has already mapped (Connect reads the inventory) keeps its own.
+        catch (Exception exception) when (exception is not VirtualizationServiceFacadeException)
         {
             throw new VirtualizationServiceFacadeException(
                 ConnectionError.ServerError,
