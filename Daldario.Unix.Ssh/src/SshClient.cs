@@ -22,13 +22,13 @@ namespace Daldario.Unix.Ssh
         private const string ErrorMessageGroupName = "errorMessage";
 
         /// <summary>
-        /// Splits sudo's stderr into an optional leading password prompt (text up to the first
-        /// colon containing "password") and the remaining error text; with no error text the group
-        /// is empty, so a prompt alone yields no error.
+        /// Splits sudo's or su's stderr into an optional leading password prompt (text up to the
+        /// first colon containing "password" in any case, as su's "Password:") and the remaining
+        /// error text; with no error text the group is empty, so a prompt alone yields no error.
         /// </summary>
         private static readonly Regex SudoCommandErrorPattern =
             new(@"^(?<" + PasswordRequestGroupName + @">[^:]*password[^:]*?:)?[\s]*(?<" + ErrorMessageGroupName +
-                 @">[\S].+)?$", RegexOptions.CultureInvariant);
+                 @">[\S].+)?$", RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
         /// <summary>
         /// Applied to every command; a command still running after five minutes is cut off by the
@@ -175,11 +175,12 @@ namespace Daldario.Unix.Ssh
 
             // The command is wrapped in double quotes, so a command containing double quotes
             // changes how the remote shell splits it. With sudo, -k forces a password prompt every
-            // time and -S reads the password from stdin, which is fed from the stored password.
+            // time and -S reads the password from stdin; su, without a terminal, reads it from stdin
+            // too. Both are fed from the stored password.
             var commandResult = _useSudoAsPrivilegedExecutor
                 ? RunCommandImpl(@$"sudo -kS sh -c ""{command}""", _ => _sudoPassword)
-                : RunCommandImpl(@$"su -c ""{command}""", null);
-            // Removes sudo's password prompt from stderr so that a successful command is not
+                : RunCommandImpl(@$"su -c ""{command}""", _ => _sudoPassword);
+            // Removes sudo's or su's password prompt from stderr so that a successful command is not
             // reported as an error by callers that treat any stderr as failure.
             var sudoErrorMatch = SudoCommandErrorPattern.Match(commandResult.ErrorStreamOutput);
             var filteredErrorStreamOutout = sudoErrorMatch.Success
