@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Caching;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Common;
@@ -105,6 +106,17 @@ namespace Persistence.NHibernateDatabase.Boards
             using (new WriteLocker(_itemsLock))
             {
                 var removedItems = base.RemoveBoardItemsByMask(board, mask);
+                // Matching items still waiting in the buffer go too, or the next flush would write
+                // them back; the mask is matched as SQL LIKE matches it ('%', '_', ignoring case).
+                if (!string.IsNullOrEmpty(mask))
+                {
+                    var maskPattern = "^" + Regex.Escape(mask).Replace("%", ".*").Replace("_", ".") + "$";
+                    foreach (var pending in _items.Values.Where(i => i.Board.Name == board.Name &&
+                                 Regex.IsMatch(i.Key, maskPattern, RegexOptions.IgnoreCase | RegexOptions.Singleline)))
+                    {
+                        _items.TryRemove(pending.Id, out _);
+                    }
+                }
                 // Mask results are adjusted in place so readers see the removal before the cache
                 // goes stale; cluster, host and datacenter results are left alone.
                 var lazyCacheItem = _cache.GetCachedItem($"{CacheKeyPrefix}$ItemsByMask${board.Name}${mask}")

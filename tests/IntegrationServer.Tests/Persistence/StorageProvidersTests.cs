@@ -93,10 +93,14 @@ public class StorageProvidersTests : IDisposable
         using (var boards = new CachingBoardsDataProvider(_database.SessionFactory, TestDatabase.Settings(), _logger))
         {
             board = boards.GetKsvLaBoard();
-            boards.UpdateBoardWithItemsAsync(board, new ItemList { Items = new List<Item> { new() { Key = "vm/9", Value = "v" } } });
+            boards.UpdateBoardWithItemsAsync(board, new ItemList { Items = new List<Item> { new() { Key = "vm/9", Value = "v" }, new() { Key = "svm/9", Value = "v" } } });
+            // A buffered item that a mask removes before the flush stays removed.
+            boards.RemoveBoardItemsByMask(board, "svm/%");
         }
 
-        Assert.Single(new BoardsDataProvider(_database.SessionFactory, _logger).GetBoardItemsByMask(board, "vm/9"));
+        var saved = new BoardsDataProvider(_database.SessionFactory, _logger);
+        Assert.Single(saved.GetBoardItemsByMask(board, "vm/9"));
+        Assert.Empty(saved.GetBoardItemsByMask(board, "svm/9"));
     }
 
     [Fact]
